@@ -1,0 +1,17 @@
+using System;
+using UnityEngine;
+
+namespace TelroDex
+{
+    [Flags]
+    public enum ShaderKeywordFloat
+    {
+        None = 0,
+        UseTint = (1 << 0),
+        ClipHole = (1 << 1),
+        FlipLogo = (1 << 2),
+        DimensionMaskedObject = (1 << 4),
+        DissolvedObject = (1 << 5),
+        Particle = (1 << 6),
+    }
+}

@@ -1,0 +1,11 @@
+using Rewired;
+using Rewired.UI;
+using Rewired.UI.ControlMapper;
+using UnityEngine;
+
+/// <summary>
+/// Holds no members and does nothing at runtime.
+/// </summary>
+public class DisableRewiredInputModuleTouchInput_PlayStation : MonoBehaviour
+{
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace ZALVETIA.Undo
+{
+    public class RedoButton : CSButton
+    {
+        protected override void OnClicked()
+        {
+            ChangeHistory.Redo();
+            // Clears the UI selection so the button does not stay selected.
+            EventSystem.current.SetSelectedGameObject(null);
+        }
+    }
+}

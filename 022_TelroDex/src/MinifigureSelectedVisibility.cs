@@ -1,0 +1,4 @@
+/// <summary>
+/// Visible when the bound Minifigure matches.
+/// </summary>
+public class MinifigureSelectedVisibility : BindingMatchVisibility<Minifigure> { }

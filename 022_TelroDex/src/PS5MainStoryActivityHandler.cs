@@ -1,0 +1,13 @@
+using ZALVETIA.Essentials;
+using CS.FSMEngine;
+using ZALVETIA.GameSDK;
+using Shapes;
+using UnityEngine;
+
+/// <summary>
+/// Has no members of its own beyond the base behaviour.
+/// </summary>
+public class PS5MainStoryActivityHandler : InitializationBehaviour
+{
+    
+}

@@ -1,0 +1,5 @@
+using TelroDex;
+
+public class SetWorldBindingDataButton : SetBindingDataButton<World>
+{
+}

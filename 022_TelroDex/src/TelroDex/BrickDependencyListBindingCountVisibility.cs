@@ -1,0 +1,9 @@
+using ZALVETIA.Essentials;
+
+namespace TelroDex
+{
+	public class BrickDependencyListBindingCountVisibility : DependencyListBindingCountVisibility<Brick>
+	{
+
+	}
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace TelroDex
+{
+    /// <summary>
+    /// One stud contact. localXZ is given in the lower brick's local frame.
+    /// </summary>
+    public class BrickGraphStudEdge<T> where T : Brick_Base
+    {
+        public BrickGraphNode<T> upperNode;
+        public BrickGraphNode<T> lowerNode;
+        public Vector2 localXZ;
+        public Vector3 worldPosition;
+    }
+}

@@ -1,0 +1,24 @@
+using ZALVETIA.Essentials;
+
+namespace TelroDex
+{
+    /// <summary>
+    /// Shows the object only while the bound pick is valid; with no binding it falls back to the
+    /// inverted setting.
+    /// </summary>
+    public class BrickManipulationMetaValidVisibility : Visibility<IBinding<BrickHandlerMeta>>
+    {
+        protected override void OnServiceChanged()
+        {
+            base.OnServiceChanged();
+
+            if (!Source.IsBound)
+            {
+                SetVisible(invert, animate: false);
+                return;
+            }
+
+            SetVisible(Source.Data.Valid, animate: false);
+        }
+    }
+}

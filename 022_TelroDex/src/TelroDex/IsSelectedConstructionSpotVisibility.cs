@@ -1,0 +1,9 @@
+namespace TelroDex
+{
+    /// <summary>
+    /// Visibility that matches against a bound construction spot.
+    /// </summary>
+    public class IsSelectedConstructionSpotVisibility : BindingMatchVisibility<ConstructionSpot> 
+    {
+    }
+}

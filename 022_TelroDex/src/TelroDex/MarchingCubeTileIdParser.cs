@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.Serialization;
+
+namespace TelroDex
+{
+    public class MarchingCubeTileIdParser : MonoBehaviour
+    {
+        [SerializeField]
+        [FormerlySerializedAs("vertexConfigurations")]
+        public MarchingCubeVertexConfigurationContainer vertexConfigurationContainer;
+    }
+}

@@ -1,0 +1,7 @@
+namespace TelroDex.Minigames
+{
+    /// <summary>
+    /// Visibility matching keyed on the minigame service binding.
+    /// </summary>
+    public class MinigameMatchVisibility : ServiceBindingMatchVisibility<AMinigame> { }
+}

@@ -1,0 +1,12 @@
+using ZALVETIA.Essentials;
+
+namespace TelroDex
+{
+    /// <summary>
+    /// Empty type.
+    /// </summary>
+    public class ZoomDioramaCameraPad
+    {
+        
+    }
+}

@@ -1,0 +1,25 @@
+using TelroDex.Wardrobe;
+using ZALVETIA.Essentials;
+
+/// <summary>
+/// Shows the target when the bound item has an unlock reward requirement.
+/// </summary>
+public class WardrobeItemHasUnlockRequirementVisibility : Visibility<IBinding<MinifigureWardrobe_Item>>
+{
+	#region Methods
+	protected override void OnServiceChanged()
+	{
+		base.OnServiceChanged();
+
+		if (!Source.IsBound)
+		{
+			// An unbound item falls back to the invert setting.
+			SetVisible(show: invert);
+		}
+		else
+		{
+			SetVisible(show: !string.IsNullOrWhiteSpace(Source.Data.RewardRequirement));
+		}
+	}
+	#endregion
+}

@@ -1,0 +1,6 @@
+using TelroDex;
+using ZALVETIA.Essentials;
+
+public class WorldMatchVisibility : BindingMatchVisibility<World>
+{
+}

@@ -1,0 +1,48 @@
+using TelroDex;
+using ZALVETIA.Essentials;
+using ZALVETIA.Essentials.Math;
+using CS.Game;
+using UnityEngine;
+
+public class WorldTextBoxRotation : InitializationBehaviour
+{
+    [SerializeField]
+    private Vector3 rotationWhenLookingIntoCam;
+    [SerializeField]
+    private Vector3 rotationWhenLookingLeft;
+    [SerializeField]
+    private Vector3 rotationWhenLookingRight;
+
+    [Injected]
+    PointOfInterest pointOfInterest;
+
+    protected override void OnEnableEx()
+    {
+        base.OnEnableEx();
+
+        pointOfInterest = GetComponentInParent<PointOfInterest>();
+
+        UpdateRotation();
+    }
+
+    private void UpdateRotation()
+    {
+        var poiDirection = pointOfInterest.transform.forward.XZ().normalized;
+        var camDirection = Camera.main.transform.right.XZ().normalized;
+        var dot = Vector2.Dot(poiDirection, camDirection);
+
+        if (Mathf.Abs(dot) < Mathf.Epsilon)
+        {
+            transform.localEulerAngles = rotationWhenLookingIntoCam;
+            return;
+        }
+
+        if (dot > 0)
+        {
+            transform.localEulerAngles = rotationWhenLookingRight;
+            return;
+        }
+
+        transform.localEulerAngles = rotationWhenLookingLeft;
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using ZALVETIA.Essentials;
+
+namespace ZALVETIA.MRBPhysics
+{
+    //-------------------------------------------------------------------------
+    public class ClusterRootBinding : RootBinding<Cluster>
+    {
+    }
+}

@@ -251,7 +251,7 @@ namespace ZALVETIA.LosslessMeshSimplifier
             Vector2 u0 = v[1].uv[uvCh] - v[0].uv[uvCh], u1 = v[2].uv[uvCh] - v[0].uv[uvCh];
             Vector3 x0 = v[1].pos - v[0].pos,           x1 = v[2].pos - v[0].pos;
             var m = new Matrix4x4(u0, u1, Vector4.zero, Vector4.zero);
-            var X = new Matrix4x4(x0, x1, Vector3.Cross(x0, x1), Vector4.zero);
+            var X = new Matrix4x4(x0, x1, Vector3.Cross(x0, x1), new Vector4(0, 0, 0, 1));
             X = X.inverse;
             return m * X;
         }

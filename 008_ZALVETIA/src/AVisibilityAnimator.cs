@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using ZALVETIA.Essentials;
-using static ZALVETIA.Essentials.Coroutines.CustomCoroutines;
+using ZALVETIA.Essentials.Coroutines.CustomCoroutines;
 
 /// <summary>
 /// Tracks whether an appear or disappear animation is playing and keeps the high frame rate request

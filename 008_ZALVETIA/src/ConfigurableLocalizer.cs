@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using ZALVETIA.Essentials;
 using CsvHelper;
-using CsvHelper.Configuration;
+using CsvConfiguration = CsvHelper.Configuration.Configuration;
 using UnityEngine;
 using UnityEngine.Serialization;
 using static CSDebug;
@@ -133,7 +133,7 @@ public class ConfigurableLocalizer : Localizer
 
       config.Delimiter = locaFile.Delimeter;
 
-      // The header row is read as a plain record here, so its cells show up in CurrentRecord.
+      // The header row is read as a plain record here, so its cells show up in Context.Record.
       // ReadLines later sets HasHeaderRecord again, so the same row is skipped as data.
       if (locaFile.HasHeader)
       {
@@ -168,7 +168,7 @@ public class ConfigurableLocalizer : Localizer
       {
         // Column 0 holds the text id and each later column holds one language. For example, "id,
         // English, German" gives two language slots.
-        int columnCount = csvReader.CurrentRecord.Length - 1;
+        int columnCount = csvReader.Context.Record.Length - 1;
         if (languageImplementations == null || languageImplementations.Length != columnCount)
         {
           languageImplementations = new LanguageImplementation[columnCount];

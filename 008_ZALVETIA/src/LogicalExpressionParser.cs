@@ -13,7 +13,7 @@ public static class LogicalExpressionParser<T>
 {
 	private readonly static Dictionary<string, IExpression> expressionsCache = new Dictionary<string, IExpression>();
 	private readonly static Dictionary<string, System.Collections.ICollection> expressionsDataCache = new Dictionary<string, System.Collections.ICollection>();
-	private readonly static char[] searchOps = new char[] { '&', '|', '!', '(', ')' };
+	private readonly static char[] searchOps = new char[] { '!', '&', '|', '(', ')' };
 	private readonly static List<string> postfixExpression = new List<string>();
 	private readonly static Stack<char> operatorStack = new Stack<char>();
 	private readonly static Stack<IExpression> expressionEvalStack = new Stack<IExpression>();
@@ -215,9 +215,10 @@ public static class LogicalExpressionParser<T>
 				break;
 
 			default:
-				// A lower index in searchOps binds tighter. A new & pops only a stacked &, while |
-				// pops & and |, so "a|b&c" means a|(b&c). Neither pops past "(".
-				while (operatorStack.Count > 0 && Array.IndexOf(searchOps, operatorStack.Peek()) <= Array.IndexOf(searchOps, operatorToAdd))
+				// A lower index in searchOps binds tighter. A new & pops stacked ! and &, while |
+				// pops !, & and |, so "!a&b" means (!a)&b and "a|b&c" means a|(b&c). A new ! pops
+				// nothing, as its operand is still to come. None pops past "(".
+				while (operatorToAdd != '!' && operatorStack.Count > 0 && Array.IndexOf(searchOps, operatorStack.Peek()) <= Array.IndexOf(searchOps, operatorToAdd))
 				{
 					postfixExpression.Add(operatorStack.Pop().ToString());
 				}

@@ -104,7 +104,7 @@ public static class TordeRelProfiling {
     /// </summary>
     /// <param name="profilerName">Profiler name (used when viewing profiles in the Unity Editor)</param>
     /// <returns></returns>
-    public static EndProfileOnDispose Profile(string profilerName) {
+    public static EndProfileOnDispose Profile(string profilerName = null) {
         return new EndProfileOnDispose();
     }
 

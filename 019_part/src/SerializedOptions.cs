@@ -1,6 +1,8 @@
 using ProtoBuf;
 using System.Collections.Generic;
 
+namespace DataProfile.ProtoBufModel
+{
 /// <summary>
 /// Device options are keyed by device, then by option name, separate from the global map.
 /// </summary>
@@ -12,4 +14,5 @@ public class SerializedOptions
 
     [ProtoMember(2)]
     public Dictionary<string, Dictionary<string, string>> deviceOptions = new Dictionary<string, Dictionary<string, string>>();
+}
 }

@@ -2,6 +2,8 @@ using ProtoBuf;
 using System.Collections.Generic;
 using System;
 
+namespace DataProfile.ProtoBufModel
+{
 /// <summary>
 /// Each value type lives in its own dictionary, so one key can hold a bool and an int at once;
 /// ValueChanged reports only the key, not which type changed.
@@ -101,4 +103,5 @@ public class SerializedPrimitives
 
     [ProtoMember(4)]
     public Dictionary<string, float> floats = new Dictionary<string, float>();
+}
 }

@@ -1,5 +1,7 @@
 using ProtoBuf;
 
+namespace DataProfile.ProtoBufModel
+{
 [ProtoContract, ProtoBufHeaderAttribute("1.0")]
 public class SerializedProfile
 {
@@ -11,4 +13,5 @@ public class SerializedProfile
 
     [ProtoMember(2)]
     public string appProfileVersion = "1.0";
+}
 }

@@ -676,7 +676,7 @@ namespace DataProfile.ProtoBufModel
         /// The key comes from GetKeyImpl, so each case number must equal the type's index in
         /// knownTypes. An unknown key writes nothing.
         /// </summary>
-        protected internal override void Serialize(int key, object value, global::ProtoBuf.ProtoWriter dest)
+        protected override void Serialize(int key, object value, global::ProtoBuf.ProtoWriter dest)
         {
             switch (key)
             {
@@ -696,7 +696,7 @@ namespace DataProfile.ProtoBufModel
         /// An unknown key returns null. The pair types are routed through helpers because a boxed
         /// value may be null.
         /// </summary>
-        protected internal override object Deserialize(int key, object value, global::ProtoBuf.ProtoReader source)
+        protected override object Deserialize(int key, object value, global::ProtoBuf.ProtoReader source)
         {
             switch (key)
             {

@@ -3,7 +3,7 @@ namespace TordeRel.Geometry
     /// <summary>
     /// Fixed-order vertex list; winding order is part of its identity.
     /// </summary>
-    public readonly struct Triangle
+    public readonly struct Triangle : System.IEquatable<Triangle>
     {
         private readonly Vertex[] vertices;
 

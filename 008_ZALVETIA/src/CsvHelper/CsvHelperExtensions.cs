@@ -3,7 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 using UnityEngine;
-using CsvHelper.Configuration;
+using CsvConfiguration = CsvHelper.Configuration.Configuration;
 
 namespace CsvHelper
 {
@@ -48,6 +48,8 @@ namespace CsvHelper
             using (var streamReader = new StreamReader(memoryStream, Encoding.UTF8))
             using (var csv = (config == null) ? new CsvHelper.CsvReader(streamReader) : new CsvHelper.CsvReader(streamReader, config))
             {
+                // The header row is read first, so fields can be found by column name.
+                if (csv.Configuration.HasHeaderRecord && csv.Read()) csv.ReadHeader();
                 while (csv.Read())
                 {
                     // A null filter accepts every row; the callback sees only the rows the filter
@@ -68,6 +70,8 @@ namespace CsvHelper
             using (var stringReader = new StringReader(text))
             using (var csv = (config == null) ? new CsvHelper.CsvReader(stringReader) : new CsvHelper.CsvReader(stringReader, config))
             {
+                // The header row is read first, so fields can be found by column name.
+                if (csv.Configuration.HasHeaderRecord && csv.Read()) csv.ReadHeader();
                 while (csv.Read())
                 {
                     if ((filterPredicate == null || filterPredicate(csv)))

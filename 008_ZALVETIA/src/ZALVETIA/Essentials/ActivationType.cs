@@ -7,6 +7,10 @@ namespace ZALVETIA.Essentials
         /// </summary>
         OnlyIfPrefabIsActive,
         AlwaysActivate,
-        AlwaysDeactivate
+        AlwaysDeactivate,
+
+        // Other names callers use: activated by the helper, or left inactive for the caller to activate after its setup.
+        Activate = AlwaysActivate, Active = AlwaysActivate, Immediately = AlwaysActivate, ActivateBeforeSetup = AlwaysActivate,
+        ActivateAfterSetup = AlwaysDeactivate
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using ZALVETIA.Essentials.AppMain;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using UnityEngine.AI;

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using ZALVETIA.Essentials.Coroutines;
+using CustomCoroutines = ZALVETIA.Essentials.Coroutines.CustomCoroutines;
 
 
 namespace ZALVETIA.Essentials
@@ -13,7 +14,8 @@ namespace ZALVETIA.Essentials
 		{
 			Pause,
 			UnPause,
-			Quit
+			Quit,
+			Paused = Pause, Resumed = UnPause, PreClose = Quit
 		}
 
 		public enum State

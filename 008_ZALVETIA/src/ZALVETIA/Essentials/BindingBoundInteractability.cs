@@ -1,4 +1,3 @@
-using ZALVETIA.Essentials.Attributes;
 using UnityEngine;
 
 namespace ZALVETIA.Essentials

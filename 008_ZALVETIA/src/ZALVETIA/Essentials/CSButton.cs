@@ -173,6 +173,8 @@ namespace ZALVETIA.Essentials
             }
         }
         
+        internal void InvokeDelegatedClick() => _OnClicked();
+
         private void _OnClicked()
         {
             if( PreventPointerClick)

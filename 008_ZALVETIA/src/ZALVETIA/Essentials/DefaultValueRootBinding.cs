@@ -1,4 +1,5 @@
 using ZALVETIA.Essentials.Coroutines;
+using CustomCoroutines = ZALVETIA.Essentials.Coroutines.CustomCoroutines;
 using UnityEngine;
 
 namespace ZALVETIA.Essentials

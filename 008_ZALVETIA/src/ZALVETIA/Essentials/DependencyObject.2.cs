@@ -18,10 +18,4 @@ namespace ZALVETIA.Essentials
 namespace ZALVETIA.Essentials.Dependency
 {
     public delegate void DependencyAction();
-
-    public struct ProfileSampleKey
-    {
-        public MethodInfo Method;
-        public Type Type;
-    }
 }

@@ -1,4 +1,3 @@
-using TordeRel;
 using UnityEngine;
 
 namespace ZALVETIA.Essentials

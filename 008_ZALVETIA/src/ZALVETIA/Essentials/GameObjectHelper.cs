@@ -285,7 +285,7 @@ namespace ZALVETIA.Essentials
         /// <summary>
         /// Adds the prefix that's added by <see cref="FixInstanceName"/>.
         /// </summary>
-        public static string GetInstanceName(GameObject prefab)
+        public static string GetInstanceName(this GameObject prefab)
         {
             return GetInstanceName(prefab.name);
         }

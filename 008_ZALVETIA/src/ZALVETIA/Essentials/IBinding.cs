@@ -9,12 +9,12 @@ namespace ZALVETIA.Essentials
     public delegate void OnBindingDataChanged<in TData>(TData before, TData current);
     public interface IBinding : IDependencyObject
     {
+        event OnBindingDataChanged OnDataChanged;
         bool IsBound { get; }
         bool IsChanging { get; }
     }
     public interface IBinding<out TData> : IBinding
     {
-        event OnBindingDataChanged OnDataChanged;
         event OnBindingDataChanged<TData> DataChanged;
         TData DataPrevious { get; }
         TData Data { get; }

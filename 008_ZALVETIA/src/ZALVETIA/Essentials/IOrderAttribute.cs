@@ -23,7 +23,7 @@ namespace ZALVETIA.Essentials
     /// </summary>
     public abstract class ACachedDelegateComparer : IComparer<Delegate>
     {
-        protected static SortedDictionary<int, int> MethodOrderCache = new SortedDictionary<int, int>();
+        protected static SortedDictionary<long, int> MethodOrderCache = new SortedDictionary<long, int>();
 
         protected abstract int GetOrder(Delegate r1, MethodInfo m1);
 
@@ -35,18 +35,18 @@ namespace ZALVETIA.Essentials
             var h1 = d1.MethodHandle;
             var h2 = d2.MethodHandle;
 
-            bool d1Exists = MethodOrderCache.TryGetValue(h1.Value.ToInt32(), out int i1);
+            bool d1Exists = MethodOrderCache.TryGetValue(h1.Value.ToInt64(), out int i1);
             if (d1Exists == false)
             {
                 i1 = GetOrder(r1, d1);
-                MethodOrderCache.Add(h1.Value.ToInt32(), i1);
+                MethodOrderCache.Add(h1.Value.ToInt64(), i1);
             }
 
-            bool d2Exists = MethodOrderCache.TryGetValue(h2.Value.ToInt32(), out int i2);
+            bool d2Exists = MethodOrderCache.TryGetValue(h2.Value.ToInt64(), out int i2);
             if (d2Exists == false)
             {
                 i2 = GetOrder(r2, d2);
-                MethodOrderCache.Add(h2.Value.ToInt32(), i2);
+                MethodOrderCache.Add(h2.Value.ToInt64(), i2);
             }
 
             // Sorts in ascending order, lowest first. Equal orders compare as 0, and Array.Sort is
@@ -98,9 +98,10 @@ namespace ZALVETIA.Essentials
         private static readonly IOrderAttributeDelegateComparer DelegateComparer = new IOrderAttributeDelegateComparer();
         
         /// <summary>
-        /// Reads a private MulticastDelegate field named delegates through reflection.
+        /// Reads the private MulticastDelegate field holding the invocation list through reflection
+        /// (on .NET an object[] that may have spare slots past the delegate's own count).
         /// </summary>
-        private static readonly System.Reflection.FieldInfo delegateField = ReflectionExtensions.GetField(typeof(System.MulticastDelegate), "delegates", false).field;
+        private static readonly System.Reflection.FieldInfo delegateField = ReflectionExtensions.GetField(typeof(System.MulticastDelegate), "_invocationList", false).field;
 
         public static void OrderDelegate(this Delegate del, IComparer<Delegate> comparer = null)
         {
@@ -111,11 +112,12 @@ namespace ZALVETIA.Essentials
 
             // Sorts the delegate's own invocation array in place, which changes the order in which
             // del calls its targets.
-            var delegates = (Delegate[])delegateField.GetValue(del);
+            var delegates = delegateField.GetValue(del) as object[];
             // A single-target delegate has nothing to reorder.
             if (delegates != null && delegates.Length > 1)
             {
-                Array.Sort(delegates, comparer ?? DelegateComparer);
+                IComparer<Delegate> delegateComparer = comparer ?? DelegateComparer;
+                Array.Sort(delegates, 0, del.GetInvocationList().Length, Comparer<object>.Create((a, b) => delegateComparer.Compare((Delegate)a, (Delegate)b)));
             }
         }
         

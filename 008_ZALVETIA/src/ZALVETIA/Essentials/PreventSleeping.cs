@@ -1,4 +1,3 @@
-using CS.Services;
 using UnityEngine;
 using UnityEngine.UI;
 

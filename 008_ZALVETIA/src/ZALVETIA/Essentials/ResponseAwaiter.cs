@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Runtime.CompilerServices;
-using Oculus.Platform;
 
 namespace ZALVETIA.Essentials
 {

@@ -1,4 +1,3 @@
-using TordeRel;
 
 using ZALVETIA.Essentials;
 

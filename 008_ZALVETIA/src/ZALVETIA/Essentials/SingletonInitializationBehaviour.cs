@@ -45,13 +45,13 @@ namespace ZALVETIA.Essentials
             UnitySingleton<T>._Destroy();
         }
 
-        public static bool DoesSingletonInstanceExist(bool searchInHierarchy = false)
+        public static bool DoesSingletonInstanceExist(bool searchInHierarchy = false, bool throwException = false, bool loadResources = false)
         {
             // The lookup result is cached even when it is null, so a later call repeats the
             // search.
             if (_instance != null) { return true; }
 
-            _instance = UnitySingleton<T>.GetSingleton(false, false, searchInHierarchy);
+            _instance = UnitySingleton<T>.GetSingleton(throwException, loadResources, searchInHierarchy);
 
             return _instance != null;
         }

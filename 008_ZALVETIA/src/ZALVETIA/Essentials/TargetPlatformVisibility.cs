@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CS.Serialization;
 using CsvHelper;
 using UnityEngine;
 using static ZALVETIA.Essentials.PlatformHelper;

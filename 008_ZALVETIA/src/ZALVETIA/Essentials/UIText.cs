@@ -1,4 +1,3 @@
-using CS.Services;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

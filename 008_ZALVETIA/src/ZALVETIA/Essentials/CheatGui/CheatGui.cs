@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using ZALVETIA.Essentials.CheatGui.Components;
-using ZALVETIA.Essentials.CheatGui.Extensions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;

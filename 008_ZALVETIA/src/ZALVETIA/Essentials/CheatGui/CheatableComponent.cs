@@ -55,7 +55,7 @@ namespace ZALVETIA.Essentials.CheatGui
 
 
 			var invokableMethods = new List<InvokableMethod>();
-			foreach (var methodPair in type.GetMethodsWithAttribute<CheatGuiInvokable>(true))
+			foreach (var methodPair in type.GetMethodsWithAttribute<CheatGuiInvokableAttribute>(true))
 			{
 				var invokableMethod = InvokableMethod.TryConstruct( methodPair.method, methodPair.inherited, gameObject );
 				if (invokableMethod != null)

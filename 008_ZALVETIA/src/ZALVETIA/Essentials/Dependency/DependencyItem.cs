@@ -1,4 +1,3 @@
-using ZALVETIA.Essentials.Core;
 using System;
 
 namespace ZALVETIA.Essentials.Dependency

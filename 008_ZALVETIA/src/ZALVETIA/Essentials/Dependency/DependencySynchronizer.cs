@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
-using ZALVETIA.Essentials.Profiling;
 using System.Collections.Generic;
-using ZALVETIA.Essentials.CustomObjectPool;
 using System.Reflection;
 
 namespace ZALVETIA.Essentials.Dependency

@@ -47,20 +47,20 @@ namespace ZALVETIA.Essentials.Math
         }
 
         //sets a float number to ceil ex:23 with Ceil with interval 10 is 30.
-        public static float Ceil(float f, float interval)
+        public static float Ceil(this float f, float interval)
         {
             // An interval of zero divides by zero and gives a non-finite result.
             return Mathf.Ceil(f / interval) * interval;
         }
 
         //sets a float number to floor ex:33 with Floor with interval 10 is 30.
-        public static float Floor(float f, float interval)
+        public static float Floor(this float f, float interval)
         {
             return Mathf.Floor(f / interval) * interval;
         }
 
         //sets a float number to floor or ceil ex:33 with Round with interval 10 is 30, with 36 ii would be 40.   
-        public static float Round(float f, float interval)
+        public static float Round(this float f, float interval)
         {
             // Mathf.Round sends halves to the even number, so 25 with interval 10 gives 20.
             return Mathf.Round(f / interval) * interval;

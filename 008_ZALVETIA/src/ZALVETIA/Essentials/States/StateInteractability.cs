@@ -14,7 +14,7 @@ namespace ZALVETIA.Essentials.States
     /// Sets the interactable flag of its element from a condition over layer states, re-evaluated
     /// whenever an observed layer changes or the injected service changes.
     /// </summary>
-    public class StateInteractability : Interactability
+    public class StateInteractability : Interactability, ILayerStateCallbackOrder
     {
         #region InitializeyStuff
         [Injected]

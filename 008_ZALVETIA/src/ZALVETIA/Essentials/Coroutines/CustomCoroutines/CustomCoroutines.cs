@@ -24,7 +24,8 @@ namespace ZALVETIA.Essentials.Coroutines.CustomCoroutines
         Unknown,
         Sync,
         Done,
-        Error
+        Error,
+        Invalid = Unknown
     }
 
     public enum SyncMode
@@ -35,7 +36,8 @@ namespace ZALVETIA.Essentials.Coroutines.CustomCoroutines
         /// Pinned to 2, its implicit value. Keep it stable if members are reordered.
         /// </summary>
         Mine = 2,
-        Theirs
+        Theirs,
+        IndependentWait = Mine
     }
 
     public interface ISync

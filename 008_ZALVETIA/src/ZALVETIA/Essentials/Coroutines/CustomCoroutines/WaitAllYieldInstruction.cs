@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZALVETIA.Essentials.Async;
 
 namespace ZALVETIA.Essentials.Coroutines.CustomCoroutines
 {

@@ -1,7 +1,6 @@
 namespace ZALVETIA.Essentials.Coroutines.CustomCoroutines
 {
     using System;
-    using ZALVETIA.Essentials.Async;
 
     public class Yield : IYield
     {

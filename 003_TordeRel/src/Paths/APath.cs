@@ -1,0 +1,7 @@
+namespace TordeRel.Paths
+{
+    public abstract class APath
+    {
+        public abstract string Value();
+    }
+}

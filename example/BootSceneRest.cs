@@ -1,0 +1,74 @@
+// The boot scene's localizer with its language tables (Localization/*.txt, one "id<TAB>text" line
+// each), the state manager with the layers the game's code sets and reads, and the cheat overlay
+// (its log capture is the [RuntimeInitializeOnLoadMethod] CheatGui.InitializeLogging), each with
+// the serialized values the scene would give it.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using ZALVETIA.Essentials;
+using ZALVETIA.Essentials.CheatGui;
+using ZALVETIA.Essentials.States;
+
+static class BootSceneRest
+{
+    static readonly string[] Layers =
+    {
+        "Screens", "Diorama", "ConstructionSpot", "SceneFader", "OnRail", "Sky", "SpotHUD", "SkillActive", "CutsceneNavMesh", "Windows",
+    };
+
+    public static void Build()
+    {
+        // Under a services provider, so the static state lookups of the game's code find the manager.
+        var services = new GameObject("Services");
+        services.SetActive(false);
+        services.AddComponent<HierarchyServicesProvider>();
+
+        var localization = Child(services, "Localization");
+        Set(localization.AddComponent<ConfigurableLocalizer>(), "localisations", new[]
+        {
+            Language(Localizer.LanguageId.English, "en", "English"),
+            Language(Localizer.LanguageId.German, "de", "Deutsch"),
+        });
+        localization.AddComponent<LanguageSelector>();
+
+        var stateManager = Child(services, "StateManager").AddComponent<StateManager>();
+        var definitionType = typeof(StateManager).Assembly.GetType("ZALVETIA.Essentials.States.LayerDefinition");
+        var definitions = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(definitionType));
+        foreach (var layer in Layers)
+        {
+            var definition = Activator.CreateInstance(definitionType, true);
+            Set(definition, "_layer", layer);
+            definitions.Add(definition);
+        }
+        Set(stateManager, "layerDefinitions", definitions);
+
+        Child(services, "CheatGui").AddComponent<CheatGui>();
+        services.SetActive(true);
+    }
+
+    static GameObject Child(GameObject parent, string name)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    static ConfigurableLocalizer.LanguageConfig Language(Localizer.LanguageId id, string culture, string name)
+    {
+        var config = new ConfigurableLocalizer.LanguageConfig();
+        Set(config, "languageId", id);
+        Set(config, "_languageShort", culture);
+        Set(config, "_localizedLanguageName", name);
+        string file = Path.Combine(AppContext.BaseDirectory, "Localization", id + ".txt");
+        Set(config, "_textFile", new TextAsset(File.ReadAllText(file)) { name = id.ToString() });
+        return config;
+    }
+
+    static void Set(object target, string field, object value)
+    {
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+    }
+}

@@ -1,0 +1,302 @@
+// Stand-in for UnityEngine animation as data: Animator (parameters, layers, current state), RuntimeAnimatorController, AnimatorStateInfo, StateMachineBehaviour, AnimationClip, Animation; no clips are evaluated.
+using System.Collections.Generic;
+using System.Text;
+
+namespace UnityEngine
+{
+    public enum AnimatorControllerParameterType
+    {
+        Float = 1,
+        Int = 3,
+        Bool = 4,
+        Trigger = 9
+    }
+
+    public enum AnimatorUpdateMode
+    {
+        Normal = 0,
+        AnimatePhysics = 1,
+        UnscaledTime = 2
+    }
+
+    public enum AnimatorCullingMode
+    {
+        AlwaysAnimate = 0,
+        CullUpdateTransforms = 1,
+        CullCompletely = 2
+    }
+
+    public class AnimatorControllerParameter
+    {
+        public string name { get; set; } = "";
+        public int nameHash => Animator.StringToHash(name);
+        public AnimatorControllerParameterType type { get; set; }
+        public float defaultFloat { get; set; }
+        public int defaultInt { get; set; }
+        public bool defaultBool { get; set; }
+    }
+
+    public class AnimationClip : Object
+    {
+        public float length { get; set; }
+        public float frameRate { get; set; } = 60f;
+        public bool legacy { get; set; }
+        public WrapMode wrapMode { get; set; }
+    }
+
+    /// <summary>
+    /// A controller's content. Unity builds it in the editor; in the stand-in the parameters, layers and states
+    /// are set in code (these setters are the stand-in's own).
+    /// </summary>
+    public class RuntimeAnimatorController : Object
+    {
+        public AnimatorControllerParameter[] parameters { get; set; } = new AnimatorControllerParameter[0];
+        public string[] layerNames { get; set; } = { "Base Layer" };
+        /// <summary>State names per layer index.</summary>
+        public Dictionary<int, string[]> states { get; set; } = new Dictionary<int, string[]>();
+        public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
+    }
+
+    public struct AnimatorStateInfo
+    {
+        internal int _fullPathHash;
+        internal int _shortNameHash;
+        internal float _normalizedTime;
+        internal float _length;
+        internal int _tagHash;
+
+        public int fullPathHash => _fullPathHash;
+        public int shortNameHash => _shortNameHash;
+        public int nameHash => _fullPathHash;
+        public float normalizedTime => _normalizedTime;
+        public float length => _length;
+        public float speed => 1f;
+        public float speedMultiplier => 1f;
+        public int tagHash => _tagHash;
+        public bool loop => false;
+
+        /// <summary>True for the state's name or its "Layer.State" path.</summary>
+        public bool IsName(string name)
+        {
+            int hash = Animator.StringToHash(name);
+            return hash == _fullPathHash || hash == _shortNameHash;
+        }
+
+        public bool IsTag(string tag) => Animator.StringToHash(tag) == _tagHash;
+    }
+
+    public class Animator : Behaviour
+    {
+        private RuntimeAnimatorController _controller;
+        private readonly Dictionary<int, float> _floats = new Dictionary<int, float>();
+        private readonly Dictionary<int, int> _ints = new Dictionary<int, int>();
+        private readonly Dictionary<int, bool> _bools = new Dictionary<int, bool>();
+        private readonly Dictionary<int, float> _layerWeights = new Dictionary<int, float>();
+        private readonly Dictionary<int, AnimatorStateInfo> _currentStates = new Dictionary<int, AnimatorStateInfo>();
+
+        public float speed { get; set; } = 1f;
+        public bool applyRootMotion { get; set; }
+        public AnimatorUpdateMode updateMode { get; set; }
+        public AnimatorCullingMode cullingMode { get; set; }
+        public bool keepAnimatorStateOnDisable { get; set; }
+        public bool fireEvents { get; set; } = true;
+        public bool logWarnings { get; set; } = true;
+        public bool isInitialized => _controller != null;
+        public bool hasBoundPlayables => _controller != null;
+
+        /// <summary>Assigning a controller resets the parameters to its defaults.</summary>
+        public RuntimeAnimatorController runtimeAnimatorController
+        {
+            get { return _controller; }
+            set
+            {
+                _controller = value;
+                _floats.Clear();
+                _ints.Clear();
+                _bools.Clear();
+                _currentStates.Clear();
+                if (value == null)
+                    return;
+                foreach (var parameter in value.parameters)
+                {
+                    switch (parameter.type)
+                    {
+                        case AnimatorControllerParameterType.Float: _floats[parameter.nameHash] = parameter.defaultFloat; break;
+                        case AnimatorControllerParameterType.Int: _ints[parameter.nameHash] = parameter.defaultInt; break;
+                        default: _bools[parameter.nameHash] = parameter.defaultBool; break;
+                    }
+                }
+            }
+        }
+
+        public AnimatorControllerParameter[] parameters => _controller != null ? (AnimatorControllerParameter[])_controller.parameters.Clone() : new AnimatorControllerParameter[0];
+        public int parameterCount => _controller != null ? _controller.parameters.Length : 0;
+        public AnimatorControllerParameter GetParameter(int index) => _controller.parameters[index];
+
+        public int layerCount => _controller != null ? _controller.layerNames.Length : 0;
+        public string GetLayerName(int layerIndex) => _controller.layerNames[layerIndex];
+        public int GetLayerIndex(string layerName) => _controller != null ? System.Array.IndexOf(_controller.layerNames, layerName) : -1;
+        public float GetLayerWeight(int layerIndex) => _layerWeights.TryGetValue(layerIndex, out float w) ? w : layerIndex == 0 ? 1f : 0f;
+        public void SetLayerWeight(int layerIndex, float weight) { _layerWeights[layerIndex] = weight; }
+
+        /// <summary>A stable 32-bit hash of the name (CRC-32 of its UTF-8 bytes).</summary>
+        public static int StringToHash(string name)
+        {
+            uint crc = 0xFFFFFFFFu;
+            foreach (byte b in Encoding.UTF8.GetBytes(name ?? ""))
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++)
+                    crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320u : crc >> 1;
+            }
+            return (int)~crc;
+        }
+
+        public void SetFloat(string name, float value) => _floats[StringToHash(name)] = value;
+        public void SetFloat(int id, float value) => _floats[id] = value;
+        public void SetFloat(string name, float value, float dampTime, float deltaTime) => SetFloat(name, value);
+        public float GetFloat(string name) => GetFloat(StringToHash(name));
+        public float GetFloat(int id) => _floats.TryGetValue(id, out float value) ? value : 0f;
+
+        public void SetInteger(string name, int value) => _ints[StringToHash(name)] = value;
+        public void SetInteger(int id, int value) => _ints[id] = value;
+        public int GetInteger(string name) => GetInteger(StringToHash(name));
+        public int GetInteger(int id) => _ints.TryGetValue(id, out int value) ? value : 0;
+
+        public void SetBool(string name, bool value) => _bools[StringToHash(name)] = value;
+        public void SetBool(int id, bool value) => _bools[id] = value;
+        public bool GetBool(string name) => GetBool(StringToHash(name));
+        public bool GetBool(int id) => _bools.TryGetValue(id, out bool value) && value;
+
+        /// <summary>A trigger stays set until reset (no transition consumes it in the stand-in).</summary>
+        public void SetTrigger(string name) => _bools[StringToHash(name)] = true;
+        public void SetTrigger(int id) => _bools[id] = true;
+        public void ResetTrigger(string name) => _bools[StringToHash(name)] = false;
+        public void ResetTrigger(int id) => _bools[id] = false;
+
+        public bool HasState(int layerIndex, int stateID)
+        {
+            if (_controller == null || !_controller.states.TryGetValue(layerIndex, out var names))
+                return false;
+            string layerName = layerIndex < _controller.layerNames.Length ? _controller.layerNames[layerIndex] : "";
+            foreach (var stateName in names)
+            {
+                if (StringToHash(stateName) == stateID || StringToHash(layerName + "." + stateName) == stateID)
+                    return true;
+            }
+            return false;
+        }
+
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(StringToHash(stateName), layer, normalizedTime, stateName);
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(stateNameHash, layer, normalizedTime, null);
+        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = float.NegativeInfinity) => Play(stateName, layer);
+        public void PlayInFixedTime(int stateNameHash, int layer = -1, float fixedTime = float.NegativeInfinity) => Play(stateNameHash, layer);
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) => Play(stateName, layer);
+        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = 0f) => Play(stateHashName, layer);
+        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Play(stateName, layer);
+        public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Play(stateHashName, layer);
+
+        private void Play(int hash, int layer, float normalizedTime, string stateName)
+        {
+            int layerIndex = layer < 0 ? 0 : layer;
+            string layerName = _controller != null && layerIndex < _controller.layerNames.Length ? _controller.layerNames[layerIndex] : "Base Layer";
+            int fullPath = hash;
+            if (stateName != null && !stateName.Contains("."))
+                fullPath = StringToHash(layerName + "." + stateName);
+            else if (stateName == null && _controller != null && _controller.states.TryGetValue(layerIndex, out var names))
+            {
+                foreach (var name in names)
+                {
+                    if (StringToHash(name) == hash)
+                        fullPath = StringToHash(layerName + "." + name);
+                }
+            }
+            _currentStates[layerIndex] = new AnimatorStateInfo
+            {
+                _fullPathHash = fullPath,
+                _shortNameHash = stateName != null && !stateName.Contains(".") ? hash : StringToHash(ShortName(stateName, hash)),
+                _normalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime
+            };
+        }
+
+        private string ShortName(string stateName, int hash)
+        {
+            if (stateName == null)
+                return null;
+            int dot = stateName.LastIndexOf('.');
+            return dot >= 0 ? stateName.Substring(dot + 1) : stateName;
+        }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            return _currentStates.TryGetValue(layerIndex, out var info) ? info : default;
+        }
+
+        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) => default;
+        public bool IsInTransition(int layerIndex) => false;
+
+        /// <summary>No clips are evaluated: an update changes nothing.</summary>
+        public void Update(float deltaTime) { }
+
+        public void Rebind()
+        {
+            runtimeAnimatorController = _controller;
+        }
+    }
+
+    public abstract class StateMachineBehaviour : ScriptableObject
+    {
+        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateIK(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash) { }
+        public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash) { }
+    }
+
+    /// <summary>Legacy animation component: which clip plays is held, nothing moves.</summary>
+    public sealed class Animation : Behaviour
+    {
+        private readonly Dictionary<string, AnimationClip> _clips = new Dictionary<string, AnimationClip>();
+        private string _playing;
+
+        public AnimationClip clip { get; set; }
+        public bool playAutomatically { get; set; } = true;
+        public WrapMode wrapMode { get; set; }
+        public bool isPlaying => _playing != null;
+
+        public void AddClip(AnimationClip clip, string newName)
+        {
+            _clips[newName] = clip;
+        }
+
+        public int GetClipCount() => _clips.Count;
+
+        public bool Play()
+        {
+            if (clip == null)
+                return false;
+            _playing = clip.name;
+            return true;
+        }
+
+        public bool Play(string animation)
+        {
+            if (!_clips.ContainsKey(animation))
+                return false;
+            _playing = animation;
+            return true;
+        }
+
+        public bool IsPlaying(string name) => _playing == name;
+
+        public void Stop() { _playing = null; }
+
+        public void Stop(string name)
+        {
+            if (_playing == name)
+                _playing = null;
+        }
+    }
+}

@@ -1,0 +1,245 @@
+// Stand-in for UnityEngine renderers: Renderer, MeshRenderer, MeshFilter, SkinnedMeshRenderer, LineRenderer, plus ShadowCastingMode; materials and meshes held, nothing drawn.
+using System.Collections.Generic;
+using UnityEngine.Rendering;
+
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode
+    {
+        Off = 0,
+        On = 1,
+        TwoSided = 2,
+        ShadowsOnly = 3
+    }
+}
+
+namespace UnityEngine
+{
+    public class Renderer : Component
+    {
+        [SerializeField] private bool m_Enabled = true;
+        [SerializeField] private Material[] m_Materials = new Material[0];
+        [SerializeField] private ShadowCastingMode m_CastShadows = ShadowCastingMode.On;
+        [SerializeField] private bool m_ReceiveShadows = true;
+        [SerializeField] private uint m_RenderingLayerMask = 1;
+        [SerializeField] private int m_SortingOrder;
+        [SerializeField] private string m_SortingLayerName = "Default";
+
+        /// <summary>Materials this renderer instantiated for itself through material/materials.</summary>
+        private readonly HashSet<Material> _ownInstances = new HashSet<Material>();
+        private MaterialPropertyBlock _propertyBlock;
+
+        public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
+        public ShadowCastingMode shadowCastingMode { get { return m_CastShadows; } set { m_CastShadows = value; } }
+        public bool receiveShadows { get { return m_ReceiveShadows; } set { m_ReceiveShadows = value; } }
+        public uint renderingLayerMask { get { return m_RenderingLayerMask; } set { m_RenderingLayerMask = value; } }
+        public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
+        public string sortingLayerName { get { return m_SortingLayerName; } set { m_SortingLayerName = value; } }
+        public bool isVisible => false;
+        public int lightmapIndex { get; set; } = -1;
+
+        /// <summary>A copy of the material array: changing it changes nothing until it is assigned back.</summary>
+        public Material[] sharedMaterials
+        {
+            get { return (Material[])m_Materials.Clone(); }
+            set { m_Materials = value != null ? (Material[])value.Clone() : new Material[0]; }
+        }
+
+        public Material sharedMaterial
+        {
+            get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
+            set
+            {
+                if (m_Materials.Length == 0)
+                    m_Materials = new Material[1];
+                m_Materials[0] = value;
+            }
+        }
+
+        /// <summary>As in Unity: the first read gives this renderer its own copies of the shared materials.</summary>
+        public Material[] materials
+        {
+            get
+            {
+                for (int i = 0; i < m_Materials.Length; i++)
+                    m_Materials[i] = OwnInstance(m_Materials[i]);
+                return (Material[])m_Materials.Clone();
+            }
+            set { sharedMaterials = value; }
+        }
+
+        public Material material
+        {
+            get
+            {
+                if (m_Materials.Length == 0)
+                    return null;
+                m_Materials[0] = OwnInstance(m_Materials[0]);
+                return m_Materials[0];
+            }
+            set { sharedMaterial = value; }
+        }
+
+        private Material OwnInstance(Material shared)
+        {
+            if (shared == null || _ownInstances.Contains(shared))
+                return shared;
+            var instance = new Material(shared);
+            instance.name = shared.name + " (Instance)";
+            _ownInstances.Add(instance);
+            return instance;
+        }
+
+        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
+
+        public Bounds localBounds { get; set; }
+
+        public bool HasPropertyBlock() => _propertyBlock != null && !_propertyBlock.isEmpty;
+
+        public void GetPropertyBlock(MaterialPropertyBlock properties)
+        {
+            properties.Clear();
+            if (_propertyBlock != null)
+                properties.CopyFrom(_propertyBlock);
+        }
+
+        public void SetPropertyBlock(MaterialPropertyBlock properties)
+        {
+            if (properties == null)
+            {
+                _propertyBlock = null;
+                return;
+            }
+            _propertyBlock = new MaterialPropertyBlock();
+            _propertyBlock.CopyFrom(properties);
+        }
+
+        public void GetSharedMaterials(List<Material> m)
+        {
+            m.Clear();
+            m.AddRange(m_Materials);
+        }
+    }
+
+    public class MeshRenderer : Renderer
+    {
+        public Mesh additionalVertexStreams { get; set; }
+
+        /// <summary>The world bounds of the mesh on the same object's MeshFilter.</summary>
+        public override Bounds bounds
+        {
+            get
+            {
+                var filter = GetComponent<MeshFilter>();
+                if (filter == null || filter.sharedMesh == null)
+                    return base.bounds;
+                return TransformBounds(filter.sharedMesh.bounds, transform.localToWorldMatrix);
+            }
+        }
+
+        internal static Bounds TransformBounds(Bounds local, Matrix4x4 matrix)
+        {
+            var min = local.min;
+            var max = local.max;
+            var world = new Bounds(matrix.MultiplyPoint3x4(min), Vector3.zero);
+            for (int i = 1; i < 8; i++)
+                world.Encapsulate(matrix.MultiplyPoint3x4(new Vector3((i & 1) != 0 ? max.x : min.x, (i & 2) != 0 ? max.y : min.y, (i & 4) != 0 ? max.z : min.z)));
+            return world;
+        }
+    }
+
+    public sealed class MeshFilter : Component
+    {
+        [SerializeField] private Mesh m_Mesh;
+        private bool _ownsMesh;
+
+        public Mesh sharedMesh
+        {
+            get { return m_Mesh; }
+            set { m_Mesh = value; _ownsMesh = false; }
+        }
+
+        /// <summary>As in Unity: the first read gives this filter its own copy of the shared mesh.</summary>
+        public Mesh mesh
+        {
+            get
+            {
+                if (m_Mesh == null)
+                {
+                    m_Mesh = new Mesh();
+                    _ownsMesh = true;
+                }
+                else if (!_ownsMesh)
+                {
+                    var copy = Object.Instantiate(m_Mesh);
+                    copy.name = m_Mesh.name + " Instance";
+                    m_Mesh = copy;
+                    _ownsMesh = true;
+                }
+                return m_Mesh;
+            }
+            set { m_Mesh = value; _ownsMesh = true; }
+        }
+    }
+
+    public class SkinnedMeshRenderer : Renderer
+    {
+        public Mesh sharedMesh { get; set; }
+        public Transform[] bones { get; set; } = new Transform[0];
+        public Transform rootBone { get; set; }
+        public bool updateWhenOffscreen { get; set; }
+
+        private readonly Dictionary<int, float> _blendShapeWeights = new Dictionary<int, float>();
+
+        public float GetBlendShapeWeight(int index) => _blendShapeWeights.TryGetValue(index, out float weight) ? weight : 0f;
+        public void SetBlendShapeWeight(int index, float value) { _blendShapeWeights[index] = value; }
+
+        /// <summary>No skinning: the baked mesh is a copy of the shared mesh.</summary>
+        public void BakeMesh(Mesh mesh)
+        {
+            if (sharedMesh == null)
+                return;
+            mesh.Clear();
+            mesh.vertices = sharedMesh.vertices;
+            mesh.normals = sharedMesh.normals;
+            mesh.triangles = sharedMesh.triangles;
+        }
+    }
+
+    public class LineRenderer : Renderer
+    {
+        private Vector3[] _positions = new Vector3[0];
+
+        public bool useWorldSpace { get; set; } = true;
+        public bool loop { get; set; }
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
+        public float widthMultiplier { get; set; } = 1f;
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
+        public AnimationCurve widthCurve { get; set; }
+        public Gradient colorGradient { get; set; }
+
+        public int positionCount
+        {
+            get { return _positions.Length; }
+            set { System.Array.Resize(ref _positions, Mathf.Max(0, value)); }
+        }
+
+        public void SetPosition(int index, Vector3 position) { _positions[index] = position; }
+        public Vector3 GetPosition(int index) => _positions[index];
+
+        public void SetPositions(Vector3[] positions)
+        {
+            int count = Mathf.Min(positions.Length, _positions.Length);
+            System.Array.Copy(positions, _positions, count);
+        }
+
+        public int GetPositions(Vector3[] positions)
+        {
+            int count = Mathf.Min(positions.Length, _positions.Length);
+            System.Array.Copy(_positions, positions, count);
+            return count;
+        }
+    }
+}

@@ -1,0 +1,169 @@
+// Jobs J09–J13 (issue 4): state layers, localization, player preferences, the cheat overlay and UI
+// scaling, driven through the stand-in's frames as a scene would drive them.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using ZALVETIA.Essentials;
+using ZALVETIA.Essentials.CheatGui;
+using ZALVETIA.Essentials.States;
+
+namespace Tests
+{
+    public class Framework2Tests : TestBase
+    {
+        [Fact]
+        public void J09_StateLayers_PushPopNotifyListenersAndDriveInteractability()
+        {
+            var root = Root("States");
+            var manager = Add<StateManager>(root, "layerDefinitions", Layers(("Menu", "Main"), ("Popup", "")));
+            var options = Interactable(root, "Options", "Menu:Options");
+            var hint = Interactable(root, "Hint", "!Menu:Options&Popup:On");
+            root.SetActive(true);
+            Frames();
+
+            var transitions = new List<LayerStateTransition>();
+            StateManager.AddListener((m, t) => transitions.Add(t), new[] { "Menu" }, manager);
+            Assert.False(options.interactable);
+            Assert.False(hint.interactable);
+
+            manager.Set("Menu", "Options", true);
+            manager.Set("Popup", "On");
+            Assert.True(options.interactable);
+            Assert.False(hint.interactable);
+            Assert.Equal(new LayerStateTransition("Menu", "Main", "Options"), Assert.Single(transitions));
+
+            manager.SetFromStack("Menu");
+            Assert.True(StateManager.IsSet("Menu", "Main", manager));
+            Assert.Equal("Main", transitions[1].StateTo);
+            Assert.False(options.interactable);
+            Assert.True(hint.interactable);
+        }
+
+        [Fact]
+        public void J10_Localizer_CommandLineLanguageWinsOverSavedChoice_MissingIdGivesError()
+        {
+            PlayerPrefs.SetString("selectedLanguage", "English");
+            string[] arguments = CommandLineHelper.Arguments;
+            CommandLineHelper.Arguments = new[] { "game", "-lang", "german" };
+            try
+            {
+                var go = Root("Localization");
+                var localizer = Add<ConfigurableLocalizer>(go, "localisations", new[]
+                {
+                    Language(Localizer.LanguageId.English, "en", "LC_HI\tHello\r\nLC_BYE\tBye"),
+                    Language(Localizer.LanguageId.German, "de", "LC_HI\tHallo\r\nLC_BYE\tTschüss"),
+                });
+                Add<LanguageSelector>(go);
+                go.SetActive(true);
+                Frames();
+
+                Assert.Equal(Localizer.LanguageId.German, localizer.CurrentLanguage);
+                Assert.Equal("Hallo", Localizer.Text("LC_HI"));
+                Assert.Equal("ERR:LC_MISSING", Localizer.Text("LC_MISSING"));
+            }
+            finally
+            {
+                CommandLineHelper.Arguments = arguments;
+            }
+        }
+
+        [Fact]
+        public void J11_PlayerPreference_SavedAndReadBack()
+        {
+            PlayerPrefs.DeleteKey("volume");
+            var volume = new ZALVETIA.PlayerPreferences.Int("volume", 5);
+            int changedTo = 0;
+            volume.Changed += v => changedTo = v;
+
+            Assert.Equal(5, volume.Value);
+            volume.Value = 7;
+
+            Assert.Equal(7, changedTo);
+            Assert.Equal(7, PlayerPrefs.GetInt("volume"));
+            Assert.Equal(7, new ZALVETIA.PlayerPreferences.Int("volume", 5).Value);
+        }
+
+        [Fact]
+        public void J12_CheatOverlay_EditsDisplayableFieldAndInvokesMethod()
+        {
+            Config_Essentials.DebugBuild = true;
+            UnityHost.CallOnGUI = true;
+            var cheatGui = new GameObject("CheatGui").AddComponent<CheatGui>();
+            var target = new GameObject("Target").AddComponent<Cheatable>();
+            Frames();
+            cheatGui.enabled = true;
+            Frames();
+
+            GUIStandIn.Type("", nameof(Cheatable));
+            GUIStandIn.Click(CheatGui.GetFoldoutPrefix(false) + "\t" + typeof(Cheatable));
+            Frames();
+            GUIStandIn.Type("", "7");
+            GUIStandIn.Click("Set");
+            Frames();
+            Assert.Equal(7, target.count);
+
+            GUIStandIn.Click("Invoke void Bump (  )");
+            Frames();
+            Assert.Equal(8, target.count);
+        }
+
+        [Fact]
+        public void J13_UIScale_FromPlatformAndAspect()
+        {
+            UnityHost.SetScreen(1024, 768);
+            var scaler = Add<ScreenBasedUIScaler>(Root("UIScaler"), "scaleStandaloneText", 1.5f, "scaleStandaloneVisuals", 1.5f);
+            scaler.gameObject.SetActive(true);
+            Frames();
+
+            // A 4:3 screen caps the standalone scales at the 4:3 maxima; 16:9 leaves them.
+            Assert.Equal(1.39f, scaler.GetScale(ScreenBasedUIScaler.Mode.TextElements), 3);
+            Assert.Equal(1.26f, scaler.GetScale(ScreenBasedUIScaler.Mode.VisualElements), 3);
+            UnityHost.SetScreen(1920, 1080);
+            scaler.UpdateScale();
+            Assert.Equal(1.5f, scaler.GetScale(ScreenBasedUIScaler.Mode.TextElements), 3);
+        }
+
+        public class Cheatable : MonoBehaviour
+        {
+            [CheatGuiDisplayable]
+            public int count = 3;
+
+            [CheatGuiInvokable]
+            public void Bump() => count++;
+        }
+
+        static Selectable Interactable(GameObject parent, string name, string condition)
+        {
+            var go = Child(parent, name);
+            var button = Add<Button>(go);
+            Add<StateInteractability>(go, "interactabilityCondition", condition);
+            return button;
+        }
+
+        static IList Layers(params (string layer, string state)[] layers)
+        {
+            var type = typeof(StateManager).Assembly.GetType("ZALVETIA.Essentials.States.LayerDefinition");
+            var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(type));
+            foreach (var (layer, state) in layers)
+            {
+                var definition = Activator.CreateInstance(type, true);
+                Set(definition, "_layer", layer);
+                Set(definition, "_state", state);
+                list.Add(definition);
+            }
+            return list;
+        }
+
+        static ConfigurableLocalizer.LanguageConfig Language(Localizer.LanguageId id, string culture, string table)
+        {
+            var config = new ConfigurableLocalizer.LanguageConfig();
+            Set(config, "languageId", id);
+            Set(config, "_languageShort", culture);
+            Set(config, "_textFile", new TextAsset(table));
+            return config;
+        }
+    }
+}

@@ -25,7 +25,11 @@ static class Program
             .Select(Assembly.Load).ToArray();
 
         Debug.Log($"[Start] data folder {data}");
-        UnityHost.RegisterScene("Boot", scene => BootScene.Build());
+        UnityHost.RegisterScene("Boot", scene =>
+        {
+            BootScene.Build();
+            BootSceneRest.Build();
+        });
         UnityHost.RunRuntimeInitializeOnLoadMethods(true, game);
         UnityHost.LoadFirstScene();
         UnityHost.RunRuntimeInitializeOnLoadMethods(false, game);

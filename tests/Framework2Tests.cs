@@ -89,25 +89,34 @@ namespace Tests
         [Fact]
         public void J12_CheatOverlay_EditsDisplayableFieldAndInvokesMethod()
         {
+            // The overlay opens only in debug builds.
             Config_Essentials.DebugBuild = true;
             UnityHost.CallOnGUI = true;
-            var cheatGui = new GameObject("CheatGui").AddComponent<CheatGui>();
-            var target = new GameObject("Target").AddComponent<Cheatable>();
-            Frames();
-            cheatGui.enabled = true;
-            Frames();
+            try
+            {
+                var cheatGui = new GameObject("CheatGui").AddComponent<CheatGui>();
+                var target = new GameObject("Target").AddComponent<Cheatable>();
+                Frames();
+                cheatGui.enabled = true;
+                Frames();
 
-            GUIStandIn.Type("", nameof(Cheatable));
-            GUIStandIn.Click(CheatGui.GetFoldoutPrefix(false) + "\t" + typeof(Cheatable));
-            Frames();
-            GUIStandIn.Type("", "7");
-            GUIStandIn.Click("Set");
-            Frames();
-            Assert.Equal(7, target.count);
+                // Search for the component and fold it out, then type into its field and set it.
+                GUIStandIn.Type("", nameof(Cheatable));
+                GUIStandIn.Click(CheatGui.GetFoldoutPrefix(false) + "\t" + typeof(Cheatable));
+                Frames();
+                GUIStandIn.Type("", "7");
+                GUIStandIn.Click("Set");
+                Frames();
+                Assert.Equal(7, target.count);
 
-            GUIStandIn.Click("Invoke void Bump (  )");
-            Frames();
-            Assert.Equal(8, target.count);
+                GUIStandIn.Click("Invoke void Bump (  )");
+                Frames();
+                Assert.Equal(8, target.count);
+            }
+            finally
+            {
+                Config_Essentials.DebugBuild = false;
+            }
         }
 
         [Fact]

@@ -18,10 +18,11 @@ namespace TelroDex
             var weldedVertices = mesh.vertices.Select((vertex, index) => new KeyValuePair<Vector3, int>(vertex, index))
                 .GroupBy(pair => pair.Key);
 
-            var outlineNormals = new Vector3[mesh.normals.Length];
+            var outlineNormals = mesh.normals;
 
             foreach (var vertexGroup in weldedVertices)
             {
+                // A vertex with a unique position keeps its own normal.
                 if (vertexGroup.Count() == 1)
                     continue;
 

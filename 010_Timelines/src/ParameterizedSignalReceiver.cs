@@ -4,6 +4,7 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
+using ZALVETIA.Essentials;
 
 /// <summary>
 /// Routes signals from parameterized emitters to configured methods whose parameter types exactly

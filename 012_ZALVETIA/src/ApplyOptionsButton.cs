@@ -1,4 +1,5 @@
 using System.Collections;
+using ZALVETIA.Essentials;
 
 /// <summary>
 /// Saves the options through the manager when clicked.

@@ -5,6 +5,7 @@ using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.CheatGui;
 using ZALVETIA.GameSDK;
 using ZALVETIA.GameSDK.Profiles;
+using DataProfile.ProtoBufModel;
 using Newtonsoft.Json;
 using UnityEngine;
 

@@ -154,7 +154,7 @@ public class OptionsViewCreator : InitializationBehaviour
                         // Storing the entry's group (possibly blank) lets the next entry tell
                         // whether it continues this container.
                         currentOptionGroup = currentOptionEntry.OptionGroup;
-                        GameObject optionGroupGo = GameObjectHelper.Instantiate(optionGroupPrefab, instantiationParent, gameObjectName: string.IsNullOrWhiteSpace(currentOptionEntry.OptionGroup) ? "[DefaultGroup]" : currentOptionEntry.OptionGroup);
+                        GameObject optionGroupGo = GameObjectHelper.Instantiate(optionGroupPrefab, instantiationParent, name: string.IsNullOrWhiteSpace(currentOptionEntry.OptionGroup) ? "[DefaultGroup]" : currentOptionEntry.OptionGroup);
 
                         var groupRootBinding = optionGroupGo.GetComponent<RootBinding<string>>();
 

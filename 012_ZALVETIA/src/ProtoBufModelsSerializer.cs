@@ -25,7 +25,10 @@ public static class ProtoBufModelsSerializer
         StreamNotAvailable,
         FileCorrupt,
         ChecksumMismatch,
-        Success
+        Success,
+
+        // Other name callers use.
+        AllOk = Success
     }
 
     public static DeSerializationStatus Serialize<T>(TypeModel serializer,T data, List<KeyValuePair<string,string>> metaData, bool compressAndSecure, out byte[] bytes)

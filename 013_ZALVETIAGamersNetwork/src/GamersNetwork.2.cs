@@ -4,11 +4,7 @@ namespace ZALVETIA.GamersNetwork
 	using System.Diagnostics.CodeAnalysis;
 	using ZALVETIA.Essentials;
 	using ZALVETIA.Essentials.Reportable;
-	using ZALVETIA.GamersNetwork.LocalisationKeys;
-	using ZALVETIA.GamersNetwork.Systems;
-	using CS.PlatformUtils;
 	using ZALVETIA.UserHandling;
-	using P31.RestKit.CloudStorage;
 	using UnityEngine;
 
 	/// <summary>
@@ -48,6 +44,7 @@ namespace ZALVETIA.GamersNetwork
 		/// All bits set (-1), so it includes any flag, present or future.
 		/// </summary>
 		Everything = -1,
+		None = 0,
 		/// <summary>
 		/// Powers of two so features combine with bitwise OR, e.g. 2 | 4 = 6 for both native views.
 		/// </summary>

@@ -187,7 +187,7 @@ namespace ZALVETIA.GamersNetwork
         {
             instance._ReportCustomReportable(reportable);
         }
-        [CheatGui.CheatGuiInvokable(true, true)]
+        [ZALVETIA.Essentials.CheatGui.CheatGuiInvokable(true, true)]
         public static void ResetAchievements()
         {
             instance._ResetAchievements();

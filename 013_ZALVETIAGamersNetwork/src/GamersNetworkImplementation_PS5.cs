@@ -2,7 +2,6 @@ namespace ZALVETIA.GamersNetwork
 {
 	using ZALVETIA.Essentials;
 	using ZALVETIA.GamersNetwork.PS5.Activities;
-	using ZALVETIA.UserHandling.PS5;
 	using UnityEngine;
 
 	/// <summary>
@@ -43,6 +42,11 @@ namespace ZALVETIA.GamersNetwork
 		}
 
 		public override void ReportAchievement(string remoteAchievementId, float progress, Response response)
+		{
+			response.Result = CallResult.NOT_SUPPORTED;
+		}
+
+		public override void ReportLeaderboardScore(string remoteLeaderboardId, long score, Response response)
 		{
 			response.Result = CallResult.NOT_SUPPORTED;
 		}

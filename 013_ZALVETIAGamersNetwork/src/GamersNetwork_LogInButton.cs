@@ -1,4 +1,5 @@
 using UnityEngine;
+using ZALVETIA.Essentials;
 
 namespace ZALVETIA.GamersNetwork
 {

@@ -1,3 +1,5 @@
+using ZALVETIA.Essentials;
+
 namespace ZALVETIA.GamersNetwork
 {
     /// <summary>

@@ -1,9 +1,7 @@
 using ZALVETIA.Essentials;
 using ZALVETIA.GameSDK;
-using ZALVETIA.GameSDK.Extensions;
 using ZALVETIA.GameSDK.PlayerInput;
 using ZALVETIA.GameSDK.PlayerInput.Rewired;
-using ZALVETIA.UI;
 using Rewired;
 using System.Collections;
 using System.Linq;

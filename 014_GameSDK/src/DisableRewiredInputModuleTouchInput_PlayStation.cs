@@ -1,6 +1,4 @@
 using Rewired;
-using Rewired.UI;
-using Rewired.UI.ControlMapper;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 using ZALVETIA.Essentials;
-using ZALVETIA.Game;
 
 /// <summary>
 /// Holds no members and does nothing at runtime.

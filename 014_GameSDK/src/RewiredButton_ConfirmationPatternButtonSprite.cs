@@ -2,7 +2,6 @@ using ZALVETIA.Essentials;
 using ZALVETIA.GameSDK;
 using ZALVETIA.GameSDK.PlayerInput;
 using ZALVETIA.GameSDK.PlayerInput.Rewired;
-using ZALVETIA.UI;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;

@@ -14,4 +14,9 @@ public class RewiredInputActionControllerTMPTagReplacerUITextUpdater : AUITextUp
     /// captured.
     /// </summary>
     static readonly Regex ActionRegex = new Regex(@"<action=""[^>]*"">(.*?)");
+
+    protected override void UpdateText(string newText)
+    {
+        uiText.text = newText;
+    }
 }

@@ -2,7 +2,6 @@ using System.Collections;
 using ZALVETIA.Essentials;
 using ZALVETIA.GameSDK.PlayerInput;
 using ZALVETIA.GameSDK.PlayerInput.Rewired;
-using ZALVETIA.UI;
 using UnityEngine;
 
 /// <summary>

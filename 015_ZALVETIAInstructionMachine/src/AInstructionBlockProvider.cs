@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using ZALVETIA.Essentials;
-using ZALVETIA.Essentials.InitializationLockSystem;
-using ZALVETIA.Essentials.Singletons;
 using UnityEngine;
 
 namespace ZALVETIA.InstructionMachine {

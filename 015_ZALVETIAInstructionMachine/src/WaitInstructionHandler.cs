@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Threading.Tasks;
+using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.Dependency;
 using UnityEngine;
 

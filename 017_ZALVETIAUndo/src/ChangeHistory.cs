@@ -224,6 +224,13 @@ namespace ZALVETIA.Undo
             }
         }
 
+        // Performs a command and stores its reverse on the undo stack. This history keeps no
+        // transactions, so ignoreTransactionStatus changes nothing.
+        public static bool PerformCommand(IChangeHistoryCommand command, bool ignoreTransactionStatus = false)
+        {
+            return PerformCommand(command, addToUndoStack: true);
+        }
+
         // Performs and stores a new command using the undo stack an allows
         // you to control what happens with subcommands
         public static bool PerformCommand<T>(T command, bool addToUndoStack, bool groupPossibleSubCommands = true, bool mustPerformWhenLocked = true) where T : IChangeHistoryCommand

@@ -1,5 +1,4 @@
 using ZALVETIA.Essentials;
-using CS.PlatformUtils.GOG;
 using Galaxy.Api;
 using System.Threading.Tasks;
 using UnityEngine;

@@ -1,10 +1,7 @@
 using System.Collections;
 using TelroDex;
-using TelroDex.Extensions;
 using ZALVETIA.Essentials;
-using CS.Game;
 using ZALVETIA.InstructionMachine;
-using ZALVETIA.InstructionMachine.Triggers;
 using UnityEngine;
 
 /// <summary>

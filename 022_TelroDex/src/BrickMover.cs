@@ -6,6 +6,7 @@ using ZALVETIA.GameSDK.PlayerInput;
 using ZALVETIA.GameSDK.PlayerInput.Rewired;
 using ZALVETIA.Undo;
 using UnityEngine;
+using TelroDex.Grid;
 
 /// <summary>
 /// Coordinates dragging, stepping and clone-dragging of the selected brick, keeping one undo group

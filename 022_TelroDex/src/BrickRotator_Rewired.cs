@@ -10,6 +10,7 @@ using ZALVETIA.GameSDK.PlayerInput;
 using ZALVETIA.GameSDK.PlayerInput.Rewired;
 using Rewired;
 using UnityEngine;
+using TelroDex.Grid;
 
 /// <summary>
 /// Rotates the selected brick on a short press of either rotate action; the modifier binding picks

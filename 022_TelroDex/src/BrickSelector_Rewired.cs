@@ -4,7 +4,6 @@ using TelroDex;
 using ZALVETIA.Essentials;
 using ZALVETIA.GameSDK;
 using ZALVETIA.GameSDK.Cursor;
-using ZALVETIA.GameSDK.InputUtilities.SmoothedRaycast;
 using ZALVETIA.GameSDK.PlayerInput;
 using ZALVETIA.GameSDK.PlayerInput.Rewired;
 using UnityEngine;

@@ -5,7 +5,6 @@ using System.Linq;
 using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.Math;
 using ZALVETIA.Essentials.States;
-using ZALVETIA.Essentials.Timeline;
 using ZALVETIA.GameSDK;
 using ZALVETIA.GameSDK.Cursor;
 using ZALVETIA.GameSDK.PlayerInput;

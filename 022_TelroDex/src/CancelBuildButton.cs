@@ -1,5 +1,4 @@
 using UnityEngine;
-using CS.UI.Inventory;
 
 /// <summary>
 /// Has no behaviour of its own, because Start and Update are both empty.

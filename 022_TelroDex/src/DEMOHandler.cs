@@ -31,7 +31,7 @@ public class DEMOHandler : SingletonInitializationBehaviour<DEMOHandler>
         rewardProfile.RewardGathered += RewardProfile_RewardGathered;
         // Rechecks on every Diorama or Windows layer change, so the window can appear once a
         // manager for its layer exists.
-        StateManager.AddListener(StateManagerLayerStateChanged, ObservedLayers);
+        StateManager.AddListener(StateManagerLayerStateChanged, ObservedLayers, null);
 
         // Checks at once so a reward gathered before enabling still shows the window.
         CheckLastRewardGathered();
@@ -54,7 +54,7 @@ public class DEMOHandler : SingletonInitializationBehaviour<DEMOHandler>
     {
         // Caches the manager for the layer; if none is found, nothing happens until a later check.
         if (!_stateManager.IsNull() ||
-            StateManager.GetManagerForLayer(thanksForPlayingLayerState.Layer, out _stateManager))
+            StateManager.GetManagerForLayer(thanksForPlayingLayerState.Layer, ref _stateManager))
         {
             if (rewardProfile.HasReward(thanksForPlayingTriggerReward))
             {

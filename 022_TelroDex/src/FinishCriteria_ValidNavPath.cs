@@ -1,5 +1,6 @@
 using System.Collections;
 using ZALVETIA.Essentials;
+using TelroDex;
 using ZALVETIA.GameSDK;
 using UnityEngine;
 using UnityEngine.AI;

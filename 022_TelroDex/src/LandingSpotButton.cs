@@ -1,6 +1,5 @@
 using TelroDex;
 using ZALVETIA.Essentials;
-using Rewired.UI.ControlMapper;
 using UnityEngine;
 using UnityEngine.AI;
 

@@ -13,7 +13,7 @@ public class MinifigureNameText : UIText
     {
         base.OnEnableEx();
         // The source is resolved again on every enable.
-        Injection.Get(out Source,component: this, source: SourceName);
+        Injection.Get(out Source,baseComponent: this, name: SourceName);
     }
     
     protected override string GetText()

@@ -1,7 +1,5 @@
 using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.Math;
-using CS.GameData;
-using CS.GameData.Storage;
 using ZALVETIA.GameSDK;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using ZALVETIA.Essentials;
-using CS.FSMEngine;
 using ZALVETIA.GameSDK;
 using Shapes;
 using UnityEngine;

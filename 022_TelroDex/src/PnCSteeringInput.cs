@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Linq;
 using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.Math;

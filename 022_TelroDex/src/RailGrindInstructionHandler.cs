@@ -6,7 +6,6 @@ using System.Linq;
 using UnityEngine;
 using ZALVETIA.Essentials.Math;
 using System.Threading.Tasks;
-using ZALVETIA.Essentials.Extensions;
 using System.Reflection;
 using TelroDex;
 using System;

@@ -90,7 +90,7 @@ public class RemotePoiInteractionBubbleHandler : InitializationBehaviour
         // up; the instance is activated only at the end.
         using (Initializer.Lock())
         {
-            var instance = prefab.Instantiate(addedPoi.transform, activationType: ActivationType.ActivateAfterSetup);
+            var instance = prefab.Instantiate(addedPoi.transform, active: ActivationType.ActivateAfterSetup);
 
             var constraint = instance.GetComponent<ParentConstraint>();
             // The bubble is parented under the POI but constrained to this handler's transform, so

@@ -1,4 +1,5 @@
 using TelroDex.Unlockables;
+using TelroDex.UnlockableContent.Rewards;
 using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.CheatGui;
 using ZALVETIA.GameCollections;

@@ -32,7 +32,7 @@ public class SHOWFLOORDEMOHandler : SingletonInitializationBehaviour<SHOWFLOORDE
         demoVideoPlayingBinding.DataChanged += DemoVideoPlayingBinding_DataChanged;
 
         rewardProfile.RewardGathered += RewardProfile_RewardGathered;
-        StateManager.AddListener(StateManagerLayerStateChanged, ObservedLayers);
+        StateManager.AddListener(StateManagerLayerStateChanged, ObservedLayers, null);
         CheckLastRewardGathered();
     }
 

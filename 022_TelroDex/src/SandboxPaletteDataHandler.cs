@@ -74,7 +74,7 @@ public class SandboxBrickSetHandler : InitializationBehaviour
 
         // Only changes on the update transition's layer are listened to; the handler still
         // compares the exact transition.
-        StateManager.AddListener(CurrentStateManager_LayerStateChanged, updateTransition.Layer.Yield());
+        StateManager.AddListener(CurrentStateManager_LayerStateChanged, updateTransition.Layer.Yield(), null);
     }
 
     protected override void OnDisableEx()

@@ -1,5 +1,6 @@
 using TelroDex;
 using ZALVETIA.GameSDK.Profiles;
+using ZALVETIA.Essentials;
 
 public class SandboxProfile : AProfileDataHandler
 {

@@ -1,9 +1,6 @@
 using TelroDex;
-using CS.JsonData;
 using ZALVETIA.Undo;
-using CS.UI.Inventory;
 using ZALVETIA.Essentials;
-using CS.Game;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

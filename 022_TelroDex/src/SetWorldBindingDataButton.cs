@@ -1,4 +1,5 @@
 using TelroDex;
+using ZALVETIA.Essentials;
 
 public class SetWorldBindingDataButton : SetBindingDataButton<World>
 {

@@ -1,8 +1,6 @@
 using TelroDex;
-using TelroDex.Contracts;
 using TelroDex.Unlockables;
 using ZALVETIA.Essentials;
-using ZALVETIA.Essentials.Timeline;
 using ZALVETIA.GameSDK.Profiles;
 using System;
 using System.Collections;

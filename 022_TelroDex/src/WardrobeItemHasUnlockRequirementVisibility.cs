@@ -14,11 +14,11 @@ public class WardrobeItemHasUnlockRequirementVisibility : Visibility<IBinding<Mi
 		if (!Source.IsBound)
 		{
 			// An unbound item falls back to the invert setting.
-			SetVisible(show: invert);
+			SetVisible(isVisible: invert);
 		}
 		else
 		{
-			SetVisible(show: !string.IsNullOrWhiteSpace(Source.Data.RewardRequirement));
+			SetVisible(isVisible: !string.IsNullOrWhiteSpace(Source.Data.RewardRequirement));
 		}
 	}
 	#endregion

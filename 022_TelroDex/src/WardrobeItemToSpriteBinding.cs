@@ -1,4 +1,5 @@
 using TelroDex.Wardrobe;
+using ZALVETIA.Essentials;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using TelroDex;
 using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.Math;
-using CS.Game;
 using UnityEngine;
 
 public class WorldTextBoxRotation : InitializationBehaviour

@@ -26,5 +26,8 @@ namespace TordeRel.Geometry
     PositiveY = +2,
     NegativeZ = -3,
     PositiveZ = +3,
+    up = PositiveY,
+    left = NegativeX,
+    right = PositiveX,
   }
 }

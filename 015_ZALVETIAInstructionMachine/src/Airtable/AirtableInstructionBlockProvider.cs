@@ -1,10 +1,8 @@
 using System.Collections.Generic;
-using ZALVETIA.Essentials.InitializationLockSystem;
 using UnityEngine;
 using ZALVETIA.InstructionMachine;
 using System.Linq;
 using ZALVETIA.Essentials;
-using ZALVETIA.Essentials.Singletons;
 using CsvHelper;
 
 namespace ZALVETIA.InstructionMachine.Airtable {

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using ZALVETIA.Essentials.InitializationLockSystem;
 using UnityEngine;
 using ZALVETIA.InstructionMachine;
 using System.Linq;
 using ZALVETIA.Essentials;
-using ZALVETIA.Essentials.Singletons;
 using CsvHelper;
 
 namespace ZALVETIA.InstructionMachine.Excel {

@@ -1,6 +1,3 @@
-using TelroDex.LegoGrids;
-using TelroDex.PlayerScripts;
-using TelroDex.Helpers;
 using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.Math;
 using ZALVETIA.Undo;

@@ -1,5 +1,4 @@
 using ZALVETIA.Essentials;
-using ZALVETIA.Essentials.Inspector;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

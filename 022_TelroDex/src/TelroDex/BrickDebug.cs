@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using UnityEngine;
 using ZALVETIA.Essentials;
-using ZALVETIA.Essentials.Timeline;
 using Debug = UnityEngine.Debug;
 
 namespace TelroDex

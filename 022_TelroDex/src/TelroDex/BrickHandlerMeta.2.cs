@@ -1,13 +1,7 @@
 using TelroDex.Grid;
 using ZALVETIA.AudioToolkit;
 using ZALVETIA.Essentials;
-using ZALVETIA.GameSDK.Input;
-using ZALVETIA.GameSDK.Layers;
-using ZALVETIA.GameSDK.Lobby;
 using ZALVETIA.GameSDK.PlayerInput;
-using ZALVETIA.GameSDK.Positioning;
-using ZALVETIA.GameSDK.UI;
-using CS.Haptics;
 using ZALVETIA.InstructionMachine;
 using ZALVETIA.Undo;
 using UnityEngine;

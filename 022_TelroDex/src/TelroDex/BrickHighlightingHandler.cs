@@ -2,17 +2,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using TelroDex.Grid;
-using CS.Disco.Standard.Audio;
-using CS.Disco.Standard.Haptics;
 using ZALVETIA.Essentials;
-using ZALVETIA.Essentials.Extensions;
 using ZALVETIA.Essentials.States;
 using ZALVETIA.GameSDK;
-using ZALVETIA.GameSDK.Input;
-using ZALVETIA.GameSDK.Layers;
-using ZALVETIA.GameSDK.Lobby;
-using ZALVETIA.GameSDK.Targeting;
-using ZALVETIA.GameSDK.Targeting.Modifier;
 using UnityEngine;
 
 namespace TelroDex

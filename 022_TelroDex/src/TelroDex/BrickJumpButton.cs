@@ -1,3 +1,5 @@
+using ZALVETIA.Essentials;
+
 namespace TelroDex
 {
     public class BrickJumpButton : CSButton<BrickJump_InputDelegator>

@@ -5,13 +5,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.CheatGui;
-using CS.Game.Gameplay.Base;
-using CS.Game.Training;
-using CS.Game.View.HUD;
-using CS.InputUtilities;
 using Cinemachine;
 using TordeRel;
-using IngameDebugConsole;
 using UnityEngine;
 
 namespace TelroDex

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.CheatGui;
-using CS.Game.MetaTalents;
 using UnityEngine;
 
 namespace TelroDex

@@ -2,7 +2,6 @@ using ZALVETIA.Essentials;
 using System;
 using System.Collections;
 using UnityEngine;
-using UnityEngine.Diagnostics;
 
 namespace TelroDex
 {

@@ -1,6 +1,7 @@
 using ZALVETIA.Essentials;
 using System.Collections.Generic;
 using UnityEngine;
+using TelroDex.Grid;
 
 namespace TelroDex
 {

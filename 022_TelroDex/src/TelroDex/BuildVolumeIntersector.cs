@@ -24,12 +24,12 @@ namespace TelroDex
                                      List<IntersectionFace> intersectionFaces)
         {
             GetWorldBoxColliderBounds(brick.BoxColliders, worldBoxColliderBoundsInts);
-            BoundsInt totalBoundsInt = Math.BoundsIntHelper.Combine(worldBoxColliderBoundsInts);
+            BoundsInt totalBoundsInt = BoundsIntHelper.Combine(worldBoxColliderBoundsInts);
             Vector3Int minimumCorner = totalBoundsInt.min;
             // Cell counts per axis. The combined bounds must be a whole multiple of the grid size,
             // or the division truncates and edge cells fall outside the grid.
-            Vector3Int size = Math.Vector3IntHelper.Divide(totalBoundsInt.size, LegoGrid.gridSize);
-            Grid localGrid = new Grid(cellBuffer, size, minimumCorner);
+            Vector3Int size = Vector3IntHelper.Divide(totalBoundsInt.size, LegoGrid.gridSize);
+            LocalGrid.Grid localGrid = new LocalGrid.Grid(cellBuffer, size, minimumCorner);
             // Order matters: occupation must be marked before the overlap pass, because only
             // occupied cells are promoted to overlapping.
             SetGridOccupation(worldBoxColliderBoundsInts, localGrid);
@@ -42,11 +42,11 @@ namespace TelroDex
             for (int i = 0; i < boxColliders.Length; ++i)
             {
                 Bounds b = BoxColliderHelper.GetWorldBounds(boxColliders[i]);
-                worldBoundsInts.Add(Math.BoundsIntHelper.RoundToInt(b));
+                worldBoundsInts.Add(BoundsIntHelper.RoundToInt(b));
             }
         }
 
-        private static void SetGridOccupation(List<BoundsInt> worldBoxColliderBoundsInts, Grid localGrid)
+        private static void SetGridOccupation(List<BoundsInt> worldBoxColliderBoundsInts, LocalGrid.Grid localGrid)
         {
             foreach (var bounds in worldBoxColliderBoundsInts)
             {
@@ -57,21 +57,21 @@ namespace TelroDex
                     {
                         // Enumerated positions are cell centres, so subtracting half a cell and
                         // the grid origin before dividing gives the integer cell index.
-                        Vector3Int localGridPosition = Math.Vector3IntHelper.Divide(currentWorldPosition - LegoGrid.halfGridSize - localGrid.minimumCorner, LegoGrid.gridSize);
+                        Vector3Int localGridPosition = Vector3IntHelper.Divide(currentWorldPosition - LegoGrid.halfGridSize - localGrid.minimumCorner, LegoGrid.gridSize);
                         localGrid.Set(localGridPosition, Cell.OccupiedByBrick);
                     }
                 }
             }
         }
 
-        private static void SetOverlapWithBuildVolumes(List<BoundsInt> worldSpaceBuildVolumeBoundsInts, Grid localGrid)
+        private static void SetOverlapWithBuildVolumes(List<BoundsInt> worldSpaceBuildVolumeBoundsInts, LocalGrid.Grid localGrid)
         {
             foreach (var buildVolumeBoundsInt in worldSpaceBuildVolumeBoundsInts)
             {
                 var lgpe = new LegoGridPositionEnumerator(buildVolumeBoundsInt);
                 foreach (var currentWorldPosition in lgpe)
                 {
-                    var localGridPosition = Math.Vector3IntHelper.Divide(currentWorldPosition - LegoGrid.halfGridSize - localGrid.minimumCorner, LegoGrid.gridSize);
+                    var localGridPosition = Vector3IntHelper.Divide(currentWorldPosition - LegoGrid.halfGridSize - localGrid.minimumCorner, LegoGrid.gridSize);
                     // Build volume cells outside the brick's local grid are skipped, so large
                     // volumes never index out of range.
                     if (localGrid.HasIndex(localGridPosition) && localGrid.Get(localGridPosition) == Cell.OccupiedByBrick)
@@ -86,7 +86,7 @@ namespace TelroDex
         /// A face is emitted from each occupied cell outside the volume towards each of its six
         /// neighbours that overlaps the volume, so one cell can produce several faces.
         /// </summary>
-        private static void DetectFaces(Grid grid, List<IntersectionFace> intersectionFaces)
+        private static void DetectFaces(LocalGrid.Grid grid, List<IntersectionFace> intersectionFaces)
         {
             var gridIndexEnum = new GridIndexEnumerator(grid);
             foreach (var index in gridIndexEnum)

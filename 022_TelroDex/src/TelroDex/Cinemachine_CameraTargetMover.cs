@@ -1,7 +1,6 @@
 using Cinemachine;
 using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.Math;
-using Rewired.UI;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

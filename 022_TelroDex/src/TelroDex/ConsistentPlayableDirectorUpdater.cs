@@ -1,5 +1,4 @@
 using ZALVETIA.Essentials;
-using ZALVETIA.Essentials.FrameUpdate;
 using ZALVETIA.GameSDK;
 using System;
 using System.Collections;

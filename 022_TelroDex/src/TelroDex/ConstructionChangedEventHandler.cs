@@ -1,8 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using ZALVETIA.Essentials;
-using Essentials.MasterLists;
 using UnityEngine;
+using TelroDex.Grid;
 
 namespace TelroDex
 {

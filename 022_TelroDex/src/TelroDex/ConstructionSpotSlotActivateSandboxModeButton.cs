@@ -1,3 +1,5 @@
+using ZALVETIA.Essentials;
+
 namespace TelroDex
 {
     public class ConstructionSpotSlotActivateSandboxModeButton : CSButton<ZALVETIA.Essentials.IBinding<ConstructionSpot>, ConstructionsProfile>

@@ -1,8 +1,5 @@
 using ZALVETIA.Essentials;
-using ZALVETIA.Essentials.APIExtension;
-using ZALVETIA.Essentials.APIExtension.UnityEngineExtension;
 using ZALVETIA.Essentials.States;
-using ZALVETIA.Essentials.Timeline;
 
 namespace TelroDex
 {

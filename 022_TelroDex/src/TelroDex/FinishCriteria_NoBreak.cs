@@ -4,7 +4,6 @@ namespace TelroDex
     using UnityEngine;
     using ZALVETIA.Essentials;
     using ZALVETIA.GameSDK;
-    using CS.InputUtilities;
     using ZALVETIA.MRBPhysics;
 
     /// <summary>

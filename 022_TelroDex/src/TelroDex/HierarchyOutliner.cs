@@ -23,7 +23,7 @@ namespace TelroDex
 		[SerializeField]
 		private OutlineMode outlineMode = OutlineMode.FarAway;
 
-		private CustomCoroutines.CoroutineEx addOutlines;
+		private ZALVETIA.Essentials.Coroutines.CustomCoroutines.CoroutineEx addOutlines;
 
 		private readonly List<GameObject> gameObjects = new List<GameObject>();
 

@@ -5,7 +5,6 @@ using ZALVETIA.Undo;
 using Object = UnityEngine.Object;
 
 namespace TelroDex {
-    namespace ConstructionSpotCommands {
         /// <summary>
         /// Undo entry capturing a spot's bricks; performing it yields a load command that can
         /// restore that state.
@@ -62,5 +61,4 @@ namespace TelroDex {
                 return undoCommand;
             }
         }
-    }
 }

@@ -1,5 +1,4 @@
 using ZALVETIA.Essentials;
-using ZALVETIA.Essentials.Loading;
 using ZALVETIA.InstructionMachine;
 using System.Linq;
 using UnityEngine;

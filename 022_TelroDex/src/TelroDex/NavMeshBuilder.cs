@@ -77,7 +77,7 @@ namespace TelroDex
             {
                 if (_observedLayerStates == null)
                 {
-                    LogicalExpressionParser<LayerState>.ParseExpression(visibilityCondition, LayerState.LayerState_ParseFunction, ref _observedLayerStates);
+                    LogicalExpressionParser<LayerState>.ParseExpression(visibilityCondition, LayerState.LayerState_ParseFunction, out _observedLayerStates);
                 }
 
                 return _observedLayerStates?.Select(x => x.Layer).Append("CutsceneNavMesh").Distinct();

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using ZALVETIA.Essentials;
-using ZALVETIA.Essentials.Loading;
 using ZALVETIA.InstructionMachine;
 using UnityEngine;
 

@@ -6,8 +6,6 @@ using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.CheatGui;
 using ZALVETIA.Essentials.Math;
 using ZALVETIA.Essentials.States;
-using ZALVETIA.Essentials.Timeline;
-using CS.InputUtilities;
 using UnityEngine;
 
 namespace TelroDex

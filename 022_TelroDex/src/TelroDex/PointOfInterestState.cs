@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using TelroDex.Unlockables;
+using TelroDex.UnlockableContent.Rewards;
 using ZALVETIA.Essentials;
 using UnityEngine;
 

@@ -1,3 +1,4 @@
+using ZALVETIA.Essentials;
 using ZALVETIA.GameSDK.Profiles;
 
 namespace TelroDex

@@ -1,6 +1,5 @@
 using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.States;
-using CSAssets;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,3 @@
-using CSAssets;
-using CSAssets.ProtoBufModels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;

@@ -1,12 +1,12 @@
 using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.CheatGui;
-using CSAssets;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using Cursor = ZALVETIA.Essentials.CheatGui.Cursor;
 
 namespace TelroDex
 {

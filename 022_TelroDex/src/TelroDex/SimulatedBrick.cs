@@ -274,11 +274,11 @@ namespace TelroDex
 			{
 				// Each side is told which end it is: to this brick's lower links, it is the upper
 				// side.
-				c.ResetMatrixCache(downConnection: false);
+				c.ResetMatrixCache(upConnection: false);
 			}
 			foreach (var c in connectionsUp)
 			{
-				c.ResetMatrixCache(downConnection: true);
+				c.ResetMatrixCache(upConnection: true);
 			}
 		}
 

@@ -13,7 +13,7 @@ namespace TelroDex {
             protected override System.Collections.IEnumerable AwakeEx() {
                 yield return WaitAll(
                     base.AwakeEx(),
-                    GetService(out skillHandler, requireInitialized: true)
+                    GetService(out skillHandler)
                 );
             }
 

@@ -1,10 +1,6 @@
 using System;
 using System.Linq.Expressions;
-using CS.Extensions;
-using CS.Utility;
-using CS.Game.Data;
 using ZALVETIA.GameCollections;
-using CS.Module.Instantiation;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -12,7 +8,7 @@ namespace TelroDex
 {
 	public class SpatialExtremumConfiguration : ZALVETIA.Essentials.InitializationBehaviour
 	{
-		[SerializeField] private SpatialExtremum x = null, y = null, z = null;
+		[SerializeField] private SpatialExtremum x = SpatialExtremum.DontCare, y = SpatialExtremum.DontCare, z = SpatialExtremum.DontCare;
 		[SerializeField] private Brick_Base checkedBrick = null;
 		/// <summary>
 		/// A minimum, not an exact number: more matching bricks still satisfy the check.

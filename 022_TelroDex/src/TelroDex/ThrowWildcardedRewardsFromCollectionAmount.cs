@@ -28,7 +28,7 @@ namespace TelroDex {
                 yield return WaitAll(
                     base.AwakeEx(),
                     GetService(out rewardProfile),
-                    GetService(out gameCollectionBinding, gameCollectionBindingName, requireInitialized: true)
+                    GetService(out gameCollectionBinding, gameCollectionBindingName)
                 );
             }
 

@@ -2,8 +2,6 @@ using System.Linq;
 using System.Collections.Generic;
 using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.CheatGui;
-using ZALVETIA.Essentials.SceneManagement;
-using CS.Game.Player;
 using ZALVETIA.GameSDK;
 using ZALVETIA.GameSDK.Profiles;
 using System.IO.Compression;

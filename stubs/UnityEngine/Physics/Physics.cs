@@ -62,6 +62,13 @@ namespace UnityEngine
             Array.Copy(contacts, contactsOut, count);
             return count;
         }
+
+        public int GetContacts(System.Collections.Generic.List<ContactPoint> contactsOut)
+        {
+            contactsOut.Clear();
+            contactsOut.AddRange(contacts);
+            return contacts.Length;
+        }
     }
 
     /// <summary>The stand-in has no physics scene: every query finds nothing.</summary>

@@ -174,6 +174,7 @@ namespace UnityEngine
     public class Joint : Component
     {
         public Rigidbody connectedBody { get; set; }
+        public ArticulationBody connectedArticulationBody { get; set; }
         public Vector3 axis { get; set; } = Vector3.right;
         public Vector3 anchor { get; set; }
         public Vector3 connectedAnchor { get; set; }
@@ -195,6 +196,9 @@ namespace UnityEngine
         public bool useSpring { get; set; }
         public bool useMotor { get; set; }
         public bool useLimits { get; set; }
+        public JointMotor motor { get; set; }
+        public JointLimits limits { get; set; }
+        public JointSpring spring { get; set; }
         public float angle => 0f;
         public float velocity => 0f;
     }
@@ -204,5 +208,33 @@ namespace UnityEngine
         public Vector3 secondaryAxis { get; set; } = Vector3.up;
         public bool configuredInWorldSpace { get; set; }
         public bool swapBodies { get; set; }
+        public float projectionAngle { get; set; } = 180f;
+        public float projectionDistance { get; set; } = 0.1f;
+        public JointProjectionMode projectionMode { get; set; }
+        public JointDrive slerpDrive { get; set; }
+        public JointDrive angularYZDrive { get; set; }
+        public JointDrive angularXDrive { get; set; }
+        public RotationDriveMode rotationDriveMode { get; set; }
+        public Vector3 targetAngularVelocity { get; set; }
+        public Quaternion targetRotation { get; set; } = Quaternion.identity;
+        public JointDrive zDrive { get; set; }
+        public JointDrive yDrive { get; set; }
+        public JointDrive xDrive { get; set; }
+        public Vector3 targetVelocity { get; set; }
+        public Vector3 targetPosition { get; set; }
+        public SoftJointLimit angularZLimit { get; set; }
+        public SoftJointLimit angularYLimit { get; set; }
+        public SoftJointLimit highAngularXLimit { get; set; }
+        public SoftJointLimit lowAngularXLimit { get; set; }
+        public SoftJointLimit linearLimit { get; set; }
+        public SoftJointLimitSpring angularYZLimitSpring { get; set; }
+        public SoftJointLimitSpring angularXLimitSpring { get; set; }
+        public SoftJointLimitSpring linearLimitSpring { get; set; }
+        public ConfigurableJointMotion angularZMotion { get; set; } = ConfigurableJointMotion.Free;
+        public ConfigurableJointMotion angularYMotion { get; set; } = ConfigurableJointMotion.Free;
+        public ConfigurableJointMotion angularXMotion { get; set; } = ConfigurableJointMotion.Free;
+        public ConfigurableJointMotion zMotion { get; set; } = ConfigurableJointMotion.Free;
+        public ConfigurableJointMotion yMotion { get; set; } = ConfigurableJointMotion.Free;
+        public ConfigurableJointMotion xMotion { get; set; } = ConfigurableJointMotion.Free;
     }
 }

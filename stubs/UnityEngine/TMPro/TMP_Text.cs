@@ -1,4 +1,5 @@
 // Stand-in for TextMesh Pro text (TMP_Text, TextMeshProUGUI, TextMeshPro) and TMP_FontAsset: text and style values held, no glyph layout.
+using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
@@ -52,6 +53,7 @@ namespace TMPro
 
     public class TMP_FontAsset : ScriptableObject
     {
+        public List<TMP_FontAsset> fallbackFontAssetTable = new List<TMP_FontAsset>();
     }
 
     public abstract class TMP_Text : MaskableGraphic

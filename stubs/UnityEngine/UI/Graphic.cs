@@ -29,6 +29,11 @@ namespace UnityEngine.UI
 
         public virtual Material materialForRendering => material;
 
+        private static Material s_DefaultGraphicMaterial;
+
+        /// <summary>The UI's default material, one instance shared by all graphics.</summary>
+        public static Material defaultGraphicMaterial => s_DefaultGraphicMaterial != null ? s_DefaultGraphicMaterial : (s_DefaultGraphicMaterial = new Material(Shader.Find("UI/Default")));
+
         public virtual Texture mainTexture => null;
 
         public RectTransform rectTransform => transform as RectTransform;

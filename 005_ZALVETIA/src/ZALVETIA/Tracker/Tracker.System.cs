@@ -72,8 +72,23 @@ namespace ZALVETIA.Tracker
         {
         }
 
+        /// <summary>
+        /// Hands the call to every active implementation, initializing it on first use. Nothing is
+        /// tracked while locked, before the system is active, or once the user refused consent.
+        /// </summary>
         static void _Execute(Action<ITrackerImplementation> action)
         {        
+            if (TrackLock > 0 || !DoesSingletonInstanceExist() || instance.State != SystemState.Active
+                || (ConsentResponse != null && ConsentResponse.Result == CallResult.Error))
+                return;
+            foreach (ITrackerImplementation tracker in instance.availableTracker)
+            {
+                if (tracker == null || !tracker.Active)
+                    continue;
+                if (!tracker.Initialized)
+                    tracker.Initialize(Application.version);
+                action(tracker);
+            }
         }
 
         internal static void TrackLog(string logString, string stackTrace, LogType type)

@@ -46,14 +46,16 @@ namespace ZALVETIA.Essentials
         /// <summary>
         /// Index of the first element matching the predicate, or -1.
         /// </summary>
-        public static int IndexOf<T>(this IList<T> list, Func<T, bool> predicate)
+        public static int IndexOf<T>(this IEnumerable<T> items, Func<T, bool> predicate)
         {
-            for (int i = 0; i < list.Count; i++)
+            int i = 0;
+            foreach (T item in items)
             {
-                if (predicate(list[i]))
+                if (predicate(item))
                 {
                     return i;
                 }
+                i++;
             }
             return -1;
         }

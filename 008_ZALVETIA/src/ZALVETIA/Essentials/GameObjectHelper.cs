@@ -257,7 +257,7 @@ namespace ZALVETIA.Essentials
         /// Destroys immediately (not at the end of the frame) or returns the instance back to the ObjectPool. NOTE: It may be necessary to call <see cref="ObjectPoolController.DiscardInstance"/> before calling destroy to avoid
         /// this instance from being re-used.
         /// </summary>
-        public static void DestroyImmediate(GameObject instance)
+        public static void DestroyImmediate(this GameObject instance)
         {
             ObjectPoolController.DestroyImmediate(instance);
         }

@@ -24,6 +24,11 @@ namespace ZALVETIA.Essentials
             }
         }
 
+        /// <summary>
+        /// True while the system is still initializing.
+        /// </summary>
+        public bool InitializationPending => State == SystemState.Initializing;
+
         protected override void OnEnableEx()
         {
             base.OnEnableEx();

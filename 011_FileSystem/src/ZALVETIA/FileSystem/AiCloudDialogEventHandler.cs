@@ -1,6 +1,5 @@
 using ZALVETIA.Essentials;
 using UnityEngine;
-using Application = UnityEngine.Device.Application;
 
 namespace ZALVETIA.FileSystem
 {

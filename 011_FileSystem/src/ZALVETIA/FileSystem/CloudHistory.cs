@@ -30,6 +30,30 @@ namespace ZALVETIA.FileSystem
 		}
 
 		/// <summary>
+		/// Adds the tail's entry to the file's history unless it is there already, keeping the
+		/// newest maximumCount entries.
+		/// </summary>
+		public static void UpdateChecksum(string fileName, Tail tail)
+		{
+			uint checksum = Adler32.ComputeChecksum(BitConverter.GetBytes(tail.timestamp.ToBinary()), tail.contentChecksum);
+			string cloudChecksumHistory = PlayerPrefs.GetString(GetPlayerPrefsKey(fileName), "");
+			string checksumString =
+				checksum.ToString("d", CultureInfo.InvariantCulture) + terminator;
+			if (Contains(cloudChecksumHistory, checksumString))
+			{
+				return;
+			}
+			cloudChecksumHistory += checksumString;
+			string[] entries = cloudChecksumHistory.Split(new[] { terminator }, StringSplitOptions.RemoveEmptyEntries);
+			if (entries.Length > maximumCount)
+			{
+				cloudChecksumHistory = string.Join(terminator.ToString(), entries, entries.Length - maximumCount, maximumCount) + terminator;
+			}
+			PlayerPrefs.SetString(GetPlayerPrefsKey(fileName), cloudChecksumHistory);
+			PlayerPrefs.Save();
+		}
+
+		/// <summary>
 		/// History is a sequence of "number|" entries. A match counts only at the start of the
 		/// string or right after a '|'. For example, "23|" must not match inside "123|".
 		/// </summary>

@@ -1,4 +1,4 @@
-using Path = ZALVETIA.Essentials.StringExtensions.Path;
+using ZALVETIA.Essentials;
 
 namespace ZALVETIA.FileSystem
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Threading.Tasks;
 using ZALVETIA.Essentials;
-using Path = ZALVETIA.Essentials.StringExtensions.Path;
 
 namespace ZALVETIA.FileSystem
 {

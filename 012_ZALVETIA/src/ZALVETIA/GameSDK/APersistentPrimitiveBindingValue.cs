@@ -1,5 +1,6 @@
 using ZALVETIA.Essentials;
 using ZALVETIA.GameSDK.Profiles;
+using DataProfile.ProtoBufModel;
 using System;
 using System.Collections;
 using UnityEngine;
@@ -66,8 +67,8 @@ namespace ZALVETIA.GameSDK
 		{
 			yield return WaitAll(
 				base.AwakeEx(),
-				GetService(out valueBinding, valueBindingName, allowExpansionTags: false),
-				GetService<CSPrimitivesProfile>(out profile, allowExpansionTags: false)
+				GetService(out valueBinding, valueBindingName),
+				GetService<CSPrimitivesProfile>(out profile)
 			);
 
 			// Chosen once after injection; changing dataStorage at runtime has no effect.

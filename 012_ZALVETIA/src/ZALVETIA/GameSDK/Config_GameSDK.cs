@@ -1,5 +1,6 @@
 using System;
 using ZALVETIA.Essentials;
+using DataProfile.ProtoBufModel;
 using UnityEngine;
 
 namespace ZALVETIA.GameSDK
@@ -67,7 +68,7 @@ namespace ZALVETIA.GameSDK
 		{
 			get
 			{
-				if (!DoesSingletonInstanceExist(logErrors: false))
+				if (!DoesSingletonInstanceExist(throwException: false))
 				{
 					// Before the singleton exists, the default version is returned without logging
 					// an error.

@@ -91,6 +91,8 @@ namespace ZALVETIA.GameSDK
 
         public System.Action InitializeSimulation => null;
 
+        public System.Action BeforePhysics2D => null;
+
         public System.Action UpdateConsistent => null;
 
         protected override void OnEnableEx()

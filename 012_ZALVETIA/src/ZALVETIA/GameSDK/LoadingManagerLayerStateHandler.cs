@@ -27,7 +27,7 @@ namespace ZALVETIA.GameSDK
 			yield return WaitAll(
 				base.AwakeEx(),
 				GetService(out loadingManager),
-				GetService(out stateManager, allowExpansionTags: false)
+				GetService(out stateManager)
 			);
 		}
 

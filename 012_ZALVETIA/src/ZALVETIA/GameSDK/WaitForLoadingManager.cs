@@ -1,5 +1,6 @@
 using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.Coroutines;
+using CustomCoroutines = ZALVETIA.Essentials.Coroutines.CustomCoroutines;
 using System.Collections;
 
 namespace ZALVETIA.GameSDK

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 
 using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.Reportable;
-using ZALVETIA.UserHandling.PS5;
 using UnityEngine;
 
 namespace ZALVETIA.GamersNetwork.PS5.Activities

@@ -1,6 +1,4 @@
 using ZALVETIA.Essentials;
-using ZALVETIA.Essentials.Extensions;
-using ZALVETIA.Game;
 using ZALVETIA.GameSDK.PlayerInput;
 using System.Collections;
 using TMPro;
@@ -40,7 +38,7 @@ namespace ZALVETIA.GameSDK
 
             // A non-float option cannot feed the multiplier, so it is dropped here and the
             // pointer-type multiplier is used instead.
-            if (customScaleMultiplierFloatOption != null && customScaleMultiplierFloatOption.DataType != SavedOptionConfig.OptionDataType.Number_Float)
+            if (customScaleMultiplierFloatOption != null && customScaleMultiplierFloatOption.DataType != SavedOptionConfig.OptionDataType.Float)
             {
                 CSDebug.LogError("customScaleMultiplierFloatOption is not a float option. It will be ignored", customScaleMultiplierFloatOption);
                 customScaleMultiplierFloatOption = null;
@@ -50,7 +48,7 @@ namespace ZALVETIA.GameSDK
             {
                 // Only fetched when a custom option is set; OnEnableEx and OnDisableEx skip the
                 // subscription while it is null.
-                yield return GetService(out optionsProfile, throwExceptionIfNotFound: false);
+                yield return GetService(out optionsProfile, logErrorWhenNotFound: false);
             }
         }
 

@@ -1,11 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using TelroDex.Targeting;
 using ZALVETIA.AudioToolkit;
 using ZALVETIA.Essentials;
-using CS.Game.Scripts.Hub.BuildPlace.ConstructionSpot.FlowChecks;
-using ZALVETIA.GameSDK.PlayerInput.Utility;
 using ZALVETIA.InstructionMachine;
 using ZALVETIA.Undo;
 using UnityEngine;

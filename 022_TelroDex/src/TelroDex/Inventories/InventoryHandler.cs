@@ -1,5 +1,4 @@
 using ZALVETIA.Essentials;
-using CS.LEGOProfileManagement;
 using ZALVETIA.Undo;
 using System;
 using System.Collections;

@@ -35,7 +35,7 @@ namespace TelroDex.LocalizationTest
             textBinding.SetImmediate(text);
             // Runs the dependency queue so the bound text reaches the animator before it is forced
             // to update in the same frame.
-            Dependency.DependencySynchronizer.RunQueue();
+            ZALVETIA.Essentials.Dependency.DependencySynchronizer.RunQueue();
             if (!useTypewriter)
             {
                 textAnimator.ShowAllCharacters(true);

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using CsvHelper;
 using CsvHelper.Configuration;
+using CsvConfiguration = CsvHelper.Configuration.Configuration;
 using UnityEngine;
 
 namespace TelroDex.LocalizationTest
@@ -52,10 +53,10 @@ namespace TelroDex.LocalizationTest
                 string value = null;
                 // A row with fewer fields than the header makes the row shorter, so looking up a
                 // later language column for that row can fail.
-                for (int i = 0; i < csvReader.Parser.FieldCount; i++)
+                for (int i = 0; i < csvReader.Context.Record.Length; i++)
                 {
-                    // If a field cannot be read, value keeps the previous field's content.
-                    csvReader.SafeTryGetField(i, ref value);
+                    // If a field cannot be read, value is null.
+                    csvReader.SafeTryGetField(i, out value);
                     line.fields.Add(value);
                 }
                 localizationStorage.AddLine(line);
@@ -72,7 +73,8 @@ namespace TelroDex.LocalizationTest
             using (CsvReader csvReader = new CsvReader(stringReader, csvConfiguration))
             {
                 csvReader.Read();
-                localizationStorage.SetFieldHeaders(csvReader.FieldHeaders);
+                csvReader.ReadHeader();
+                localizationStorage.SetFieldHeaders(csvReader.Context.HeaderRecord);
             }
         }
     }

@@ -134,7 +134,7 @@ namespace TelroDex.Minigames
                 else
                 {
                     if (SingletonInitializationBehaviour<PointerTypeManager>.instance.LastPointerType == PointerTypeManager.PointerType.Touch)
-                        delta = (CSTouchInput.GetTouch().position - parentScreenRect.center).normalized;
+                        delta = (CSTouchInput.GetTouch(CSTouchInput.TouchSelector.All, 0).position - parentScreenRect.center).normalized;
                     else
                         delta = (SingletonInitializationBehaviour<CursorPosition>.instance.CursorPosition_SS - parentScreenRect.center).normalized;
                 }

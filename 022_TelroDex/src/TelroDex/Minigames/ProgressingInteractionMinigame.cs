@@ -133,7 +133,7 @@ namespace TelroDex.Minigames
         {
             yield return InitializationBehaviour.WaitAll(
                 base.AwakeEx(),
-                GetService(out this.currentValueBinding, this.currentValueBindingName, optional: true),
+                GetService(out this.currentValueBinding, this.currentValueBindingName, logErrorWhenNotFound: false),
                 GetService(out this.onFinishPositionRootBinding, this.onFinishPositionRootBindingName)
             );
             // Zero is always a snap border, so snapping can return to rest.

@@ -1,3 +1,5 @@
+using ZALVETIA.Essentials;
+
 namespace TelroDex.Minigames
 {
     public class ProgressingInteractionMinigameButton : CSButton<ProgressingInteractionMinigame>

@@ -53,7 +53,7 @@ namespace TelroDex.Skills
         {
             yield return InitializationBehaviour.WaitAll(
                 base.AwakeEx(),
-                GetService(out selectedMinifigureBinding, forceBinding: true),
+                GetService(out selectedMinifigureBinding, registerOnChange: true),
                 GetService(out stateManager),
                 GetService(out skillHandler),
                 GetService(out sequenceDuringSkillUseBinding, sequenceDuringSkillUseBindingName),

@@ -16,7 +16,7 @@ namespace TelroDex.Skills
 		{
 			yield return InitializationBehaviour.WaitAll(
 				base.AwakeEx(),
-				GetService(out currentSkillConfigBinding, currentSkillConfigBindingName, forceBinding: true));
+				GetService(out currentSkillConfigBinding, currentSkillConfigBindingName, registerOnChange: true));
 		}
 		protected override float GetData()
 		{

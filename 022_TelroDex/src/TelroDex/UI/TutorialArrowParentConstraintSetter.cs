@@ -53,7 +53,7 @@ namespace TelroDex.UI {
                 }
 
                 doFade = true;
-                var screenPosition_SS = transform.GetPosition_SS(Camera.main);
+                var screenPosition_SS = ZALVETIA.GameSDK.TransformHelpers.GetPosition_SS(transform, Camera.main);
                 Vector3 viewport = Camera.main.ScreenToViewportPoint(screenPosition_SS);
                 // Mirrors the arrow per axis by screen half, e.g. a target at viewport (0.8, 0.3)
                 // gives scale (1, -1, 1).

@@ -6,7 +6,6 @@ using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.CheatGui;
 using ZALVETIA.GameSDK.Profiles;
 using TelroDex;
-using TelroDex.Dialogs;
 using TelroDex.UI;
 using Cursor = ZALVETIA.Essentials.CheatGui.Cursor;
 

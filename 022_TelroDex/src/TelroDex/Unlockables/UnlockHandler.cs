@@ -1,12 +1,9 @@
-using TelroDex.Game;
 using ZALVETIA.Essentials;
 using System.Collections;
-using CS.AudioTK;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
-using TelroDex.Unlockables.Data;
 
 namespace TelroDex.Unlockables
 {

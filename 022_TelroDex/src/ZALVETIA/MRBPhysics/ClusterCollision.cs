@@ -1,7 +1,6 @@
 using UnityEngine;
 using ZALVETIA.Essentials;
 using System.Collections;
-using CS.Game;
 
 namespace ZALVETIA.MRBPhysics
 {

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using TelroDex;
-using ZALVETIA.Essentials.DebugUtilities;
 using ZALVETIA.Essentials.Math;
-using ZALVETIA.Essentials.ResourceManagement;
 using ZALVETIA.GameSDK;
 using ZALVETIA.Undo;
 using MathNet.Numerics.LinearAlgebra;
@@ -916,7 +914,7 @@ namespace ZALVETIA.MRBPhysics
             // Static clusters seed the walk only from anchors. Other clusters also seed from
             // bricks that took a collision, skipping collision bricks that now belong to another
             // cluster.
-            var collisionBricks = cluster.clusterType == Cluster.ClusterType.Static ? null : cluster.collisionBricks;
+            var collisionBricks = cluster.clusterType == ClusterType.Static ? null : cluster.collisionBricks;
             var bricks = cluster.Bricks;
             
             List<SimulatedBrick> currentBricks;

@@ -109,9 +109,10 @@ namespace ZALVETIA.RazerChroma
 
         public override void DeInitialize()
         {
+            var wasAvailable = State == SystemState.Available;
             base.DeInitialize();
 
-            if (cppFuncDelegatePtr != IntPtr.Zero && State != SystemState.Available)
+            if (cppFuncDelegatePtr == IntPtr.Zero || !wasAvailable)
                 return;
 
             ChromaAnimationAPI.StopAll();

@@ -13,7 +13,7 @@ namespace ZALVETIA.Essentials
             return float.Parse(s, NumberStyles.Float, CultureInfo.InvariantCulture);
         }
 
-        public static int Int(string s)
+        public static int Int(this string s)
         {
             return int.Parse(s, NumberStyles.Integer, CultureInfo.InvariantCulture);
         }

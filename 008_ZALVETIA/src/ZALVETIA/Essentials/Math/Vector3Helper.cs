@@ -167,7 +167,7 @@ namespace ZALVETIA.Essentials.Math
         /// A zero component in w gives infinity, or NaN if the matching v component is also zero,
         /// following float division.
         /// </summary>
-        public static Vector3 DivideComponentwise(Vector3 v, Vector3 w)
+        public static Vector3 DivideComponentwise(this Vector3 v, Vector3 w)
         {
             return new Vector3(v.x / w.x, v.y / w.y, v.z / w.z);
         }

@@ -1,3 +1,5 @@
+using DataProfile.ProtoBufModel;
+
 namespace ZALVETIA.GameSDK.Profiles
 {
 	public class CSPrimitivesProfile : AProfileDataHandler

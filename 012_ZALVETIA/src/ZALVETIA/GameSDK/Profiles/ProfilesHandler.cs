@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.CheatGui;
-using ProtoBufModels;
+using DataProfile.ProtoBufModel;
 using UnityEngine;
 
 namespace ZALVETIA.GameSDK.Profiles
@@ -22,7 +22,8 @@ namespace ZALVETIA.GameSDK.Profiles
             Unloaded,
             Loading,
             Loaded,
-            Saving
+            Saving,
+            NotLoaded = Unloaded
         }
 
         /// <summary>

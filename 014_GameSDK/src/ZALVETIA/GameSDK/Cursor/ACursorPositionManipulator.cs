@@ -26,8 +26,8 @@ namespace ZALVETIA.GameSDK.Cursor
         protected override IEnumerable AwakeEx()
         {
             yield return WaitAll(base.AwakeEx(),
-                GetService(out stateManager, throwExceptionIfNotFound: false),
-                GetService(out cursorPosition, throwExceptionIfNotFound: false));
+                GetService(out stateManager, logErrorWhenNotFound: false),
+                GetService(out cursorPosition, logErrorWhenNotFound: false));
         }
 
         protected override void OnEnableEx()

@@ -23,8 +23,8 @@ namespace ZALVETIA.GameSDK.Cursor
         protected override IEnumerable AwakeEx()
         {
             yield return WaitAll(base.AwakeEx(),
-                GetService(out stateManager, throwExceptionIfNotFound: false),
-                GetService(out cursorPositionSnapper, throwExceptionIfNotFound: false));
+                GetService(out stateManager, logErrorWhenNotFound: false),
+                GetService(out cursorPositionSnapper, logErrorWhenNotFound: false));
         }
 
         protected override void OnEnableEx()

@@ -1,5 +1,4 @@
 using ZALVETIA.Essentials;
-using ZALVETIA.Essentials.Extensions;
 using ZALVETIA.GameSDK.PlayerInput;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using ZALVETIA.Essentials;
-using ZALVETIA.Essentials.Extensions;
 using ZALVETIA.Essentials.Math;
 using ZALVETIA.GameSDK.PlayerInput;
 using ZALVETIA.GameSDK.PlayerInput.Rewired;
@@ -41,7 +40,7 @@ namespace ZALVETIA.GameSDK.Cursor
         protected override IEnumerable AwakeEx()
         {
             yield return WaitAll(base.AwakeEx(),
-                GetService(out cursorInputDelegator, throwExceptionIfNotFound: false));
+                GetService(out cursorInputDelegator, logErrorWhenNotFound: false));
 
             // Starts centred; integer division drops the half pixel on odd screen sizes.
             _cursorPosition_SS = new Vector2(Screen.width / 2, Screen.height / 2);

@@ -1,11 +1,9 @@
 using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.CheatGui;
-using ZALVETIA.Essentials.Extensions;
 using ZALVETIA.Essentials.Math;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.TextCore.Text;
 using UnityEngine.UIElements;
 
 namespace ZALVETIA.GameSDK.Cursor
@@ -88,9 +86,9 @@ namespace ZALVETIA.GameSDK.Cursor
         protected override IEnumerable AwakeEx()
         {
             yield return WaitAll(base.AwakeEx(),
-                (GetService(out cursorPosition, throwExceptionIfNotFound: false)),
-                (TryGetService(out screenToWorldHandler, screenToWorldHandlerName, throwExceptionIfNotFound: false)),
-                (TryGetService(out selectedElementBinding, selectedElementBindingName, throwExceptionIfNotFound: false)));
+                (GetService(out cursorPosition, logErrorWhenNotFound: false)),
+                (TryGetService(out screenToWorldHandler, screenToWorldHandlerName)),
+                (TryGetService(out selectedElementBinding, selectedElementBindingName)));
 
             if (cursorCamera == null)
             {

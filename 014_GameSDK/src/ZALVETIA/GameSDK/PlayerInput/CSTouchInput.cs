@@ -31,7 +31,12 @@ namespace ZALVETIA.GameSDK.PlayerInput
             StartedNotOverGUI = (1 << 1),
 
             CurrentlyOverGUI = (1 << 2),
-            CurrentlyNotOverGUI = (1 << 3)
+            CurrentlyNotOverGUI = (1 << 3),
+
+            /// <summary>
+            /// Touches that began and stay off the GUI.
+            /// </summary>
+            Restricted = StartedNotOverGUI | CurrentlyNotOverGUI
         }
 
         public static event Action TouchesUpdated;

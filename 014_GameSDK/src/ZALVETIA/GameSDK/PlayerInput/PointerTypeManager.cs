@@ -8,6 +8,7 @@ using ZALVETIA.Essentials.CheatGui;
 
 namespace ZALVETIA.GameSDK.PlayerInput
 {
+    using Cursor = UnityEngine.Cursor;
     public class PointerTypeManager : SingletonInitializationBehaviour<PointerTypeManager>
     {
         public enum PointerType
@@ -16,6 +17,9 @@ namespace ZALVETIA.GameSDK.PlayerInput
             MOUSE = 1,
             CONTROLLER = 2,
             XR = 3,
+
+            // Other names callers use.
+            Touch = TOUCH, Mouse = MOUSE, Controller = CONTROLLER, Pad = CONTROLLER, Gamepad = CONTROLLER,
         }
 
         [CheatGuiDisplayable(false, true, true)]

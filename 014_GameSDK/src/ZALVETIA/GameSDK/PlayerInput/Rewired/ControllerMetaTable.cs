@@ -18,6 +18,11 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
 		[Serializable]
 		public struct ControllerMetaElementContainer : ISerializationCallbackReceiver
 		{
+			/// <summary>
+			/// The empty, invalid container.
+			/// </summary>
+			public static ControllerMetaElementContainer Default => default;
+
 			public bool Valid
 			{
 				get;
@@ -193,7 +198,7 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
 			return false;
 		}
 
-		public virtual GameObject GetControlsPrefab(string controllerMeta)
+		public virtual GameObject GetControlsPrefab(string controllerMeta = null)
 		{
 			return defaultControlsPrefab;
 		}

@@ -1,5 +1,4 @@
 using ZALVETIA.Essentials;
-using ZALVETIA.Game;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using System.Collections;
 using ZALVETIA.Essentials;
-using ZALVETIA.Game;
 using Rewired;
 using UnityEngine;
 

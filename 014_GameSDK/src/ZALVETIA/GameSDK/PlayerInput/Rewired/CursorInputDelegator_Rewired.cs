@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Rewired;
 using ZALVETIA.Essentials;
-using ZALVETIA.InteractiveScene;
 
 namespace ZALVETIA.GameSDK.PlayerInput.Rewired
 {

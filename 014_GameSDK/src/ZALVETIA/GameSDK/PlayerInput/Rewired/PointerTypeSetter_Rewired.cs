@@ -4,7 +4,7 @@ using Rewired;
 using System.Collections;
 using System.Linq;
 using UnityEngine;
-using static PointerTypeManager;
+using static ZALVETIA.GameSDK.PlayerInput.PointerTypeManager;
 
 namespace ZALVETIA.GameSDK.PlayerInput.Rewired
 {

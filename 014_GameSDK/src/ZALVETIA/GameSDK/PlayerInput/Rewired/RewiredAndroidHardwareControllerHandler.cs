@@ -1,6 +1,5 @@
 using System;
 using ZALVETIA.Essentials;
-using ZALVETIA.Game;
 using Rewired;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -22,7 +22,7 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
         
         protected override IEnumerable AwakeEx()
         {
-            yield return InitializationBehaviour.WaitAll(base.AwakeEx(), GetService(out csButton), GetService(out fillAmountBinding, serviceName: fillAmountBindingName));
+            yield return InitializationBehaviour.WaitAll(base.AwakeEx(), GetService(out csButton), GetService(out fillAmountBinding, name: fillAmountBindingName));
         }
 
         protected override void OnEnableEx()

@@ -7,10 +7,10 @@ using Rewired;
 using UnityEngine;
 using UnityEngine.Serialization;
 using ControllerType = Rewired.ControllerType;
-using Cursor = ZALVETIA.Essentials.CheatGui.Cursor;
 
 namespace ZALVETIA.GameSDK.PlayerInput.Rewired
 {
+    using Cursor = ZALVETIA.Essentials.CheatGui.Cursor;
     /// <summary>
     /// Single scene-wide owner of which Rewired map category is active for every player, which
     /// joystick layout rule set is applied, and which actions are disabled by name.

@@ -9,10 +9,10 @@ using Rewired;
 using Rewired.Data;
 using Rewired.Data.Mapping;
 using UnityEngine;
-using Cursor = ZALVETIA.Essentials.CheatGui.Cursor;
 
 namespace ZALVETIA.GameSDK.PlayerInput.Rewired
 {
+	using Cursor = ZALVETIA.Essentials.CheatGui.Cursor;
 	public class RewiredControllerMetaHandler : SingletonSystem<RewiredControllerMetaHandler>, IPlatformDependentObjectReferences
 	{
 		public enum ControllerElementIdentifiers {
@@ -165,7 +165,7 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
 					_tableLookup = instance.metaTables.Where(x => x.Valid && x.ObjectReference is ControllerMetaTable)
 						.OrderByDescending(x => x.IsNamedController)
 						.ThenBy(x => x.DefineConstraints.Count(y => !string.IsNullOrWhiteSpace(y)) == 0)
-						.ThenBy(x => x.PlatformFlags == PlatformFlags.All)
+						.ThenBy(x => x.PlatformFlags == PlatformHelper.PlatformFlags.All)
 						.ThenBy(x => instance.metaTables.IndexOf(x))
 						.ToLookup(x => x.PointerType);
 				}
@@ -822,34 +822,34 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
 
 			if (lastActiveController[0] != null)
 			{
-				CheatGui.Label(ref cursor, isRenderPass, $"Last active Controller: {lastActiveController[0]?.hardwareTypeGuid}", style: CheatGui.CheatGUILabelStyle.Metrics);
-				CheatGui.Label(ref cursor, isRenderPass, $"Name: {lastActiveController[0]?.name}", style: CheatGui.CheatGUILabelStyle.Metrics);
+				CheatGui.Label(ref cursor, isRenderPass, $"Last active Controller: {lastActiveController[0]?.hardwareTypeGuid}", labelStyle: CheatGui.CheatGUILabelStyle.Metrics);
+				CheatGui.Label(ref cursor, isRenderPass, $"Name: {lastActiveController[0]?.name}", labelStyle: CheatGui.CheatGUILabelStyle.Metrics);
 			}
 
-			CheatGui.Label(ref cursor, isRenderPass, $"Joystick maps ({controllerTables.Count()})", style: CheatGui.CheatGUILabelStyle.Metrics);
+			CheatGui.Label(ref cursor, isRenderPass, $"Joystick maps ({controllerTables.Count()})", labelStyle: CheatGui.CheatGUILabelStyle.Metrics);
 			cursor.Indent(20);
 			foreach (RewiredInputActionControllerMetaHanderMetaTable item in controllerTables)
 			{
 				bool valid = item.IsValidForController($"{lastActiveController[0]?.hardwareTypeGuid};{lastActiveController[0]?.name}");
-				CheatGui.Label(ref cursor, isRenderPass, $"{item.ObjectReference.name} ({(valid ? "valid" : "invalid")})", style: CheatGui.CheatGUILabelStyle.Metrics);
+				CheatGui.Label(ref cursor, isRenderPass, $"{item.ObjectReference.name} ({(valid ? "valid" : "invalid")})", labelStyle: CheatGui.CheatGUILabelStyle.Metrics);
 			}
 			cursor.Indent(-20);
 
-			CheatGui.Label(ref cursor, isRenderPass, $"Keyboard/Mouse maps ({mouseTables.Count()})", style: CheatGui.CheatGUILabelStyle.Metrics);
+			CheatGui.Label(ref cursor, isRenderPass, $"Keyboard/Mouse maps ({mouseTables.Count()})", labelStyle: CheatGui.CheatGUILabelStyle.Metrics);
 			cursor.Indent(20);
 			foreach (RewiredInputActionControllerMetaHanderMetaTable item in mouseTables)
 			{
 				bool valid = item.IsValidForController($"{lastActiveController[0]?.name}");
-				CheatGui.Label(ref cursor, isRenderPass, $"{item.ObjectReference.name} ({(valid ? "valid" : "invalid")})", style: CheatGui.CheatGUILabelStyle.Metrics);
+				CheatGui.Label(ref cursor, isRenderPass, $"{item.ObjectReference.name} ({(valid ? "valid" : "invalid")})", labelStyle: CheatGui.CheatGUILabelStyle.Metrics);
 			}
 			cursor.Indent(-20);
 
-			CheatGui.Label(ref cursor, isRenderPass, $"Custom maps ({customTables.Count()})", style: CheatGui.CheatGUILabelStyle.Metrics);
+			CheatGui.Label(ref cursor, isRenderPass, $"Custom maps ({customTables.Count()})", labelStyle: CheatGui.CheatGUILabelStyle.Metrics);
 			cursor.Indent(20);
 			foreach (RewiredInputActionControllerMetaHanderMetaTable item in customTables)
 			{
 				bool valid = item.IsValidForController($"{lastActiveController[0]?.name}");
-				CheatGui.Label(ref cursor, isRenderPass, $"{item.ObjectReference.name} ({(valid ? "valid" : "invalid")})", style: CheatGui.CheatGUILabelStyle.Metrics);
+				CheatGui.Label(ref cursor, isRenderPass, $"{item.ObjectReference.name} ({(valid ? "valid" : "invalid")})", labelStyle: CheatGui.CheatGUILabelStyle.Metrics);
 			}
 			cursor.Indent(-20);
 			return cursor;

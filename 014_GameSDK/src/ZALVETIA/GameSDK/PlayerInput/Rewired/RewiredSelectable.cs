@@ -121,7 +121,7 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
             {
                 // The navigator is only looked up when Navigateable is set; Activate and
                 // DeActivate use it under the same flag.
-                yield return InitializationBehaviour.WaitAll(GetService(out selectablesNavigator, serviceName: selectablesNavigatorName));
+                yield return InitializationBehaviour.WaitAll(GetService(out selectablesNavigator, name: selectablesNavigatorName));
             }
         }
 

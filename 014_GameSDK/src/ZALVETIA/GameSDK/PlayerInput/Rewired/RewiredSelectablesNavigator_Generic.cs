@@ -4,16 +4,15 @@ using System.Linq;
 using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.CheatGui;
 using ZALVETIA.Essentials.Math;
-using ZALVETIA.GameSDK.Settings;
 using JetBrains.Annotations;
 using Rewired;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Cursor = ZALVETIA.Essentials.CheatGui.Cursor;
 
 namespace ZALVETIA.GameSDK.PlayerInput.Rewired
 {
+	using Cursor = ZALVETIA.Essentials.CheatGui.Cursor;
 	public class RewiredSelectablesNavigator_Generic : InputFocusStackChecker, IRewiredSelectablesNavigator
 	{
 		#region navigation

@@ -15,6 +15,26 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
         /// </summary>
         private const CSTouchInput.TouchSelector ValidTouchesSelector = CSTouchInput.TouchSelector.StartedNotOverGUI;
 
+        /// <summary>
+        /// Button and axis indices of the "TouchController" custom controller.
+        /// </summary>
+        private enum ButtonEnum
+        {
+            SingleFinger,
+            TwoFingers,
+            ThreeFingers
+        }
+
+        private enum AxisEnum
+        {
+            Vertical_OneFinger,
+            Horizontal_OneFinger,
+            Vertical_TwoFingers,
+            Horizontal_TwoFingers,
+            Pitch,
+            Pitch_2
+        }
+
         [SerializeField, Tooltip("When true: i.e. One-Finger-Button callback will return true when 2 touches were recognized and 1 is released. When false: One-Finger-Button callback will return false when 2 or more fingers were on screen. This will reset once 0 touches are recogniced.")]
         private bool touchButtonCallbacksOnFingersRelease = true;
         [SerializeField]
@@ -154,7 +174,7 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
         {
             // Gyro stays on only while touch is the last pointer type, to stop tilt reading on
             // other inputs.
-            if (PointerTypeManager.instance.LastPointerType != PointerType.Touch && Input.gyro.enabled)
+            if (PointerTypeManager.instance.LastPointerType != PointerTypeManager.PointerType.TOUCH && Input.gyro.enabled)
             {
                 // always turn it off again. 
                 Input.gyro.enabled = false;
@@ -296,7 +316,7 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
                     }
                 case AxisEnum.Pitch_2:
                     {
-                        if (PointerTypeManager.instance.LastPointerType == PointerType.Touch)
+                        if (PointerTypeManager.instance.LastPointerType == PointerTypeManager.PointerType.TOUCH)
                         {
                             Input.gyro.enabled = true;
                             Vector3 up = (Input.gyro.enabled) ? Input.gyro.attitude * Vector3.up : Quaternion.identity * Vector3.up;

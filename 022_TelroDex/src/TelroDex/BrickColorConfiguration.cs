@@ -1,0 +1,22 @@
+using UnityEngine;
+
+namespace TelroDex
+{
+    /// <summary>
+    /// One LEGO colour: its LEGO colour id and the colour it is drawn with.
+    /// </summary>
+    [CreateAssetMenu(menuName = "TelroDex/BrickColorConfiguration")]
+    public class BrickColorConfiguration : ScriptableObject
+    {
+        [SerializeField] int legoId;
+        [SerializeField] Color color = Color.white;
+
+        public int LegoId => legoId;
+        public Color Color => color;
+
+        public override string ToString()
+        {
+            return $"{name} ({legoId})";
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace TelroDex
+{
+    public interface INodeVisitor<T> where T : Brick_Base
+    {
+        void VisitNode(BrickGraphNode<T> node);
+    }
+}

@@ -1,0 +1,7 @@
+namespace TelroDex
+{
+    public interface ISceneConfiguration
+    {
+        bool IsGameplayScene { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace TelroDex.LocalGrid
+{
+    public enum Cell
+    {
+        Empty,
+        OccupiedByBrick,
+        BrickOverlappingWithBuildVolume,
+    }
+}

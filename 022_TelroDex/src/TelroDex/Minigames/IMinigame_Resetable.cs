@@ -1,0 +1,7 @@
+namespace TelroDex.Minigames
+{
+    public interface IMinigame_Resetable
+    {
+        void ResetMinigame();
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace TelroDex.SingleBrickMaterialSetters
+{
+    public interface IPropertySetter
+    {
+        void Set(Material material);
+    }
+}

@@ -1,0 +1,7 @@
+namespace TelroDex.SingleBrickMaterialSetters
+{
+    public interface IShaderKeywordFloatProvider
+    {
+        ShaderKeywordFloat Get();
+    }
+}

@@ -1,0 +1,27 @@
+// The Razer Chroma lighting of the boot scene (part 022): the SDK manager and the effects manager with
+// the layer the game's effects play on. Without the Razer Chroma SDK on this machine the manager reports
+// itself unavailable and the effects manager disables itself, so its worker thread never starts (when
+// it runs, disabling the effects manager ends it).
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using ZALVETIA.RazerChroma;
+
+static class BootChroma
+{
+    public static void Build()
+    {
+        var chroma = new GameObject("RazerChroma");
+        chroma.SetActive(false);
+        chroma.AddComponent<RazerChromaManager>();
+        var layer = new RazerChromaEffectsLayer();
+        Set(layer, "layerName", "Game");
+        Set(chroma.AddComponent<RazerChromaEffectsManager>(), "layers", new List<RazerChromaEffectsLayer> { layer });
+        chroma.SetActive(true);
+    }
+
+    static void Set(object target, string field, object value)
+    {
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+    }
+}

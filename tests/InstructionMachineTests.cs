@@ -1,0 +1,96 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+using ZALVETIA.Essentials;
+using ZALVETIA.InstructionMachine;
+using ZALVETIA.InstructionMachine.Airtable;
+using ZALVETIA.InstructionMachine.Excel;
+
+namespace Tests
+{
+    public class InstructionMachineTests : TestBase
+    {
+        // Excel layout: only a block's first row names it. "{1}"/"{2}" are Call's parameters.
+        const string IntroCsv =
+            "Block,Label,Instruction,Parameters\n" +
+            "Intro,,AddFlags,seen | tutorial\n" +
+            ",,Wait,0.1\n" +
+            ",,Goto,AfterSkip\n" +
+            ",,AddFlags,skipped\n" +
+            ",AfterSkip,Call Greet,Alice | Bob\n" +
+            ",,SetBool,true\n" +
+            ",,WaitEvent,Go\n" +
+            ",#,AddFlags,ignored\n" +
+            "Greet,,AddFlags,greeted_{1} | {2}\n";
+
+        InstructionMachine machine;
+        readonly List<bool> ended = new List<bool>();
+
+        /// <summary>The sequencer as a scene holds it: machine, a provider, the handlers and a bool binding.</summary>
+        GameObject Scene(AInstructionBlockProvider provider = null)
+        {
+            var root = Root("Sequencer");
+            machine = Add<InstructionMachine>(root);
+            machine.Ended += (m, ok) => ended.Add(ok);
+            Add<BoolRootBinding>(root, "_injectName", "TutorialShown");
+            var handlers = Child(root, "Handlers");
+            Add<AddFlagsInstructionHandler>(handlers, "_instructionName", "AddFlags");
+            Add<WaitInstructionHandler>(handlers, "_instructionName", "Wait");
+            Add<GotoInstructionHandler>(handlers, "_instructionName", "Goto");
+            Add<CallInstructionHandler>(handlers, "_instructionName", "Call");
+            Add<BoolBindingInstructionHandler>(handlers, "_instructionName", "SetBool", "rootBindingName", "TutorialShown");
+            Add<WaitEventInstructionHandler>(handlers, "_instructionName", "WaitEvent");
+            return root;
+        }
+
+        static T Csv<T>(string name, string text) where T : AInstructionBlockProvider.CsvFileConfiguration, new()
+        {
+            var config = new T();
+            Set(config, "csv", new TextAsset(text) { name = name });
+            return config;
+        }
+
+        [Fact] // J14
+        public void ExcelBlockRunsFlagsWaitGotoCallBindingAndEvent()
+        {
+            var root = Scene();
+            Add<ExcelInstructionBlockProvider>(Child(root, "Instructions"), "sources",
+                new List<ExcelInstructionBlockProvider.CsvFileConfiguration_Excel> { Csv<ExcelInstructionBlockProvider.CsvFileConfiguration_Excel>("Tutorial", IntroCsv) });
+            root.SetActive(true);
+            Frames(2);
+
+            machine.ExecuteInstructionBlock("Intro");
+            Frames(30);
+
+            Assert.False(machine.Idle); // waiting for the event
+            Assert.True(machine.HasFlag("seen") && machine.HasFlag("tutorial"));
+            Assert.True(machine.HasFlag("greeted_Alice") && machine.HasFlag("Bob"));
+            Assert.False(machine.HasFlag("skipped"));
+            Assert.True(root.GetComponent<BoolRootBinding>().Data);
+            Assert.Empty(ended);
+
+            InstructionMachine.FireInstructionEvent("Go");
+            Assert.True(UnityHost.RunUntil(() => machine.Idle, 5));
+            Assert.Equal(new[] { true }, ended);
+            Assert.False(machine.HasFlag("ignored"));
+        }
+
+        [Fact]
+        public void UnknownInstructionEndsTheBlockWithAnError()
+        {
+            // Airtable layout: every row names its block.
+            var root = Scene();
+            Add<AirtableInstructionBlockProvider>(Child(root, "Instructions"), "sources",
+                new List<AInstructionBlockProvider.CsvFileConfiguration> { Csv<AInstructionBlockProvider.CsvFileConfiguration>("Broken",
+                    "Block,Label,Instruction,Parameters\nBroken,,Dance,now\nBroken,,AddFlags,after\n") });
+            root.SetActive(true);
+            Frames(2);
+
+            machine.ExecuteInstructionBlock("Broken");
+            Assert.True(UnityHost.RunUntil(() => machine.Idle, 5));
+
+            Assert.Equal(new[] { false }, ended);
+            Assert.False(machine.HasFlag("after"));
+        }
+    }
+}

@@ -29,6 +29,7 @@ static class Program
         {
             BootScene.Build();
             BootSceneRest.Build();
+            BootMedia.Build();
         });
         UnityHost.RunRuntimeInitializeOnLoadMethods(true, game);
         UnityHost.LoadFirstScene();

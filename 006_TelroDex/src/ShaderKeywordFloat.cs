@@ -13,5 +13,9 @@ namespace TelroDex
         DimensionMaskedObject = (1 << 4),
         DissolvedObject = (1 << 5),
         Particle = (1 << 6),
+        _EFFECT_OBJECT_BIT = (1 << 3),
+
+        // The shader's keyword names, as the material setters call them.
+        _FLIP_BIT = FlipLogo, _USE_DIMENSION_MASK_BIT = DimensionMaskedObject, _USE_DISSOLVING_BIT = DissolvedObject,
     }
 }

@@ -58,7 +58,7 @@ namespace TelroDex
 			return binaryData;
 		}
 
-		public static SerializedConstruction FromBinary(byte[] data)
+		public static SerializedConstruction FromBinary(this byte[] data)
 		{
 			ProtoBufModelsSerializer.DeSerializationStatus status;
 			SerializedConstruction construction;

@@ -43,6 +43,9 @@ namespace UnityEngine.Playables
         public PlayState state => _playing && _graph.IsValid() ? PlayState.Playing : PlayState.Paused;
         public PlayableGraph playableGraph => _graph;
 
+        /// <summary>Raised when a playing or paused graph is stopped (by Stop or by reaching the end with wrap mode None).</summary>
+        public event System.Action<PlayableDirector> stopped;
+
         /// <summary>Setting another asset stops the current graph.</summary>
         public PlayableAsset playableAsset
         {
@@ -96,6 +99,7 @@ namespace UnityEngine.Playables
             _graph.Destroy();
             _timeline = null;
             time = initialTime;
+            stopped?.Invoke(this);
         }
 
         public void RebuildGraph()

@@ -116,6 +116,13 @@ namespace UnityEngine
 
         public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
 
+        /// <summary>The culling parameters of the camera's view: its view-projection matrix. False when the viewport is empty.</summary>
+        public bool TryGetCullingParameters(out Rendering.ScriptableCullingParameters cullingParameters)
+        {
+            cullingParameters = new Rendering.ScriptableCullingParameters { cullingMatrix = projectionMatrix * worldToCameraMatrix };
+            return rect.width > 0f && rect.height > 0f;
+        }
+
         public Matrix4x4 projectionMatrix
         {
             get

@@ -106,7 +106,7 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_Interactable = true;
         [SerializeField] private Graphic m_TargetGraphic;
 
-        private bool isPointerInside;
+        private bool isPointerInside { get; set; }
         private bool isPointerDown;
         private bool hasSelection;
 

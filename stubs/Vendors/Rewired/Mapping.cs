@@ -50,6 +50,8 @@ namespace Rewired
         MultiButtonJustPressed,
         /// <summary>Every frame the axis is not zero.</summary>
         AxisActive,
+        /// <summary>The axis event as the game's callers name it: raised when the axis is not zero, as AxisActive.</summary>
+        Axis = AxisActive,
         /// <summary>Every frame the axis is not zero, and the frame it returns to zero.</summary>
         AxisActiveOrJustInactive
     }

@@ -19,7 +19,7 @@ namespace ZALVETIA.GameSDK.PlayerInput
             XR = 3,
 
             // Other names callers use.
-            Touch = TOUCH, Mouse = MOUSE, Controller = CONTROLLER, Pad = CONTROLLER, Gamepad = CONTROLLER,
+            Touch = TOUCH, Mouse = MOUSE, Controller = CONTROLLER, Pad = CONTROLLER, Gamepad = CONTROLLER, Digital = CONTROLLER,
         }
 
         [CheatGuiDisplayable(false, true, true)]

@@ -77,7 +77,7 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
                     // The click block is lifted only around the completed press, so the button's
                     // own click path may run for this one press and is blocked again right after.
                     csButton.PreventPointerClick = false;
-                    Pressed();
+                    base._Pressed(false);
                     csButton.PreventPointerClick = true;
                     fillAmountBinding.SetImmediate(0);
                     // Clearing the held flag means one hold gives one press; the input has to be

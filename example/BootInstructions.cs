@@ -1,0 +1,58 @@
+// The boot scene's instruction machine (part 015) with its block providers and handlers, each handler
+// under the instruction name it is registered by, as the scene would hold them. The sequence CSVs are
+// scene assets and not part of the scripts, so the providers start with empty source lists.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using ZALVETIA.InstructionMachine;
+using ZALVETIA.InstructionMachine.Airtable;
+using ZALVETIA.InstructionMachine.Excel;
+
+static class BootInstructions
+{
+    static readonly (Type handler, string instruction)[] Handlers =
+    {
+        (typeof(AddFlagsInstructionHandler), "AddFlags"), (typeof(RemoveFlagsInstructionHandler), "RemoveFlags"),
+        (typeof(ClearFlagsInstructionHandler), "ClearFlags"), (typeof(SwitchFlagInstructionHandler), "SwitchFlag"),
+        (typeof(WaitSwitchFlagInstructionHandler), "WaitSwitchFlag"), (typeof(WaitFlagsInstructionHandler), "WaitFlags"),
+        (typeof(CallInstructionHandler), "Call"), (typeof(GotoInstructionHandler), "Goto"), (typeof(EndBlockInstructionHandler), "EndBlock"),
+        (typeof(WaitInstructionHandler), "Wait"), (typeof(WaitEventInstructionHandler), "WaitEvent"),
+        (typeof(WaitSwitchEventInstructionHandler), "WaitSwitchEvent"), (typeof(ValueSwitchInstructionHandler), "ValueSwitch"),
+        (typeof(RandomSwitchInstructionHandler), "RandomSwitch"), (typeof(SetLayerStateInstructionHandler), "SetLayerState"),
+        (typeof(WaitLayerStateSetInstructionHandler), "WaitLayerStateSet"),
+        (typeof(EnterInterruptContextInstructionHandler), "EnterInterruptContext"),
+        (typeof(ExitInterruptContextInstructionHandler), "ExitInterruptContext"),
+        (typeof(HierarchyInstructionHandler), "ShowChildren"),
+    };
+
+    public static void Build()
+    {
+        var root = new GameObject("InstructionMachine");
+        root.SetActive(false);
+        root.AddComponent<InstructionMachine>();
+        Set(root.AddComponent<ExcelInstructionBlockProvider>(), "sources", new List<ExcelInstructionBlockProvider.CsvFileConfiguration_Excel>());
+        Set(root.AddComponent<AirtableInstructionBlockProvider>(), "sources", new List<AInstructionBlockProvider.CsvFileConfiguration>());
+        var handlers = new GameObject("Handlers");
+        handlers.transform.SetParent(root.transform, false);
+        foreach (var (handler, instruction) in Handlers)
+        {
+            Set(handlers.AddComponent(handler), "_instructionName", instruction);
+        }
+        root.SetActive(true);
+    }
+
+    static void Set(object target, string field, object value)
+    {
+        for (var type = target.GetType(); type != null; type = type.BaseType)
+        {
+            FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (info != null)
+            {
+                info.SetValue(target, value);
+                return;
+            }
+        }
+        throw new MissingFieldException(target.GetType().Name, field);
+    }
+}

@@ -30,6 +30,7 @@ static class Program
             BootScene.Build();
             BootSceneRest.Build();
             BootMedia.Build();
+            BootInput.Build();
         });
         UnityHost.RunRuntimeInitializeOnLoadMethods(true, game);
         UnityHost.LoadFirstScene();

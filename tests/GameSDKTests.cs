@@ -18,7 +18,7 @@ using PointerType = ZALVETIA.GameSDK.PlayerInput.PointerTypeManager.PointerType;
 
 namespace Tests
 {
-    public class GameSDKTests : TestBase
+    public class GameSDKTests : TestBase, System.IDisposable
     {
         // Element ids of the stand-in's gamepad.
         const int LeftStickX = 0, LeftStickY = 1, ActionBottomRow1 = 4, DPadUp = 19, DPadDown = 21;
@@ -64,6 +64,16 @@ namespace Tests
 
         static Joystick Pad => ReInput.controllers.Joysticks[0];
 
+        /// <summary>
+        /// The clock restarts with every test but the game's statics do not: the high frame rate the
+        /// input asked for and the scale option hook of the destroyed options are let go.
+        /// </summary>
+        public void Dispose()
+        {
+            typeof(FrameRateController).GetField("_highUntil", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0f);
+            Config_GameSDK.keyboardUIScaleEval = null;
+        }
+
         static void Start(GameObject root, PointerType pointerType)
         {
             root.SetActive(true);
@@ -91,22 +101,39 @@ namespace Tests
         }
 
         [Fact] // J28
-        public void HeldTouchesAreTrackedAndMakeTheTouchPointerWin()
+        public void HeldTouchesMakeTheTouchPointerWinAndDriveTheTouchController()
         {
             CSTouchInput.Initialize();
-            var root = InputScene(Gamepad("Default", ("Submit", ActionBottomRow1)));
+            var data = Gamepad("Default", ("Submit", ActionBottomRow1));
+            // Six axes come first, so the one-finger button is element 6; axis 0 follows the finger's x.
+            data.customControllers.Add(new UserData.CustomControllerData { name = "Touch", tag = "TouchController", buttonCount = 3, axisCount = 6 });
+            data.actions.AddRange(new[] { "Tap", "DragX" });
+            data.maps.Add(new UserData.ControllerMapData
+            {
+                controllerType = ControllerType.Custom,
+                elements = { new UserData.ActionElementMapData { action = "Tap", elementId = 6 }, new UserData.ActionElementMapData { action = "DragX", elementId = 0 } },
+            });
+            var root = InputScene(data);
             root.AddComponent<PointerTypeSetter_Rewired>();
+            root.AddComponent<RewiredTouchControllerHandler>();
             Start(root, PointerType.MOUSE);
+            var player = ReInput.players.GetPlayer(0);
 
             InputStandIn.SetTouches(new Touch { fingerId = 3, position = new Vector2(100, 200), phase = TouchPhase.Began });
             Pad.SetButtonValue(ActionBottomRow1, true);
             Frames();
             Assert.Equal(1, CSTouchInput.GetTouchCount());
             Assert.Equal(PointerType.TOUCH, PointerTypeManager.instance.LastPointerType);
+            Assert.Equal(1f, player.GetAxis("Tap"));
+
+            InputStandIn.SetTouches(new Touch { fingerId = 3, position = new Vector2(150, 200), phase = TouchPhase.Moved });
+            Frames();
+            Assert.Equal(50f, player.GetAxis("DragX"));
 
             InputStandIn.SetTouches();
             Frames();
             Assert.Equal(0, CSTouchInput.GetTouchCount());
+            Assert.Equal(0f, player.GetAxis("Tap"));
         }
 
         [Fact] // J29
@@ -130,7 +157,7 @@ namespace Tests
             Frames();
             Assert.Equal(2, clicks);
 
-            // With the map category switched off the action no longer fires.
+            // Once the control-map handler disables the action, its button no longer fires.
             RewiredControllerMapHandler.instance.DisableActionMap("Submit");
             Pad.SetButtonValue(ActionBottomRow1, false);
             Frames();
@@ -230,12 +257,12 @@ namespace Tests
             Frames();
             Assert.Equal(0f, Pad.vibrationLeftMotor);
 
-            Assert.True(new VibrationImpulse(0.8f, 1f, VibrationImpulse.ForceImpactEnum.Left).Schedule(out _));
-            Frames(30);
-            Assert.InRange(Pad.vibrationLeftMotor, 0.2f, 0.8f);
+            Assert.True(new VibrationImpulse(0.8f, 2f, VibrationImpulse.ForceImpactEnum.Left).Schedule(out _));
+            Frames(60);
+            Assert.InRange(Pad.vibrationLeftMotor, 0.3f, 0.8f);
             Assert.Equal(0f, Pad.vibrationRightMotor);
 
-            Assert.True(UnityHost.RunUntil(() => Pad.vibrationLeftMotor == 0f, 60));
+            Assert.True(UnityHost.RunUntil(() => Pad.vibrationLeftMotor == 0f, 90));
             VibrationImpulseModule.CancelAll();
         }
 
@@ -244,6 +271,8 @@ namespace Tests
         {
             UnityHost.SetDataFolder(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "GameSDKTests"));
             var root = InputScene(Gamepad("Default"));
+            root.AddComponent<HierarchyServicesProvider>();
+            root.AddComponent<AppStateHandler>();
             Add<FileSystem>(Child(root, "FileSystem"), "implementation", ScriptableObject.CreateInstance<MonoFileSystemHandler>());
             Add<Config_GameSDK>(Child(root, "Config"));
             Add<ProfilesHandler>(Child(root, "Profiles"));
@@ -252,6 +281,10 @@ namespace Tests
             var uiScale = ScriptableObject.CreateInstance<SavedOptionConfig>();
             Set(uiScale, "optionKey", "KeyboardUIScale");
             Set(uiScale, "dataType", SavedOptionConfig.OptionDataType.Float);
+            var defaultScale = new SavedOptionConfig.OptionEntrySettings();
+            Set(defaultScale, "defaultValue", "1");
+            Set(uiScale, "settings", defaultScale);
+            Set(uiScale, "overrideSettings", new List<SavedOptionConfig.PlatformOptionEntries>());
             Add<CSCanvasScalerUIScaleOptionsHandler>(root, "savedOption_KeyboardUIScale", uiScale);
             var config = ScriptableObject.CreateInstance<CSCanvasScalerByAspectConfig>();
             // 4:3 screens get a 1.25 times larger UI than 16:9 ones.
@@ -263,7 +296,6 @@ namespace Tests
             scaler.matchWidthOrHeight = 1f;
             Add<CSCanvasScalerByAspect>(canvas, "config", config);
             Start(root, PointerType.MOUSE);
-            options.SetFloatOptionValue("KeyboardUIScale", 1f);
             Frames(5);
             Assert.Equal(new Vector2(1920, 1080), scaler.referenceResolution);
 

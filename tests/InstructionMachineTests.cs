@@ -76,7 +76,7 @@ namespace Tests
         }
 
         [Fact]
-        public void UnknownInstructionEndsTheBlockWithAnError()
+        public void UnknownInstructionOrBlockEndsWithAnError()
         {
             // Airtable layout: every row names its block.
             var root = Scene();
@@ -91,6 +91,11 @@ namespace Tests
 
             Assert.Equal(new[] { false }, ended);
             Assert.False(machine.HasFlag("after"));
+
+            // A block that no source holds ends with an error too, and leaves the machine idle.
+            machine.ExecuteInstructionBlock("Nowhere");
+            Assert.True(UnityHost.RunUntil(() => machine.Idle, 5));
+            Assert.Equal(new[] { false, false }, ended);
         }
     }
 }

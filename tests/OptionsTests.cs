@@ -48,6 +48,7 @@ namespace Tests
 
             var root = Root("Boot");
             root.AddComponent<HierarchyServicesProvider>();
+            root.AddComponent<AppStateHandler>();
             Add<FileSystem>(Child(root, "FileSystem"), "implementation", ScriptableObject.CreateInstance<MonoFileSystemHandler>());
             Add<Config_GameSDK>(Child(root, "Config"));
             Add<ProfilesHandler>(Child(root, "Profiles"));

@@ -26,6 +26,7 @@ namespace Tests
         {
             var root = Root("Boot");
             root.AddComponent<HierarchyServicesProvider>();
+            root.AddComponent<AppStateHandler>();
             Add<FileSystem>(Child(root, "FileSystem"), "implementation", ScriptableObject.CreateInstance<MonoFileSystemHandler>());
             Add<Config_GameSDK>(Child(root, "Config"));
             var handler = Add<ProfilesHandler>(Child(root, "Profiles"));

@@ -10,6 +10,8 @@ namespace TelroDex
         OutlineVisible = 1,
         OutlineHidden = 2,
         OutlineAndSilhouette = 3,
-        SilhouetteOnly = 4
+        SilhouetteOnly = 4,
+        // The name HierarchyOutliner uses: outlined whether visible or not.
+        FarAway = OutlineAll
     }
 }

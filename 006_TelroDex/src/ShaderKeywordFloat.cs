@@ -17,5 +17,7 @@ namespace TelroDex
 
         // The shader's keyword names, as the material setters call them.
         _FLIP_BIT = FlipLogo, _USE_DIMENSION_MASK_BIT = DimensionMaskedObject, _USE_DISSOLVING_BIT = DissolvedObject,
+        // The plain top-and-side variant, as BrickColorMaterialCacher names it.
+        TopAndSide__Default_AND__LowPrio = None,
     }
 }

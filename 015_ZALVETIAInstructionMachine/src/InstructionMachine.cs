@@ -312,7 +312,7 @@ namespace ZALVETIA.InstructionMachine
             else
             {
                 if (interrupted) CSDebug.LogError(ResultColorize($"InstructionBlock {CurrentContext.InstructionBlock.name.Quoted()} got interrupted with error.", CallResult.Error), this);
-                else CSDebug.LogError(ResultColorize($"InstructionBlock {CurrentContext.InstructionBlock.name.Quoted()} ended with error.", CallResult.Error), this);
+                else CSDebug.LogError(ResultColorize($"InstructionBlock {CurrentContext?.InstructionBlock.name.Quoted()} ended with error.", CallResult.Error), this);
             }
 
             // Cleanup runs before the responses are cleared, cancelling any pending handler awaits

@@ -34,6 +34,11 @@ public abstract class AFrictionCharacterController : InitializationBehaviour, IC
     /// </summary>
     private Vector2 moveVector;
 
+    /// <summary>
+    /// The input the last movement step used.
+    /// </summary>
+    private Vector2 stepInput;
+
     protected Vector2 currentMoveOffset;
 
     /// <summary>
@@ -51,7 +56,7 @@ public abstract class AFrictionCharacterController : InitializationBehaviour, IC
     {
         get
         {
-            Vector3 local = transform.InverseTransformDirection(new Vector3(moveVector.x, 0, moveVector.y));
+            Vector3 local = transform.InverseTransformDirection(new Vector3(stepInput.x, 0, stepInput.y));
             return new Vector2(local.x, local.z);
         }
     }
@@ -77,6 +82,7 @@ public abstract class AFrictionCharacterController : InitializationBehaviour, IC
     protected void PrepareMovement(float deltaTime, bool useRigidbody)
     {
         currentMoveOffset = Vector2.zero;
+        stepInput = moveVector;
         if (!Active)
         {
             return;
@@ -84,7 +90,7 @@ public abstract class AFrictionCharacterController : InitializationBehaviour, IC
         var modifier = settingsModifier?.Invoke();
         float speed = maxSpeed * (modifier?.MaxSpeedFactor ?? 1f);
 
-        DesiredVelocity = moveVector * speed;
+        DesiredVelocity = stepInput * speed;
         float rate = DesiredVelocity == Vector2.zero
             ? friction * (modifier?.FrictionFactor ?? 1f)
             : acceleration * (modifier?.AccelerationFactor ?? 1f);
@@ -114,5 +120,6 @@ public abstract class AFrictionCharacterController : InitializationBehaviour, IC
         Velocity = Vector2.zero;
         DesiredVelocity = Vector2.zero;
         moveVector = Vector2.zero;
+        stepInput = Vector2.zero;
     }
 }

@@ -124,7 +124,7 @@ public class BrickMover : InitializationBehaviour
 
 	protected override IEnumerable AwakeEx()
 	{
-		yield return InitializationBehaviour.WaitAll(base.AwakeEx(), GetService(out axisWasLockedOnDownBinding, axisWasLockedOnDownBindingName), GetService(out modifierBinding, modifierBindingName, logWarningIfNotSet: true), GetService(out buildDownBinding, buildDownBindingName), GetService(out brickTranslator), GetService(out rotator), GetService(out selectedBrickMetaBinding, selectedBrickMetaBindingName), GetService(out manipulatedBrickMetaBinding, manipulatedBrickMetaBindingName), GetService(out brickMoving_InputDelegator), GetService(out brickUpDown_InputDelegator));
+		yield return InitializationBehaviour.WaitAll(base.AwakeEx(), GetService(out axisWasLockedOnDownBinding, axisWasLockedOnDownBindingName), GetService(out modifierBinding, modifierBindingName, logErrorWhenNotFound: true), GetService(out buildDownBinding, buildDownBindingName), GetService(out brickTranslator), GetService(out rotator), GetService(out selectedBrickMetaBinding, selectedBrickMetaBindingName), GetService(out manipulatedBrickMetaBinding, manipulatedBrickMetaBindingName), GetService(out brickMoving_InputDelegator), GetService(out brickUpDown_InputDelegator));
 	}
 
 	protected override void OnEnableEx()
@@ -178,7 +178,7 @@ public class BrickMover : InitializationBehaviour
 		// A cancelled clone drag must also remove the clone, otherwise it would stay in the spot.
 		if (movedClonedBrick != null)
 		{
-			BrickInstantiator.TryDestroyBrickOfSpot(movedClonedBrick.ConstructionSpot, movedClonedBrick, upDownMove: false);
+			BrickInstantiator.TryDestroyBrickOfSpot(movedClonedBrick.ConstructionSpot, movedClonedBrick, sandboxBrick: false);
 			movedClonedBrick = null;
 		}
 	}
@@ -289,7 +289,7 @@ public class BrickMover : InitializationBehaviour
 				Brick brick = selectedBrickMetaBinding.Data.Brick;
 				// Snapshot is taken before the clone exists so undo restores the spot without it.
 				saveCurrentConstructionSpotStateCommand = (SaveCurrentConstructionSpotStateCommand)SaveCurrentConstructionSpotStateCommand.CreateFromCurrentSpotState(brick.ConstructionSpot);
-				if (brick.IsCloneable(out var cloneOut, createClone: true))
+				if (brick.IsCloneable(out var cloneOut, createCloneIfSandbox: true))
 				{
 					BrickHandlerMeta data = selectedBrickMetaBinding.Data;
 					cloneOut.ConstructionSpotSpacePosition = brick.ConstructionSpotSpacePosition;

@@ -37,9 +37,9 @@ public class BrickRemover_Rewired : AInputDelegator_Rewired
     {
         yield return InitializationBehaviour.WaitAll(
             base.AwakeEx(),
-            GetService(out highlightedBrickMetaBinding, highlightedBrickMetaBindingName, allowFail: true),
-            GetService(out selectedBrickMetaBinding, selectedBrickMetaBindingName, allowFail: true),
-            GetService(out manipulatedBrickMetaBinding, manipulatedBrickMetaBindingName, allowFail: true),
+            GetService(out highlightedBrickMetaBinding, highlightedBrickMetaBindingName, logErrorWhenNotFound: false),
+            GetService(out selectedBrickMetaBinding, selectedBrickMetaBindingName, logErrorWhenNotFound: false),
+            GetService(out manipulatedBrickMetaBinding, manipulatedBrickMetaBindingName, logErrorWhenNotFound: false),
             GetService(out pointerTypeManager),
             GetService(out brickBuilder)
             );

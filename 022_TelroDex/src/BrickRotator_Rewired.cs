@@ -40,8 +40,8 @@ public class BrickRotator_Rewired : AInputDelegator_Rewired
     {
         yield return InitializationBehaviour.WaitAll(
             base.AwakeEx(),
-            GetService(out modifierBinding, modifierBindingName, allowFail: true),
-            GetService(out selectedBrickMetaBinding, selectedBrickMetaBindingName, allowFail: true),
+            GetService(out modifierBinding, modifierBindingName, logErrorWhenNotFound: false),
+            GetService(out selectedBrickMetaBinding, selectedBrickMetaBindingName, logErrorWhenNotFound: false),
             GetService(out brickRotator)
             );
     }

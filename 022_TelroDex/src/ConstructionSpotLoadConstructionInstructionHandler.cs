@@ -43,7 +43,7 @@ public class ConstructionSpotLoadConstructionInstructionHandler : AInstructionHa
                 return;
             }
 
-            ConstructionSerializer.RuntimeLoadSerializedConstruction(construction, constructionSpot);
+            ConstructionSerializer.RuntimeLoadSerializedConstruction(construction, constructionSpot, constructionSpot.SandboxModeOn);
 
             request.Result = CallResult.COMPLETE;
         }

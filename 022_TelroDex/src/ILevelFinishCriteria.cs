@@ -14,6 +14,8 @@ public interface ILevelFinishCriteria : IDependencyObject
   /// </summary>
   bool Mandatory { get; }
 
+  LevelFinishCriteriaContext Context { get; }
+
   GameObject UiPrefabInstance { get; }
 
   event Action<IDependencyObject> AchievedChanged;

@@ -76,7 +76,7 @@ public class JoystickSpotSolutionLoader : InitializationBehaviour
 
             if(solution == null) return;
 
-            ConstructionSerializer.RuntimeLoadSerializedConstruction(solution, selectedConstructionSpotBinding.Data);
+            ConstructionSerializer.RuntimeLoadSerializedConstruction(solution, selectedConstructionSpotBinding.Data, selectedConstructionSpotBinding.Data.SandboxModeOn);
         }
     }
 }

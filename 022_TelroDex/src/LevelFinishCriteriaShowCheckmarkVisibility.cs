@@ -13,7 +13,7 @@ public class LevelFinishCriteriaShowCheckmarkVisibility : Visibility<IBinding<IL
         
         if (!Source.IsBound)
         {
-            this.SetVisible(invert, animate: false);
+            this.SetVisible(invert, forceSet: false);
             return;
         }
         
@@ -21,11 +21,11 @@ public class LevelFinishCriteriaShowCheckmarkVisibility : Visibility<IBinding<IL
         switch ((Source.Data as ALevelFinishCriteria).Context)
         {
             case LevelFinishCriteriaContext.BuildMode:
-                this.SetVisible(true, animate: false);
+                this.SetVisible(true, forceSet: false);
                 break;
             case LevelFinishCriteriaContext.SimulateMode:
                 // Simulate-mode criteria stay hidden until the simulation has started.
-                this.SetVisible(ConsistentServicesStepper.SimulationStarted, animate: false);
+                this.SetVisible(ConsistentServicesStepper.SimulationStarted, forceSet: false);
                 break;
         }
     }

@@ -28,7 +28,7 @@ public class LevelFinishHandlerAudio : InitializationBehaviour
   LayerStateTransition simulateModeTransition = LayerStateTransition.FromAnyToSpecific( new LayerState( "ConstructionSpot", "SimulateMode" ) );
   LayerStateTransition buildModeTransition = LayerStateTransition.FromAnyToSpecific( new LayerState( "ConstructionSpot", "BuildMode" ) );
   LayerStateTransition constructionSpotTransition = LayerStateTransition.FromAnyToSpecific( new LayerState( "Diorama", "ConstructionSpot" ) );
-  LayerStateTransition fromScreensTransition = new LayerStateTransition( "Screens", LayerStateTransition.StateSelector.Set, LayerStateTransition.StateSelector.Reset );
+  LayerStateTransition fromScreensTransition = new LayerStateTransition( "Screens", LayerStateTransition.StateSelector.Set, LayerStateTransition.StateSelector.Reset, "", "" );
 
   private IEnumerable<string> ObservedLayers =>
       simulateModeTransition.Layer.Yield()

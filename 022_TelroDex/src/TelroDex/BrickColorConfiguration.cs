@@ -10,9 +10,14 @@ namespace TelroDex
     {
         [SerializeField] int legoId;
         [SerializeField] Color color = Color.white;
+        [SerializeField] string legoName;
 
         public int LegoId => legoId;
         public Color Color => color;
+        /// <summary>
+        /// The LEGO colour name; "LC_" + LegoName is its text id.
+        /// </summary>
+        public string LegoName => legoName;
 
         public override string ToString()
         {

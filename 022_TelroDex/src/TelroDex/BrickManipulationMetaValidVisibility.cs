@@ -14,11 +14,11 @@ namespace TelroDex
 
             if (!Source.IsBound)
             {
-                SetVisible(invert, animate: false);
+                SetVisible(invert, forceSet: false);
                 return;
             }
 
-            SetVisible(Source.Data.Valid, animate: false);
+            SetVisible(Source.Data.Valid, forceSet: false);
         }
     }
 }

@@ -468,11 +468,11 @@ namespace TelroDex
                 {
                     BrickInstantiator.TryInstantiateBrickAtSpot(
                         constructionSpot: constructionSpot,
-                        sandbox: constructionSpot.SandboxModeOn,
-                        shapeAndColor: BrickShapeAndColor,
-                        position: position,
-                        rotation: rotation,
-                        instantiateResetBrick: false,
+                        sandboxMode: constructionSpot.SandboxModeOn,
+                        brickShapeAndColor: BrickShapeAndColor,
+                        constructionSpotSpacePosition: position,
+                        constructionSpotSpaceRotation: rotation,
+                        brickValid: false,
                         out var brick);
                     occupiedBy.AddDistinct(brick);
                 }

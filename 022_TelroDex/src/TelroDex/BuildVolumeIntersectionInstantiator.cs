@@ -89,7 +89,7 @@ namespace TelroDex
                 GetService(out constructionChangedEventHandler),
                 GetService(out manipulatedBrickMeta, manipulatedBrickMetaName),
                 GetService(out highlightedBrickMeta, highlightedBrickMetaName),
-                GetService(out selectedConstructionSpotBinding, selectedConstructionSpotBindingName, isRequired: true));
+                GetService(out selectedConstructionSpotBinding, selectedConstructionSpotBindingName, logErrorWhenNotFound: true));
         }
 
 

@@ -1,6 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using Cinemachine;
+using static Camera_InputDelegator;
 
 namespace TelroDex
 {

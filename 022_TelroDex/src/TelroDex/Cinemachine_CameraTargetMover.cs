@@ -299,7 +299,7 @@ namespace TelroDex
                 // The capsule centre and axis are local to this transform, so the nearest-point
                 // test runs in that space.
                 Vector3 desiredPos_capsuleRelative_LS = transform.InverseTransformPoint(desiredPos_WS);
-                GeometryHelper.GetNearestPointInCapsule(desiredPos_capsuleRelative_LS, capsuleAxis_LS, CapsuleCenter_LS, CapsuleRadius, CapsuleHeight, ref desiredPos_capsuleRelative_LS);
+                GeometryHelper.GetNearestPointInCapsule(desiredPos_capsuleRelative_LS, capsuleAxis_LS, CapsuleCenter_LS, CapsuleRadius, CapsuleHeight, out desiredPos_capsuleRelative_LS);
                 desiredPos_WS = transform.TransformPoint(desiredPos_capsuleRelative_LS);
                 targetOffset_WS = desiredPos_WS - currentPos_WS;
             }

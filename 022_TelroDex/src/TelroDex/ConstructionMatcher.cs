@@ -28,7 +28,7 @@ namespace TelroDex
     /// </summary>
     public class RotationalSymmetryEqualityComparer : IEqualityComparer<IBrick>
     {
-        bool IEqualityComparer<IBrick>.Equals(IBrick a, IBrick b)
+        public bool Equals(IBrick a, IBrick b)
         {
             // Composite bricks are matched by id and placement only, ignoring color; other bricks
             // must also match color.

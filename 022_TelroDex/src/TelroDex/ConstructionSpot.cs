@@ -459,7 +459,7 @@ namespace TelroDex
                 // and must match exactly once, otherwise the id is empty.
                 if(!Application.isPlaying)
                 {
-                    List<Transform> found = transform.Find("Bricks/ModifiableLevelBricks").FindAll(brick.name, true);
+                    List<Transform> found = transform.Find("Bricks/ModifiableLevelBricks").FindAll(brick.name, true).ToList();
                     if(found.Count!=1) 
                     { 
                         CSDebug.LogError("Brick not found uniquely in ModifiableLevelBricks");

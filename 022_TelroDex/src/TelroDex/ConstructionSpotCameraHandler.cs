@@ -34,7 +34,7 @@ namespace TelroDex
         [SerializeField] private bool automaticallyEnterPaletteWhenSandboxChanged;
 
         private LayerStateTransition buildModePaletteEnterTransition = new LayerStateTransition(buildModePaletteLayer, LayerStateTransition.StateSelector.State1, LayerStateTransition.StateSelector.State0, "", "1"); // BuildModePalette
-        private LayerStateTransition buildModePaletteCameraTransition = new LayerStateTransition(buildModePaletteCameraLayer, LayerStateTransition.StateSelector.State1, LayerStateTransition.StateSelector.State2);
+        private LayerStateTransition buildModePaletteCameraTransition = new LayerStateTransition(buildModePaletteCameraLayer, LayerStateTransition.StateSelector.State1, LayerStateTransition.StateSelector.State2, "", "");
 
         public int LayerStateCallbackOrder => -30000;
 
@@ -197,7 +197,7 @@ namespace TelroDex
             stateManager.Set(buildModePaletteLayer, "0", false);
 
             // run synchronizer to make sure the cam layer changed is resolved, as the engine only triggers this at end of update and not after manual leaving palette
-            Dependency.DependencySynchronizer.RunQueue();
+            ZALVETIA.Essentials.Dependency.DependencySynchronizer.RunQueue();
 
             // virtual cameras can no longer override tracking after updates, so we need to ensure that we no longer override this in case we were in palette
             UnityEngine.Object.FindObjectOfType<CinemachineBrain>().ManualUpdate();

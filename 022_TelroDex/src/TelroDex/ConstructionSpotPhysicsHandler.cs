@@ -63,7 +63,7 @@ namespace TelroDex
         private bool hasStoredKinematicRigidbodies;
         private SimulatedGraph simulatedGraph;
         private BrickGraph<SimulatedBrick> brickGraph;
-        public static PhysicsScene PhysicsScene => Instance.physicsScene.GetPhysicsScene(); 
+        public static PhysicsScene PhysicsScene => instance.physicsScene.GetPhysicsScene(); 
 
         #endregion
             
@@ -79,7 +79,7 @@ namespace TelroDex
                 ,GetService(out brickClusterManager)
                 ,GetService(out consistentServicesStepper)
                 ,GetService(out checksumWatcher)
-                ,GetService(out consistentPlayableDirectorLockBinding, consistentPlayableDirectorLockBindingName, onlyLocal: true)
+                ,GetService(out consistentPlayableDirectorLockBinding, consistentPlayableDirectorLockBindingName, startAtParent: false)
                 ,GetService(out buildEnvironmentPivotBinding, buildEnvironmentPivotBindingName)
             );
             Pool<BrickGraphNode<SimulatedBrick>> brickGraphNodesPool = new Pool<BrickGraphNode<SimulatedBrick>>();
@@ -239,9 +239,9 @@ namespace TelroDex
                 copyOnSimulateTransform2.gameObject.SetActive(false);
       
                 GameObject newObject = GlobalEntityInstantiator.InstantiateObject(copyOnSimulateTransform.gameObject, "HierarchyCopy",
-                    activationType: ActivationType.Immediately);
+                    active: ActivationType.Immediately);
                 GameObject newObject2 = GlobalEntityInstantiator.InstantiateObject(copyOnSimulateTransform2.gameObject, "HierarchyCopy",
-                    activationType: ActivationType.Immediately);
+                    active: ActivationType.Immediately);
                 newObject.transform.SetPositionAndRotation(copyOnSimulateTransform.position, copyOnSimulateTransform.rotation);
                 newObject2.transform.SetPositionAndRotation(copyOnSimulateTransform2.position, copyOnSimulateTransform2.rotation);
 

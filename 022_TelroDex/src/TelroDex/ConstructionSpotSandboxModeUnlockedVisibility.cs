@@ -11,7 +11,7 @@ namespace TelroDex
             // Waits for the local LevelFinishHandler to resolve before visibility is evaluated,
             // even though the result is not kept.
             yield return InitializationBehaviour.WaitAll(base.AwakeEx(), GetService(out LevelFinishHandler levelFinishHandler,
-                onlyLocal: true));
+                startAtParent: false));
         }
 
         protected override void OnServiceChanged()

@@ -17,11 +17,11 @@ namespace TelroDex
             base.OnServiceChanged();
             if (!Source.IsBound)
             {
-                SetVisible(invert, editMode: false);
+                SetVisible(invert, forceSet: false);
                 return;
             }
 
-            SetVisible(visibleOn.Contains(Source.Data.SpotType), editMode: false);
+            SetVisible(visibleOn.Contains(Source.Data.SpotType), forceSet: false);
         }
     }
 }

@@ -63,18 +63,18 @@ namespace TelroDex
             // Unspecified construction spot
             if (this.constructionSpot == null)
             {
-                SetVisible(invert, editMode: false);
+                SetVisible(invert, forceSet: false);
                 return;
             }
             else if (!stateManager.IsSet(this.constructionSpotState))
             {
                 // Outside any spot, the visibleWhenInNoSpot setting decides, and invert flips it.
-                SetVisible(visibleWhenInNoSpot ^ invert, editMode: false);
+                SetVisible(visibleWhenInNoSpot ^ invert, forceSet: false);
                 return;
             }
 
             // Here invert is not applied; only equality with the bound spot counts.
-            SetVisible(EqualityComparer<ConstructionSpot>.Default.Equals(Source.Data, this.constructionSpot), editMode: false);
+            SetVisible(EqualityComparer<ConstructionSpot>.Default.Equals(Source.Data, this.constructionSpot), forceSet: false);
             
             base.OnServiceChanged();
         }

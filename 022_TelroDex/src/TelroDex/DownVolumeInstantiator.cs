@@ -2,6 +2,7 @@ using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.States;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace TelroDex
@@ -122,8 +123,8 @@ namespace TelroDex
 			if (stateManager.GetState("ConstructionSpot") != "BuildMode")
 				return;
 			
-			// Nothing is drawn while no Screens state is set.
-			if(!stateManager.IsSet("Screens"))
+			// Nothing is drawn while a screen is open.
+			if(!stateManager.IsSet("Screens", ""))
 				return;
 
 			if (!selectedBrickMetaBinding.IsBound || !selectedBrickMetaBinding.Data.Valid)
@@ -154,7 +155,7 @@ namespace TelroDex
 				// but equal, so the result is the same.
 				var scale = new Vector3(widthY, height, widthX);
 
-				GameObject hitProjection = GameObjectHelper.Instantiate(legoConfig.DownVolume, brickTransformation, top, scale: scale);
+				GameObject hitProjection = GameObjectHelper.Instantiate(legoConfig.DownVolume, brickTransformation, top, localScale: scale);
             
 				instances.Add(hitProjection);
 			}

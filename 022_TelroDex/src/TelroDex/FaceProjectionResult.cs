@@ -12,8 +12,9 @@ namespace TelroDex
         {
             HitNothing = 0,
             HitFace = 1,
-            CurrentlyTouching = 2,
-            CurrentlyTouchingNotConnected = 3,
+            ClosestFaceTooFar = 2,
+            CurrentlyTouching = 3,
+            CurrentlyTouchingNotConnected = 4,
         }
 
         public int distanceAlongAxis;

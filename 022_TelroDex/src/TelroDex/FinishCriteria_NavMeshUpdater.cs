@@ -272,7 +272,7 @@ namespace TelroDex
             }
 
             sources.Clear();
-            NavMeshBuilder.CollectSources(
+            UnityEngine.AI.NavMeshBuilder.CollectSources(
                 SingletonMonoBehaviour<GlobalEntityInstantiator>.Instance.transform,
                 navMeshSurface.layerMask,
                 navMeshSurface.useGeometry,
@@ -293,7 +293,7 @@ namespace TelroDex
 
             if (navMeshSurface.navMeshData == null)
             {
-                var navMeshSurfaceData = NavMeshBuilder.BuildNavMeshData(
+                var navMeshSurfaceData = UnityEngine.AI.NavMeshBuilder.BuildNavMeshData(
                     navMeshSurface.GetBuildSettings(),
                     sources,
                     bounds,
@@ -318,7 +318,7 @@ namespace TelroDex
             }
             else
             {
-                NavMeshBuilder.UpdateNavMeshData(
+                UnityEngine.AI.NavMeshBuilder.UpdateNavMeshData(
                     navMeshSurface.navMeshData,
                     navMeshSurface.GetBuildSettings(),
                     sources,

@@ -29,7 +29,7 @@ namespace TelroDex {
                 protected override System.Collections.IEnumerable AwakeEx() {
                     yield return WaitAll(
                         base.AwakeEx(),
-                        GetService(out rewardProfile, requireInitialized: true)
+                        GetService(out rewardProfile, logErrorWhenNotFound: true)
                     );
 
                     // Components that are not IBinding<bool> are dropped here, so the count may be

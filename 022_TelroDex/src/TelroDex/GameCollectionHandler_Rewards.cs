@@ -27,7 +27,7 @@ namespace TelroDex {
                 protected override System.Collections.IEnumerable AwakeEx() {
                     yield return WaitAll(
                         base.AwakeEx(),
-                        GetService(out rewardProfile, requireInitialized: true)
+                        GetService(out rewardProfile, logErrorWhenNotFound: true)
                     );
                 }
 

@@ -20,7 +20,7 @@ namespace TelroDex
         {
             yield return WaitAll(base.AwakeEx(), GetService(out pointOfInterest),
                 GetService(out highlightedPointOfInterestBinding, highlightedPointOfInterestBindingName,
-                throwIfBindingIsNotFound: false));
+                logErrorWhenNotFound: false));
 
         }
 

@@ -229,7 +229,7 @@ namespace TelroDex
 		}
 
 		public static FaceProjectionResult GetClosestFaceProjectionResult(Brick brick, Vector3Int position, int rotation, 
-			Vector3 direction, IEnumerable<Brick> ignoredBricks)
+			Vector3 direction, IEnumerable<Brick> ignoredBricks = null)
 		{
 			// int.MaxValue marks no hit, so any real distance replaces it.
 			var closestResult = new FaceProjectionResult { distanceAlongAxis = int.MaxValue };

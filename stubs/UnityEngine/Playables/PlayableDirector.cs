@@ -45,6 +45,10 @@ namespace UnityEngine.Playables
 
         /// <summary>Raised when a playing or paused graph is stopped (by Stop or by reaching the end with wrap mode None).</summary>
         public event System.Action<PlayableDirector> stopped;
+        /// <summary>Raised when Play is called.</summary>
+        public event System.Action<PlayableDirector> played;
+        /// <summary>Raised when Pause is called.</summary>
+        public event System.Action<PlayableDirector> paused;
 
         /// <summary>Setting another asset stops the current graph.</summary>
         public PlayableAsset playableAsset
@@ -64,6 +68,7 @@ namespace UnityEngine.Playables
             if (!_graph.IsValid())
                 RebuildGraph();
             _playing = true;
+            played?.Invoke(this);
         }
 
         public void Play(PlayableAsset asset)
@@ -77,6 +82,7 @@ namespace UnityEngine.Playables
         {
             _playing = false;
             _timeline?.PauseAll();
+            paused?.Invoke(this);
         }
 
         public void Resume()

@@ -69,6 +69,7 @@ namespace UnityEngine
         public static int allCamerasCount => Enabled().Count();
 
         public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = value; } }
+        public Vector2 lensShift { get; set; }
         public float nearClipPlane { get { return m_NearClipPlane; } set { m_NearClipPlane = value; } }
         public float farClipPlane { get { return m_FarClipPlane; } set { m_FarClipPlane = value; } }
         public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }

@@ -247,7 +247,6 @@ namespace UnityEngine.SceneManagement
                     UnloadData(loaded);
                 }
             }
-            data.isLoaded = true;
             _loaded.Add(data);
             var scene = new Scene(data.handle);
             if (mode == LoadSceneMode.Single || _active == null || !_active.isLoaded)
@@ -273,6 +272,8 @@ namespace UnityEngine.SceneManagement
                 _building = previousBuilding;
                 Engine.Resume();
             }
+            // As in Unity, the scene reads as loaded only once its objects have woken, right before sceneLoaded.
+            data.isLoaded = true;
             Raise(() => sceneLoaded?.Invoke(scene, mode));
         }
 

@@ -159,6 +159,9 @@ namespace UnityEngine.Timeline
 
         public IEnumerable<TrackAsset> GetOutputTracks() => _tracks;
 
+        /// <summary>Every track of the stand-in is a root track (tracks are not grouped).</summary>
+        public IEnumerable<TrackAsset> GetRootTracks() => _tracks;
+
         public int outputTrackCount => _tracks.Count;
 
         public override IEnumerable<PlayableBinding> outputs => _tracks.SelectMany(t => t.outputs);

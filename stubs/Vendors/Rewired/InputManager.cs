@@ -25,11 +25,11 @@ namespace Rewired
                 return;
             }
             _owner = true;
+            ReInput.Initialize(_userData);
             if (_dontDestroyOnLoad)
             {
                 DontDestroyOnLoad(gameObject);
             }
-            ReInput.Initialize(_userData);
         }
 
         private void Update()

@@ -53,7 +53,21 @@ namespace Rewired
         /// <summary>The axis event as the game's callers name it: raised when the axis is not zero, as AxisActive.</summary>
         Axis = AxisActive,
         /// <summary>Every frame the axis is not zero, and the frame it returns to zero.</summary>
-        AxisActiveOrJustInactive
+        AxisActiveOrJustInactive,
+        /// <summary>Not raised by the stand-in (the frame a button has been held for the given time).</summary>
+        ButtonJustPressedForTime,
+        /// <summary>Not raised by the stand-in (every frame after a button has been held for the given time).</summary>
+        ButtonPressedForTime,
+        /// <summary>Not raised by the stand-in (the release of a button held within the given times).</summary>
+        ButtonPressedForTimeJustReleased,
+        /// <summary>Not raised by the stand-in (press or release within the given times, as the game's callers name it).</summary>
+        ButtonJustPressedOrJustReleasedOrUp_UpImmediate,
+        /// <summary>Every frame the button is not held.</summary>
+        ButtonUnpressed,
+        /// <summary>Not raised by the stand-in (a long press that a listener may consume, as the game's callers name it).</summary>
+        ButtonLongPressConsumable,
+        /// <summary>The double press as the game's callers name it.</summary>
+        ButtonDoubleTapped = ButtonDoublePressed
     }
 
     public class InputAction
@@ -169,6 +183,16 @@ namespace Rewired
         public float GetAxis() => _player.GetAxis(actionId);
 
         public IList<InputActionSourceData> GetCurrentInputSources() => _player.GetCurrentInputSources(actionId);
+
+        public bool IsCurrentInputSource(ControllerType controllerType)
+        {
+            foreach (var source in GetCurrentInputSources())
+            {
+                if (source.controllerType == controllerType)
+                    return true;
+            }
+            return false;
+        }
     }
 
     public class ControllerStatusChangedEventArgs : EventArgs

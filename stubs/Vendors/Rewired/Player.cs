@@ -61,6 +61,20 @@ namespace Rewired
 
         internal IList<InputActionSourceData> GetCurrentInputSources(int actionId) => _sources[actionId];
 
+        public IList<InputActionSourceData> GetCurrentInputSources(string actionName)
+        {
+            int actionId = ActionId(actionName);
+            return actionId < 0 ? new List<InputActionSourceData>() : _sources[actionId];
+        }
+
+        public bool GetButton(string actionName) => GetAxis(actionName) != 0f;
+
+        /// <summary>Relative while a mouse drives the action (its axes report movement), else absolute.</summary>
+        public AxisCoordinateMode GetAxisCoordinateMode(string actionName)
+        {
+            return GetCurrentInputSources(actionName).Any(x => x.controllerType == ControllerType.Mouse) ? AxisCoordinateMode.Relative : AxisCoordinateMode.Absolute;
+        }
+
         public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, string actionName)
         {
             int actionId = ActionId(actionName);
@@ -178,6 +192,7 @@ namespace Rewired
                 case InputActionEventType.ButtonDoublePressed: return _doublePressed[a];
                 case InputActionEventType.AxisActive: return now;
                 case InputActionEventType.AxisActiveOrJustInactive: return now || before;
+                case InputActionEventType.ButtonUnpressed: return !now;
                 default: return false;
             }
         }
@@ -220,6 +235,37 @@ namespace Rewired
             }
 
             public Controller GetLastActiveController() => _lastActive;
+
+            /// <summary>Gives the controller to this player with the maps the configuration has for its type.</summary>
+            public void AddController(Controller controller, bool removeFromOtherPlayers)
+            {
+                if (removeFromOtherPlayers)
+                {
+                    foreach (Player other in ReInput.players.Players.Where(x => x != _player))
+                    {
+                        other.controllers.RemoveController(controller);
+                    }
+                }
+                if (All.Contains(controller))
+                {
+                    return;
+                }
+                Add(controller);
+                ReInput.LoadMaps(_player, controller);
+            }
+
+            public void RemoveController(Controller controller)
+            {
+                if (controller is Joystick joystick)
+                {
+                    _joysticks.Remove(joystick);
+                }
+                else if (controller is CustomController custom)
+                {
+                    _customControllers.Remove(custom);
+                }
+                maps.RemoveMaps(controller);
+            }
 
             public Controller GetLastActiveController(ControllerType controllerType)
             {
@@ -281,6 +327,8 @@ namespace Rewired
             public ControllerMapLayoutManager layoutManager { get; } = new ControllerMapLayoutManager();
 
             internal void Add(ControllerMap map) => _maps.Add(map);
+
+            internal void RemoveMaps(Controller controller) => _maps.RemoveAll(x => x.controllerType == controller.type && x.controllerId == controller.id);
 
             public IList<ControllerMap> GetMaps(ControllerType controllerType, int controllerId)
             {

@@ -28,7 +28,7 @@ namespace Rewired
         internal static void Initialize(UserData data)
         {
             mapping = new MappingHelper(data);
-            controllers = new ControllerHelper();
+            controllers = new ControllerHelper { _data = data };
             players = new PlayerHelper(data.players.Select((name, i) => new Player(i, name, data.actions.Count)).ToList());
             for (int i = 0; i < data.joysticks.Count; i++)
             {
@@ -62,6 +62,8 @@ namespace Rewired
             isReady = true;
             InitializedEvent?.Invoke();
         }
+
+        internal static void LoadMaps(Player player, Controller controller) => LoadMaps(controllers._data, player, controller);
 
         private static void LoadMaps(UserData data, Player player, Controller controller)
         {
@@ -141,12 +143,38 @@ namespace Rewired
         {
             internal readonly List<Joystick> _joysticks = new List<Joystick>();
             internal readonly List<CustomController> _customControllers = new List<CustomController>();
+            internal UserData _data;
+            private int _nextCustomId;
 
             public Keyboard Keyboard { get; } = new Keyboard();
             public Mouse Mouse { get; } = new Mouse();
             public IList<Joystick> Joysticks => _joysticks;
 
             internal IEnumerable<Controller> All => new Controller[] { Keyboard, Mouse }.Concat(_joysticks).Concat(_customControllers);
+
+            /// <summary>A new custom controller from the configuration's custom controller at sourceId; null if there is none.</summary>
+            public CustomController CreateCustomController(int sourceId)
+            {
+                if (sourceId < 0 || sourceId >= _data.customControllers.Count)
+                {
+                    Debug.LogError("Rewired: no custom controller with source id " + sourceId);
+                    return null;
+                }
+                UserData.CustomControllerData custom = _data.customControllers[sourceId];
+                _nextCustomId = Math.Max(_nextCustomId, _customControllers.Count);
+                var controller = new CustomController(_nextCustomId++, custom.name, custom.tag, custom.buttonCount, custom.axisCount);
+                _customControllers.Add(controller);
+                return controller;
+            }
+
+            public void DestroyCustomController(CustomController controller)
+            {
+                _customControllers.Remove(controller);
+                foreach (Player player in ReInput.players.Players)
+                {
+                    player.controllers.RemoveController(controller);
+                }
+            }
         }
 
         public sealed class MappingHelper

@@ -163,9 +163,14 @@ namespace ZALVETIA.Essentials
             }
         }
 
+        /// <summary>
+        /// A behaviour started lazily by a dependent is enabled as well when it is enabled on an active
+        /// object whose OnEnable is still to come in the same activation, so its dependents resume after
+        /// its OnEnableEx.
+        /// </summary>
         private static bool WantsEnable(IInitializingBehaviour behaviour)
         {
-            return _enableWhenDone.Contains(behaviour) && behaviour.IsEnabled && ((Component)behaviour).gameObject.activeInHierarchy;
+            return behaviour.IsEnabled && ((Component)behaviour).gameObject.activeInHierarchy;
         }
 
         private static void AwakeExFinished(IInitializingBehaviour behaviour, CoroutineEx coroutine)

@@ -83,7 +83,8 @@ namespace ZALVETIA.GameSDK
             Resumed = 4,
             RestartRequest = 5,
             Restarted = 6,
-            PreInitialize = 7
+            PreInitialize = 7,
+            BrickRibbonChange = 8
         }
 
         public event System.Action<SimulationState> SimulationStateChanged;

@@ -27,7 +27,7 @@ namespace ZALVETIA.Essentials.CheatGui
         {
             Header = 0,
             Text,
-            Header_2 = Header, Light_CenterRight = Text, Metrics = Text, DateTime = Text,
+            Header_2 = Header, Light_CenterRight = Text, Metrics = Text, DateTime = Text, MiniLabel = Text,
         }
 
         // ********************************* Fields *********************************

@@ -155,7 +155,13 @@ namespace ZALVETIA.Essentials.States
 		{
 			Specific,
 			Any,
-			AnyBut
+			AnyBut,
+			// Names some callers use for the same selectors.
+			State0 = Specific,
+			State1 = Any,
+			State2 = AnyBut,
+			Set = AnyBut,
+			Reset = Specific
 		}
 	}
 }

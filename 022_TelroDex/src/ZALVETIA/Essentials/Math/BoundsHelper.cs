@@ -31,7 +31,7 @@ namespace ZALVETIA.Essentials.Math
         /// <summary>
         /// The axis-aligned bounds, in world space, of local bounds under the transform.
         /// </summary>
-        public static Bounds TransformBounds(Transform transform, Bounds localBounds)
+        public static Bounds TransformBounds(this Transform transform, Bounds localBounds)
         {
             return TransformBounds(transform.localToWorldMatrix, localBounds);
         }

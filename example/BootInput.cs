@@ -1,0 +1,63 @@
+// The boot scene's input objects (part 014): Rewired's input manager with the input configuration
+// (the actions the game's input code names, mapped on the keyboard in the "Default" and "Menu"
+// categories), an event system, the pointer type manager with its Rewired setter, and the
+// controller-meta and control-map handlers, each with the serialized values the scene would give
+// it. PointerTypeManager, CSTouchInput and PointerTypeSetter_Rewired also run their
+// [RuntimeInitializeOnLoadMethod]s, which the start calls.
+using System.Collections.Generic;
+using System.Reflection;
+using Rewired;
+using Rewired.Data;
+using Rewired.Data.Mapping;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using ZALVETIA.Essentials;
+using ZALVETIA.GameSDK.PlayerInput;
+using ZALVETIA.GameSDK.PlayerInput.Rewired;
+using ZALVETIA.GameSDK.PlayerInput.Rewired.Vibration;
+
+static class BootInput
+{
+    static readonly (string action, KeyCode key)[] Keys =
+    {
+        ("Submit", KeyCode.Return), ("Up", KeyCode.UpArrow), ("Down", KeyCode.DownArrow),
+        ("Left", KeyCode.LeftArrow), ("Right", KeyCode.RightArrow),
+    };
+
+    public static void Build()
+    {
+        var input = new GameObject("Input");
+        input.SetActive(false);
+        Set(input.AddComponent<Rewired.InputManager>(), "_userData", Configuration());
+        input.AddComponent<EventSystem>();
+        input.AddComponent<PointerTypeManager>();
+        input.AddComponent<PointerTypeSetter_Rewired>();
+        var meta = input.AddComponent<RewiredControllerMetaHandler>();
+        Set(meta, "metaTables", new List<RewiredControllerMetaHandler.RewiredInputActionControllerMetaHanderMetaTable>());
+        Set(meta, "hardwareVibrationProfiles", new GenericDictionary<HardwareJoystickMap, VibrationImpulseHardwareProfile>());
+        input.AddComponent<RewiredControllerMapHandler>();
+        input.SetActive(true);
+    }
+
+    static UserData Configuration()
+    {
+        var data = new UserData();
+        data.actions.AddRange(new[] { "Submit", "Up", "Down", "Left", "Right", "Horizontal", "Vertical", "CursorHorizontal", "CursorVertical" });
+        data.mapCategories.Add("Menu");
+        foreach (var category in data.mapCategories)
+        {
+            var map = new UserData.ControllerMapData { controllerType = ControllerType.Keyboard, category = category };
+            foreach (var (action, key) in Keys)
+            {
+                map.elements.Add(new UserData.ActionElementMapData { action = action, keyCode = key });
+            }
+            data.maps.Add(map);
+        }
+        return data;
+    }
+
+    static void Set(object target, string field, object value)
+    {
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+    }
+}

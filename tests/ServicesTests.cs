@@ -1,0 +1,122 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using ZALVETIA.Essentials;
+using ZALVETIA.Essentials.States;
+using ZALVETIA.GameSDK;
+using ZALVETIA.Tracker;
+
+namespace Tests
+{
+    public class ServicesTests : TestBase
+    {
+        public class RecordingTracker : ATrackerImplementation
+        {
+            public readonly List<string> events = new List<string>();
+            public override bool Initialized { get; protected set; }
+            public override void Initialize(string buildVersion = null) => Initialized = true;
+            public override void DeInitialize() => Initialized = false;
+            public override void TrackLog(string logMessage, LogType type) { }
+            public override void TrackEvent(string eventName) => events.Add(eventName);
+            public override void TrackEvent(string eventName, float eventValue) => events.Add(eventName + "=" + eventValue);
+            public override void TrackEvent(string eventName, Dictionary<string, string> parameters) { }
+            public override void TrackProgress(ProgressionStatus status, string progressionContext1, string progressionContext2) { }
+            public override void TrackPurchase(string currencyCode, int amountInCents, string itemType, string itemId, string cartType, Dictionary<string, string> additionalInfo = null) { }
+            public override void TrackPurchase_GooglePlay(string currencyCode, int amountInCents, string itemType, string itemId, string cartType, string receipt, string signature, Dictionary<string, string> additionalInfo = null) { }
+            public override void TrackPurchase_iOS(string currencyCode, int amountInCents, string itemType, string itemId, string cartType, string receipt, Dictionary<string, string> additionalInfo = null) { }
+            public override void TrackResourceReceived(string resourceType, float amount, string sourceItemID) { }
+            public override void TrackResourceSpent(string resourceType, float amount, string purchasedItemID) { }
+            public override void TrackScore(int score, string progressionContext1, string progressionContext2) { }
+        }
+
+        public class Service : IConsistentService
+        {
+            public readonly string name;
+            public readonly List<string> calls;
+            public Service(string name, int order, List<string> calls) { this.name = name; Order = order; this.calls = calls; }
+            public int Order { get; }
+            public System.Action InitializeSimulation => () => calls.Add(name + ".init");
+            public System.Action BeforePhysics2D => () => calls.Add(name + ".before");
+            public System.Action UpdateConsistent => () => calls.Add(name + ".update");
+        }
+
+        [Fact] // J21
+        public void TheFaderFadesOutLoadsTheSceneAndFadesIn()
+        {
+            UnityHost.RegisterScene("Boot", scene => { });
+            UnityHost.RegisterScene("Castle", scene => new GameObject("Gate"));
+            UnityHost.LoadFirstScene();
+            var go = Root("SceneFader");
+            var fader = Add<SceneFader>(go, "fadeOutDuration", 0.1f);
+            Object.DontDestroyOnLoad(go);
+            go.SetActive(true);
+            Frames();
+
+            fader.LoadScene("Castle", true);
+            Assert.Equal(SceneFader.FadeState.FadingOut, fader.State);
+            Assert.True(UnityHost.RunUntil(() => fader.State == SceneFader.FadeState.FadedIn, 60));
+            Assert.Equal("Castle", SceneManager.GetActiveScene().name);
+            Assert.NotNull(GameObject.Find("Gate"));
+        }
+
+        [Fact] // J23
+        public void ATrackedEventReachesItsImplementationUnlessLocked()
+        {
+            var implementation = ScriptableObject.CreateInstance<RecordingTracker>();
+            var go = Root("Tracker");
+            Add<Tracker>(go, "availableTracker", new List<ATrackerImplementation> { implementation });
+            go.SetActive(true);
+            Frames();
+
+            Tracker.TrackEvent("LevelStarted");
+            using (Tracker.Lock())
+            {
+                Tracker.TrackEvent("Hidden");
+            }
+            Tracker.TrackEvent("Score", 3f);
+
+            Assert.True(implementation.Initialized);
+            Assert.Equal(new[] { "LevelStarted", "Score=3" }, implementation.events);
+        }
+
+        [Fact] // J24
+        public void TheStepperStepsItsServicesInOrderWhileSimulating()
+        {
+            var root = Root("Simulation");
+            var manager = Add<StateManager>(root, "layerDefinitions", Layers());
+            var stepper = Add<ConsistentServicesStepper>(root,
+                "simulatingLayerStates", new List<LayerState> { new LayerState("Mode", "Simulate") },
+                "pauseLayerStates", new List<LayerState> { new LayerState("Mode", "Build") },
+                "resetLayerStateTransitions", new List<LayerStateTransition>());
+            root.SetActive(true);
+            Frames();
+            var calls = new List<string>();
+            ConsistentServicesStepper.RegisterConsistentService(new Service("late", 5, calls));
+            ConsistentServicesStepper.RegisterConsistentService(new Service("early", 1, calls));
+
+            manager.Set("Mode", "Simulate");
+            Assert.True(UnityHost.RunUntil(() => ConsistentServicesStepper.Step >= 2, 20));
+            manager.Set("Mode", "Build");
+            int steps = ConsistentServicesStepper.Step;
+            Frames(3);
+
+            Assert.Equal(steps, ConsistentServicesStepper.Step);
+            Assert.Equal(ConsistentServicesStepper.SimulationState.Paused, stepper.CurrentSimulationState);
+            Assert.Equal(new[] { "early.init", "late.init", "early.before", "late.before", "early.update", "late.update" }, calls.GetRange(0, 6));
+            // Each step asked the frame-rate controller for high FPS; that static request outlives the scene.
+            typeof(FrameRateController).GetField("_highUntil", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, 0f);
+        }
+
+        private static System.Collections.IList Layers()
+        {
+            var type = typeof(StateManager).Assembly.GetType("ZALVETIA.Essentials.States.LayerDefinition");
+            var list = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(type));
+            var definition = System.Activator.CreateInstance(type, true);
+            Set(definition, "_layer", "Mode");
+            Set(definition, "_state", "Build");
+            list.Add(definition);
+            return list;
+        }
+    }
+}

@@ -31,6 +31,7 @@ static class Program
             BootSceneRest.Build();
             BootMedia.Build();
             BootInput.Build();
+            BootInstructions.Build();
         });
         UnityHost.RunRuntimeInitializeOnLoadMethods(true, game);
         UnityHost.LoadFirstScene();

@@ -28,10 +28,12 @@ static class Program
         UnityHost.RegisterScene("Boot", scene =>
         {
             BootScene.Build();
+            BootServices.Build();
             BootSceneRest.Build();
             BootMedia.Build();
             BootInput.Build();
             BootInstructions.Build();
+            BootChroma.Build();
         });
         UnityHost.RunRuntimeInitializeOnLoadMethods(true, game);
         UnityHost.LoadFirstScene();
@@ -43,7 +45,14 @@ static class Program
             UnityHost.RunFrame();
             frame++;
         }
-        Debug.Log($"[Start] stopped after {frame} frames{(UnityHost.QuitRequested ? " (the game quit)" : "")}");
+        if (!UnityHost.QuitRequested)
+        {
+            // The frame count is reached: the window is closed, as a player would, and the game gets its quit.
+            Debug.Log($"[Start] closing after {frame} frames");
+            Application.Quit();
+            UnityHost.RunUntil(() => UnityHost.QuitRequested, 600);
+        }
+        Debug.Log($"[Start] the game quit{(UnityHost.QuitRequested ? "" : " did not finish")}");
         return 0;
     }
 }

@@ -52,11 +52,18 @@ namespace Tests
             Assert.True(UnityHost.RunUntil(() => handler.ProfileState == ProfilesHandler.State.Loaded, 100));
 
             UnityHost.Reset();
-            Start(out options, out primitives);
+            handler = Start(out options, out primitives);
 
             Assert.True(options.GetFloatOptionValue("MusicVolume", out float volume) && volume == 0.25f);
             Assert.True(primitives.GlobalPrimitives.GetInt("Coins", out int coins) && coins == 12);
             Assert.True(primitives.GamePrimitives.GetString("World", out string world) && world == "Castle");
+
+            // A loaded profile is saved again: its primitives are written by the serializer they were read with.
+            primitives.GlobalPrimitives.SetInt("Coins", 13);
+            Assert.True(handler.SaveProfile());
+            UnityHost.Reset();
+            Start(out options, out primitives);
+            Assert.True(primitives.GlobalPrimitives.GetInt("Coins", out coins) && coins == 13);
         }
 
         [Fact] // J17: the checksum in the header catches a damaged file, and a new profile replaces it

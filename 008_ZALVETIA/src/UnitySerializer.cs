@@ -19,18 +19,19 @@ public class UnitySerializer
 	/// <summary>
 	/// An empty serializer to write to.
 	/// </summary>
-	public UnitySerializer()
+	public UnitySerializer() : this(null)
 	{
-		stream = new MemoryStream();
-		writer = new BinaryWriter(stream, Encoding.UTF8);
 	}
 
 	/// <summary>
-	/// A serializer that reads data written by another one.
+	/// A serializer that reads data written by another one. After Clear it can be written to again.
 	/// </summary>
 	public UnitySerializer(byte[] data)
 	{
-		stream = new MemoryStream(data ?? new byte[0], false);
+		stream = new MemoryStream();
+		stream.Write(data ?? new byte[0], 0, data?.Length ?? 0);
+		stream.Position = 0;
+		writer = new BinaryWriter(stream, Encoding.UTF8);
 		reader = new BinaryReader(stream, Encoding.UTF8);
 	}
 

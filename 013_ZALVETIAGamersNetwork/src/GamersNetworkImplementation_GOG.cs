@@ -99,9 +99,8 @@ namespace ZALVETIA.GamersNetwork
 
                     // GOG only knows locked or unlocked, so progress comes back as 0 or 100.
                     response.Data.Add(new AchievementRemoteData() { AchievementId = remoteAchievementId, Progress = unlocked ? 100 : 0 });
-                    // Set inside the loop, so if nothing matches, Result is never set to success.
-                    response.Result = CallResult.success;
                 }
+                response.Result = CallResult.success;
             }
             catch (System.Exception e)
             {

@@ -73,7 +73,7 @@ namespace ZALVETIA.MRBPhysics
             visitedBricks.Clear();
             foreach (var brick in clusterable)
             {
-                if (brick == null || visitedBricks.Contains(brick.GetInstanceID()))
+                if (visitedBricks.Contains(brick.GetInstanceID()))
                     continue;
                 BuildCluster(CreateCluster(graph), brick, false, null);
             }
@@ -104,7 +104,8 @@ namespace ZALVETIA.MRBPhysics
 
         /// <summary>
         /// Fills the cluster with every brick reachable from the start brick in the graph. A new
-        /// piece of a broken cluster takes over the velocity the old one had at its centre of mass.
+        /// piece of a broken cluster takes over the velocity the broken one has at the piece's
+        /// centre of mass.
         /// </summary>
         private void BuildCluster(Cluster cluster, SimulatedBrick startBrick, bool wasReused, Cluster brokenCluster)
         {

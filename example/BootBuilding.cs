@@ -1,0 +1,199 @@
+// A construction spot as the game's world scenes hold it (part 022, issue 9): the spot with its brick
+// registries, bounds, build and no-build volumes and an anchor brick; its palette (brick set handler
+// and a slot per brick shape, shown while the spot is selected, which spawns the bricks to build with
+// once the spot's construction is loaded); and the building handlers
+// (brick translator, rotator, selection, errors, construction events, level finish, the constructions
+// profile, the colour provider and the selection bindings). The brick configurations, colour and brick
+// set are assets, made here in code with placeholder geometry (a 2x2 and a 2x4 brick, LDraw units).
+// The boot scene's services are expected: profiles, state manager (layers "Diorama", "ConstructionSpot",
+// "Screens", "SpotHUD", "Sky"), input with cursor, reward profile and the consistent services stepper.
+using System.Collections.Generic;
+using System.Reflection;
+using TelroDex;
+using TelroDex.Grid;
+using UnityEngine;
+using ZALVETIA.Essentials;
+
+static class BootBuilding
+{
+    public static void BuildSpot()
+    {
+        var red = ScriptableObject.CreateInstance<BrickColorConfiguration>();
+        red.name = "Red";
+        Set(red, "legoId", 21);
+        var colors = ScriptableObject.CreateInstance<BrickColorConfigurationContainer>();
+        Set(colors, "colors", new List<BrickColorConfiguration> { red });
+        var brick2x2 = ShapeAndColor(Configuration("3003", 2, 2, RotationalSymmetry.FourFold), red);
+        var brick2x4 = ShapeAndColor(Configuration("3001", 2, 4, RotationalSymmetry.TwoFold), red);
+        var brickSet = ScriptableObject.CreateInstance<BrickSet>();
+        brickSet.name = "SpotBricks";
+        brickSet.Bricks.Add(new BrickShapeAndColorCount(brick2x2, 6, -1));
+        brickSet.Bricks.Add(new BrickShapeAndColorCount(brick2x4, 6, -1));
+
+        // The building's services sit on its root and are found from the spot up the hierarchy.
+        var building = new GameObject("Building");
+        building.SetActive(false);
+        Set(building.AddComponent<ConstructionSpotRootBinding>(), "_injectName", "SelectedConstructionSpot");
+        Set(building.AddComponent<BrickHandlerMetaRootBinding>(), "_injectName", "SelectedBrickMeta");
+        Set(building.AddComponent<BrickHandlerMetaRootBinding>(), "_injectName", "ManipulatedBrickMeta");
+        building.AddComponent<ConstructionsProfile>();
+        Set(building.AddComponent<BrickColorConfigurationsProvider>(), "brickColorsContainer", colors);
+        Set(building.AddComponent<BrickTranslator2>(), "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
+        Set(building.AddComponent<BrickRotator>(), "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
+        Set(building.AddComponent<ConstructionChangedEventHandler>(), "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
+        Set(building.AddComponent<BrickSelectionHandler>(), "metaRootBindingName", "SelectedBrickMeta");
+        var shake = Child(building, "CameraShake").AddComponent<CinemachineImpulseTrigger>();
+        Set(building.AddComponent<BrickErrorHandler>(), "cinemachineImpulseTrigger", shake);
+        building.AddComponent<LevelFinishHandler>();
+
+        var spotObject = Child(building, "Spot");
+        var bounds = Volume(spotObject, "Bounds", new Vector3(0, 100, 0), new Vector3(400, 200, 400));
+        var buildVolumes = Child(spotObject, "BuildVolumes").AddComponent<CombinedBuildVolumes>();
+        Volume(buildVolumes.gameObject, "Volume", new Vector3(0, 48, 0), new Vector3(200, 96, 200));
+        Volume(spotObject, "NoBuild", new Vector3(-80, 48, 0), new Vector3(40, 96, 40)).gameObject.AddComponent<NoBuildVolume>();
+        Set(spotObject.AddComponent<BoolRootBinding>(), "_injectName", "ConstructionFinished");
+        spotObject.AddComponent<PointOfInterest>();
+        BrickObject(Child(Child(spotObject, "Anchors"), "Anchor"), brick2x4);
+
+        // The palette: brick set handler and, shown while the spot is selected, a slot per shape.
+        var palette = Child(spotObject, "Palette");
+        var brickSets = palette.AddComponent<BrickSetListDefaultValueRootBinding>();
+        Set(brickSets, "_injectName", "BrickSets");
+        Set(brickSets, "defaultValue", new List<BrickSet> { brickSet });
+        Set(brickSets, "setDefaultOnEnable", DefaultValueRootBinding<List<BrickSet>>.RebindType.Always);
+        var brickSetHandler = palette.AddComponent<BrickSetHandler>();
+        Set(brickSetHandler, "brickSetsBindingName", "BrickSets");
+        Set(palette.AddComponent<ConstructionSpotToConstructionSpotBinding>(), "_injectName", "PaletteSpot");
+        var slots = Child(palette, "Slots");
+        var shown = slots.AddComponent<IsSelectedConstructionSpotVisibility>();
+        Set(shown, "SourceName", "SelectedConstructionSpot");
+        Set(shown, "Source2Name", "PaletteSpot");
+        Slot(slots, brick2x2, new Vector3(-40, 0, 140));
+        Slot(slots, brick2x4, new Vector3(40, 0, 140));
+
+        var spot = spotObject.AddComponent<ConstructionSpot>();
+        Set(spot, "_hasSandboxMode", false);
+        Set(spot, "_brickRegistry", spotObject.AddComponent<BrickRegistry>());
+        Set(spot, "_navigateBrickRegistry", spotObject.AddComponent<NavigateBrickRegistry>());
+        Set(spot, "noBuildVolumeRegistry", spotObject.AddComponent<NoBuildVolumeRegistry>());
+        Set(spot, "_bounds", bounds);
+        Set(spot, "_combinedBuildVolumes", buildVolumes);
+        Set(spot, "_brickSetHandler", brickSetHandler);
+        Set(spot, "_instantiationParent", Child(spotObject, "Bricks").transform);
+        Set(spot, "_constructionFinishedBindingName", "ConstructionFinished");
+        Set(spot, "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
+
+        building.SetActive(true);
+    }
+
+    /// <summary>A palette slot: the brick it hands out, its counts, and a reference brick where new ones appear.</summary>
+    static void Slot(GameObject palette, BrickShapeAndColor shapeAndColor, Vector3 position)
+    {
+        var slot = Child(palette, shapeAndColor.LegoBrickId);
+        slot.transform.position = position;
+        var shape = slot.AddComponent<BrickShapeAndColorDefaultValueRootBinding>();
+        Set(shape, "_injectName", "SlotBrick");
+        Set(shape, "defaultValue", shapeAndColor);
+        Set(shape, "setDefaultOnEnable", DefaultValueRootBinding<BrickShapeAndColor>.RebindType.Always);
+        Set(slot.AddComponent<BrickSetHandlerToBrickShapeAndColorCountBinding>(), "SourceName", "SlotBrick");
+        slot.AddComponent<BrickShapeAndColorCountToCountBinding>();
+        slot.AddComponent<BrickPalette>();
+        var reference = Child(slot, "Reference");
+        Set(reference.AddComponent<BrickShapeAndColorDefaultValueRootBinding>(), "defaultValue", shapeAndColor);
+        var visual = Child(reference, "Visual");
+        visual.AddComponent<MeshRenderer>();
+        var referenceBrick = reference.AddComponent<Brick_Base>();
+        Set(referenceBrick, "visualRenderer", visual.GetComponent<MeshRenderer>());
+        Set(referenceBrick, "renderersToToggleInPaletteGhostBrick", new Renderer[0]);
+    }
+
+    static BrickConfiguration Configuration(string legoId, int studsX, int studsZ, RotationalSymmetry symmetry)
+    {
+        var configuration = ScriptableObject.CreateInstance<BrickConfiguration>();
+        configuration.name = legoId;
+        int sizeX = studsX * 20, sizeZ = studsZ * 20;
+        var up = new BrickConfiguration.Studs();
+        var down = new BrickConfiguration.Studs();
+        // Brick space: origin at the centre of the brick's bottom, studs on top (y 24), tubes under it (y 0).
+        for (int x = 0; x < studsX; x++)
+        {
+            for (int z = 0; z < studsZ; z++)
+            {
+                up.studs.Add(new Vector3Int(x * 20 + 10 - sizeX / 2, 24, z * 20 + 10 - sizeZ / 2));
+                down.studs.Add(new Vector3Int(x * 20 + 10 - sizeX / 2, 0, z * 20 + 10 - sizeZ / 2));
+            }
+        }
+        Set(configuration, "legoId", legoId);
+        Set(configuration, "localBounds", new BoundsInt(-sizeX / 2, 0, -sizeZ / 2, sizeX, 24, sizeZ));
+        Set(configuration, "boxColliderTileCount", studsX * studsZ * 3);
+        Set(configuration, "upStuds", up);
+        Set(configuration, "downStuds", down);
+        Set(configuration, "rotationalSymmetry", symmetry);
+        Set(configuration, "brickSize", new Vector3Int(studsX, 3, studsZ));
+        return configuration;
+    }
+
+    /// <summary>The build prefab (an asset) of the shape, and the shape with its colour.</summary>
+    static BrickShapeAndColor ShapeAndColor(BrickConfiguration configuration, BrickColorConfiguration color)
+    {
+        var shapeAndColor = new BrickShapeAndColor(configuration, color);
+        Set(configuration, "buildPrefab", BrickObject(UnityHost.CreatePrefab(configuration.LegoId), shapeAndColor));
+        return shapeAndColor;
+    }
+
+    /// <summary>A brick as its build prefab holds it: collider, state bindings, shape binding and the Brick.</summary>
+    static GameObject BrickObject(GameObject go, BrickShapeAndColor shapeAndColor)
+    {
+        var collider = go.AddComponent<BoxCollider>();
+        collider.center = new Vector3(0, 12, 0);
+        collider.size = shapeAndColor.brickConfiguration.LocalBounds.size;
+        foreach (var name in new[] { "HasPathToAnchor", "InsideBuildVolume", "BrickError", "InPalette" })
+        {
+            Set(go.AddComponent<BoolRootBinding>(), "_injectName", name);
+        }
+        var active = go.AddComponent<BrickActiveBinding>();
+        Set(active, "_injectName", "BrickActive");
+        Set(active, "hasPathToAnchorBindingName", "HasPathToAnchor");
+        Set(active, "isCompletelyInsideBuildVolumeBindingName", "InsideBuildVolume");
+        var shape = go.AddComponent<BrickShapeAndColorDefaultValueRootBinding>();
+        Set(shape, "defaultValue", shapeAndColor);
+        Set(shape, "setDefaultOnEnable", DefaultValueRootBinding<BrickShapeAndColor>.RebindType.Always);
+        var brick = go.AddComponent<Brick>();
+        Set(brick, "hasPathToAnchorBindingName", "HasPathToAnchor");
+        Set(brick, "isCompletelyInsideBuildVolumeBindingName", "InsideBuildVolume");
+        Set(brick, "brickActiveBindingName", "BrickActive");
+        Set(brick, "brickErrorBindingName", "BrickError");
+        Set(brick, "inPaletteBindingName", "InPalette");
+        Set(brick, "boxColliders", new[] { collider });
+        return go;
+    }
+
+    static TransformLegoGridBounds Volume(GameObject parent, string name, Vector3 center, Vector3 size)
+    {
+        var go = Child(parent, name);
+        go.transform.localPosition = center;
+        go.transform.localScale = size;
+        return go.AddComponent<TransformLegoGridBounds>();
+    }
+
+    static GameObject Child(GameObject parent, string name)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    static void Set(object target, string field, object value)
+    {
+        for (var type = target.GetType(); type != null; type = type.BaseType)
+        {
+            var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (info != null)
+            {
+                info.SetValue(target, value);
+                return;
+            }
+        }
+        throw new System.MissingFieldException(target.GetType().Name, field);
+    }
+}

@@ -1,0 +1,159 @@
+// The game's start (part 022), played as Unity plays it. RegisterScenes adds the build's scenes after the
+// boot scene by the names the game's code uses: the startup scene, the loading screen, the physics scene and
+// the worlds' scenes (blank placeholders for their art). Build fills the boot scene: the boot objects of the
+// other parts (framework, platform and save services, input, instruction machine, log overlay, Razer
+// Chroma), the game's profiles, the world bindings and LoadSceneOnEnable, which loads the startup scene
+// once the splash is over. The boot objects live as long as the game (DontDestroyOnLoad). The startup scene holds
+// SingleSceneHandler with the hub World: it picks the last played world from the profile (the hub on the
+// first start), loads its scene behind the loading screen, raises SceneSwapComplete and saves the profile;
+// then Done is true.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using TelroDex;
+using TelroDex.Unlockables;
+using ZALVETIA.Essentials;
+using ZALVETIA.GameSDK;
+using ZALVETIA.GameSDK.Profiles;
+
+static class BootGame
+{
+    public const string StartupScene = "2GameStartupScene";
+    public const string LoadingScene = "1GameLoadingScene";
+    public const string PhysicsScene = "PhyiscsScene";
+    public static readonly string[] WorldScenes = { "Hub", "Castle" };
+
+    static readonly List<World> worlds = new List<World>();
+    static SingleSceneHandler handler;
+    static string swappedTo;
+    static bool saved;
+
+    /// <summary>True once the handler has swapped to a world's scene and has saved the profile after it.</summary>
+    public static bool Done => saved && ProfilesHandler.instance.ProfileState == ProfilesHandler.State.Loaded && ProfileFile != null;
+
+    /// <summary>The profile file the file system wrote under persistentDataPath (in the user's folder), or null.</summary>
+    public static string ProfileFile => Directory.Exists(Application.persistentDataPath)
+        ? Directory.GetFiles(Application.persistentDataPath, ProfileStorage.serializedProfileFilename, SearchOption.AllDirectories).FirstOrDefault()
+        : null;
+
+    public static void RegisterScenes()
+    {
+        swappedTo = null;
+        saved = false;
+        handler = null;
+        worlds.Clear();
+        UnityHost.RegisterScene(StartupScene, scene => BuildStartupScene());
+        UnityHost.RegisterScene(LoadingScene, scene => new GameObject("LoadingScreen"));
+        UnityHost.RegisterScene(PhysicsScene, null);
+        foreach (string world in WorldScenes)
+        {
+            UnityHost.RegisterScene(world, scene => new GameObject(scene.name + "Terrain"));
+            worlds.Add(World(world));
+        }
+    }
+
+    public static void Build()
+    {
+        // The handler logs the scene's load time right after it has saved the profile.
+        Application.logMessageReceived += (message, stack, type) => saved |= swappedTo != null && message.Contains($"Scene \"{swappedTo}\" loaded in");
+        BootScene.Build();
+        BootServices.Build();
+        BootSceneRest.Build();
+        BootMedia.Build();
+        BootInput.Build();
+        BootInstructions.Build();
+        BootChroma.Build();
+
+        var game = new GameObject("Game");
+        game.SetActive(false);
+        game.AddComponent<HierarchyServicesProvider>();
+        Child(game, "Config_Lego").AddComponent<Config_Lego>();
+        Set(Child(game, "WorldProfile").AddComponent<WorldProfile>(), "worlds", worlds);
+        Child(game, "RewardProfile").AddComponent<RewardProfile>();
+        Child(game, "SandboxProfile").AddComponent<SandboxProfile>();
+        Child(game, "ConstructionsProfile").AddComponent<ConstructionsProfile>();
+        Set(Child(game, "CurrentWorld").AddComponent<WorldDefaultValueRootBinding>(), "_injectName", "CurrentWorld");
+        Set(Child(game, "SelectedWorld").AddComponent<WorldDefaultValueRootBinding>(), "_injectName", "SelectedWorld");
+        Set(Child(game, "CurrentWorldSceneName").AddComponent<StringRootBinding>(), "_injectName", "CurrentWorldSceneName");
+        var loader = Child(game, "LoadStartupScene").AddComponent<LoadSceneOnEnable>();
+        Set(loader, "sceneName", StartupScene);
+        Set(loader, "async", true);
+        Set(loader, "loadDelay", 0f);
+        game.SetActive(true);
+
+        // The boot scene's objects live as long as the game.
+        Scene boot = SceneManager.GetActiveScene();
+        foreach (Transform transform in Object.FindObjectsOfType<Transform>(true))
+        {
+            if (transform.parent == null && transform.gameObject.scene == boot)
+            {
+                Object.DontDestroyOnLoad(transform.gameObject);
+            }
+        }
+    }
+
+    /// <summary>The startup scene: the scene handler with its hub world, kept for the whole game.</summary>
+    static void BuildStartupScene()
+    {
+        string lastWorld = Object.FindObjectOfType<WorldProfile>()?.SerializedWorlds?.lastWorld;
+        Debug.Log($"[BootGame] startup scene; last played world in the profile: {(string.IsNullOrEmpty(lastWorld) ? "none (first start)" : lastWorld)}");
+        var go = new GameObject("SingleSceneHandler");
+        go.SetActive(false);
+        handler = go.AddComponent<SingleSceneHandler>();
+        Set(handler, "currentWorldBindingName", "CurrentWorld");
+        Set(handler, "selectedWorldBindingName", "SelectedWorld");
+        Set(handler, "currentWorldSceneNameBindingName", "CurrentWorldSceneName");
+        Set(handler, "hubWorld", worlds[0]);
+        Set(handler, "gameStartupScene", Reference(StartupScene));
+        Set(handler, "loadingScene", Reference(LoadingScene));
+        Set(handler, "autoLoadLastWorld", true);
+        handler.SceneSwapComplete += (success, worldChanged, lastScene) =>
+        {
+            Debug.Log($"[BootGame] SceneSwapComplete: success {success}, world changed {worldChanged}, left {lastScene}, now in {handler.ActiveSceneName}");
+            swappedTo = success ? handler.ActiveSceneName : null;
+        };
+        Object.DontDestroyOnLoad(go);
+        go.SetActive(true);
+    }
+
+    static World World(string name)
+    {
+        var world = ScriptableObject.CreateInstance<World>();
+        world.name = name;
+        Set(world, "_worldName", name);
+        Set(world, "_worldNameLokaKey", "LC_World_" + name);
+        Set(world, "_scenes", new List<SceneReference> { Reference(name) });
+        return world;
+    }
+
+    static SceneReference Reference(string sceneName)
+    {
+        var reference = new SceneReference();
+        Set(reference, "scenePath", "Assets/Scenes/" + sceneName + ".unity");
+        return reference;
+    }
+
+    static GameObject Child(GameObject parent, string name)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    static void Set(object target, string field, object value)
+    {
+        for (var type = target.GetType(); type != null; type = type.BaseType)
+        {
+            FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (info != null)
+            {
+                info.SetValue(target, value);
+                return;
+            }
+        }
+        throw new System.MissingFieldException(target.GetType().Name, field);
+    }
+}

@@ -1,0 +1,416 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using TelroDex;
+using TelroDex.Grid;
+using TelroDex.Unlockables;
+using UnityEngine;
+using Xunit;
+using ZALVETIA.Essentials;
+using ZALVETIA.Essentials.States;
+using ZALVETIA.FileSystem;
+using ZALVETIA.GameSDK;
+using ZALVETIA.GameSDK.ConsistentPhysics;
+using ZALVETIA.GameSDK.PlayerInput.Rewired;
+using ZALVETIA.GameSDK.Profiles;
+using ZALVETIA.Undo;
+
+namespace Tests
+{
+    public class BuildingTests : TestBase
+    {
+        /// <summary>A construction spot in build mode, as a level scene holds it, with its services.</summary>
+        class Scene
+        {
+            public GameObject world;
+            public ConstructionSpot spot;
+            public StateManager stateManager;
+            public ConstructionsProfile constructionsProfile;
+            public BrickShapeAndColor brick2x2, brick2x4;
+            public Brick anchor;
+        }
+
+        static BrickConfiguration Configuration(string legoId, int studsX, int studsZ, RotationalSymmetry symmetry)
+        {
+            var configuration = ScriptableObject.CreateInstance<BrickConfiguration>();
+            configuration.name = legoId;
+            int sizeX = studsX * 20, sizeZ = studsZ * 20;
+            var up = new BrickConfiguration.Studs();
+            var down = new BrickConfiguration.Studs();
+            // Brick space: origin at the centre of the brick's bottom, studs on top (y 24), tubes under it (y 0).
+            for (int x = 0; x < studsX; x++)
+            {
+                for (int z = 0; z < studsZ; z++)
+                {
+                    up.studs.Add(new Vector3Int(x * 20 + 10 - sizeX / 2, 24, z * 20 + 10 - sizeZ / 2));
+                    down.studs.Add(new Vector3Int(x * 20 + 10 - sizeX / 2, 0, z * 20 + 10 - sizeZ / 2));
+                }
+            }
+            Set(configuration, "legoId", legoId);
+            Set(configuration, "localBounds", new BoundsInt(-sizeX / 2, 0, -sizeZ / 2, sizeX, 24, sizeZ));
+            Set(configuration, "boxColliderTileCount", studsX * studsZ * 3);
+            Set(configuration, "upStuds", up);
+            Set(configuration, "downStuds", down);
+            Set(configuration, "rotationalSymmetry", symmetry);
+            Set(configuration, "brickSize", new Vector3Int(studsX, 3, studsZ));
+            return configuration;
+        }
+
+        /// <summary>A brick as its build prefab holds it: collider, state bindings, shape binding and the Brick.</summary>
+        static GameObject BrickObject(GameObject go, BrickShapeAndColor shapeAndColor)
+        {
+            var size = shapeAndColor.brickConfiguration.LocalBounds.size;
+            var collider = go.AddComponent<BoxCollider>();
+            collider.center = new Vector3(0, 12, 0);
+            collider.size = size;
+            foreach (var name in new[] { "HasPathToAnchor", "InsideBuildVolume", "BrickError", "InPalette" })
+            {
+                Add<BoolRootBinding>(go, "_injectName", name);
+            }
+            Add<BrickActiveBinding>(go, "_injectName", "BrickActive", "hasPathToAnchorBindingName", "HasPathToAnchor", "isCompletelyInsideBuildVolumeBindingName", "InsideBuildVolume");
+            Add<BrickShapeAndColorDefaultValueRootBinding>(go, "defaultValue", shapeAndColor, "setDefaultOnEnable", DefaultValueRootBinding<BrickShapeAndColor>.RebindType.Always);
+            Add<Brick>(go, "hasPathToAnchorBindingName", "HasPathToAnchor", "isCompletelyInsideBuildVolumeBindingName", "InsideBuildVolume",
+                "brickActiveBindingName", "BrickActive", "brickErrorBindingName", "BrickError", "inPaletteBindingName", "InPalette",
+                "boxColliders", new[] { collider });
+            return go;
+        }
+
+        static BrickShapeAndColor ShapeAndColor(BrickConfiguration configuration, BrickColorConfiguration color)
+        {
+            var prefab = BrickObject(UnityHost.CreatePrefab(configuration.LegoId), new BrickShapeAndColor(configuration, color));
+            Set(configuration, "buildPrefab", prefab);
+            // The simulated copy: shape binding, collider and the SimulatedBrick.
+            var simulated = UnityHost.CreatePrefab(configuration.LegoId + "_Simulate");
+            var collider = simulated.AddComponent<BoxCollider>();
+            collider.center = new Vector3(0, 12, 0);
+            collider.size = configuration.LocalBounds.size;
+            Add<BrickShapeAndColorDefaultValueRootBinding>(simulated);
+            simulated.AddComponent<SimulatedBrick>();
+            Set(configuration, "simulatePrefab", simulated);
+            return new BrickShapeAndColor(configuration, color);
+        }
+
+        static IList Layers(params string[] layers)
+        {
+            var type = typeof(StateManager).Assembly.GetType("ZALVETIA.Essentials.States.LayerDefinition");
+            var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(type));
+            foreach (var layer in layers)
+            {
+                var definition = Activator.CreateInstance(type, true);
+                Set(definition, "_layer", layer);
+                list.Add(definition);
+            }
+            return list;
+        }
+
+        static TransformLegoGridBounds Volume(GameObject parent, string name, Vector3 center, Vector3 size)
+        {
+            var go = Child(parent, name);
+            go.transform.localPosition = center;
+            go.transform.localScale = size;
+            return go.AddComponent<TransformLegoGridBounds>();
+        }
+
+        static Scene Build(string data, params (int shape, Vector3Int position, int rotation)[] levelBricks)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "TelroDexBuildingTests", data);
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+            UnityHost.SetDataFolder(folder);
+
+            var scene = new Scene();
+            var red = ScriptableObject.CreateInstance<BrickColorConfiguration>();
+            red.name = "Red";
+            Set(red, "legoId", 21);
+            var colors = ScriptableObject.CreateInstance<BrickColorConfigurationContainer>();
+            Set(colors, "colors", new List<BrickColorConfiguration> { red });
+            scene.brick2x2 = ShapeAndColor(Configuration("3003", 2, 2, RotationalSymmetry.FourFold), red);
+            scene.brick2x4 = ShapeAndColor(Configuration("3001", 2, 4, RotationalSymmetry.TwoFold), red);
+            var brickSet = ScriptableObject.CreateInstance<BrickSet>();
+            brickSet.Bricks.Add(new BrickShapeAndColorCount(scene.brick2x2, 4, -1));
+            brickSet.Bricks.Add(new BrickShapeAndColorCount(scene.brick2x4, 4, -1));
+
+            var world = scene.world = Root("World");
+            world.AddComponent<HierarchyServicesProvider>();
+            world.AddComponent<AppStateHandler>();
+            Add<FileSystem>(Child(world, "FileSystem"), "implementation", ScriptableObject.CreateInstance<MonoFileSystemHandler>());
+            Add<Config_GameSDK>(Child(world, "Config"));
+            Add<ProfilesHandler>(Child(world, "Profiles"));
+            scene.constructionsProfile = Add<ConstructionsProfile>(Child(world, "ConstructionsProfile"));
+            Add<RewardProfile>(Child(world, "RewardProfile"));
+            scene.stateManager = Add<StateManager>(Child(world, "StateManager"), "layerDefinitions", Layers("Screens", "Diorama", "ConstructionSpot", "SpotHUD", "Sky", "BuildModePalette", "BuildModePaletteCamera"));
+            var bindings = Child(world, "Bindings");
+            var selectedSpot = Add<ConstructionSpotRootBinding>(bindings, "_injectName", "SelectedConstructionSpot");
+            Add<BrickHandlerMetaRootBinding>(bindings, "_injectName", "SelectedBrickMeta");
+            Add<BrickHandlerMetaRootBinding>(bindings, "_injectName", "ManipulatedBrickMeta");
+            Add<BrickColorConfigurationsProvider>(Child(world, "Colors"), "brickColorsContainer", colors);
+            // The boot scene's input: Rewired's input manager, pointer type, cursor and its snapper.
+            var input = Child(world, "Input");
+            Add<Rewired.InputManager>(input, "_userData", new Rewired.Data.UserData(), "_dontDestroyOnLoad", false);
+            input.AddComponent<UnityEngine.EventSystems.EventSystem>();
+            input.AddComponent<ZALVETIA.GameSDK.PlayerInput.PointerTypeManager>();
+            Add<RewiredControllerMetaHandler>(input,
+                "metaTables", new List<RewiredControllerMetaHandler.RewiredInputActionControllerMetaHanderMetaTable>(),
+                "hardwareVibrationProfiles", new GenericDictionary<Rewired.Data.Mapping.HardwareJoystickMap, ZALVETIA.GameSDK.PlayerInput.Rewired.Vibration.VibrationImpulseHardwareProfile>());
+            input.AddComponent<RewiredControllerMapHandler>();
+            input.AddComponent<ZALVETIA.GameSDK.PlayerInput.Rewired.CursorInputDelegator_Rewired>();
+            input.AddComponent<ZALVETIA.GameSDK.Cursor.CursorPosition>();
+            input.AddComponent<ZALVETIA.GameSDK.Cursor.CursorPositionSnapper>();
+            var building = Child(world, "Building");
+            Add<BrickTranslator2>(building, "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
+            Add<BrickRotator>(building, "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
+            Add<ConstructionChangedEventHandler>(building, "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
+            Add<BrickErrorHandler>(building, "cinemachineImpulseTrigger", Add<CinemachineImpulseTrigger>(Child(building, "Shake")));
+            Add<LevelFinishHandler>(building);
+            Add<ConsistentServicesStepper>(building, "simulatingLayerStates", new List<LayerState> { new LayerState("ConstructionSpot", "SimulateMode") },
+                "pauseLayerStates", new List<LayerState>(), "resetLayerStateTransitions", new List<LayerStateTransition>());
+            Add<BrickSelectionHandler>(building, "metaRootBindingName", "SelectedBrickMeta");
+
+            var spotObject = Child(world, "Spot");
+            var bounds = Volume(spotObject, "Bounds", new Vector3(0, 100, 0), new Vector3(400, 200, 400));
+            var buildVolumes = Child(spotObject, "BuildVolumes").AddComponent<CombinedBuildVolumes>();
+            Volume(buildVolumes.gameObject, "Volume", new Vector3(0, 48, 0), new Vector3(200, 96, 200));
+            var instantiationParent = Child(spotObject, "Bricks");
+            Add<BoolRootBinding>(spotObject, "_injectName", "ConstructionFinished");
+            // The palette's brick set handler sits outside the world's services (the spot waits for it, and it for the spot).
+            var palette = Root("Palette");
+            Add<BrickSetListDefaultValueRootBinding>(palette, "_injectName", "BrickSets", "defaultValue", new List<BrickSet> { brickSet },
+                "setDefaultOnEnable", DefaultValueRootBinding<List<BrickSet>>.RebindType.Always);
+            spotObject.AddComponent<PointOfInterest>();
+            scene.spot = Add<ConstructionSpot>(spotObject,
+                "_hasSandboxMode", false,
+                "_brickRegistry", spotObject.AddComponent<BrickRegistry>(),
+                "_navigateBrickRegistry", spotObject.AddComponent<NavigateBrickRegistry>(),
+                "noBuildVolumeRegistry", spotObject.AddComponent<NoBuildVolumeRegistry>(),
+                "_bounds", bounds,
+                "_combinedBuildVolumes", buildVolumes,
+                "_brickSetHandler", Add<BrickSetHandler>(palette, "brickSetsBindingName", "BrickSets"),
+                "_instantiationParent", instantiationParent.transform,
+                "_constructionFinishedBindingName", "ConstructionFinished",
+                "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
+            var noBuild = Volume(spotObject, "NoBuild", new Vector3(-80, 48, 0), new Vector3(40, 96, 40)).gameObject.AddComponent<NoBuildVolume>();
+            scene.anchor = BrickObject(Child(Child(spotObject, "Anchors"), "Anchor"), scene.brick2x4).GetComponent<Brick>();
+            // Bricks the level holds, which the player may move (shape 0 is the 2x2, 1 the 2x4).
+            var levelParent = Child(instantiationParent, "ModifiableLevelBricks");
+            foreach (var (shape, position, rotation) in levelBricks)
+            {
+                var brick = BrickObject(Child(levelParent, "LevelBrick"), shape == 0 ? scene.brick2x2 : scene.brick2x4);
+                brick.transform.localPosition = position;
+                brick.transform.localRotation = Quaternion.Euler(0, rotation, 0);
+            }
+
+            world.SetActive(true);
+            palette.SetActive(true);
+            Assert.True(UnityHost.RunUntil(() => scene.spot.IsInitialized() && scene.anchor.IsInitialized() && scene.constructionsProfile.IsInitialized(), 100));
+            scene.stateManager.Set("Diorama", "ConstructionSpot");
+            scene.stateManager.Set("ConstructionSpot", "BuildMode");
+            selectedSpot.SetImmediate(scene.spot);
+            Frames();
+            return scene;
+        }
+
+        [Fact] // J42
+        public void BricksConnectedStudToStudReachTheAnchorAndLooseOnesDoNot()
+        {
+            // On the anchor (a 2x4 at the origin), a 2x4 across on top of that, and a loose 2x2 beside.
+            var scene = Build("graph", (0, new Vector3Int(20, 24, 0), 0), (1, new Vector3Int(20, 48, 0), 90), (0, new Vector3Int(80, 24, 80), 0));
+            var bricks = scene.spot.ActiveBricks.Where(x => !x.IsAnchor).ToList();
+            var (onAnchor, onTop, loose) = (bricks[0], bricks[1], bricks[2]);
+
+            var graph = new BuildModeGraph("Test");
+            graph.CreateGraph(scene.spot.ActiveBricks);
+
+            Assert.True(onAnchor.HasPathToAnchor);
+            Assert.True(onTop.HasPathToAnchor);
+            Assert.False(loose.HasPathToAnchor);
+            Assert.True(onTop.IsBrickActive);
+            Assert.False(loose.IsBrickActive);
+
+            // Taking the middle brick away leaves the top one without a path; putting it back joins them again.
+            graph.RemoveBrick(onAnchor);
+            Assert.False(onTop.HasPathToAnchor);
+            graph.AddBrick(onAnchor);
+            Assert.True(onTop.HasPathToAnchor);
+        }
+
+        /// <summary>The spot's bricks other than the anchor, as (lego id, position, rotation).</summary>
+        static List<(string, Vector3Int, int)> Layout(Scene scene)
+        {
+            return scene.spot.ActiveBricks.Where(x => !x.IsAnchor)
+                .Select(x => (x.BrickConfiguration.LegoId, x.ConstructionSpotSpacePosition, x.ConstructionSpotSpaceRotation)).OrderBy(x => x.Item2.x).ToList();
+        }
+
+        /// <summary>Places a brick as the palette does, after saving the spot's state for undo.</summary>
+        static Brick Placed(Scene scene, BrickShapeAndColor shapeAndColor, Vector3Int position)
+        {
+            ChangeHistory.PerformCommand(SaveCurrentConstructionSpotStateCommand.CreateFromCurrentSpotState(scene.spot));
+            Assert.True(BrickInstantiator.TryInstantiateBrickAtSpot(scene.spot, false, shapeAndColor, position, 0, true, out var brick));
+            Frames();
+            return brick;
+        }
+
+        [Fact] // J41
+        public void BricksArePlacedSteppedRotatedAndDeletedAndEachIsUndone()
+        {
+            var scene = Build("build");
+            var translator = scene.world.GetComponentInChildren<BrickTranslator2>();
+            var rotator = scene.world.GetComponentInChildren<BrickRotator>();
+            Assert.NotNull(ChangeHistory.CurrentContext);
+
+            var brick = Placed(scene, scene.brick2x4, new Vector3Int(0, 24, 0));
+            Assert.Single(Layout(scene));
+            ChangeHistory.Undo();
+            Frames();
+            Assert.Empty(Layout(scene));
+
+            brick = Placed(scene, scene.brick2x4, new Vector3Int(0, 24, 0));
+            ChangeHistory.PerformCommand(SaveCurrentConstructionSpotStateCommand.CreateFromCurrentSpotState(scene.spot));
+            Assert.True(translator.MoveOrTeleportSelectedBricks(Vector3Int.right, true, new List<Brick> { brick }));
+            Assert.Equal(("3001", new Vector3Int(20, 24, 0), 0), Layout(scene).Single());
+            Assert.True(brick.IsCompletelyInsideBuildVolume);
+            ChangeHistory.Undo();
+            Frames();
+            Assert.Equal(("3001", new Vector3Int(0, 24, 0), 0), Layout(scene).Single());
+
+            brick = scene.spot.ActiveBricks.Single(x => !x.IsAnchor);
+            rotator.RotateClockwise(new BrickHandlerMeta { Brick = brick });
+            Assert.Equal(("3001", new Vector3Int(0, 24, 0), 90), Layout(scene).Single());
+            ChangeHistory.Undo();
+            Frames();
+            Assert.Equal(("3001", new Vector3Int(0, 24, 0), 0), Layout(scene).Single());
+
+            brick = scene.spot.ActiveBricks.Single(x => !x.IsAnchor);
+            ChangeHistory.PerformCommand(SaveCurrentConstructionSpotStateCommand.CreateFromCurrentSpotState(scene.spot));
+            Assert.True(BrickInstantiator.TryDestroyBrickOfSpot(scene.spot, brick));
+            Frames();
+            Assert.Empty(Layout(scene));
+            ChangeHistory.Undo();
+            Frames();
+            Assert.Equal(("3001", new Vector3Int(0, 24, 0), 0), Layout(scene).Single());
+        }
+
+        [Fact] // J41
+        public void ABrickSteppedIntoANoBuildVolumeIsNotActive()
+        {
+            var scene = Build("nobuild");
+            var translator = scene.world.GetComponentInChildren<BrickTranslator2>();
+            var brick = Placed(scene, scene.brick2x2, new Vector3Int(-40, 24, 0));
+            var graph = new BuildModeGraph("Test");
+
+            Assert.True(translator.MoveOrTeleportSelectedBricks(Vector3Int.right, true, new List<Brick> { brick }));
+            graph.CreateGraph(scene.spot.ActiveBricks);
+            Assert.False(brick.IsIntersectingNoBuildVolume);
+            Assert.True(brick.IsBrickActive);
+
+            // Two steps back it overlaps the no-build volume beside the anchor (x -100 to -60); the
+            // translator's end-of-move check flips the brick's state.
+            Assert.True(translator.MoveOrTeleportSelectedBricks(Vector3Int.left, true, new List<Brick> { brick }));
+            Assert.True(translator.MoveOrTeleportSelectedBricks(Vector3Int.left, true, new List<Brick> { brick }));
+            var flipped = new List<Brick>();
+            Action<Brick> onFlip = x => flipped.Add(x);
+            NoBuildVolumeIntersectionUpdater.NoBuildVolumeIntersectionUpdated += onFlip;
+            NoBuildVolumeIntersectionUpdater.UpdateNoBuildVolumeIntersection(brick, scene.spot.ActiveBricks);
+            NoBuildVolumeIntersectionUpdater.NoBuildVolumeIntersectionUpdated -= onFlip;
+            Assert.Equal(new[] { brick }, flipped);
+            graph.CreateGraph(scene.spot.ActiveBricks);
+            Frames();
+            Assert.True(brick.IsIntersectingNoBuildVolume);
+            Assert.False(graph.IsInGraph(brick));
+            Assert.False(brick.IsBrickActive);
+        }
+
+        [Fact] // J43
+        public void AConstructionIsSavedLoadedMatchedAlsoRotatedAndConvertedToJson()
+        {
+            var scene = Build("save", (0, new Vector3Int(20, 24, 0), 0), (1, new Vector3Int(20, 48, 0), 90));
+            var saved = ConstructionSerializer.CreateSerializedConstruction(scene.spot.GetSerializableBricks(), "1");
+            Assert.Equal(2, saved.Bricks.Count);
+            scene.constructionsProfile.SaveConstructionSpotSavegame(scene.spot, saved, false);
+
+            byte[] data = scene.constructionsProfile.Serialize();
+            scene.constructionsProfile.ClearData();
+            scene.constructionsProfile.Deserialize(data);
+            var loaded = scene.constructionsProfile.GetConstructionSpotSavegame(scene.spot, "1", ConstructionsProfile.ConstructionLoadOrder.SlotSaved);
+
+            Assert.Equal(2, ConstructionMatcher.GetIntersectingBricksCount(loaded.Bricks, saved.Bricks));
+            // The 2x4 looks the same after half a turn about its centre, but not after a quarter turn.
+            var brick2x4 = loaded.Bricks.Single(x => x.LegoBrickId == "3001");
+            brick2x4.Rotation = 270;
+            Assert.Equal(2, ConstructionMatcher.GetIntersectingBricksCount(loaded.Bricks, saved.Bricks));
+            brick2x4.Rotation = 0;
+            Assert.Equal(1, ConstructionMatcher.GetIntersectingBricksCount(loaded.Bricks, saved.Bricks));
+
+            var json = saved.ToJson();
+            var fromJson = SerializedConstructionExtensions.FromJson(json);
+            Assert.Equal("1", fromJson.Name);
+            Assert.Equal(2, ConstructionMatcher.GetIntersectingBricksCount(fromJson.Bricks, saved.Bricks));
+        }
+
+        [Fact] // J44
+        public void TheLevelFinishesWhenEnoughBricksAreActive()
+        {
+            var scene = Build("finish", (0, new Vector3Int(20, 24, 0), 0), (1, new Vector3Int(20, 48, 0), 90));
+            var handler = scene.world.GetComponentInChildren<LevelFinishHandler>();
+            int finished = 0;
+            handler.LevelFinished += () => finished++;
+            var criteria = Add<FinishCriteria_ValidBrickCount>(Child(scene.spot.gameObject, "Goal"), "count", 3);
+            Frames(3);
+            Assert.Contains(criteria, handler.FinishCriterias);
+            Assert.False(criteria.Achieved);
+
+            // A third brick on top of the others, then the graph makes all three active.
+            var brick = Placed(scene, scene.brick2x2, new Vector3Int(20, 72, 0));
+            brick.UpdateBuildVolumeIntersection();
+            new BuildModeGraph("Test").CreateGraph(scene.spot.ActiveBricks);
+            Assert.True(brick.IsBrickActive);
+            Assert.Equal(0, finished);
+            scene.world.GetComponentInChildren<BrickRotator>().RotateClockwise(new BrickHandlerMeta { Brick = brick });
+            Frames(3);
+
+            Assert.True(criteria.Achieved);
+            Assert.True(handler.CanFinishLevel);
+            Assert.Equal(1, finished);
+        }
+
+        [Fact] // J45
+        public void TheSimulatedBrickGraphConnectsTheCopiesAndBuildsOneClusterPerConnectedGroup()
+        {
+            var scene = Build("simulate", (0, new Vector3Int(20, 24, 0), 0), (1, new Vector3Int(20, 48, 0), 90), (0, new Vector3Int(80, 24, 80), 0));
+            new BuildModeGraph("Test").CreateGraph(scene.spot.ActiveBricks);
+            var physics = Child(scene.world, "Physics");
+            physics.AddComponent<GlobalEntityInstantiator>();
+            Add<PhysicsManager>(physics, "MRBPhysicsParameters", new ZALVETIA.MRBPhysics.PhysicsParameters());
+            var clusterPrefab = UnityHost.CreatePrefab("Cluster");
+            clusterPrefab.AddComponent<Rigidbody>();
+            clusterPrefab.AddComponent<ZALVETIA.MRBPhysics.ClusterRootBinding>();
+            var clusters = Add<ZALVETIA.MRBPhysics.BrickClusterManager>(physics, "clusterPrefab", clusterPrefab);
+            var spawner = physics.AddComponent<SimulatedBrickSpawner>();
+            Frames(3);
+
+            // The anchor (it also anchors the simulation) and the two bricks with a path to it are
+            // active and get simulated copies; the loose brick does not.
+            var simulated = new List<SimulatedBrick>();
+            var clusterable = new List<SimulatedBrick>();
+            spawner.CreateSimulatedBricks(scene.spot.ActiveBricks, simulated, clusterable);
+            Frames();
+            Assert.Equal(3, simulated.Count);
+
+            var edgePool = new Pool<BrickGraphStudEdge<SimulatedBrick>>();
+            var nodePool = new Pool<BrickGraphNode<SimulatedBrick>>();
+            var graph = new BrickGraph<SimulatedBrick>(new BrickGraphNodeFactory<SimulatedBrick>(nodePool), new SimulatedBrickNodesAtStudConnector(edgePool), nodePool, edgePool);
+            new SimulatedGraph(graph).CreateGraph(simulated);
+            Assert.Equal(3, graph.nodes.Count);
+            var lower = simulated.Single(x => x.BrickConfiguration.LegoId == "3003");
+            var upper = simulated.Single(x => !x.IsAnchor && x.BrickConfiguration.LegoId == "3001");
+            Assert.Same(lower, upper.connectionsDown.Single().ConnectedBrick);
+            Assert.Single(lower.connectionsUp);
+            Assert.True(lower.connectionsDown.Single().ConnectedBrick.IsAnchor);
+
+            clusters.RebuildAllClusters(clusterable, graph);
+            Assert.Single(clusters.Clusters);
+            Assert.False(clusters.ConstructionBroken);
+        }
+    }
+}

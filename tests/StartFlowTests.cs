@@ -1,0 +1,300 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Rewired;
+using Rewired.Data;
+using Rewired.Data.Mapping;
+using TelroDex;
+using TelroDex.Unlockables;
+using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using ZALVETIA.Essentials;
+using ZALVETIA.Essentials.States;
+using ZALVETIA.GameSDK.PlayerInput;
+using ZALVETIA.GameSDK.PlayerInput.Rewired;
+using ZALVETIA.GameSDK.PlayerInput.Rewired.Vibration;
+using ZALVETIA.GameSDK.Profiles;
+
+namespace Tests
+{
+    public class StartFlowTests : TestBase
+    {
+        /// <summary>The start as example/ plays it, until the handler has swapped to the world and saved the profile.</summary>
+        static void Start(string data)
+        {
+            UnityHost.SetDataFolder(data);
+            UnityHost.RegisterScene("Boot", scene => BootGame.Build());
+            BootGame.RegisterScenes();
+            Assembly[] game = { typeof(InitializationBehaviour).Assembly, typeof(ZALVETIA.InstructionMachine.InstructionMachine).Assembly, typeof(SingleSceneHandler).Assembly };
+            UnityHost.RunRuntimeInitializeOnLoadMethods(true, game);
+            UnityHost.LoadFirstScene();
+            UnityHost.RunRuntimeInitializeOnLoadMethods(false, game);
+            Assert.True(UnityHost.RunUntil(() => BootGame.Done, 300));
+        }
+
+        static string DataFolder(string name)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "TelroDexStartFlowTests", name);
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+            return folder;
+        }
+
+        static T Service<T>(string injectName) where T : InitializationBehaviour
+        {
+            foreach (T service in Object.FindObjectsOfType<T>(true))
+                if (service.InjectName == injectName)
+                    return service;
+            return null;
+        }
+
+        /// <summary>A state manager with no layers of its own.</summary>
+        static void States(GameObject go)
+        {
+            var definition = typeof(StateManager).Assembly.GetType("ZALVETIA.Essentials.States.LayerDefinition");
+            Add<StateManager>(go, "layerDefinitions", System.Activator.CreateInstance(typeof(List<>).MakeGenericType(definition)));
+        }
+
+        [Fact] // J01
+        public void TheStartLoadsTheHubWorldSavesTheProfileAndTheNextStartContinuesThere()
+        {
+            string data = DataFolder("start");
+            Start(data);
+
+            Assert.Equal("Hub", SceneManager.GetActiveScene().name);
+            Assert.True(SingleSceneHandler.instance.HubSceneActive);
+            Assert.NotNull(BootGame.ProfileFile);
+
+            UnityHost.Reset();
+            Start(data);
+            Assert.Equal("Hub", Object.FindObjectOfType<WorldProfile>().SerializedWorlds.lastWorld);
+            Assert.True(RewardProfile.instance.HasReward("SceneLoadedOnce_Hub"));
+        }
+
+        [Fact] // J54
+        public void TheHandlerSwapsToTheSelectedWorldAndBackToTheHub()
+        {
+            Start(DataFolder("swap"));
+            var handler = SingleSceneHandler.instance;
+            var swaps = new List<string>();
+            handler.SceneSwapComplete += (success, worldChanged, lastScene) => swaps.Add(lastScene + ">" + handler.ActiveSceneName);
+            var castle = Object.FindObjectOfType<WorldProfile>().GetWorldByName("Castle");
+
+            var entry = Root("WorldEntry");
+            Add<WorldDefaultValueRootBinding>(entry, "_injectName", "EntryWorld", "defaultValue", castle);
+            Add<SetWorldBindingDataButton>(entry, "SourceName", "EntryWorld", "Source2Name", "SelectedWorld");
+            var button = entry.AddComponent<Button>();
+            entry.SetActive(true);
+            Frames();
+            button.onClick.Invoke();
+            handler.StartLoadWorldAsync();
+            handler.TransitionIntoLoadedSceneASAP();
+            Assert.True(UnityHost.RunUntil(() => SceneManager.GetActiveScene().name == "Castle" && !handler.HubSceneActive && handler.CurrentWorld == castle, 100));
+
+            handler.StartLoadHubAsync();
+            handler.TransitionIntoLoadedSceneASAP();
+            Assert.True(UnityHost.RunUntil(() => handler.HubSceneActive, 100));
+            Assert.Equal(new[] { "Hub>Castle", "Castle>Hub" }, swaps);
+            Assert.False(SceneManager.GetSceneByName("Castle").IsValid());
+        }
+
+        [Fact] // J55
+        public void TheCameraDelegatorTurnsAFedRotateAxisIntoItsRotateEvent()
+        {
+            var data = new UserData();
+            data.joysticks.Add(new UserData.JoystickData());
+            var map = new UserData.ControllerMapData { controllerType = ControllerType.Joystick, category = "Default" };
+            foreach (var (action, element) in new[] { ("CameraRotateX", 2), ("CameraRotateY", 3) })
+            {
+                data.actions.Add(action);
+                map.elements.Add(new UserData.ActionElementMapData { action = action, elementId = element });
+            }
+            data.actions.AddRange(new[] { "FingerDown", "CameraHorizontal", "CameraVertical", "CameraPanX", "CameraPanY", "Zoom", "Recenter" });
+            data.maps.Add(map);
+            var root = Root("Camera");
+            root.AddComponent<HierarchyServicesProvider>();
+            Add<Rewired.InputManager>(root, "_userData", data, "_dontDestroyOnLoad", false);
+            root.AddComponent<EventSystem>();
+            root.AddComponent<PointerTypeManager>();
+            Add<RewiredControllerMetaHandler>(root,
+                "metaTables", new List<RewiredControllerMetaHandler.RewiredInputActionControllerMetaHanderMetaTable>(),
+                "hardwareVibrationProfiles", new GenericDictionary<HardwareJoystickMap, VibrationImpulseHardwareProfile>());
+            root.AddComponent<RewiredControllerMapHandler>();
+            States(root);
+            Add<BoolRootBinding>(root, "_injectName", "InputModifierDown");
+            var camera = Add<Camera_InputDelegator>(Child(root, "CameraInput"), "recenterTransitions", new List<Camera_InputDelegator.RecenterConfig>(),
+                "inputModifierDownBindingName", "InputModifierDown");
+            root.SetActive(true);
+            Frames(3);
+            PointerTypeManager.instance.LastPointerType = PointerTypeManager.PointerType.Touch;
+            var rotations = new List<Vector2>();
+            camera.Rotate += rotations.Add;
+            Frames();
+            Assert.Empty(rotations);
+
+            ReInput.controllers.Joysticks[0].SetAxisValue(2, 0.5f);
+            Frames();
+
+            // value = input * multiplier (1, 1) * touch sensitivity 0.1
+            Assert.Equal(new Vector2(0.05f, 0f), rotations[rotations.Count - 1]);
+        }
+
+        [Fact] // J56
+        public void ALandingSpotIsListedAndItsButtonWarpsTheSelectedMinifigureThere()
+        {
+            var root = Root("Level");
+            root.AddComponent<HierarchyServicesProvider>();
+            States(root);
+            Add<LandingSpotHandler>(root, "_injectName", "LandingSpots");
+            var minifigure = Child(root, "Minifigure");
+            minifigure.AddComponent<NavMeshAgent>();
+            var figure = Add<MinifigureAnimatorUpdater>(minifigure, "animator", minifigure.AddComponent<Animator>());
+            var selected = Add<SelectedMinifigureBinding>(Child(root, "SelectedMinifigure"), "_injectName", "SelectedMinifigure");
+            var spot = Child(root, "Bridge");
+            spot.transform.position = new Vector3(40, 0, 8);
+            spot.transform.rotation = Quaternion.Euler(0, 90, 0);
+            spot.AddComponent<LandingSpot>();
+            var entry = UnityHost.CreatePrefab("LandingSpotEntry");
+            Add<LandingSpotRootBinding>(entry, "_injectName", "LandingSpot");
+            Add<LandingSpotButton>(entry, "SourceName", "LandingSpot", "Source2Name", "SelectedMinifigure");
+            entry.AddComponent<Button>();
+            Add<LandingSpotUICreator>(Child(root, "LandingSpotList"), "bindingSourceName", "LandingSpots", "prefabToInstantiate", entry);
+            root.SetActive(true);
+            selected.Set(figure);
+            Frames(2);
+
+            Assert.Equal(new[] { spot.GetComponent<LandingSpot>() }, root.GetComponent<LandingSpotHandler>().Data);
+            var button = Assert.Single(root.GetComponentsInChildren<LandingSpotButton>());
+            button.GetComponent<Button>().onClick.Invoke();
+
+            Assert.Equal(new Vector3(40, 0, 8), minifigure.transform.position);
+            Assert.Equal(90f, minifigure.transform.eulerAngles.y, 3);
+
+            spot.SetActive(false);
+            Frames(2);
+            Assert.Empty(root.GetComponent<LandingSpotHandler>().Data);
+            Assert.Empty(root.GetComponentsInChildren<LandingSpotButton>());
+        }
+
+        static SandboxBrickSetHandler Palette(BrickSet red, BrickSet blue, out BrickSetDefaultValueRootBinding selected, out BrickSetDefaultValueRootBinding picked)
+        {
+            var root = Root("SandboxPalette");
+            root.AddComponent<HierarchyServicesProvider>();
+            selected = Add<BrickSetDefaultValueRootBinding>(Child(root, "Selected"), "_injectName", "SandboxBrickSet");
+            picked = Add<BrickSetDefaultValueRootBinding>(Child(root, "Picked"), "_injectName", "SandboxPaletteBrickSet");
+            var configurations = new List<SandboxBrickSetHandler.BrickSetConfiguration>();
+            foreach (var set in new[] { red, blue })
+            {
+                var configuration = new SandboxBrickSetHandler.BrickSetConfiguration();
+                Set(configuration, "_brickSet", set);
+                configurations.Add(configuration);
+            }
+            var handler = Add<SandboxBrickSetHandler>(Child(root, "Handler"), "configurations", configurations,
+                "sandboxSelectedBrickSetBindingName", "SandboxBrickSet", "sandboxPaletteUISelectedBrickSetBindingName", "SandboxPaletteBrickSet",
+                "updateTransition", LayerStateTransition.FromAnyToSpecific(new LayerState("Screens", "Sandbox")));
+            root.SetActive(true);
+            Frames();
+            return handler;
+        }
+
+        [Fact] // J57
+        public void ThePickedSandboxPaletteIsSavedInTheSandboxProfileAndChosenAgainOnTheNextStart()
+        {
+            string data = DataFolder("sandbox");
+            var red = ScriptableObject.CreateInstance<BrickSet>();
+            red.name = "Red";
+            var blue = ScriptableObject.CreateInstance<BrickSet>();
+            blue.name = "Blue";
+            Start(data);
+            Palette(red, blue, out var selected, out var picked);
+            Assert.Equal(red, selected.Data);
+
+            picked.Set(blue);
+            Frames();
+            Object.FindObjectOfType<StateManager>().Set("Screens", "Sandbox");
+            Assert.Equal(blue, selected.Data);
+            Assert.Equal("Blue", Object.FindObjectOfType<SandboxProfile>().SerializedSandboxMode.SelectedSandboxModeColorBrickSet);
+            ProfilesHandler.instance.SaveProfile();
+            Assert.True(UnityHost.RunUntil(() => ProfilesHandler.instance.ProfileState == ProfilesHandler.State.Loaded, 50));
+
+            UnityHost.Reset();
+            Start(data);
+            Palette(red, blue, out selected, out picked);
+            Assert.Equal(blue, selected.Data);
+            Assert.Equal(blue, picked.Data);
+        }
+
+        [Fact] // J58
+        public void TheRewardScreenBindingsShowTheGenericProviderOfThePointOfInterest()
+        {
+            var root = Root("RewardScreen");
+            root.AddComponent<HierarchyServicesProvider>();
+            var poi = Child(root, "Chest");
+            poi.AddComponent<PointOfInterest>();
+            Add<RewardScreenDataProvider_Generic>(Child(poi, "Reward"), "_name", "Golden Brick", "_description", "A shiny one", "_amount", 3);
+            var selected = Add<PointOfInterestDefaultValueRootBinding>(Child(root, "SelectedPoi"), "_injectName", "SelectedPoi");
+            Add<PointOfInterestToIRewardScreenDataProviderBinding>(Child(root, "Provider"), "_injectName", "RewardProvider", "SourceName", "SelectedPoi");
+            var name = Add<RewardScreenDataProviderNameToStringBinding>(Child(root, "Name"), "SourceName", "RewardProvider");
+            var description = Add<RewardScreenDataProviderDescriptionToStringBinding>(Child(root, "Description"), "SourceName", "RewardProvider");
+            var amount = Add<RewardScreenDataProviderAmountToStringBinding>(Child(root, "Amount"), "SourceName", "RewardProvider");
+            root.SetActive(true);
+            Frames();
+
+            selected.Set(poi.GetComponent<PointOfInterest>());
+            Frames(2);
+
+            Assert.Equal("Golden Brick", name.Data);
+            Assert.Equal("A shiny one", description.Data);
+            Assert.Equal("3", amount.Data);
+        }
+
+        [Fact] // J59
+        public void TheNavigateLoaderPlacesTheSavedConstructionOfItsSpot()
+        {
+            Start(DataFolder("navigate"));
+            var profile = Object.FindObjectOfType<ConstructionsProfile>();
+            profile.GetOrCreateSerializedLevel("Bridge").LevelConstructions.Add(new SerializedLevelConstruction
+            {
+                ConstructionName = "Bridge.Slot1",
+                ConstructionData = new SerializedConstruction { Name = "Slot1", Finished = true }.ToBinary()
+            });
+            profile.SetSelectedSlot("Bridge", "Slot1");
+
+            var level = Root("Level");
+            level.AddComponent<HierarchyServicesProvider>();
+            Add<SelectedMinifigureBinding>(level, "_injectName", "SelectedMinifigure");
+            Add<TelroDex.NavMeshBuilder>(level, "navMeshSurface", level.AddComponent<NavMeshSurface>(),
+                "visibilityCondition", "Diorama:Navigate", "selectedMinifigureBindingName", "SelectedMinifigure");
+            var loader = Add<NavigateConstructionLoader>(Child(level, "Bridge"), "spotName", "Bridge", "onlyFinished", true);
+            var loaded = new List<SerializedConstruction>();
+            loader.OnConstructionLoaded += loaded.Add;
+            level.SetActive(true);
+            Frames(2);
+
+            var construction = Assert.Single(loaded);
+            Assert.Equal("Slot1", construction.Name);
+            Assert.NotNull(loader.transform.Find("ConstructionParent"));
+        }
+
+        [Fact] // J60
+        public void TheDemoShowsTheThanksWindowOnceItsTriggerRewardIsHeld()
+        {
+            Start(DataFolder("demo"));
+            var demo = Root("Demo");
+            Add<DEMOHandler>(demo, "thanksForPlayingTriggerReward", "DemoCompleted");
+            demo.SetActive(true);
+            Frames();
+            var states = Object.FindObjectOfType<StateManager>();
+            Assert.False(states.IsSet("Windows", "Thanks"));
+
+            RewardProfile.instance.Reward("DemoCompleted");
+            Frames();
+
+            Assert.True(states.IsSet("Windows", "Thanks"));
+        }
+    }
+}

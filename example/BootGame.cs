@@ -1,9 +1,10 @@
 // The game's start (part 022), played as Unity plays it. RegisterScenes adds the build's scenes after the
 // boot scene by the names the game's code uses: the startup scene, the loading screen, the physics scene and
-// the worlds' scenes (blank placeholders for their art). Build fills the boot scene: the boot objects of the
-// other parts (framework, platform and save services, input, instruction machine, log overlay, Razer
-// Chroma), the game's profiles, the world bindings and LoadSceneOnEnable, which loads the startup scene
-// once the splash is over. The boot objects live as long as the game (DontDestroyOnLoad). The startup scene holds
+// the worlds' scenes (blank placeholders for their art; the hub holds BootBuilding's construction spot).
+// Build fills the boot scene: the boot objects of the other parts (framework, platform and save services,
+// input, instruction machine, log overlay, Razer Chroma), the cursor, the consistent services stepper, the
+// game's profiles, the world bindings and LoadSceneOnEnable, which loads the startup scene once the splash
+// is over. The boot objects live as long as the game (DontDestroyOnLoad). The startup scene holds
 // SingleSceneHandler with the hub World: it picks the last played world from the profile (the hub on the
 // first start), loads its scene behind the loading screen, raises SceneSwapComplete and saves the profile;
 // then Done is true.
@@ -16,7 +17,10 @@ using UnityEngine.SceneManagement;
 using TelroDex;
 using TelroDex.Unlockables;
 using ZALVETIA.Essentials;
+using ZALVETIA.Essentials.States;
 using ZALVETIA.GameSDK;
+using ZALVETIA.GameSDK.Cursor;
+using ZALVETIA.GameSDK.PlayerInput.Rewired;
 using ZALVETIA.GameSDK.Profiles;
 
 static class BootGame
@@ -50,7 +54,15 @@ static class BootGame
         UnityHost.RegisterScene(PhysicsScene, null);
         foreach (string world in WorldScenes)
         {
-            UnityHost.RegisterScene(world, scene => new GameObject(scene.name + "Terrain"));
+            UnityHost.RegisterScene(world, scene =>
+            {
+                new GameObject(scene.name + "Terrain");
+                // The hub holds a construction spot.
+                if (scene.name == WorldScenes[0])
+                {
+                    BootBuilding.BuildSpot();
+                }
+            });
             worlds.Add(World(world));
         }
     }
@@ -64,6 +76,8 @@ static class BootGame
         BootSceneRest.Build();
         BootMedia.Build();
         BootInput.Build();
+        // The input services are found from anywhere, as the game's services are.
+        GameObject.Find("Input").AddComponent<HierarchyServicesProvider>();
         BootInstructions.Build();
         BootChroma.Build();
 
@@ -71,10 +85,17 @@ static class BootGame
         game.SetActive(false);
         game.AddComponent<HierarchyServicesProvider>();
         Child(game, "Config_Lego").AddComponent<Config_Lego>();
+        var cursor = Child(game, "Cursor");
+        cursor.AddComponent<CursorInputDelegator_Rewired>();
+        cursor.AddComponent<CursorPosition>();
+        cursor.AddComponent<CursorPositionSnapper>();
+        var stepper = Child(game, "ConsistentServicesStepper").AddComponent<ConsistentServicesStepper>();
+        Set(stepper, "simulatingLayerStates", new List<LayerState> { new LayerState("ConstructionSpot", "SimulateMode") });
+        Set(stepper, "pauseLayerStates", new List<LayerState>());
+        Set(stepper, "resetLayerStateTransitions", new List<LayerStateTransition>());
         Set(Child(game, "WorldProfile").AddComponent<WorldProfile>(), "worlds", worlds);
         Child(game, "RewardProfile").AddComponent<RewardProfile>();
         Child(game, "SandboxProfile").AddComponent<SandboxProfile>();
-        Child(game, "ConstructionsProfile").AddComponent<ConstructionsProfile>();
         Set(Child(game, "CurrentWorld").AddComponent<WorldDefaultValueRootBinding>(), "_injectName", "CurrentWorld");
         Set(Child(game, "SelectedWorld").AddComponent<WorldDefaultValueRootBinding>(), "_injectName", "SelectedWorld");
         Set(Child(game, "CurrentWorldSceneName").AddComponent<StringRootBinding>(), "_injectName", "CurrentWorldSceneName");

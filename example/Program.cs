@@ -1,6 +1,7 @@
 // The start: plays Unity's part for the game and no more. It loads the game's assemblies, runs their
 // [RuntimeInitializeOnLoadMethod]s in Unity's order, builds the boot scene's objects in code as the scene would
-// hold them, and runs frames until the game quits or the frame count given on the command line is reached.
+// hold them, and runs frames until the game has started into its world (or quits, or the frame count given on
+// the command line is reached); then it closes the game as a player closes its window.
 // Usage: dotnet run --project example -- [frames] [--data DIR]
 using System;
 using System.IO;
@@ -25,29 +26,22 @@ static class Program
             .Select(Assembly.Load).ToArray();
 
         Debug.Log($"[Start] data folder {data}");
-        UnityHost.RegisterScene("Boot", scene =>
-        {
-            BootScene.Build();
-            BootServices.Build();
-            BootSceneRest.Build();
-            BootMedia.Build();
-            BootInput.Build();
-            BootInstructions.Build();
-            BootChroma.Build();
-        });
+        UnityHost.RegisterScene("Boot", scene => BootGame.Build());
+        BootGame.RegisterScenes();
         UnityHost.RunRuntimeInitializeOnLoadMethods(true, game);
         UnityHost.LoadFirstScene();
         UnityHost.RunRuntimeInitializeOnLoadMethods(false, game);
 
         int frame = 0;
-        while (frame < frames && !UnityHost.QuitRequested)
+        // Frames run until the game has started into its world and saved its profile, or the frame count is reached.
+        while (frame < frames && !UnityHost.QuitRequested && !BootGame.Done)
         {
             UnityHost.RunFrame();
             frame++;
         }
         if (!UnityHost.QuitRequested)
         {
-            // The frame count is reached: the window is closed, as a player would, and the game gets its quit.
+            // The window is closed, as a player would, and the game gets its quit.
             Debug.Log($"[Start] closing after {frame} frames");
             Application.Quit();
             UnityHost.RunUntil(() => UnityHost.QuitRequested, 600);

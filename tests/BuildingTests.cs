@@ -28,7 +28,7 @@ namespace Tests
             public ConstructionSpot spot;
             public StateManager stateManager;
             public ConstructionsProfile constructionsProfile;
-            public BrickShapeAndColor brick2x2, brick2x4;
+            public BrickShapeAndColor brick2x2, brick2x4, brick1x2;
             public Brick anchor;
         }
 
@@ -128,6 +128,8 @@ namespace Tests
             Set(colors, "colors", new List<BrickColorConfiguration> { red });
             scene.brick2x2 = ShapeAndColor(Configuration("3003", 2, 2, RotationalSymmetry.FourFold), red);
             scene.brick2x4 = ShapeAndColor(Configuration("3001", 2, 4, RotationalSymmetry.TwoFold), red);
+            // Not in the spot's brick set.
+            scene.brick1x2 = ShapeAndColor(Configuration("3004", 1, 2, RotationalSymmetry.TwoFold), red);
             var brickSet = ScriptableObject.CreateInstance<BrickSet>();
             brickSet.Bricks.Add(new BrickShapeAndColorCount(scene.brick2x2, 4, -1));
             brickSet.Bricks.Add(new BrickShapeAndColorCount(scene.brick2x4, 4, -1));
@@ -180,7 +182,6 @@ namespace Tests
                 "setDefaultOnEnable", DefaultValueRootBinding<List<BrickSet>>.RebindType.Always);
             spotObject.AddComponent<PointOfInterest>();
             scene.spot = Add<ConstructionSpot>(spotObject,
-                "_hasSandboxMode", false,
                 "_brickRegistry", spotObject.AddComponent<BrickRegistry>(),
                 "_navigateBrickRegistry", spotObject.AddComponent<NavigateBrickRegistry>(),
                 "noBuildVolumeRegistry", spotObject.AddComponent<NoBuildVolumeRegistry>(),
@@ -192,11 +193,11 @@ namespace Tests
                 "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
             var noBuild = Volume(spotObject, "NoBuild", new Vector3(-80, 48, 0), new Vector3(40, 96, 40)).gameObject.AddComponent<NoBuildVolume>();
             scene.anchor = BrickObject(Child(Child(spotObject, "Anchors"), "Anchor"), scene.brick2x4).GetComponent<Brick>();
-            // Bricks the level holds, which the player may move (shape 0 is the 2x2, 1 the 2x4).
+            // Bricks the level holds, which the player may move (shape 0 is the 2x2, 1 the 2x4, 2 the 1x2).
             var levelParent = Child(instantiationParent, "ModifiableLevelBricks");
             foreach (var (shape, position, rotation) in levelBricks)
             {
-                var brick = BrickObject(Child(levelParent, "LevelBrick"), shape == 0 ? scene.brick2x2 : scene.brick2x4);
+                var brick = BrickObject(Child(levelParent, "LevelBrick"), shape == 0 ? scene.brick2x2 : shape == 1 ? scene.brick2x4 : scene.brick1x2);
                 brick.transform.localPosition = position;
                 brick.transform.localRotation = Quaternion.Euler(0, rotation, 0);
             }
@@ -289,6 +290,28 @@ namespace Tests
             ChangeHistory.Undo();
             Frames();
             Assert.Equal(("3001", new Vector3Int(0, 24, 0), 0), Layout(scene).Single());
+        }
+
+        [Fact] // J41
+        public void InSandboxModeABrickFromOutsideTheSetIsClonedAndTheCloneIsUndone()
+        {
+            var scene = Build("clone", (2, new Vector3Int(0, 24, 20), 0));
+            // Sandbox mode opens once the spot was finished, on the slot it is switched on for.
+            scene.world.GetComponentInChildren<RewardProfile>().Reward(scene.spot.SpotFinishedReward);
+            scene.constructionsProfile.SetSelectedSlot(scene.spot, "1");
+            scene.constructionsProfile.ToggleSandboxModeOnSlot(scene.spot, "1", true);
+            Assert.True(scene.spot.SandboxModeOn);
+            var original = scene.spot.ActiveBricks.Single(x => !x.IsAnchor);
+
+            ChangeHistory.PerformCommand(SaveCurrentConstructionSpotStateCommand.CreateFromCurrentSpotState(scene.spot));
+            Assert.True(original.IsCloneable(out var clone, createCloneIfSandbox: true));
+            Frames();
+            Assert.Equal(Brick.BrickSource.Palette, clone.Source);
+            Assert.Equal(new[] { original.ConstructionSpotSpacePosition, original.ConstructionSpotSpacePosition }, Layout(scene).Select(x => x.Item2));
+
+            ChangeHistory.Undo();
+            Frames();
+            Assert.Equal(("3004", new Vector3Int(0, 24, 20), 0), Layout(scene).Single());
         }
 
         [Fact] // J41

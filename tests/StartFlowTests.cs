@@ -126,6 +126,7 @@ namespace Tests
             root.AddComponent<RewiredControllerMapHandler>();
             States(root);
             Add<BoolRootBinding>(root, "_injectName", "InputModifierDown");
+            Add<BrickHandlerMetaRootBinding>(root, "_injectName", "ManipulatedBrickMeta");
             var camera = Add<Camera_InputDelegator>(Child(root, "CameraInput"), "recenterTransitions", new List<Camera_InputDelegator.RecenterConfig>(),
                 "inputModifierDownBindingName", "InputModifierDown");
             root.SetActive(true);
@@ -152,7 +153,8 @@ namespace Tests
             Add<LandingSpotHandler>(root, "_injectName", "LandingSpots");
             var minifigure = Child(root, "Minifigure");
             minifigure.AddComponent<NavMeshAgent>();
-            var figure = Add<MinifigureAnimatorUpdater>(minifigure, "animator", minifigure.AddComponent<Animator>());
+            Add<TelroDex.Skills.SkillConfigDefaultValueRootBinding>(root, "_injectName", "CurrentSkill");
+            var figure = Add<MinifigureAnimatorUpdater>(minifigure, "animator", minifigure.AddComponent<Animator>(), "currentSkillConfigBindingName", "CurrentSkill");
             var selected = Add<SelectedMinifigureBinding>(Child(root, "SelectedMinifigure"), "_injectName", "SelectedMinifigure");
             var spot = Child(root, "Bridge");
             spot.transform.position = new Vector3(40, 0, 8);
@@ -264,7 +266,8 @@ namespace Tests
             });
             profile.SetSelectedSlot("Bridge", "Slot1");
 
-            var level = Root("Level");
+            // A navigate view of the hub's construction spot, next to the spot's building services.
+            var level = Root("Navigate");
             level.AddComponent<HierarchyServicesProvider>();
             Add<SelectedMinifigureBinding>(level, "_injectName", "SelectedMinifigure");
             Add<TelroDex.NavMeshBuilder>(level, "navMeshSurface", level.AddComponent<NavMeshSurface>(),
@@ -272,6 +275,7 @@ namespace Tests
             var loader = Add<NavigateConstructionLoader>(Child(level, "Bridge"), "spotName", "Bridge", "onlyFinished", true);
             var loaded = new List<SerializedConstruction>();
             loader.OnConstructionLoaded += loaded.Add;
+            level.transform.SetParent(profile.transform, false);
             level.SetActive(true);
             Frames(2);
 

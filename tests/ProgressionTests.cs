@@ -1,0 +1,445 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using TelroDex;
+using TelroDex.Inventories;
+using TelroDex.LocalizationTest;
+using TelroDex.Minigames;
+using TelroDex.Skills;
+using TelroDex.Unlockables;
+using TelroDex.Wardrobe;
+using UnityEngine;
+using Xunit;
+using ZALVETIA.Essentials;
+using ZALVETIA.FileSystem;
+using ZALVETIA.GameSDK;
+using ZALVETIA.GameSDK.Profiles;
+using ZALVETIA.InstructionMachine;
+using ZALVETIA.InstructionMachine.Excel;
+
+namespace Tests
+{
+    public class ProgressionTests : TestBase
+    {
+        ProfilesHandler profiles;
+        RewardProfile rewards;
+        MinigamesProfile minigamesProfile;
+        MinifigureProfile minifigureProfile;
+
+        static void DataFolder(string name)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "TelroDexProgressionTests", name);
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+            UnityHost.SetDataFolder(folder);
+        }
+
+        /// <summary>The boot scene's profile services with the progression's profile sections.</summary>
+        GameObject Boot()
+        {
+            var root = Root("Boot");
+            root.AddComponent<HierarchyServicesProvider>();
+            root.AddComponent<AppStateHandler>();
+            Add<FileSystem>(Child(root, "FileSystem"), "implementation", ScriptableObject.CreateInstance<MonoFileSystemHandler>());
+            Add<Config_GameSDK>(Child(root, "Config"));
+            profiles = Add<ProfilesHandler>(Child(root, "Profiles"));
+            var sections = Child(root, "Progression");
+            rewards = Add<RewardProfile>(sections);
+            minigamesProfile = Add<MinigamesProfile>(sections);
+            minifigureProfile = Add<MinifigureProfile>(sections);
+            Add<WorldProfile>(sections, "worlds", new List<World>());
+            root.SetActive(true);
+            Assert.True(UnityHost.RunUntil(() => profiles.ProfileState == ProfilesHandler.State.Loaded && minifigureProfile.SerializedMinifigure != null, 100));
+            return root;
+        }
+
+        void SaveAndRestart()
+        {
+            Assert.True(profiles.SaveProfile());
+            Assert.True(UnityHost.RunUntil(() => profiles.ProfileState == ProfilesHandler.State.Loaded, 100));
+            UnityHost.Reset();
+            Boot();
+        }
+
+        static T Asset<T>(params object[] fields) where T : ScriptableObject
+        {
+            var asset = ScriptableObject.CreateInstance<T>();
+            for (int i = 0; i < fields.Length; i += 2)
+                Set(asset, (string)fields[i], fields[i + 1]);
+            return asset;
+        }
+
+        static GameObject Sequencer(GameObject parent, string csv, params (System.Type handler, string name)[] handlers)
+        {
+            var go = Child(parent, "Sequencer");
+            go.AddComponent<InstructionMachine>();
+            var source = new ExcelInstructionBlockProvider.CsvFileConfiguration_Excel();
+            // Providers cache their sources by name, so each test names its file after its block.
+            Set(source, "csv", new TextAsset(csv) { name = csv.Split('\n')[1].Split(',')[0] });
+            Add<ExcelInstructionBlockProvider>(go, "sources", new List<ExcelInstructionBlockProvider.CsvFileConfiguration_Excel> { source });
+            foreach (var (handler, name) in handlers)
+                Set(go.AddComponent(handler), "_instructionName", name);
+            return go;
+        }
+
+        [Fact] // J46
+        public void AGrantedRewardUnlocksWhatRequiresItAndIsKeptInTheProfile()
+        {
+            DataFolder("rewards");
+            var boot = Boot();
+            var scene = Child(boot, "Scene");
+            scene.SetActive(false);
+            var machine = Sequencer(scene, "Block,Label,Instruction,Parameters\nOpenDoor,,AddFlags,doorOpened\n",
+                (typeof(AddFlagsInstructionHandler), "AddFlags")).GetComponent<InstructionMachine>();
+            Add<UnlockHandler>(scene);
+            var door = Add<PlaySequenceUnlockable>(Child(scene, "Door"), "_id", "Door", "_rewardRequirement", "Key", "sequenceName", "OpenDoor");
+            scene.SetActive(true);
+            Frames(3);
+            Assert.False(machine.HasFlag("doorOpened"));
+
+            rewards.Reward("Key");
+
+            Assert.True(UnityHost.RunUntil(() => rewards.HasRewardConsumed(door), 60));
+            Assert.True(machine.HasFlag("doorOpened"));
+
+            SaveAndRestart();
+            Assert.True(rewards.HasReward("Key"));
+            Assert.True(rewards.HasRewardConsumed(door));
+            Assert.False(rewards.HasReward("Other"));
+        }
+
+        /// <summary>An inventory of coins: found coins add five, each purchase subtracts its price.</summary>
+        static ItemConfiguration Coins(GameObject scene)
+        {
+            var coin = Asset<ItemConfiguration>("_itemId", "Coin");
+            var item = new Inventory.InventoryItem();
+            Set(item, "_itemConfiguration", coin);
+            Set(item, "_rewardConfigs", new List<Inventory.InventoryItemRewardAmountConfig>
+            {
+                Modifier("CoinsFound", 5), Modifier("BoughtCrown", -3), Modifier("BoughtCastle", -10),
+            });
+            Add<InventoryHandler>(scene);
+            Add<Inventory>(scene, "inventoryItems", new DependencyCollection<Inventory.InventoryItem> { item });
+            return coin;
+        }
+
+        static Inventory.InventoryItemRewardAmountConfig Modifier(string reward, int value)
+        {
+            var config = new Inventory.InventoryItemRewardAmountConfig();
+            Set(config, "_rewardRequirement", reward);
+            Set(config, "_modifyValue", value);
+            return config;
+        }
+
+        [Fact] // J46, J47
+        public void TheWardrobePreviewsEquipsAndSavesAndBuyingSpendsCoins()
+        {
+            DataFolder("wardrobe");
+            var boot = Boot();
+            var hat = Asset<MinifigureWardrobe_Drawer>("_drawerId", "Hat");
+            var capConfig = Asset<MinifigureWardrobe_ItemConfiguration>("_drawer", hat, "_items", new List<MinifigureWardrobe_ItemConfiguration.MinifigureWardrobeItem_SlotConfig>(),
+                "_occupationChecks", new List<MinifigureWardrobe_ItemConfiguration.MinifigureWardrobeItem_DrawerOverlapConfig>());
+            var crownConfig = Asset<MinifigureWardrobe_ItemConfiguration>("_drawer", hat, "_items", new List<MinifigureWardrobe_ItemConfiguration.MinifigureWardrobeItem_SlotConfig>(),
+                "_occupationChecks", new List<MinifigureWardrobe_ItemConfiguration.MinifigureWardrobeItem_DrawerOverlapConfig>());
+            var cap = Asset<MinifigureWardrobe_Item_Equipable>("_id", "Cap", "_configuration", capConfig);
+            var crown = Asset<MinifigureWardrobe_Item_Equipable>("_id", "Crown", "_configuration", crownConfig, "_unlockRewardRequirement", "BoughtCrown");
+            var crownForSale = Asset<MinifigureWardrobe_Item_Buyable>("_id", "CrownForSale", "_configuration", crownConfig, "_boughtReward", "BoughtCrown");
+            var castleForSale = Asset<MinifigureWardrobe_Item_Buyable>("_id", "CastleForSale", "_configuration", crownConfig, "_boughtReward", "BoughtCastle");
+            Set(hat, "fallbackWardrobeItem", cap);
+
+            var scene = Child(boot, "Scene");
+            scene.SetActive(false);
+            Coins(scene);
+            Add<IntRootBinding>(scene, "_injectName", "WardrobeSlot");
+            var wardrobe = Add<MinifigureWardrobe>(scene, "_wardrobeDrawers", new List<MinifigureWardrobe_Drawer> { hat },
+                "_wardrobeItems", new List<MinifigureWardrobe_Item> { cap, crown, crownForSale, castleForSale }, "selectedMinifigureSlotBindingName", "WardrobeSlot");
+            var offer = Add<RootBinding<IBuyable>>(scene, "_injectName", "Offer");
+            var equipped = Add<MinifigureWardrobe_Item_DefaultValueRootBinding>(scene, "_injectName", "Equipped");
+            var buyGo = Child(scene, "Buy");
+            var buy = buyGo.AddComponent<UnityEngine.UI.Button>();
+            Add<WardrobeItemBuyButton>(buyGo, "buyableBindingName", "Offer", "equippedBindingName", "Equipped");
+            scene.SetActive(true);
+            Frames(3);
+            Assert.Same(cap, hat.CurrentMinifigureWardrobeItem);
+
+            // Preview and apply: the drawer wears the previewed item, and the profile is saved.
+            wardrobe.PreviewItem(crown);
+            Assert.Same(crown, hat.CurrentMinifigureWardrobeItemPreview);
+            Assert.True(wardrobe.HasModifications);
+            wardrobe.ApplyModifications();
+            Assert.Same(crown, hat.CurrentMinifigureWardrobeItem);
+
+            // Buying: five coins buy the crown for three; the castle for ten is refused.
+            rewards.Reward("CoinsFound");
+            offer.SetImmediate(crownForSale);
+            buy.onClick.Invoke();
+            Assert.True(rewards.HasReward("BoughtCrown"));
+            Assert.Same(crown, equipped.Data);
+            Assert.Equal(2, Object.FindObjectOfType<Inventory>().Data.Single().Amount);
+            offer.SetImmediate(castleForSale);
+            buy.onClick.Invoke();
+            Assert.False(rewards.HasReward("BoughtCastle"));
+            Assert.False(InventoryHandler.CanUnlock("BoughtCastle"));
+
+            SaveAndRestart();
+            minifigureProfile.GetMinifigureWardrobe(0, out var saved);
+            Assert.True(minifigureProfile.GetMinifigureWardrobeDrawer(saved, "Hat", out var drawer));
+            Assert.Equal("Crown", drawer.wardrobeItemId);
+            Assert.True(rewards.HasReward("BoughtCrown"));
+        }
+
+        [Fact] // J48
+        public void ASkillIsSelectedChargedAndCastAndALockedOneIsRefused()
+        {
+            DataFolder("skills");
+            var boot = Boot();
+            object castSettings = new SkillConfig.SkillCastSettings();
+            Set(castSettings, "_timelineName", "HoverCast");
+            var hover = Asset<SkillConfig>("_id", "Hover", "_rewardRequirement", "HoverUnlocked", "_ticks", 3, "_unitsPerTick", 1f, "_castSettings", castSettings);
+            var crush = Asset<SkillConfig>("_id", "Crush", "_rewardRequirement", "CrushUnlocked", "_ticks", 2, "_unitsPerTick", 1f);
+            var scene = Child(boot, "Scene");
+            scene.SetActive(false);
+            Add<ZALVETIA.Essentials.States.StateManager>(scene, "layerDefinitions", Layers(("SkillActive", "0")));
+            Add<SkillConfigDefaultValueRootBinding>(scene, "_injectName", "CurrentSkill");
+            Add<FloatRootBinding>(scene, "_injectName", "SkillCharge");
+            Add<BoolRootBinding>(scene, "_injectName", "SkillError");
+            var input = Add<BoolRootBinding>(scene, "_injectName", "SkillInput");
+            Add<BoolRootBinding>(scene, "_injectName", "SequencePlaying");
+            var selected = Add<SelectedMinifigureBinding>(scene);
+            Add<WorldDefaultValueRootBinding>(scene, "_injectName", "CurrentWorld");
+            Add<WorldDefaultValueRootBinding>(scene, "_injectName", "SelectedWorld");
+            Add<StringRootBinding>(scene, "_injectName", "CurrentScene");
+            UnityHost.RegisterScene("Loading", loading => { });
+            Add<SingleSceneHandler>(scene, "currentWorldBindingName", "CurrentWorld", "selectedWorldBindingName", "SelectedWorld", "currentWorldSceneNameBindingName", "CurrentScene",
+                "gameStartupScene", Scene("Assets/Scenes/Startup.unity"), "loadingScene", Scene("Assets/Scenes/Loading.unity"));
+            var handler = Add<SkillHandler>(scene, "allSkills", new List<SkillConfig> { hover, crush }, "skillWheelLockedScenes", new List<SceneReference>(),
+                "currentSkillRootBindingName", "CurrentSkill", "currentSkillChargeRootBindingName", "SkillCharge", "skillCastPredicateErrorBindingName", "SkillError");
+            var caster = Add<SkillCastHandler>(scene, "skillInputBindingName", "SkillInput", "sequenceDuringSkillUseBindingName", "SequencePlaying", "stateCondition", "");
+            var timeline = Child(scene, "HoverCast");
+            timeline.AddComponent<UnityEngine.Playables.PlayableDirector>();
+            timeline.AddComponent<PlayableDirectorRegistrar>();
+            var figure = Child(scene, "Minifigure");
+            figure.AddComponent<FrictionCharacterController_Update>();
+            var minifigure = Add<MinifigureAnimatorUpdater>(figure, "animator", figure.AddComponent<Animator>(), "currentSkillConfigBindingName", "CurrentSkill");
+            scene.SetActive(true);
+            Frames(3);
+            selected.SetImmediate(minifigure);
+
+            handler.SetCurrentSkill(crush);
+            Assert.Null(handler.CurrentSkill);
+
+            rewards.Reward("HoverUnlocked");
+            handler.SetCurrentSkill(hover);
+            Assert.Same(hover, handler.CurrentSkill);
+            Assert.Equal(3f, handler.SkillCharge);
+
+            // A cast spends one tick; holding the button casts once, a new press casts again.
+            Frames();
+            input.SetImmediate(true);
+            Frames(3);
+            Assert.Equal(2f, handler.SkillCharge);
+            input.SetImmediate(false);
+            Frames();
+            input.SetImmediate(true);
+            Frames(3);
+            Assert.Equal(1f, handler.SkillCharge);
+            Assert.False(caster.CurrentSkillActive);
+        }
+
+        static SceneReference Scene(string path)
+        {
+            var scene = new SceneReference();
+            Set(scene, "scenePath", path);
+            return scene;
+        }
+
+        static System.Collections.IList Layers(params (string layer, string state)[] layers)
+        {
+            var type = typeof(ZALVETIA.Essentials.States.StateManager).Assembly.GetType("ZALVETIA.Essentials.States.LayerDefinition");
+            var list = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(type));
+            foreach (var (layer, state) in layers)
+            {
+                var definition = System.Activator.CreateInstance(type, true);
+                Set(definition, "_layer", layer);
+                Set(definition, "_state", state);
+                list.Add(definition);
+            }
+            return list;
+        }
+
+        [Fact] // J49
+        public void AMinigamesStateIsSavedAndRestored()
+        {
+            DataFolder("minigames");
+            var boot = Boot();
+            GameObject Scene(out InstructionMachine machine, out PointOfInterestRootBinding selected)
+            {
+                var scene = Child(boot, "Scene");
+                scene.SetActive(false);
+                Add<MinigamesHandler>(scene);
+                machine = Sequencer(scene, "Block,Label,Instruction,Parameters\nSlideRight,,AddFlags,Move_Right\n,,MoveBlock,\n",
+                    (typeof(AddFlagsInstructionHandler), "AddFlags"), (typeof(Minigame_MoveBlock_InstructionHandler), "MoveBlock")).GetComponent<InstructionMachine>();
+                Set(machine.GetComponent<Minigame_MoveBlock_InstructionHandler>(), "selectedPointOfInterestName", "SelectedPointOfInterest");
+                selected = Add<PointOfInterestRootBinding>(scene, "_injectName", "SelectedPointOfInterest", "resetOnLayerStateTransition", new ZALVETIA.Essentials.States.LayerStateTransition("", "", ""));
+                var game = Child(scene, "SlidingBlocks");
+                var blocks = Child(game, "Blocks");
+                Child(blocks, "Block").AddComponent<PointOfInterest>();
+                Add<Minigame_MoveBlock>(game, "persistentDataId", "SlidingBlocks", "moveableBlocksContainer", blocks.transform,
+                    "moveAreaBlockedState", Grid(3, 1));
+                scene.SetActive(true);
+                Frames(3);
+                return scene;
+            }
+
+            var first = Scene(out var sequencer, out var selection);
+            var block = first.GetComponentInChildren<PointOfInterest>();
+            selection.SetImmediate(block);
+            sequencer.ExecuteInstructionBlock("SlideRight");
+            Assert.True(UnityHost.RunUntil(() => sequencer.Idle, 20));
+            Assert.True(sequencer.HasFlag("Move_Success"));
+            Vector3 position = block.transform.localPosition;
+            Assert.NotEqual(Vector3.zero, position);
+
+            SaveAndRestart();
+            var second = Scene(out _, out _);
+            Assert.Equal(position, second.GetComponentInChildren<PointOfInterest>().transform.localPosition);
+        }
+
+        /// <summary>A free row of tiles (1 = free) for the sliding-block minigame.</summary>
+        static object Grid(int columns, int rows)
+        {
+            object grid = new GridAreaStates { dimensions = new Vector2Int(columns, rows) };
+            var colsType = typeof(GridAreaStates).GetNestedType("Cols", System.Reflection.BindingFlags.NonPublic);
+            var rowArray = System.Array.CreateInstance(colsType, rows);
+            for (int r = 0; r < rows; r++)
+            {
+                object cols = System.Activator.CreateInstance(colsType);
+                Set(cols, "cols", Enumerable.Repeat(1, columns).ToArray());
+                rowArray.SetValue(cols, r);
+            }
+            Set(grid, "rows", rowArray);
+            return grid;
+        }
+
+        [Fact] // J50
+        public void APointOfInterestTakesTheStateItsRewardsSelectAndPlaysItsSequence()
+        {
+            DataFolder("poi");
+            var boot = Boot();
+            var scene = Child(boot, "Scene");
+            scene.SetActive(false);
+            var machine = Sequencer(scene, "Block,Label,Instruction,Parameters\nOpenGate,,AddFlags,gateOpened\n,,Reward,\n",
+                (typeof(AddFlagsInstructionHandler), "AddFlags"), (typeof(RewardInstructionHandler), "Reward")).GetComponent<InstructionMachine>();
+            Add<PointOfInterestRootBinding>(scene, "_injectName", "SelectedPointOfInterest", "resetOnLayerStateTransition", new ZALVETIA.Essentials.States.LayerStateTransition("", "", ""));
+            var gate = Child(scene, "Gate");
+            gate.AddComponent<PointOfInterest>();
+            var state = Add<PointOfInterestState>(gate, "rewardStateMapping", new List<PointOfInterestState.POIRewardStateMapping>
+            {
+                StateMapping("", "Closed"), StateMapping("[POI]Key", "Unlocked"), StateMapping("[POI]Opened", "Open"),
+            });
+            var sequenceMapping = new PointOfInterestStateSequencePlayer.PoiStateSequenceMapping();
+            Set(sequenceMapping, "_state", "Unlocked");
+            Set(sequenceMapping, "_sequenceName", "OpenGate");
+            Set(sequenceMapping, "_sequenceReward", "[POI]Opened");
+            var player = Add<PointOfInterestStateSequencePlayer>(gate, "mapping", new List<PointOfInterestStateSequencePlayer.PoiStateSequenceMapping> { sequenceMapping });
+            scene.SetActive(true);
+            Frames(3);
+            Assert.Equal("Closed", state.Data);
+
+            rewards.Reward("GateKey");
+            Frames();
+            Assert.Equal("Unlocked", state.Data);
+
+            player.PlaySequence();
+            Assert.True(UnityHost.RunUntil(() => machine.Idle && state.Data == "Open", 30));
+            Assert.True(machine.HasFlag("gateOpened"));
+            Assert.True(rewards.HasReward("GateOpened"));
+        }
+
+        static PointOfInterestState.POIRewardStateMapping StateMapping(string threshold, string state)
+        {
+            var mapping = new PointOfInterestState.POIRewardStateMapping();
+            Set(mapping, "_rewardThreshold", threshold);
+            Set(mapping, "_state", state);
+            return mapping;
+        }
+
+        [Fact] // J50
+        public void AnInstructionPlacesThePlayerAtAPointOfInterest()
+        {
+            var scene = Root("Scene");
+            var machine = Sequencer(scene, "Block,Label,Instruction,Parameters\nBeamUp,,TeleportPlayer,Tower | Top\n",
+                (typeof(TeleportPlayerToPointOfInterestInstructionHandler), "TeleportPlayer")).GetComponent<InstructionMachine>();
+            Set(machine.GetComponent<TeleportPlayerToPointOfInterestInstructionHandler>(), "selectedMinifigureBindingName", "Player");
+            var selected = Add<SelectedMinifigureBinding>(scene, "_injectName", "Player");
+            var tower = Child(scene, "Tower");
+            tower.transform.position = new Vector3(10f, 0f, 5f);
+            tower.AddComponent<PointOfInterest>();
+            var top = Child(tower, "Top");
+            top.transform.localPosition = new Vector3(0f, 8f, 0f);
+            top.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+            var figure = Child(scene, "Minifigure");
+            figure.AddComponent<UnityEngine.AI.NavMeshAgent>();
+            figure.AddComponent<FrictionCharacterController_Update>();
+            Add<ZALVETIA.Essentials.States.StateManager>(scene, "layerDefinitions", Layers());
+            Add<SkillConfigDefaultValueRootBinding>(scene, "_injectName", "CurrentSkill");
+            var minifigure = Add<MinifigureAnimatorUpdater>(figure, "animator", figure.AddComponent<Animator>(), "currentSkillConfigBindingName", "CurrentSkill");
+            scene.SetActive(true);
+            Frames(3);
+            selected.SetImmediate(minifigure);
+
+            machine.ExecuteInstructionBlock("BeamUp");
+
+            Assert.True(UnityHost.RunUntil(() => machine.Idle, 10));
+            Assert.Equal(new Vector3(10f, 8f, 5f), figure.transform.position);
+            Assert.Equal(90f, figure.transform.eulerAngles.y, 3);
+            Assert.True(figure.GetComponent<FrictionCharacterController_Update>().enabled);
+        }
+
+        [Fact] // J51
+        public void MarchingCubeTileIdsAreMatchedWithTheirVariants()
+        {
+            var container = ScriptableObject.CreateInstance<MarchingCubeVertexConfigurationContainer>();
+            container.vertexConfigurations = new List<MarchingCubeVertexConfiguration>
+            {
+                new MarchingCubeVertexConfiguration { parseName = "A", type = "0" },
+                new MarchingCubeVertexConfiguration { parseName = "G", type = "1" },
+            };
+
+            var ids = MarchingCubeTileIdVariantCreator.CreateIdVariants("A_G_A_G-A_A_G,A_A", container);
+
+            Assert.Equal(new[] { "0101,0010", "0101,0000" }.OrderBy(x => x), ids.Select(x => x.bottom + "," + x.top).OrderBy(x => x));
+            var flat = ids.Single(x => x.top == "0000");
+            Assert.True(flat.GetMatch("1010,0000", out int rotation, out bool mirrored));
+            Assert.Equal(1, rotation);
+            Assert.False(mirrored);
+            Assert.False(flat.GetMatch("1110,0000", out _, out _));
+            Assert.Throws<System.Exception>(() => MarchingCubeTileIdVariantCreator.CreateIdVariants("A_X_A_A-A_A_A_A", container));
+        }
+
+        [Fact] // J53
+        public void TheLocalizationTestToolBrowsesACsvLanguageFile()
+        {
+            var file = new ConfigurableLocalizer.LocalizerTextAsset();
+            Set(file, "_textFile", new TextAsset("Key,English,German\nHello,Hello,Hallo\nBye,Goodbye,Tschuess\n") { name = "Dialogue" });
+            var storage = new LocalizationStorage(new List<ConfigurableLocalizer.LocalizerTextAsset> { file });
+            var selection = new Selection();
+
+            Reader.ReadFile(selection, storage);
+            var selected = storage.GetSelected(selection);
+            Assert.Equal(("Hello", "English", "Hello", "1/2", "1/2"), (selected.localizationKey, selected.language, selected.text, selected.languageIndexText, selected.localizationKeyIndexText));
+
+            selection.SelectNextLanguage(storage);
+            selection.SelectNextLocalizationKey(storage);
+            selected = storage.GetSelected(selection);
+            Assert.Equal(("Bye", "German", "Tschuess"), (selected.localizationKey, selected.language, selected.text));
+
+            selection.SelectNextLanguage(storage);
+            selection.SelectNextLocalizationKey(storage);
+            Assert.Equal("Hello", storage.GetSelected(selection).text);
+            Assert.False(selection.TrySetLocalizationKey("Missing", storage));
+            Assert.True(selection.TrySetLocalizationKey("Bye", storage));
+            Assert.Equal("Goodbye", storage.GetSelected(selection).text);
+        }
+    }
+}

@@ -26,7 +26,11 @@ static class Program
             .Select(Assembly.Load).ToArray();
 
         Debug.Log($"[Start] data folder {data}");
-        UnityHost.RegisterScene("Boot", scene => BootGame.Build());
+        UnityHost.RegisterScene("Boot", scene =>
+        {
+            BootGame.Build();
+            BootProgression.Build();
+        });
         BootGame.RegisterScenes();
         UnityHost.RunRuntimeInitializeOnLoadMethods(true, game);
         UnityHost.LoadFirstScene();

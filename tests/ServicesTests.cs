@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 using ZALVETIA.Essentials;
+using ZALVETIA.Essentials.Coroutines.CustomCoroutines;
 using ZALVETIA.Essentials.States;
 using ZALVETIA.GameSDK;
 using ZALVETIA.Tracker;
@@ -60,14 +62,60 @@ namespace Tests
             Assert.NotNull(GameObject.Find("Gate"));
         }
 
-        [Fact] // J23
-        public void ATrackedEventReachesItsImplementationUnlessLocked()
+        public class SlowService : LoadingManagerSyncIniBehaviour
         {
+            public bool finished;
+            protected override System.Collections.IEnumerable Sync(SyncMode mode)
+            {
+                while (!finished)
+                    yield return null;
+            }
+        }
+
+        [Fact] // J21
+        public void TheLoadingManagerHoldsUntilItsSyncServicesFinish()
+        {
+            SlowService service = null;
+            WaitForLoadingManager wait = null;
+            LoadingManager manager = null;
+            UnityHost.RegisterScene("Boot", scene =>
+            {
+                var root = new GameObject("Services");
+                root.AddComponent<HierarchyServicesProvider>();
+                manager = Child(root, "LoadingManager").AddComponent<LoadingManager>();
+                manager.delayAfterSceneChange = 0;
+                service = Child(root, "Slow").AddComponent<SlowService>();
+                wait = Child(root, "WaitForLoading").AddComponent<WaitForLoadingManager>();
+            });
+            UnityHost.LoadFirstScene();
+            wait.StartSyncronization();
+            Frames(5);
+
+            Assert.Equal(LoadingManager.LoadingState.Loading, manager.State);
+            Assert.Equal(SyncState.Sync, wait.SyncState);
+            service.finished = true;
+            Assert.True(UnityHost.RunUntil(() => wait.SyncState == SyncState.Done, 10));
+            Assert.Equal(LoadingManager.LoadingState.Loaded, manager.State);
+        }
+
+        [Fact] // J23
+        public void ATrackedEventReachesItsImplementationUnlessLockedOrRefused()
+        {
+            UnityHost.RegisterScene("TrackerUserConsent", scene =>
+            {
+                foreach (bool approve in new[] { true, false })
+                {
+                    var button = new GameObject(approve ? "Yes" : "No");
+                    Set(button.AddComponent<TrackerUserConsentButton>(), "approve", approve);
+                    button.AddComponent<Button>();
+                }
+            });
             var implementation = ScriptableObject.CreateInstance<RecordingTracker>();
             var go = Root("Tracker");
             Add<Tracker>(go, "availableTracker", new List<ATrackerImplementation> { implementation });
             go.SetActive(true);
-            Frames();
+            Frames(2);
+            Assert.Equal(CallResult.Pending, Tracker.ConsentResponse.Result);
 
             Tracker.TrackEvent("LevelStarted");
             using (Tracker.Lock())
@@ -76,8 +124,17 @@ namespace Tests
             }
             Tracker.TrackEvent("Score", 3f);
 
+            // Refused in the consent scene; a later click cannot change it, and nothing more is tracked.
+            GameObject.Find("No").GetComponent<Button>().onClick.Invoke();
+            GameObject.Find("Yes").GetComponent<Button>().onClick.Invoke();
+            Frames(2);
+            Tracker.TrackEvent("AfterRefusal");
+
+            Assert.Equal(CallResult.Error, Tracker.ConsentResponse.Result);
+            Assert.False(SceneManager.GetSceneByName("TrackerUserConsent").isLoaded);
             Assert.True(implementation.Initialized);
             Assert.Equal(new[] { "LevelStarted", "Score=3" }, implementation.events);
+            Tracker.ConsentResponse = null;
         }
 
         [Fact] // J24

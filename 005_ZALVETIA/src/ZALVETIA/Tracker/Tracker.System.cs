@@ -66,6 +66,25 @@ namespace ZALVETIA.Tracker
         protected override void Initialize(bool s) 
         {
             this.State = SystemState.Active;
+            RequestConsent();
+        }
+
+        /// <summary>
+        /// Takes the consent from DefaultConsentHook, else defaultConsent. RequestUserConsent shows
+        /// the consent scene until a TrackerUserConsentButton answers ConsentResponse.
+        /// </summary>
+        async void RequestConsent()
+        {
+            UserConsent consent = DefaultConsentHook != null ? await DefaultConsentHook() : defaultConsent;
+            ConsentResponse = new Response();
+            if (consent != UserConsent.RequestUserConsent)
+            {
+                ConsentResponse.Result = consent == UserConsent.Track ? CallResult.Ok : CallResult.Error;
+                return;
+            }
+            SceneManager.LoadScene(UserConsentScene, LoadSceneMode.Additive);
+            await ConsentResponse;
+            SceneManager.UnloadSceneAsync(UserConsentScene);
         }
 
         public static void OptOut()

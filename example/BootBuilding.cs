@@ -8,11 +8,11 @@
 // The boot scene's services are expected: profiles, state manager (layers "Diorama", "ConstructionSpot",
 // "Screens", "SpotHUD", "Sky"), input with cursor, reward profile and the consistent services stepper.
 using System.Collections.Generic;
-using System.Reflection;
 using TelroDex;
 using TelroDex.Grid;
 using UnityEngine;
 using ZALVETIA.Essentials;
+using static SceneData;
 
 static class BootBuilding
 {
@@ -107,7 +107,8 @@ static class BootBuilding
         Set(referenceBrick, "renderersToToggleInPaletteGhostBrick", new Renderer[0]);
     }
 
-    static BrickConfiguration Configuration(string legoId, int studsX, int studsZ, RotationalSymmetry symmetry)
+    /// <summary>A brick shape as its asset holds it (also used by the building tests).</summary>
+    internal static BrickConfiguration Configuration(string legoId, int studsX, int studsZ, RotationalSymmetry symmetry)
     {
         var configuration = ScriptableObject.CreateInstance<BrickConfiguration>();
         configuration.name = legoId;
@@ -174,26 +175,5 @@ static class BootBuilding
         go.transform.localPosition = center;
         go.transform.localScale = size;
         return go.AddComponent<TransformLegoGridBounds>();
-    }
-
-    static GameObject Child(GameObject parent, string name)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        for (var type = target.GetType(); type != null; type = type.BaseType)
-        {
-            var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (info != null)
-            {
-                info.SetValue(target, value);
-                return;
-            }
-        }
-        throw new System.MissingFieldException(target.GetType().Name, field);
     }
 }

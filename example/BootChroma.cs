@@ -3,9 +3,9 @@
 // itself unavailable and the effects manager disables itself, so its worker thread never starts (when
 // it runs, disabling the effects manager ends it).
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using ZALVETIA.RazerChroma;
+using static SceneData;
 
 static class BootChroma
 {
@@ -18,10 +18,5 @@ static class BootChroma
         Set(layer, "layerName", "Game");
         Set(chroma.AddComponent<RazerChromaEffectsManager>(), "layers", new List<RazerChromaEffectsLayer> { layer });
         chroma.SetActive(true);
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
     }
 }

@@ -1,6 +1,7 @@
 // The game's start (part 022), played as Unity plays it. RegisterScenes adds the build's scenes after the
-// boot scene by the names the game's code uses: the startup scene, the loading screen, the physics scene and
-// the worlds' scenes (blank placeholders for their art; the hub holds BootBuilding's construction spot).
+// boot scene by the names the game's code uses: the startup scene, the loading screen, the physics scene, the
+// tracker's consent scene (its Yes and No buttons) and the worlds' scenes (blank placeholders for their art;
+// the hub holds BootBuilding's construction spot).
 // Build fills the boot scene: the boot objects of the other parts (framework, platform and save services,
 // input, instruction machine, log overlay, Razer Chroma), the cursor, the consistent services stepper, the
 // game's profiles, the world bindings and LoadSceneOnEnable, which loads the startup scene once the splash
@@ -11,9 +12,9 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using TelroDex;
 using TelroDex.Unlockables;
 using ZALVETIA.Essentials;
@@ -22,12 +23,15 @@ using ZALVETIA.GameSDK;
 using ZALVETIA.GameSDK.Cursor;
 using ZALVETIA.GameSDK.PlayerInput.Rewired;
 using ZALVETIA.GameSDK.Profiles;
+using ZALVETIA.Tracker;
+using static SceneData;
 
 static class BootGame
 {
     public const string StartupScene = "2GameStartupScene";
     public const string LoadingScene = "1GameLoadingScene";
     public const string PhysicsScene = "PhyiscsScene";
+    public const string ConsentScene = "TrackerUserConsent";
     public static readonly string[] WorldScenes = { "Hub", "Castle" };
 
     static readonly List<World> worlds = new List<World>();
@@ -52,6 +56,19 @@ static class BootGame
         UnityHost.RegisterScene(StartupScene, scene => BuildStartupScene());
         UnityHost.RegisterScene(LoadingScene, scene => new GameObject("LoadingScreen"));
         UnityHost.RegisterScene(PhysicsScene, null);
+        // The tracker asks for the player's consent in its own scene, which stays open until a button answers.
+        UnityHost.RegisterScene(ConsentScene, scene =>
+        {
+            var window = new GameObject("ConsentWindow");
+            window.SetActive(false);
+            foreach (bool approve in new[] { true, false })
+            {
+                var button = Child(window, approve ? "Yes" : "No");
+                button.AddComponent<Button>();
+                Set(button.AddComponent<TrackerUserConsentButton>(), "approve", approve);
+            }
+            window.SetActive(true);
+        });
         foreach (string world in WorldScenes)
         {
             UnityHost.RegisterScene(world, scene =>
@@ -155,26 +172,5 @@ static class BootGame
         var reference = new SceneReference();
         Set(reference, "scenePath", "Assets/Scenes/" + sceneName + ".unity");
         return reference;
-    }
-
-    static GameObject Child(GameObject parent, string name)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        for (var type = target.GetType(); type != null; type = type.BaseType)
-        {
-            FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (info != null)
-            {
-                info.SetValue(target, value);
-                return;
-            }
-        }
-        throw new System.MissingFieldException(target.GetType().Name, field);
     }
 }

@@ -5,7 +5,6 @@
 // it. PointerTypeManager, CSTouchInput and PointerTypeSetter_Rewired also run their
 // [RuntimeInitializeOnLoadMethod]s, which the start calls.
 using System.Collections.Generic;
-using System.Reflection;
 using Rewired;
 using Rewired.Data;
 using Rewired.Data.Mapping;
@@ -15,6 +14,7 @@ using ZALVETIA.Essentials;
 using ZALVETIA.GameSDK.PlayerInput;
 using ZALVETIA.GameSDK.PlayerInput.Rewired;
 using ZALVETIA.GameSDK.PlayerInput.Rewired.Vibration;
+using static SceneData;
 
 static class BootInput
 {
@@ -54,10 +54,5 @@ static class BootInput
             data.maps.Add(map);
         }
         return data;
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
     }
 }

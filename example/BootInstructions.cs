@@ -3,11 +3,12 @@
 // scene assets and not part of the scripts, so the providers start with empty source lists.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
+using ZALVETIA.Essentials;
 using ZALVETIA.InstructionMachine;
 using ZALVETIA.InstructionMachine.Airtable;
 using ZALVETIA.InstructionMachine.Excel;
+using static SceneData;
 
 static class BootInstructions
 {
@@ -24,6 +25,10 @@ static class BootInstructions
         (typeof(EnterInterruptContextInstructionHandler), "EnterInterruptContext"),
         (typeof(ExitInterruptContextInstructionHandler), "ExitInterruptContext"),
         (typeof(HierarchyInstructionHandler), "ShowChildren"),
+        (typeof(InventoryItemCheckSwitchInstructionHandler), "InventoryItemCheckSwitch"),
+        (typeof(InventoryCanUnlockRewardSwitchInstructionHandler), "InventoryCanUnlockRewardSwitch"),
+        (typeof(WorldUITextInstructionHandler_Add), "AddWorldUIText"), (typeof(WorldUITextInstructionHandler_Set), "SetWorldUIText"),
+        (typeof(WorldUITextInstructionHandler_Remove), "RemoveWorldUIText"), (typeof(WorldUITextInstructionHandler_Clear), "ClearWorldUIText"),
     };
 
     public static void Build()
@@ -39,20 +44,11 @@ static class BootInstructions
         {
             Set(handlers.AddComponent(handler), "_instructionName", instruction);
         }
+        // The speech labels of the points, found by the WorldUIText handlers from anywhere.
+        var worldUI = new GameObject("WorldUI");
+        worldUI.transform.SetParent(root.transform, false);
+        worldUI.AddComponent<HierarchyServicesProvider>();
+        worldUI.AddComponent<WorldUIHandler>();
         root.SetActive(true);
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        for (var type = target.GetType(); type != null; type = type.BaseType)
-        {
-            FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (info != null)
-            {
-                info.SetValue(target, value);
-                return;
-            }
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
     }
 }

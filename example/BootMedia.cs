@@ -5,9 +5,9 @@
 // the password), the start opens the overlay and presses Send in the first frame, as a tester would.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using ZALVETIA.UnitySendLog;
+using static SceneData;
 
 static class BootMedia
 {
@@ -33,10 +33,5 @@ static class BootMedia
             GUIStandIn.Click("Send");
             GUIStandIn.Click("Send");
         }
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
     }
 }

@@ -3,9 +3,7 @@
 // handlers that work on them (unlocks, inventories, wardrobe, minigames) with the bindings the scene
 // gives them; the skill handler comes with the startup scene, next to the scene handler it follows. The item, wardrobe, skill and world assets are scene content and not part of the
 // scripts, so the lists start empty.
-using System;
 using System.Collections.Generic;
-using System.Reflection;
 using TelroDex;
 using TelroDex.Inventories;
 using TelroDex.Minigames;
@@ -15,6 +13,7 @@ using TelroDex.Wardrobe;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using ZALVETIA.Essentials;
+using static SceneData;
 
 static class BootProgression
 {
@@ -63,26 +62,5 @@ static class BootProgression
             Set(skills, "skillCastPredicateErrorBindingName", "SkillCastPredicateError");
             go.SetActive(true);
         };
-    }
-
-    static GameObject Child(GameObject parent, string name)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        for (var type = target.GetType(); type != null; type = type.BaseType)
-        {
-            FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (info != null)
-            {
-                info.SetValue(target, value);
-                return;
-            }
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
     }
 }

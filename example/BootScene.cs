@@ -1,10 +1,9 @@
 // The framework's own objects of the game's boot scene (part 008), built in code with the serialized
 // values the scene gives them. Built inactive and activated at the end, as a scene is awakened after it
 // has been read. The DependencySynchronizer and the Initializer's host create themselves on first use.
-using System;
-using System.Reflection;
 using UnityEngine;
 using ZALVETIA.Essentials;
+using static SceneData;
 
 static class BootScene
 {
@@ -19,19 +18,5 @@ static class BootScene
         Set(frameRate, "idleFrameRate", 30);
         Set(frameRate, "highFrameRate", 60);
         essentials.SetActive(true);
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        for (var type = target.GetType(); type != null; type = type.BaseType)
-        {
-            FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (info != null)
-            {
-                info.SetValue(target, value);
-                return;
-            }
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
     }
 }

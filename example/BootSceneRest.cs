@@ -6,11 +6,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.CheatGui;
 using ZALVETIA.Essentials.States;
+using static SceneData;
 
 static class BootSceneRest
 {
@@ -49,13 +49,6 @@ static class BootSceneRest
         services.SetActive(true);
     }
 
-    static GameObject Child(GameObject parent, string name)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
     static ConfigurableLocalizer.LanguageConfig Language(Localizer.LanguageId id, string culture, string name)
     {
         var config = new ConfigurableLocalizer.LanguageConfig();
@@ -65,10 +58,5 @@ static class BootSceneRest
         string file = Path.Combine(AppContext.BaseDirectory, "Localization", id + ".txt");
         Set(config, "_textFile", new TextAsset(File.ReadAllText(file)) { name = id.ToString() });
         return config;
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
     }
 }

@@ -3,9 +3,7 @@
 // platform (GOGManager, its sign-in for UserContext, GamersNetwork on GOG), the profile with its data
 // handlers, the options, the loading manager (held until the profile has loaded) and the tracker. The
 // profile is written to persistentDataPath/<user id>/Profile.dat on the first run and read on the next.
-using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using ZALVETIA.Essentials;
 using ZALVETIA.FileSystem;
@@ -14,6 +12,7 @@ using ZALVETIA.GameSDK.Profiles;
 using ZALVETIA.GamersNetwork;
 using ZALVETIA.Tracker;
 using ZALVETIA.UserHandling;
+using static SceneData;
 
 static class BootServices
 {
@@ -45,26 +44,5 @@ static class BootServices
 
         Set(Child(services, "Tracker").AddComponent<Tracker>(), "availableTracker", new List<ATrackerImplementation>());
         services.SetActive(true);
-    }
-
-    static GameObject Child(GameObject parent, string name)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        for (var type = target.GetType(); type != null; type = type.BaseType)
-        {
-            FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (info != null)
-            {
-                info.SetValue(target, value);
-                return;
-            }
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
     }
 }

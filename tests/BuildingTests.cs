@@ -32,32 +32,6 @@ namespace Tests
             public Brick anchor;
         }
 
-        static BrickConfiguration Configuration(string legoId, int studsX, int studsZ, RotationalSymmetry symmetry)
-        {
-            var configuration = ScriptableObject.CreateInstance<BrickConfiguration>();
-            configuration.name = legoId;
-            int sizeX = studsX * 20, sizeZ = studsZ * 20;
-            var up = new BrickConfiguration.Studs();
-            var down = new BrickConfiguration.Studs();
-            // Brick space: origin at the centre of the brick's bottom, studs on top (y 24), tubes under it (y 0).
-            for (int x = 0; x < studsX; x++)
-            {
-                for (int z = 0; z < studsZ; z++)
-                {
-                    up.studs.Add(new Vector3Int(x * 20 + 10 - sizeX / 2, 24, z * 20 + 10 - sizeZ / 2));
-                    down.studs.Add(new Vector3Int(x * 20 + 10 - sizeX / 2, 0, z * 20 + 10 - sizeZ / 2));
-                }
-            }
-            Set(configuration, "legoId", legoId);
-            Set(configuration, "localBounds", new BoundsInt(-sizeX / 2, 0, -sizeZ / 2, sizeX, 24, sizeZ));
-            Set(configuration, "boxColliderTileCount", studsX * studsZ * 3);
-            Set(configuration, "upStuds", up);
-            Set(configuration, "downStuds", down);
-            Set(configuration, "rotationalSymmetry", symmetry);
-            Set(configuration, "brickSize", new Vector3Int(studsX, 3, studsZ));
-            return configuration;
-        }
-
         /// <summary>A brick as its build prefab holds it: collider, state bindings, shape binding and the Brick.</summary>
         static GameObject BrickObject(GameObject go, BrickShapeAndColor shapeAndColor)
         {
@@ -126,10 +100,10 @@ namespace Tests
             Set(red, "legoId", 21);
             var colors = ScriptableObject.CreateInstance<BrickColorConfigurationContainer>();
             Set(colors, "colors", new List<BrickColorConfiguration> { red });
-            scene.brick2x2 = ShapeAndColor(Configuration("3003", 2, 2, RotationalSymmetry.FourFold), red);
-            scene.brick2x4 = ShapeAndColor(Configuration("3001", 2, 4, RotationalSymmetry.TwoFold), red);
+            scene.brick2x2 = ShapeAndColor(BootBuilding.Configuration("3003", 2, 2, RotationalSymmetry.FourFold), red);
+            scene.brick2x4 = ShapeAndColor(BootBuilding.Configuration("3001", 2, 4, RotationalSymmetry.TwoFold), red);
             // Not in the spot's brick set.
-            scene.brick1x2 = ShapeAndColor(Configuration("3004", 1, 2, RotationalSymmetry.TwoFold), red);
+            scene.brick1x2 = ShapeAndColor(BootBuilding.Configuration("3004", 1, 2, RotationalSymmetry.TwoFold), red);
             var brickSet = ScriptableObject.CreateInstance<BrickSet>();
             brickSet.Bricks.Add(new BrickShapeAndColorCount(scene.brick2x2, 4, -1));
             brickSet.Bricks.Add(new BrickShapeAndColorCount(scene.brick2x4, 4, -1));

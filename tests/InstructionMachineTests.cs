@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using TelroDex;
 using UnityEngine;
 using Xunit;
 using ZALVETIA.Essentials;
@@ -73,6 +74,41 @@ namespace Tests
             Assert.True(UnityHost.RunUntil(() => machine.Idle, 5));
             Assert.Equal(new[] { true }, ended);
             Assert.False(machine.HasFlag("ignored"));
+        }
+
+        [Fact] // J50
+        public void WorldUITextShowsSpeechLabelsAtPoints()
+        {
+            var root = Scene();
+            var handlers = root.transform.Find("Handlers").gameObject;
+            Add<WorldUITextInstructionHandler_Add>(handlers, "_instructionName", "AddWorldUIText");
+            Add<WorldUITextInstructionHandler_Set>(handlers, "_instructionName", "SetWorldUIText");
+            Add<WorldUITextInstructionHandler_Remove>(handlers, "_instructionName", "RemoveWorldUIText");
+            var worldUI = Child(root, "WorldUI");
+            Add<HierarchyServicesProvider>(worldUI);
+            Add<WorldUIHandler>(worldUI);
+            var guide = Child(root, "Guide");
+            Add<PointOfInterest>(guide);
+            var head = Child(guide, "Head");
+            head.transform.localPosition = new Vector3(0, 2, 0);
+            Add<PointOfInterest>(Child(root, "Shop"));
+            Add<ExcelInstructionBlockProvider>(Child(root, "Instructions"), "sources",
+                new List<ExcelInstructionBlockProvider.CsvFileConfiguration_Excel> { Csv<ExcelInstructionBlockProvider.CsvFileConfiguration_Excel>("Talk",
+                    "Block,Label,Instruction,Parameters\n" +
+                    "Talk,,AddWorldUIText,Hello | Guide\n,,AddWorldUIText,Look up | Guide\n,,AddWorldUIText,Welcome | Shop\n" +
+                    ",,SetWorldUIText,Bye | Guide | Head\n,,RemoveWorldUIText,Shop\n") });
+            root.SetActive(true);
+            Frames(2);
+
+            machine.ExecuteInstructionBlock("Talk");
+            Assert.True(UnityHost.RunUntil(() => machine.Idle, 30));
+            Frames(1);
+
+            // Set replaced both of the guide's labels, at its head; the shop's label is removed.
+            Assert.Equal(new[] { true }, ended);
+            var label = Assert.Single(worldUI.GetComponentsInChildren<TMPro.TMP_Text>());
+            Assert.Equal("Bye", label.text);
+            Assert.Equal(head.transform.position, label.transform.position);
         }
 
         [Fact]

@@ -90,6 +90,7 @@ namespace Tests
             var category = new AudioController.AudioCategory { Name = "SFX", Volume = 1f };
             category.AudioItems.Add(new AudioController.AudioItem { Name = "BrickCollision", clip = AudioClip.Create("clack", 44100, 1, 44100, false) });
             Add<AudioController>(audio, "categories", new List<AudioController.AudioCategory> { category });
+            audio.AddComponent<HierarchyServicesProvider>();
             audio.AddComponent<TelroDex.AudioControllerAudioEventHandler>();
             var dust = UnityHost.CreatePrefab("Dust");
             var mapping = new EventObjectSpawner_Generic.SpawnObjectMapping();
@@ -107,7 +108,7 @@ namespace Tests
             Frames();
 
             Assert.True(bricks.GetComponentInChildren<AudioObject>().GetComponent<AudioSource>().isPlaying);
-            var spawned = GameObject.Find("Dust");
+            var spawned = GameObject.Find("°Dust");
             Assert.NotNull(spawned);
             Assert.Equal(new Vector3(1, 2, 3), spawned.transform.position);
         }
@@ -157,14 +158,17 @@ namespace Tests
                 delete = go.AddComponent<Button>();
             });
             primitives.GlobalPrimitives.SetInt("Coins", 12);
+            primitives.GamePrimitives.SetString("World", "Castle");
             Save(handler);
 
             delete.onClick.Invoke();
             Assert.True(UnityHost.RunUntil(() => handler == null && !AppRestarter.Restarting, 100));
 
+            // The game's primitives are gone; the global ones (as the options) stay.
             UnityHost.Reset();
             Start(out primitives);
-            Assert.False(primitives.GlobalPrimitives.HasInt("Coins"));
+            Assert.False(primitives.GamePrimitives.HasString("World"));
+            Assert.True(primitives.GlobalPrimitives.HasInt("Coins"));
         }
 
         [Fact] // J25
@@ -175,12 +179,14 @@ namespace Tests
             primitives.GlobalPrimitives.SetInt("Coins", 7);
             Save(handler);
             string level7 = Convert.ToBase64String(File.ReadAllBytes(file));
+            primitives.GlobalPrimitives.SetInt("Coins", 99);
+            Save(handler);
             UnityHost.Reset();
 
             var data = ScriptableObject.CreateInstance<CheatGUISavegameLoaderData>();
             data.Base64Savegames = new GenericDictionary<string, string> { { "Level7", level7 } };
             handler = Start(out primitives, root => Add<CheatGUISavegameLoader>(Child(root, "Savegames"), "Base64SavegamesContainer", data));
-            Assert.False(primitives.GlobalPrimitives.HasInt("Coins"));
+            Assert.True(primitives.GlobalPrimitives.GetInt("Coins", out int coins) && coins == 99);
             Config_Essentials.DebugBuild = true;
             UnityHost.CallOnGUI = true;
             try
@@ -204,7 +210,7 @@ namespace Tests
 
             UnityHost.Reset();
             Start(out primitives);
-            Assert.True(primitives.GlobalPrimitives.GetInt("Coins", out int coins) && coins == 7);
+            Assert.True(primitives.GlobalPrimitives.GetInt("Coins", out coins) && coins == 7);
         }
     }
 }

@@ -417,6 +417,57 @@ namespace Tests
             Assert.Throws<System.Exception>(() => MarchingCubeTileIdVariantCreator.CreateIdVariants("A_X_A_A-A_A_A_A", container));
         }
 
+        /// <summary>
+        /// The Castle world with the scene handler next to the boot services, and the Castle scene, loaded as the
+        /// handler loads a world's scene, with its minifigure on the nav mesh. Returns the minifigure.
+        /// </summary>
+        Transform Castle()
+        {
+            var castle = Asset<World>("_worldName", "Castle", "_scenes", new List<SceneReference> { Scene("Assets/Scenes/Castle.unity") });
+            Set(Object.FindObjectOfType<WorldProfile>(), "worlds", new List<World> { castle });
+            var worlds = Root("Worlds");
+            Add<WorldDefaultValueRootBinding>(worlds, "_injectName", "CurrentWorld");
+            Add<WorldDefaultValueRootBinding>(worlds, "_injectName", "SelectedWorld");
+            Add<StringRootBinding>(worlds, "_injectName", "CurrentScene");
+            Add<SingleSceneHandler>(worlds, "currentWorldBindingName", "CurrentWorld", "selectedWorldBindingName", "SelectedWorld", "currentWorldSceneNameBindingName", "CurrentScene",
+                "gameStartupScene", Scene("Assets/Scenes/Startup.unity"), "loadingScene", Scene("Assets/Scenes/Loading.unity"));
+            worlds.transform.SetParent(profiles.transform.parent, false);
+            UnityHost.RegisterScene("Loading", loading => { });
+            worlds.SetActive(true);
+            UnityHost.RegisterScene("Castle", scene =>
+            {
+                var level = new GameObject("Level");
+                Add<ZALVETIA.Essentials.States.StateManager>(level, "layerDefinitions", Layers(("Minifigure", "Walk")));
+                Add<SelectedMinifigureBinding>(level, "_injectName", "SelectedMinifigure");
+                Add<TelroDex.NavMeshBuilder>(level, "navMeshSurface", level.AddComponent<UnityEngine.AI.NavMeshSurface>(),
+                    "visibilityCondition", "Minifigure:Walk", "selectedMinifigureBindingName", "SelectedMinifigure");
+                var figure = Child(level, "Minifigure");
+                Add<SerializedMinifigureHandler>(figure, "minifigureAgent", figure.AddComponent<UnityEngine.AI.NavMeshAgent>(),
+                    "activeState", new ZALVETIA.Essentials.States.LayerState("Minifigure", "Walk"));
+            });
+            UnityHost.LoadSceneNow("Castle", UnityEngine.SceneManagement.LoadSceneMode.Additive);
+            return GameObject.Find("Level/Minifigure").transform;
+        }
+
+        [Fact] // J52
+        public void TheMinifigureStandsWhereItWasLeftWhenItsSceneIsEnteredAgain()
+        {
+            DataFolder("minifigure");
+            Boot();
+            var figure = Castle();
+            Frames(3);
+            figure.SetPositionAndRotation(new Vector3(3f, 0f, 7f), Quaternion.Euler(0f, 90f, 0f));
+            Frames();
+
+            SaveAndRestart();
+            figure = Castle();
+            Frames();
+
+            Assert.Equal(new Vector3(3f, 0f, 7f), figure.position);
+            Assert.Equal(90f, figure.eulerAngles.y, 3);
+            Assert.Equal("Castle", Object.FindObjectOfType<WorldProfile>().SerializedWorlds.serializedWorlds.Single().sceneName);
+        }
+
         [Fact] // J53
         public void TheLocalizationTestToolBrowsesACsvLanguageFile()
         {

@@ -9,6 +9,7 @@
 // SingleSceneHandler with the hub World: it picks the last played world from the profile (the hub on the
 // first start), loads its scene behind the loading screen, raises SceneSwapComplete and saves the profile;
 // then Done is true.
+using Type = System.Type;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -56,7 +57,7 @@ static class BootGame
         UnityHost.RegisterScene(StartupScene, scene => BuildStartupScene());
         UnityHost.RegisterScene(LoadingScene, scene => new GameObject("LoadingScreen"));
         UnityHost.RegisterScene(PhysicsScene, null);
-        // The tracker asks for the player's consent in its own scene, which stays open until a button answers.
+        // The tracker asks for the player's consent in this additive scene; the startup scene's single load closes it.
         UnityHost.RegisterScene(ConsentScene, scene =>
         {
             var window = new GameObject("ConsentWindow");
@@ -153,6 +154,12 @@ static class BootGame
             Debug.Log($"[BootGame] SceneSwapComplete: success {success}, world changed {worldChanged}, left {lastScene}, now in {handler.ActiveSceneName}");
             swappedTo = success ? handler.ActiveSceneName : null;
         };
+        // Its instruction handlers sit beside it.
+        foreach (Type type in new[] { typeof(SingleSceneHandlerStartLoadWorldInstructionHandler), typeof(SingleSceneHandlerStartLoadSceneInstructionHandler), typeof(SingleSceneHandlerAwaitSceneSwapInstructionHandler) })
+        {
+            string instruction = type.Name.Replace("InstructionHandler", "");
+            Set(Child(go, instruction).AddComponent(type), "_instructionName", instruction);
+        }
         Object.DontDestroyOnLoad(go);
         go.SetActive(true);
     }

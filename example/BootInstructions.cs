@@ -8,6 +8,10 @@ using ZALVETIA.Essentials;
 using ZALVETIA.InstructionMachine;
 using ZALVETIA.InstructionMachine.Airtable;
 using ZALVETIA.InstructionMachine.Excel;
+using TelroDex;
+using TelroDex.Minigames;
+using TelroDex.Unlockables;
+using TelroDex.UnlockableContent.Rewards;
 using static SceneData;
 
 static class BootInstructions
@@ -29,6 +33,47 @@ static class BootInstructions
         (typeof(InventoryCanUnlockRewardSwitchInstructionHandler), "InventoryCanUnlockRewardSwitch"),
         (typeof(WorldUITextInstructionHandler_Add), "AddWorldUIText"), (typeof(WorldUITextInstructionHandler_Set), "SetWorldUIText"),
         (typeof(WorldUITextInstructionHandler_Remove), "RemoveWorldUIText"), (typeof(WorldUITextInstructionHandler_Clear), "ClearWorldUIText"),
+        // The game's own handlers (part 022) of points of interest, the player, minigames, rewards, skills, timelines and scenes.
+        (typeof(CheckHighlightedPOISilentSkillInstructionHandler), "CheckHighlightedPOISilentSkill"),
+        (typeof(CheckSkillChargeForkInstructionHandler), "CheckSkillChargeFork"),
+        (typeof(ConstructionSpotLoadConstructionInstructionHandler), "ConstructionSpotLoadConstruction"),
+        (typeof(ControlCurrentPOIStateLoopInstructionHandler), "ControlCurrentPOIStateLoop"),
+        (typeof(EvaluateConstructionSpotFlagInstructionHandler), "EvaluateConstructionSpotFlag"),
+        (typeof(GameCollectionValueInstructionHandler), "GameCollectionValue"),
+        (typeof(LerpPlayerPositionToPointOfInterestInstructionHandler), "LerpPlayerPositionToPointOfInterest"),
+        (typeof(LerpPlayerRotationToPointOfInterestInstructionHandler), "LerpPlayerRotationToPointOfInterest"),
+        (typeof(LerpPlayerTransformToPointOfInterestInstructionHandler), "LerpPlayerTransformToPointOfInterest"),
+        (typeof(LogInstructionHandler), "Log"), (typeof(MinigameInstructionHandler), "Minigame"),
+        (typeof(Minigame_MoveBlock_InstructionHandler), "MoveBlock"),
+        (typeof(MovePlayerToPointOfInterestInstructionHandler), "MovePlayerToPointOfInterest"),
+        (typeof(ParentPlayerToPointOfInterestInstructionHandler), "ParentPlayerToPointOfInterest"),
+        (typeof(ParentPoiToPointOfInterestInstructionHandler), "ParentPoiToPointOfInterest"),
+        (typeof(PauseTimelineInstructionHandler), "PauseTimeline"),
+        (typeof(PlayAnimationInstructionHandler), "PlayAnimation"),
+        (typeof(PlayTimelineInstructionHandler), "PlayTimeline"),
+        (typeof(PoiBoolBindingValueSetterInstructionHandler), "PoiBoolBindingValueSetter"),
+        (typeof(PoiFloatBindingValueForkInstructionHandler), "PoiFloatBindingValueFork"),
+        (typeof(PoiFloatBindingValueSetterInstructionHandler), "PoiFloatBindingValueSetter"),
+        (typeof(PoiIntBindingValueSetterInstructionHandler), "PoiIntBindingValueSetter"),
+        (typeof(ProgressingInteractionMinigameValueForkInstructionHandler), "ProgressingInteractionMinigameValueFork"),
+        (typeof(RailGrindInstructionHandler), "RailGrind"),
+        (typeof(ResumeTimelineInstructionHandler), "ResumeTimeline"),
+        (typeof(RewardForkInstructionHandler), "RewardFork"), (typeof(RewardInstructionHandler), "Reward"),
+        (typeof(SetAnimatorParameterInstructionHandler), "SetAnimatorParameter"),
+        (typeof(SetPOILookAtTargetInstructionHandler), "SetPOILookAtTarget"),
+        (typeof(SetSkillInstructionHandler), "SetSkill"),
+        (typeof(SetWorldBindingInstructionHandler), "SetWorldBinding"),
+        (typeof(ShortcutPortalInstructionHandler), "ShortcutPortal"),
+        (typeof(StopTimelineInstructionHandler), "StopTimeline"),
+        (typeof(SwitchSandboxModeActiveInstructionHandler), "SwitchSandboxModeActive"),
+        (typeof(TeleportPlayerToPointOfInterestInstructionHandler), "TeleportPlayer"),
+        (typeof(TeleportPoiToPointOfInterestInstructionHandler), "TeleportPoiToPointOfInterest"),
+        (typeof(TextInstructionHandler), "Text"),
+        (typeof(UnparentPlayerFromPointOfInterestInstructionHandler), "UnparentPlayerFromPointOfInterest"),
+        (typeof(UnparentPoiFromPointOfInterestInstructionHandler), "UnparentPoiFromPointOfInterest"),
+        (typeof(WaitForMatchIntersectionEqualsMaskInstructionHandler), "WaitForMatchIntersectionEqualsMask"),
+        (typeof(WaitForTimelineFinishInstructionHandler), "WaitForTimelineFinish"),
+        (typeof(WalkPlayerTowardsPointOfInterestInstructionHandler), "WalkPlayerTowardsPointOfInterest"),
     };
 
     public static void Build()

@@ -135,6 +135,43 @@ namespace Tests
             Assert.Equal(1.5f, scaler.GetScale(ScreenBasedUIScaler.Mode.TextElements), 3);
         }
 
+        [Fact]
+        public void J13_EmergeAndVanishAnimators_ShowAndHideChildrenThroughTheirClipsEvents()
+        {
+            var window = Root("Window");
+            var open = Add<BoolRootBinding>(window, "_injectName", "WindowOpen");
+            var animator = window.AddComponent<Animator>();
+            animator.runtimeAnimatorController = new RuntimeAnimatorController
+            {
+                triggerTransitions = new Dictionary<string, string> { { "emerge", "Emerge" }, { "vanish", "Vanish" } },
+                stateClips = new Dictionary<string, AnimationClip> { { "Emerge", Clip("EmergeAnimationFinished") }, { "Vanish", Clip("VanishAnimationFinished") } },
+            };
+            var emerge = window.AddComponent<EmergeVisibilityAnimator>();
+            var vanish = window.AddComponent<VanishVisibilityAnimator>();
+            Add<BoolBindingVisibility>(window, "SourceName", "WindowOpen", "emergeAnimation", emerge, "vanishAnimation", vanish);
+            var content = Child(window, "Content");
+            window.SetActive(true);
+            Frames(2);
+            Assert.False(content.activeSelf);
+
+            // Emerging shows the content at once and plays until the clip's end event.
+            open.SetImmediate(true);
+            Frames();
+            Assert.True(content.activeSelf);
+            Assert.True(emerge.Playing);
+            Assert.True(UnityHost.RunUntil(() => !emerge.Playing, 60));
+
+            // Vanishing keeps the content until the clip's end event.
+            open.SetImmediate(false);
+            Frames();
+            Assert.True(vanish.Playing);
+            Assert.True(content.activeSelf);
+            Assert.True(UnityHost.RunUntil(() => !content.activeSelf, 60));
+            Assert.False(vanish.Playing);
+        }
+
+        static AnimationClip Clip(string endEvent) => new AnimationClip { length = 0.25f, events = new[] { new AnimationEvent { functionName = endEvent, time = 0.25f } } };
+
         public class Cheatable : MonoBehaviour
         {
             [CheatGuiDisplayable]

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine animation as data: Animator (parameters, layers, current state), RuntimeAnimatorController, AnimatorStateInfo, StateMachineBehaviour, AnimationClip, Animation; no clips are evaluated.
+// Stand-in for UnityEngine animation as data: Animator (parameters, layers, current state), RuntimeAnimatorController, AnimatorStateInfo, StateMachineBehaviour, AnimationClip, AnimationEvent, Animation; no curves are evaluated, only a clip's time runs and fires its events.
 using System.Collections.Generic;
 using System.Text;
 
@@ -42,6 +42,14 @@ namespace UnityEngine
         public float frameRate { get; set; } = 60f;
         public bool legacy { get; set; }
         public WrapMode wrapMode { get; set; }
+        /// <summary>The clip's animation events, called by name on the animator's GameObject when the clip's time passes theirs.</summary>
+        public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
+    }
+
+    public class AnimationEvent
+    {
+        public string functionName { get; set; } = "";
+        public float time { get; set; }
     }
 
     /// <summary>
@@ -55,6 +63,10 @@ namespace UnityEngine
         /// <summary>State names per layer index.</summary>
         public Dictionary<int, string[]> states { get; set; } = new Dictionary<int, string[]>();
         public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
+        /// <summary>Base-layer transitions: the state a trigger leads to, from any state.</summary>
+        public Dictionary<string, string> triggerTransitions { get; set; } = new Dictionary<string, string>();
+        /// <summary>The clip each base-layer state plays.</summary>
+        public Dictionary<string, AnimationClip> stateClips { get; set; } = new Dictionary<string, AnimationClip>();
     }
 
     public struct AnimatorStateInfo
@@ -93,6 +105,9 @@ namespace UnityEngine
         private readonly Dictionary<int, bool> _bools = new Dictionary<int, bool>();
         private readonly Dictionary<int, float> _layerWeights = new Dictionary<int, float>();
         private readonly Dictionary<int, AnimatorStateInfo> _currentStates = new Dictionary<int, AnimatorStateInfo>();
+        private AnimationClip _clip;
+        private float _clipTime;
+        private bool _clipEntered;
 
         public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
@@ -115,6 +130,7 @@ namespace UnityEngine
                 _ints.Clear();
                 _bools.Clear();
                 _currentStates.Clear();
+                _clip = null;
                 if (value == null)
                     return;
                 foreach (var parameter in value.parameters)
@@ -168,7 +184,7 @@ namespace UnityEngine
         public bool GetBool(string name) => GetBool(StringToHash(name));
         public bool GetBool(int id) => _bools.TryGetValue(id, out bool value) && value;
 
-        /// <summary>A trigger stays set until reset (no transition consumes it in the stand-in).</summary>
+        /// <summary>A trigger stays set until reset or until a controller's transition on it is taken.</summary>
         public void SetTrigger(string name) => _bools[StringToHash(name)] = true;
         public void SetTrigger(int id) => _bools[id] = true;
         public void ResetTrigger(string name) => _bools[StringToHash(name)] = false;
@@ -235,8 +251,52 @@ namespace UnityEngine
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) => default;
         public bool IsInTransition(int layerIndex) => false;
 
-        /// <summary>No clips are evaluated: an update changes nothing.</summary>
-        public void Update(float deltaTime) { }
+        /// <summary>
+        /// Takes a transition whose trigger is set (consuming it) into its state, then runs the base-layer state's clip
+        /// by deltaTime: the events it passes are called, and the clip stops at its end. No curves are evaluated.
+        /// </summary>
+        public void Update(float deltaTime)
+        {
+            if (_controller == null)
+                return;
+            foreach (var transition in _controller.triggerTransitions)
+            {
+                if (!GetBool(transition.Key))
+                    continue;
+                ResetTrigger(transition.Key);
+                Play(transition.Value, 0);
+                _controller.stateClips.TryGetValue(transition.Value, out _clip);
+                _clipTime = 0f;
+                _clipEntered = true;
+                break;
+            }
+            if (_clip == null)
+                return;
+            AnimationClip clip = _clip;
+            float from = _clipTime;
+            _clipTime = Mathf.Min(_clipTime + deltaTime * speed, clip.length);
+            bool entered = _clipEntered;
+            _clipEntered = false;
+            if (_clipTime >= clip.length)
+                _clip = null;
+            if (!fireEvents)
+                return;
+            foreach (AnimationEvent animationEvent in clip.events)
+            {
+                if ((animationEvent.time > from || entered && animationEvent.time >= from) && animationEvent.time <= _clipTime)
+                    gameObject.SendMessage(animationEvent.functionName, SendMessageOptions.RequireReceiver);
+            }
+        }
+
+        /// <summary>The stand-in's frame step for the active animators (called after the Update phase).</summary>
+        internal static void UpdateAll()
+        {
+            foreach (Animator animator in FindObjectsOfType<Animator>())
+            {
+                if (animator._controller != null && animator.isActiveAndEnabled)
+                    animator.Update(animator.updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime);
+            }
+        }
 
         public void Rebind()
         {

@@ -797,7 +797,7 @@ namespace UnityEngine
             { typeof(PlayerLoop.EarlyUpdate.ScriptRunDelayedStartupFrame), RunPendingStarts },
             { typeof(PlayerLoop.FixedUpdate.ScriptRunBehaviourFixedUpdate), () => RunMessage(m => m.FixedUpdate) },
             { typeof(PlayerLoop.FixedUpdate.ScriptRunDelayedFixedFrameRate), () => ResumeCoroutines(c => c._wait == Wait.FixedUpdate) },
-            { typeof(PlayerLoop.Update.ScriptRunBehaviourUpdate), () => { RunUpdate(); Playables.PlayableDirector.UpdateAll(); } },
+            { typeof(PlayerLoop.Update.ScriptRunBehaviourUpdate), () => { RunUpdate(); Playables.PlayableDirector.UpdateAll(); Animator.UpdateAll(); } },
             { typeof(PlayerLoop.Update.ScriptRunDelayedDynamicFrameRate), RunDelayedCalls },
             { typeof(PlayerLoop.PreLateUpdate.ScriptRunBehaviourLateUpdate), () => RunMessage(m => m.LateUpdate) },
             { typeof(PlayerLoop.PostLateUpdate.FinishFrameRendering), () =>

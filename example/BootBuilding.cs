@@ -107,7 +107,7 @@ static class BootBuilding
         Set(referenceBrick, "renderersToToggleInPaletteGhostBrick", new Renderer[0]);
     }
 
-    /// <summary>A brick shape as its asset holds it (also used by the building tests).</summary>
+    /// <summary>A brick shape as its asset holds it.</summary>
     internal static BrickConfiguration Configuration(string legoId, int studsX, int studsZ, RotationalSymmetry symmetry)
     {
         var configuration = ScriptableObject.CreateInstance<BrickConfiguration>();
@@ -135,7 +135,7 @@ static class BootBuilding
     }
 
     /// <summary>The build prefab (an asset) of the shape, and the shape with its colour.</summary>
-    static BrickShapeAndColor ShapeAndColor(BrickConfiguration configuration, BrickColorConfiguration color)
+    internal static BrickShapeAndColor ShapeAndColor(BrickConfiguration configuration, BrickColorConfiguration color)
     {
         var shapeAndColor = new BrickShapeAndColor(configuration, color);
         Set(configuration, "buildPrefab", BrickObject(UnityHost.CreatePrefab(configuration.LegoId), shapeAndColor));
@@ -143,7 +143,7 @@ static class BootBuilding
     }
 
     /// <summary>A brick as its build prefab holds it: collider, state bindings, shape binding and the Brick.</summary>
-    static GameObject BrickObject(GameObject go, BrickShapeAndColor shapeAndColor)
+    internal static GameObject BrickObject(GameObject go, BrickShapeAndColor shapeAndColor)
     {
         var collider = go.AddComponent<BoxCollider>();
         collider.center = new Vector3(0, 12, 0);
@@ -169,7 +169,7 @@ static class BootBuilding
         return go;
     }
 
-    static TransformLegoGridBounds Volume(GameObject parent, string name, Vector3 center, Vector3 size)
+    internal static TransformLegoGridBounds Volume(GameObject parent, string name, Vector3 center, Vector3 size)
     {
         var go = Child(parent, name);
         go.transform.localPosition = center;

@@ -83,15 +83,13 @@ static class BootInstructions
         root.AddComponent<InstructionMachine>();
         Set(root.AddComponent<ExcelInstructionBlockProvider>(), "sources", new List<ExcelInstructionBlockProvider.CsvFileConfiguration_Excel>());
         Set(root.AddComponent<AirtableInstructionBlockProvider>(), "sources", new List<AInstructionBlockProvider.CsvFileConfiguration>());
-        var handlers = new GameObject("Handlers");
-        handlers.transform.SetParent(root.transform, false);
+        var handlers = Child(root, "Handlers");
         foreach (var (handler, instruction) in Handlers)
         {
             Set(handlers.AddComponent(handler), "_instructionName", instruction);
         }
         // The speech labels of the points, found by the WorldUIText handlers from anywhere.
-        var worldUI = new GameObject("WorldUI");
-        worldUI.transform.SetParent(root.transform, false);
+        var worldUI = Child(root, "WorldUI");
         worldUI.AddComponent<HierarchyServicesProvider>();
         worldUI.AddComponent<WorldUIHandler>();
         root.SetActive(true);

@@ -51,9 +51,8 @@ static class BootProgression
                 return;
             if (sceneHandler.GetComponent<HierarchyServicesProvider>() == null)
                 sceneHandler.gameObject.AddComponent<HierarchyServicesProvider>();
-            var go = new GameObject("SkillHandler");
+            var go = Child(sceneHandler.gameObject, "SkillHandler");
             go.SetActive(false);
-            go.transform.SetParent(sceneHandler.transform, false);
             var skills = go.AddComponent<SkillHandler>();
             Set(skills, "allSkills", new List<SkillConfig>());
             Set(skills, "skillWheelLockedScenes", new List<SceneReference>());

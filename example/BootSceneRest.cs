@@ -3,8 +3,6 @@
 // (its log capture is the [RuntimeInitializeOnLoadMethod] CheatGui.InitializeLogging), each with
 // the serialized values the scene would give it.
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using ZALVETIA.Essentials;
@@ -34,16 +32,7 @@ static class BootSceneRest
         });
         localization.AddComponent<LanguageSelector>();
 
-        var stateManager = Child(services, "StateManager").AddComponent<StateManager>();
-        var definitionType = typeof(StateManager).Assembly.GetType("ZALVETIA.Essentials.States.LayerDefinition");
-        var definitions = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(definitionType));
-        foreach (var layer in Layers)
-        {
-            var definition = Activator.CreateInstance(definitionType, true);
-            Set(definition, "_layer", layer);
-            definitions.Add(definition);
-        }
-        Set(stateManager, "layerDefinitions", definitions);
+        Set(Child(services, "StateManager").AddComponent<StateManager>(), "layerDefinitions", LayerDefinitions(Layers));
 
         Child(services, "CheatGui").AddComponent<CheatGui>();
         services.SetActive(true);

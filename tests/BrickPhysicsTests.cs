@@ -61,8 +61,7 @@ namespace Tests
             clusterPrefab.AddComponent<ClusterRootBinding>();
             clusterPrefab.AddComponent<ClusterCollision>();
             var physics = Root("Physics");
-            var layerDefinition = typeof(StateManager).Assembly.GetType("ZALVETIA.Essentials.States.LayerDefinition");
-            Add<StateManager>(physics, "layerDefinitions", Activator.CreateInstance(typeof(List<>).MakeGenericType(layerDefinition)));
+            Add<StateManager>(physics, "layerDefinitions", SceneData.LayerDefinitions());
             Add<ConsistentServicesStepper>(physics, "simulatingLayerStates", new List<LayerState>(), "pauseLayerStates", new List<LayerState>(), "resetLayerStateTransitions", new List<LayerStateTransition>());
             Add<PhysicsManager>(physics, "MRBPhysicsParameters", parameters);
             var manager = Add<BrickClusterManager>(physics, "clusterPrefab", clusterPrefab);

@@ -1,7 +1,5 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using TelroDex;
 using TelroDex.Grid;
@@ -10,11 +8,8 @@ using UnityEngine;
 using Xunit;
 using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.States;
-using ZALVETIA.FileSystem;
 using ZALVETIA.GameSDK;
 using ZALVETIA.GameSDK.ConsistentPhysics;
-using ZALVETIA.GameSDK.PlayerInput.Rewired;
-using ZALVETIA.GameSDK.Profiles;
 using ZALVETIA.Undo;
 
 namespace Tests
@@ -32,29 +27,10 @@ namespace Tests
             public Brick anchor;
         }
 
-        /// <summary>A brick as its build prefab holds it: collider, state bindings, shape binding and the Brick.</summary>
-        static GameObject BrickObject(GameObject go, BrickShapeAndColor shapeAndColor)
-        {
-            var size = shapeAndColor.brickConfiguration.LocalBounds.size;
-            var collider = go.AddComponent<BoxCollider>();
-            collider.center = new Vector3(0, 12, 0);
-            collider.size = size;
-            foreach (var name in new[] { "HasPathToAnchor", "InsideBuildVolume", "BrickError", "InPalette" })
-            {
-                Add<BoolRootBinding>(go, "_injectName", name);
-            }
-            Add<BrickActiveBinding>(go, "_injectName", "BrickActive", "hasPathToAnchorBindingName", "HasPathToAnchor", "isCompletelyInsideBuildVolumeBindingName", "InsideBuildVolume");
-            Add<BrickShapeAndColorDefaultValueRootBinding>(go, "defaultValue", shapeAndColor, "setDefaultOnEnable", DefaultValueRootBinding<BrickShapeAndColor>.RebindType.Always);
-            Add<Brick>(go, "hasPathToAnchorBindingName", "HasPathToAnchor", "isCompletelyInsideBuildVolumeBindingName", "InsideBuildVolume",
-                "brickActiveBindingName", "BrickActive", "brickErrorBindingName", "BrickError", "inPaletteBindingName", "InPalette",
-                "boxColliders", new[] { collider });
-            return go;
-        }
-
+        /// <summary>The shape with its colour and its build prefab (as the start makes them), and its simulated copy.</summary>
         static BrickShapeAndColor ShapeAndColor(BrickConfiguration configuration, BrickColorConfiguration color)
         {
-            var prefab = BrickObject(UnityHost.CreatePrefab(configuration.LegoId), new BrickShapeAndColor(configuration, color));
-            Set(configuration, "buildPrefab", prefab);
+            var shapeAndColor = BootBuilding.ShapeAndColor(configuration, color);
             // The simulated copy: shape binding, collider and the SimulatedBrick.
             var simulated = UnityHost.CreatePrefab(configuration.LegoId + "_Simulate");
             var collider = simulated.AddComponent<BoxCollider>();
@@ -63,36 +39,12 @@ namespace Tests
             Add<BrickShapeAndColorDefaultValueRootBinding>(simulated);
             simulated.AddComponent<SimulatedBrick>();
             Set(configuration, "simulatePrefab", simulated);
-            return new BrickShapeAndColor(configuration, color);
-        }
-
-        static IList Layers(params string[] layers)
-        {
-            var type = typeof(StateManager).Assembly.GetType("ZALVETIA.Essentials.States.LayerDefinition");
-            var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(type));
-            foreach (var layer in layers)
-            {
-                var definition = Activator.CreateInstance(type, true);
-                Set(definition, "_layer", layer);
-                list.Add(definition);
-            }
-            return list;
-        }
-
-        static TransformLegoGridBounds Volume(GameObject parent, string name, Vector3 center, Vector3 size)
-        {
-            var go = Child(parent, name);
-            go.transform.localPosition = center;
-            go.transform.localScale = size;
-            return go.AddComponent<TransformLegoGridBounds>();
+            return shapeAndColor;
         }
 
         static Scene Build(string data, params (int shape, Vector3Int position, int rotation)[] levelBricks)
         {
-            string folder = Path.Combine(Path.GetTempPath(), "TelroDexBuildingTests", data);
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
-            UnityHost.SetDataFolder(folder);
+            DataFolder(data);
 
             var scene = new Scene();
             var red = ScriptableObject.CreateInstance<BrickColorConfiguration>();
@@ -109,14 +61,10 @@ namespace Tests
             brickSet.Bricks.Add(new BrickShapeAndColorCount(scene.brick2x4, 4, -1));
 
             var world = scene.world = Root("World");
-            world.AddComponent<HierarchyServicesProvider>();
-            world.AddComponent<AppStateHandler>();
-            Add<FileSystem>(Child(world, "FileSystem"), "implementation", ScriptableObject.CreateInstance<MonoFileSystemHandler>());
-            Add<Config_GameSDK>(Child(world, "Config"));
-            Add<ProfilesHandler>(Child(world, "Profiles"));
+            ProfileServices(world);
             scene.constructionsProfile = Add<ConstructionsProfile>(Child(world, "ConstructionsProfile"));
             Add<RewardProfile>(Child(world, "RewardProfile"));
-            scene.stateManager = Add<StateManager>(Child(world, "StateManager"), "layerDefinitions", Layers("Screens", "Diorama", "ConstructionSpot", "SpotHUD", "Sky", "BuildModePalette", "BuildModePaletteCamera"));
+            scene.stateManager = Add<StateManager>(Child(world, "StateManager"), "layerDefinitions", SceneData.LayerDefinitions("Screens", "Diorama", "ConstructionSpot", "SpotHUD", "Sky", "BuildModePalette", "BuildModePaletteCamera"));
             var bindings = Child(world, "Bindings");
             var selectedSpot = Add<ConstructionSpotRootBinding>(bindings, "_injectName", "SelectedConstructionSpot");
             Add<BrickHandlerMetaRootBinding>(bindings, "_injectName", "SelectedBrickMeta");
@@ -124,13 +72,7 @@ namespace Tests
             Add<BrickColorConfigurationsProvider>(Child(world, "Colors"), "brickColorsContainer", colors);
             // The boot scene's input: Rewired's input manager, pointer type, cursor and its snapper.
             var input = Child(world, "Input");
-            Add<Rewired.InputManager>(input, "_userData", new Rewired.Data.UserData(), "_dontDestroyOnLoad", false);
-            input.AddComponent<UnityEngine.EventSystems.EventSystem>();
-            input.AddComponent<ZALVETIA.GameSDK.PlayerInput.PointerTypeManager>();
-            Add<RewiredControllerMetaHandler>(input,
-                "metaTables", new List<RewiredControllerMetaHandler.RewiredInputActionControllerMetaHanderMetaTable>(),
-                "hardwareVibrationProfiles", new GenericDictionary<Rewired.Data.Mapping.HardwareJoystickMap, ZALVETIA.GameSDK.PlayerInput.Rewired.Vibration.VibrationImpulseHardwareProfile>());
-            input.AddComponent<RewiredControllerMapHandler>();
+            InputServices(input, new Rewired.Data.UserData());
             input.AddComponent<ZALVETIA.GameSDK.PlayerInput.Rewired.CursorInputDelegator_Rewired>();
             input.AddComponent<ZALVETIA.GameSDK.Cursor.CursorPosition>();
             input.AddComponent<ZALVETIA.GameSDK.Cursor.CursorPositionSnapper>();
@@ -145,9 +87,9 @@ namespace Tests
             Add<BrickSelectionHandler>(building, "metaRootBindingName", "SelectedBrickMeta");
 
             var spotObject = Child(world, "Spot");
-            var bounds = Volume(spotObject, "Bounds", new Vector3(0, 100, 0), new Vector3(400, 200, 400));
+            var bounds = BootBuilding.Volume(spotObject, "Bounds", new Vector3(0, 100, 0), new Vector3(400, 200, 400));
             var buildVolumes = Child(spotObject, "BuildVolumes").AddComponent<CombinedBuildVolumes>();
-            Volume(buildVolumes.gameObject, "Volume", new Vector3(0, 48, 0), new Vector3(200, 96, 200));
+            BootBuilding.Volume(buildVolumes.gameObject, "Volume", new Vector3(0, 48, 0), new Vector3(200, 96, 200));
             var instantiationParent = Child(spotObject, "Bricks");
             Add<BoolRootBinding>(spotObject, "_injectName", "ConstructionFinished");
             // The palette's brick set handler sits outside the world's services (the spot waits for it, and it for the spot).
@@ -165,13 +107,13 @@ namespace Tests
                 "_instantiationParent", instantiationParent.transform,
                 "_constructionFinishedBindingName", "ConstructionFinished",
                 "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
-            var noBuild = Volume(spotObject, "NoBuild", new Vector3(-80, 48, 0), new Vector3(40, 96, 40)).gameObject.AddComponent<NoBuildVolume>();
-            scene.anchor = BrickObject(Child(Child(spotObject, "Anchors"), "Anchor"), scene.brick2x4).GetComponent<Brick>();
+            var noBuild = BootBuilding.Volume(spotObject, "NoBuild", new Vector3(-80, 48, 0), new Vector3(40, 96, 40)).gameObject.AddComponent<NoBuildVolume>();
+            scene.anchor = BootBuilding.BrickObject(Child(Child(spotObject, "Anchors"), "Anchor"), scene.brick2x4).GetComponent<Brick>();
             // Bricks the level holds, which the player may move (shape 0 is the 2x2, 1 the 2x4, 2 the 1x2).
             var levelParent = Child(instantiationParent, "ModifiableLevelBricks");
             foreach (var (shape, position, rotation) in levelBricks)
             {
-                var brick = BrickObject(Child(levelParent, "LevelBrick"), shape == 0 ? scene.brick2x2 : shape == 1 ? scene.brick2x4 : scene.brick1x2);
+                var brick = BootBuilding.BrickObject(Child(levelParent, "LevelBrick"), shape == 0 ? scene.brick2x2 : shape == 1 ? scene.brick2x4 : scene.brick1x2);
                 brick.transform.localPosition = position;
                 brick.transform.localRotation = Quaternion.Euler(0, rotation, 0);
             }

@@ -1,7 +1,5 @@
 // Jobs J09–J13 (issue 4): state layers, localization, player preferences, the cheat overlay and UI
 // scaling, driven through the stand-in's frames as a scene would drive them.
-using System;
-using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -18,7 +16,7 @@ namespace Tests
         public void J09_StateLayers_PushPopNotifyListenersAndDriveInteractability()
         {
             var root = Root("States");
-            var manager = Add<StateManager>(root, "layerDefinitions", Layers(("Menu", "Main"), ("Popup", "")));
+            var manager = Add<StateManager>(root, "layerDefinitions", SceneData.LayerDefinitions("Menu:Main", "Popup"));
             var options = Interactable(root, "Options", "Menu:Options");
             var hint = Interactable(root, "Hint", "!Menu:Options&Popup:On");
             root.SetActive(true);
@@ -187,20 +185,6 @@ namespace Tests
             var button = Add<Button>(go);
             Add<StateInteractability>(go, "interactabilityCondition", condition);
             return button;
-        }
-
-        static IList Layers(params (string layer, string state)[] layers)
-        {
-            var type = typeof(StateManager).Assembly.GetType("ZALVETIA.Essentials.States.LayerDefinition");
-            var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(type));
-            foreach (var (layer, state) in layers)
-            {
-                var definition = Activator.CreateInstance(type, true);
-                Set(definition, "_layer", layer);
-                Set(definition, "_state", state);
-                list.Add(definition);
-            }
-            return list;
         }
 
         static ConfigurableLocalizer.LanguageConfig Language(Localizer.LanguageId id, string culture, string table)

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Rewired;
 using Rewired.Data;
-using Rewired.Data.Mapping;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -12,8 +11,6 @@ using ZALVETIA.GameSDK.Cursor;
 using ZALVETIA.GameSDK.PlayerInput;
 using ZALVETIA.GameSDK.PlayerInput.Rewired;
 using ZALVETIA.GameSDK.PlayerInput.Rewired.Vibration;
-using ZALVETIA.GameSDK.Profiles;
-using ZALVETIA.FileSystem;
 using PointerType = ZALVETIA.GameSDK.PlayerInput.PointerTypeManager.PointerType;
 
 namespace Tests
@@ -52,25 +49,17 @@ namespace Tests
         static GameObject InputScene(UserData data)
         {
             var root = Root("Input");
-            Add<Rewired.InputManager>(root, "_userData", data, "_dontDestroyOnLoad", false);
-            root.AddComponent<EventSystem>();
-            root.AddComponent<PointerTypeManager>();
-            Add<RewiredControllerMetaHandler>(root,
-                "metaTables", new List<RewiredControllerMetaHandler.RewiredInputActionControllerMetaHanderMetaTable>(),
-                "hardwareVibrationProfiles", new GenericDictionary<HardwareJoystickMap, VibrationImpulseHardwareProfile>());
-            root.AddComponent<RewiredControllerMapHandler>();
+            InputServices(root, data);
             return root;
         }
 
         static Joystick Pad => ReInput.controllers.Joysticks[0];
 
         /// <summary>
-        /// The clock restarts with every test but the game's statics do not: the high frame rate the
-        /// input asked for and the scale option hook of the destroyed options are let go.
+        /// The game's statics outlive the test: the scale option hook of the destroyed options is let go.
         /// </summary>
         public void Dispose()
         {
-            typeof(FrameRateController).GetField("_highUntil", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0f);
             Config_GameSDK.keyboardUIScaleEval = null;
         }
 
@@ -271,11 +260,7 @@ namespace Tests
         {
             UnityHost.SetDataFolder(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "GameSDKTests"));
             var root = InputScene(Gamepad("Default"));
-            root.AddComponent<HierarchyServicesProvider>();
-            root.AddComponent<AppStateHandler>();
-            Add<FileSystem>(Child(root, "FileSystem"), "implementation", ScriptableObject.CreateInstance<MonoFileSystemHandler>());
-            Add<Config_GameSDK>(Child(root, "Config"));
-            Add<ProfilesHandler>(Child(root, "Profiles"));
+            ProfileServices(root);
             var options = Add<OptionsProfile>(Child(root, "Options"));
             root.AddComponent<ResolutionManager>();
             var uiScale = ScriptableObject.CreateInstance<SavedOptionConfig>();

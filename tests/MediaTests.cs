@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -171,21 +170,13 @@ namespace Tests
             }
         }
 
-        private static string Folder(string name)
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "TelroDexMediaTests", name);
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
-            return folder;
-        }
-
         /// <summary>
         /// A fresh start of the player: the log capture starts once per process, from its
         /// [RuntimeInitializeOnLoadMethod].
         /// </summary>
         private static void StartLogCapture()
         {
-            UnityHost.SetDataFolder(Folder("data"));
+            DataFolder("media");
             typeof(SendLog).GetField("logger", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             UnityHost.RunRuntimeInitializeOnLoadMethods(true, typeof(SendLog).Assembly);
         }
@@ -207,7 +198,7 @@ namespace Tests
             Debug.Log("media test: brick placed");
             string current = Path.Combine(Application.persistentDataPath, "temp", "Current_Output_Log.txt");
             Assert.Contains("media test: brick placed", File.ReadAllText(current));
-            string received = Folder("server");
+            string received = EmptyFolder("logserver");
             var server = new LogServer(0, "letmein", received);
             server.Start();
             try
@@ -235,7 +226,7 @@ namespace Tests
         {
             StartLogCapture();
             Debug.Log("media test: secret");
-            string received = Folder("server");
+            string received = EmptyFolder("logserver");
             var server = new LogServer(0, "letmein", received);
             server.Start();
             try

@@ -3,8 +3,6 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using ZALVETIA.Essentials;
-using ZALVETIA.FileSystem;
 using ZALVETIA.GameSDK;
 using ZALVETIA.GameSDK.Profiles;
 
@@ -47,11 +45,7 @@ namespace Tests
             var invert = BoolOption("ControllerRotateInvertH", "false");
 
             var root = Root("Boot");
-            root.AddComponent<HierarchyServicesProvider>();
-            root.AddComponent<AppStateHandler>();
-            Add<FileSystem>(Child(root, "FileSystem"), "implementation", ScriptableObject.CreateInstance<MonoFileSystemHandler>());
-            Add<Config_GameSDK>(Child(root, "Config"));
-            Add<ProfilesHandler>(Child(root, "Profiles"));
+            ProfileServices(root);
             var profile = Add<OptionsProfile>(Child(root, "OptionsProfile"));
             Add<OptionsManager>(Child(root, "OptionsManager"), "optionsEntries", new List<OptionEntry> { Entry(vibration), Entry(invert) });
             Add<GameSDKOptionsHandler>(Child(root, "GameSDKOptions"), "savedOption_ControllerVibration", vibration, "savedOption_ControllerRotateInvertH", invert);

@@ -3,33 +3,17 @@ using System.IO;
 using DataProfile.ProtoBufModel;
 using UnityEngine;
 using Xunit;
-using ZALVETIA.Essentials;
-using ZALVETIA.FileSystem;
-using ZALVETIA.GameSDK;
 using ZALVETIA.GameSDK.Profiles;
 
 namespace Tests
 {
     public class ProfilesTests : TestBase
     {
-        private static string DataFolder(string name)
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "TelroDexProfilesTests", name);
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
-            UnityHost.SetDataFolder(folder);
-            return Path.Combine(Application.persistentDataPath, "Profile.dat");
-        }
-
         /// <summary>The boot scene's profile services: file system on disk, config, handler and two data handlers.</summary>
         private static ProfilesHandler Start(out OptionsProfile options, out CSPrimitivesProfile primitives)
         {
             var root = Root("Boot");
-            root.AddComponent<HierarchyServicesProvider>();
-            root.AddComponent<AppStateHandler>();
-            Add<FileSystem>(Child(root, "FileSystem"), "implementation", ScriptableObject.CreateInstance<MonoFileSystemHandler>());
-            Add<Config_GameSDK>(Child(root, "Config"));
-            var handler = Add<ProfilesHandler>(Child(root, "Profiles"));
+            var handler = ProfileServices(root);
             options = Add<OptionsProfile>(Child(root, "Options"));
             primitives = Add<CSPrimitivesProfile>(Child(root, "Primitives"));
             root.SetActive(true);
@@ -41,7 +25,8 @@ namespace Tests
         [Fact] // J17, J19
         public void ASavedProfileIsLoadedByTheNextStart()
         {
-            string file = DataFolder("saved");
+            DataFolder("saved");
+            string file = ProfileFile;
             var handler = Start(out var options, out var primitives);
             Assert.True(File.Exists(file));
 
@@ -69,7 +54,8 @@ namespace Tests
         [Fact] // J17: the checksum in the header catches a damaged file, and a new profile replaces it
         public void ADamagedProfileIsReplacedByANewOne()
         {
-            string file = DataFolder("damaged");
+            DataFolder("damaged");
+            string file = ProfileFile;
             var handler = Start(out var options, out var primitives);
             primitives.GlobalPrimitives.SetInt("Coins", 12);
             handler.SaveProfile();

@@ -11,8 +11,6 @@ using TelroDex.Wardrobe;
 using UnityEngine;
 using Xunit;
 using ZALVETIA.Essentials;
-using ZALVETIA.FileSystem;
-using ZALVETIA.GameSDK;
 using ZALVETIA.GameSDK.Profiles;
 using ZALVETIA.InstructionMachine;
 using ZALVETIA.InstructionMachine.Excel;
@@ -26,23 +24,11 @@ namespace Tests
         MinigamesProfile minigamesProfile;
         MinifigureProfile minifigureProfile;
 
-        static void DataFolder(string name)
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "TelroDexProgressionTests", name);
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
-            UnityHost.SetDataFolder(folder);
-        }
-
         /// <summary>The boot scene's profile services with the progression's profile sections.</summary>
         GameObject Boot()
         {
             var root = Root("Boot");
-            root.AddComponent<HierarchyServicesProvider>();
-            root.AddComponent<AppStateHandler>();
-            Add<FileSystem>(Child(root, "FileSystem"), "implementation", ScriptableObject.CreateInstance<MonoFileSystemHandler>());
-            Add<Config_GameSDK>(Child(root, "Config"));
-            profiles = Add<ProfilesHandler>(Child(root, "Profiles"));
+            profiles = ProfileServices(root);
             var sections = Child(root, "Progression");
             rewards = Add<RewardProfile>(sections);
             minigamesProfile = Add<MinigamesProfile>(sections);
@@ -199,7 +185,7 @@ namespace Tests
             var crush = Asset<SkillConfig>("_id", "Crush", "_rewardRequirement", "CrushUnlocked", "_ticks", 2, "_unitsPerTick", 1f);
             var scene = Child(boot, "Scene");
             scene.SetActive(false);
-            Add<ZALVETIA.Essentials.States.StateManager>(scene, "layerDefinitions", Layers(("SkillActive", "0")));
+            Add<ZALVETIA.Essentials.States.StateManager>(scene, "layerDefinitions", SceneData.LayerDefinitions("SkillActive:0"));
             Add<SkillConfigDefaultValueRootBinding>(scene, "_injectName", "CurrentSkill");
             Add<FloatRootBinding>(scene, "_injectName", "SkillCharge");
             Add<BoolRootBinding>(scene, "_injectName", "SkillError");
@@ -251,20 +237,6 @@ namespace Tests
             var scene = new SceneReference();
             Set(scene, "scenePath", path);
             return scene;
-        }
-
-        static System.Collections.IList Layers(params (string layer, string state)[] layers)
-        {
-            var type = typeof(ZALVETIA.Essentials.States.StateManager).Assembly.GetType("ZALVETIA.Essentials.States.LayerDefinition");
-            var list = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(type));
-            foreach (var (layer, state) in layers)
-            {
-                var definition = System.Activator.CreateInstance(type, true);
-                Set(definition, "_layer", layer);
-                Set(definition, "_state", state);
-                list.Add(definition);
-            }
-            return list;
         }
 
         [Fact] // J49
@@ -381,7 +353,7 @@ namespace Tests
             var figure = Child(scene, "Minifigure");
             figure.AddComponent<UnityEngine.AI.NavMeshAgent>();
             figure.AddComponent<FrictionCharacterController_Update>();
-            Add<ZALVETIA.Essentials.States.StateManager>(scene, "layerDefinitions", Layers());
+            Add<ZALVETIA.Essentials.States.StateManager>(scene, "layerDefinitions", SceneData.LayerDefinitions());
             Add<SkillConfigDefaultValueRootBinding>(scene, "_injectName", "CurrentSkill");
             var minifigure = Add<MinifigureAnimatorUpdater>(figure, "animator", figure.AddComponent<Animator>(), "currentSkillConfigBindingName", "CurrentSkill");
             scene.SetActive(true);
@@ -437,7 +409,7 @@ namespace Tests
             UnityHost.RegisterScene("Castle", scene =>
             {
                 var level = new GameObject("Level");
-                Add<ZALVETIA.Essentials.States.StateManager>(level, "layerDefinitions", Layers(("Minifigure", "Walk")));
+                Add<ZALVETIA.Essentials.States.StateManager>(level, "layerDefinitions", SceneData.LayerDefinitions("Minifigure:Walk"));
                 Add<SelectedMinifigureBinding>(level, "_injectName", "SelectedMinifigure");
                 Add<TelroDex.NavMeshBuilder>(level, "navMeshSurface", level.AddComponent<UnityEngine.AI.NavMeshSurface>(),
                     "visibilityCondition", "Minifigure:Walk", "selectedMinifigureBindingName", "SelectedMinifigure");

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -8,7 +7,6 @@ using Xunit;
 using ZALVETIA.AudioToolkit;
 using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.CheatGui;
-using ZALVETIA.FileSystem;
 using ZALVETIA.GameSDK;
 using ZALVETIA.GameSDK.Audio;
 using ZALVETIA.GameSDK.Profiles;
@@ -113,25 +111,12 @@ namespace Tests
             Assert.Equal(new Vector3(1, 2, 3), spawned.transform.position);
         }
 
-        private static string DataFolder(string name)
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "TelroDexSavegameTests", name);
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
-            UnityHost.SetDataFolder(folder);
-            return Path.Combine(Application.persistentDataPath, "Profile.dat");
-        }
-
         /// <summary>The boot scene's profile services, plus whatever <paramref name="more"/> adds to the root.</summary>
         private static ProfilesHandler Start(out CSPrimitivesProfile primitives, Action<GameObject> more = null)
         {
             UnityHost.RegisterScene("Boot", scene => { });
             var root = Root("Boot");
-            root.AddComponent<HierarchyServicesProvider>();
-            root.AddComponent<AppStateHandler>();
-            Add<FileSystem>(Child(root, "FileSystem"), "implementation", ScriptableObject.CreateInstance<MonoFileSystemHandler>());
-            Add<Config_GameSDK>(Child(root, "Config"));
-            var handler = Add<ProfilesHandler>(Child(root, "Profiles"));
+            var handler = ProfileServices(root);
             primitives = Add<CSPrimitivesProfile>(Child(root, "Primitives"));
             more?.Invoke(root);
             root.SetActive(true);
@@ -174,7 +159,8 @@ namespace Tests
         [Fact] // J25
         public void TheCheatOverlayRestartsTheGameWithABundledSavegame()
         {
-            string file = DataFolder("loader");
+            DataFolder("loader");
+            string file = ProfileFile;
             var handler = Start(out var primitives);
             primitives.GlobalPrimitives.SetInt("Coins", 7);
             Save(handler);

@@ -141,7 +141,7 @@ namespace Tests
         public void TheStepperStepsItsServicesInOrderWhileSimulating()
         {
             var root = Root("Simulation");
-            var manager = Add<StateManager>(root, "layerDefinitions", Layers());
+            var manager = Add<StateManager>(root, "layerDefinitions", SceneData.LayerDefinitions("Mode:Build"));
             var stepper = Add<ConsistentServicesStepper>(root,
                 "simulatingLayerStates", new List<LayerState> { new LayerState("Mode", "Simulate") },
                 "pauseLayerStates", new List<LayerState> { new LayerState("Mode", "Build") },
@@ -161,19 +161,6 @@ namespace Tests
             Assert.Equal(steps, ConsistentServicesStepper.Step);
             Assert.Equal(ConsistentServicesStepper.SimulationState.Paused, stepper.CurrentSimulationState);
             Assert.Equal(new[] { "early.init", "late.init", "early.before", "late.before", "early.update", "late.update" }, calls.GetRange(0, 6));
-            // Each step asked the frame-rate controller for high FPS; that static request outlives the scene.
-            typeof(FrameRateController).GetField("_highUntil", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, 0f);
-        }
-
-        private static System.Collections.IList Layers()
-        {
-            var type = typeof(StateManager).Assembly.GetType("ZALVETIA.Essentials.States.LayerDefinition");
-            var list = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(type));
-            var definition = System.Activator.CreateInstance(type, true);
-            Set(definition, "_layer", "Mode");
-            Set(definition, "_state", "Build");
-            list.Add(definition);
-            return list;
         }
     }
 }

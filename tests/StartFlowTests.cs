@@ -1,14 +1,11 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using Rewired;
 using Rewired.Data;
-using Rewired.Data.Mapping;
 using TelroDex;
 using TelroDex.Unlockables;
 using UnityEngine;
 using UnityEngine.AI;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -36,27 +33,12 @@ namespace Tests
             Assert.True(UnityHost.RunUntil(() => BootGame.Done, 300));
         }
 
-        static string DataFolder(string name)
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "TelroDexStartFlowTests", name);
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
-            return folder;
-        }
-
         static T Service<T>(string injectName) where T : InitializationBehaviour
         {
             foreach (T service in Object.FindObjectsOfType<T>(true))
                 if (service.InjectName == injectName)
                     return service;
             return null;
-        }
-
-        /// <summary>A state manager with no layers of its own.</summary>
-        static void States(GameObject go)
-        {
-            var definition = typeof(StateManager).Assembly.GetType("ZALVETIA.Essentials.States.LayerDefinition");
-            Add<StateManager>(go, "layerDefinitions", System.Activator.CreateInstance(typeof(List<>).MakeGenericType(definition)));
         }
 
         [Fact] // J01
@@ -117,14 +99,8 @@ namespace Tests
             data.maps.Add(map);
             var root = Root("Camera");
             root.AddComponent<HierarchyServicesProvider>();
-            Add<Rewired.InputManager>(root, "_userData", data, "_dontDestroyOnLoad", false);
-            root.AddComponent<EventSystem>();
-            root.AddComponent<PointerTypeManager>();
-            Add<RewiredControllerMetaHandler>(root,
-                "metaTables", new List<RewiredControllerMetaHandler.RewiredInputActionControllerMetaHanderMetaTable>(),
-                "hardwareVibrationProfiles", new GenericDictionary<HardwareJoystickMap, VibrationImpulseHardwareProfile>());
-            root.AddComponent<RewiredControllerMapHandler>();
-            States(root);
+            InputServices(root, data);
+            Add<StateManager>(root, "layerDefinitions", SceneData.LayerDefinitions());
             Add<BoolRootBinding>(root, "_injectName", "InputModifierDown");
             Add<BrickHandlerMetaRootBinding>(root, "_injectName", "ManipulatedBrickMeta");
             var camera = Add<Camera_InputDelegator>(Child(root, "CameraInput"), "recenterTransitions", new List<Camera_InputDelegator.RecenterConfig>(),
@@ -149,7 +125,7 @@ namespace Tests
         {
             var root = Root("Level");
             root.AddComponent<HierarchyServicesProvider>();
-            States(root);
+            Add<StateManager>(root, "layerDefinitions", SceneData.LayerDefinitions());
             Add<LandingSpotHandler>(root, "_injectName", "LandingSpots");
             var minifigure = Child(root, "Minifigure");
             minifigure.AddComponent<NavMeshAgent>();

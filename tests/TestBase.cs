@@ -1,7 +1,18 @@
-using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
+using Rewired.Data;
+using Rewired.Data.Mapping;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
+using ZALVETIA.Essentials;
+using ZALVETIA.FileSystem;
+using ZALVETIA.GameSDK;
+using ZALVETIA.GameSDK.PlayerInput;
+using ZALVETIA.GameSDK.PlayerInput.Rewired;
+using ZALVETIA.GameSDK.PlayerInput.Rewired.Vibration;
+using ZALVETIA.GameSDK.Profiles;
 
 namespace Tests
 {
@@ -15,6 +26,8 @@ namespace Tests
         protected TestBase()
         {
             UnityHost.Reset();
+            // The clock restarts with every test but the game's statics do not: a high frame rate asked for is let go.
+            typeof(FrameRateController).GetField("_highUntil", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
         }
 
         /// <summary>
@@ -27,12 +40,7 @@ namespace Tests
             return go;
         }
 
-        protected static GameObject Child(GameObject parent, string name)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            return go;
-        }
+        protected static GameObject Child(GameObject parent, string name) => SceneData.Child(parent, name);
 
         /// <summary>
         /// Adds T and sets the given serialized fields ("name", value, "name", value, …).
@@ -47,23 +55,62 @@ namespace Tests
             return component;
         }
 
-        protected static void Set(object target, string field, object value)
-        {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    info.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
+        protected static void Set(object target, string field, object value) => SceneData.Set(target, field, value);
 
         protected static void Frames(int count = 1)
         {
             UnityHost.RunFrames(count);
+        }
+
+        /// <summary>
+        /// The path of a folder under the system's temp folder, removed if it is there.
+        /// </summary>
+        protected static string EmptyFolder(string name)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "TelroDexTests", name);
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+            return folder;
+        }
+
+        /// <summary>
+        /// An emptied data folder for the game; returns its path.
+        /// </summary>
+        protected static string DataFolder(string name)
+        {
+            string folder = EmptyFolder(name);
+            UnityHost.SetDataFolder(folder);
+            return folder;
+        }
+
+        protected static string ProfileFile => Path.Combine(Application.persistentDataPath, "Profile.dat");
+
+        /// <summary>
+        /// The boot scene's profile services on <paramref name="root"/>: services provider, app state, the file
+        /// system on disk, config and the profiles handler.
+        /// </summary>
+        protected static ProfilesHandler ProfileServices(GameObject root)
+        {
+            root.AddComponent<HierarchyServicesProvider>();
+            root.AddComponent<AppStateHandler>();
+            Add<FileSystem>(Child(root, "FileSystem"), "implementation", ScriptableObject.CreateInstance<MonoFileSystemHandler>());
+            Add<Config_GameSDK>(Child(root, "Config"));
+            return Add<ProfilesHandler>(Child(root, "Profiles"));
+        }
+
+        /// <summary>
+        /// The boot scene's input objects on <paramref name="go"/>: Rewired's input manager with <paramref name="data"/>,
+        /// the event system, the pointer type and the controller-meta and control-map handlers.
+        /// </summary>
+        protected static void InputServices(GameObject go, UserData data)
+        {
+            Add<Rewired.InputManager>(go, "_userData", data, "_dontDestroyOnLoad", false);
+            go.AddComponent<EventSystem>();
+            go.AddComponent<PointerTypeManager>();
+            Add<RewiredControllerMetaHandler>(go,
+                "metaTables", new List<RewiredControllerMetaHandler.RewiredInputActionControllerMetaHanderMetaTable>(),
+                "hardwareVibrationProfiles", new GenericDictionary<HardwareJoystickMap, VibrationImpulseHardwareProfile>());
+            go.AddComponent<RewiredControllerMapHandler>();
         }
     }
 }

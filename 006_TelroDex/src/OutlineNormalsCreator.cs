@@ -22,7 +22,6 @@ namespace TelroDex
 
             foreach (var vertexGroup in weldedVertices)
             {
-                // A vertex with a unique position keeps its own normal.
                 if (vertexGroup.Count() == 1)
                     continue;
 

@@ -19,13 +19,8 @@ public static class CSSceneManager
     {
         private readonly AsyncOperation operation;
 
-        public string SceneName { get; }
-
-        public bool IsDone => operation.isDone;
-
-        public SceneLoadOperation(string sceneName, AsyncOperation operation)
+        public SceneLoadOperation(AsyncOperation operation)
         {
-            SceneName = sceneName;
             this.operation = operation;
         }
 
@@ -92,7 +87,7 @@ public static class CSSceneManager
         {
             await Task.Yield();
         }
-        return new SceneLoadOperation(sceneName, operation);
+        return new SceneLoadOperation(operation);
     }
 
     public static UnloadSceneContainer StartUnloadScene(Scene scene, bool unloadUnusedAssets)

@@ -171,6 +171,7 @@ namespace ZALVETIA.GamersNetwork
                 // Only a successful call updates RemotePercent, which lets the Percent ==
                 // RemotePercent check skip repeats.
                 RemotePercent = reportingValue;
+                response.Result = CallResult.success;
             }
 
             IsReporting = false;

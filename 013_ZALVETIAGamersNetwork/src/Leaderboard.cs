@@ -175,6 +175,7 @@ namespace ZALVETIA.GamersNetwork
                 // Only a successful call updates RemoteScore, which drives the Score ==
                 // RemoteScore skip.
                 RemoteScore = reportingValue;
+                response.Result = CallResult.success;
             }
 
             IsReporting = false;

@@ -77,7 +77,6 @@ namespace UnityEngine.AI
     {
         public bool overrideArea { get; set; }
         public int area { get; set; }
-        public bool ignoreFromBuild { get; set; }
         public Transform root { get; set; }
     }
 

@@ -12,8 +12,6 @@ namespace UnityEngine.AI
 
         public bool isOnNavMesh => false;
 
-        public bool hasPath => false;
-
         public bool Warp(Vector3 newPosition)
         {
             transform.position = newPosition;

@@ -19,13 +19,6 @@ namespace UnityEngine
         UnscaledTime = 2
     }
 
-    public enum AnimatorCullingMode
-    {
-        AlwaysAnimate = 0,
-        CullUpdateTransforms = 1,
-        CullCompletely = 2
-    }
-
     public class AnimatorControllerParameter
     {
         public string name { get; set; } = "";
@@ -62,7 +55,6 @@ namespace UnityEngine
         public string[] layerNames { get; set; } = { "Base Layer" };
         /// <summary>State names per layer index.</summary>
         public Dictionary<int, string[]> states { get; set; } = new Dictionary<int, string[]>();
-        public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
         /// <summary>Base-layer transitions: the state a trigger leads to, from any state.</summary>
         public Dictionary<string, string> triggerTransitions { get; set; } = new Dictionary<string, string>();
         /// <summary>The clip each base-layer state plays.</summary>
@@ -75,26 +67,12 @@ namespace UnityEngine
         internal int _shortNameHash;
         internal float _normalizedTime;
         internal float _length;
-        internal int _tagHash;
 
-        public int fullPathHash => _fullPathHash;
-        public int shortNameHash => _shortNameHash;
         public int nameHash => _fullPathHash;
         public float normalizedTime => _normalizedTime;
         public float length => _length;
         public float speed => 1f;
-        public float speedMultiplier => 1f;
-        public int tagHash => _tagHash;
         public bool loop => false;
-
-        /// <summary>True for the state's name or its "Layer.State" path.</summary>
-        public bool IsName(string name)
-        {
-            int hash = Animator.StringToHash(name);
-            return hash == _fullPathHash || hash == _shortNameHash;
-        }
-
-        public bool IsTag(string tag) => Animator.StringToHash(tag) == _tagHash;
     }
 
     public class Animator : Behaviour
@@ -103,21 +81,16 @@ namespace UnityEngine
         private readonly Dictionary<int, float> _floats = new Dictionary<int, float>();
         private readonly Dictionary<int, int> _ints = new Dictionary<int, int>();
         private readonly Dictionary<int, bool> _bools = new Dictionary<int, bool>();
-        private readonly Dictionary<int, float> _layerWeights = new Dictionary<int, float>();
         private readonly Dictionary<int, AnimatorStateInfo> _currentStates = new Dictionary<int, AnimatorStateInfo>();
         private AnimationClip _clip;
         private float _clipTime;
         private bool _clipEntered;
 
         public float speed { get; set; } = 1f;
-        public bool applyRootMotion { get; set; }
         public AnimatorUpdateMode updateMode { get; set; }
-        public AnimatorCullingMode cullingMode { get; set; }
         public bool keepAnimatorStateOnDisable { get; set; }
         public bool fireEvents { get; set; } = true;
-        public bool logWarnings { get; set; } = true;
         public bool isInitialized => _controller != null;
-        public bool hasBoundPlayables => _controller != null;
 
         /// <summary>Assigning a controller resets the parameters to its defaults.</summary>
         public RuntimeAnimatorController runtimeAnimatorController
@@ -151,9 +124,6 @@ namespace UnityEngine
 
         public int layerCount => _controller != null ? _controller.layerNames.Length : 0;
         public string GetLayerName(int layerIndex) => _controller.layerNames[layerIndex];
-        public int GetLayerIndex(string layerName) => _controller != null ? System.Array.IndexOf(_controller.layerNames, layerName) : -1;
-        public float GetLayerWeight(int layerIndex) => _layerWeights.TryGetValue(layerIndex, out float w) ? w : layerIndex == 0 ? 1f : 0f;
-        public void SetLayerWeight(int layerIndex, float weight) { _layerWeights[layerIndex] = weight; }
 
         /// <summary>A stable 32-bit hash of the name (CRC-32 of its UTF-8 bytes).</summary>
         public static int StringToHash(string name)
@@ -207,8 +177,6 @@ namespace UnityEngine
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(stateNameHash, layer, normalizedTime, null);
         public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = float.NegativeInfinity) => Play(stateName, layer);
         public void PlayInFixedTime(int stateNameHash, int layer = -1, float fixedTime = float.NegativeInfinity) => Play(stateNameHash, layer);
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) => Play(stateName, layer);
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = 0f) => Play(stateHashName, layer);
         public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Play(stateName, layer);
         public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Play(stateHashName, layer);
 
@@ -242,14 +210,6 @@ namespace UnityEngine
             int dot = stateName.LastIndexOf('.');
             return dot >= 0 ? stateName.Substring(dot + 1) : stateName;
         }
-
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-        {
-            return _currentStates.TryGetValue(layerIndex, out var info) ? info : default;
-        }
-
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) => default;
-        public bool IsInTransition(int layerIndex) => false;
 
         /// <summary>
         /// Takes a transition whose trigger is set (consuming it) into its state, then runs the base-layer state's clip
@@ -297,11 +257,6 @@ namespace UnityEngine
                     animator.Update(animator.updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime);
             }
         }
-
-        public void Rebind()
-        {
-            runtimeAnimatorController = _controller;
-        }
     }
 
     public abstract class StateMachineBehaviour : ScriptableObject
@@ -309,10 +264,6 @@ namespace UnityEngine
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateIK(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash) { }
-        public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash) { }
     }
 
     /// <summary>Legacy animation component: which clip plays is held, nothing moves.</summary>
@@ -322,16 +273,8 @@ namespace UnityEngine
         private string _playing;
 
         public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
         public WrapMode wrapMode { get; set; }
         public bool isPlaying => _playing != null;
-
-        public void AddClip(AnimationClip clip, string newName)
-        {
-            _clips[newName] = clip;
-        }
-
-        public int GetClipCount() => _clips.Count;
 
         public bool Play()
         {
@@ -348,8 +291,6 @@ namespace UnityEngine
             _playing = animation;
             return true;
         }
-
-        public bool IsPlaying(string name) => _playing == name;
 
         public void Stop() { _playing = null; }
 

@@ -69,7 +69,6 @@ namespace UnityEngine.Animations
 
     public sealed class ParentConstraint : ConstraintBase
     {
-        public Vector3 translationAtRest { get; set; }
         public Vector3 rotationAtRest { get; set; }
     }
 

@@ -23,14 +23,11 @@ namespace UnityEngine
         }
 
         public Object asset { get; }
-        public Object[] allAssets => asset != null ? new[] { asset } : new Object[0];
     }
 
     public sealed class AssetBundle : Object
     {
         private AssetBundle() { }
-
-        public bool isStreamedSceneAssetBundle => false;
 
         public static AssetBundle LoadFromFile(string path)
         {
@@ -48,7 +45,6 @@ namespace UnityEngine
         }
 
         public bool Contains(string name) => false;
-        public string[] GetAllAssetNames() => new string[0];
         public Object LoadAsset(string name) => null;
         public T LoadAsset<T>(string name) where T : Object => null;
         public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object => new AssetBundleRequest(null);

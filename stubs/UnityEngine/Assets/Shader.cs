@@ -9,7 +9,6 @@ namespace UnityEngine
         private static readonly Dictionary<string, int> s_PropertyIds = new Dictionary<string, int>();
         private static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
         private static readonly HashSet<string> s_GlobalKeywords = new HashSet<string>();
-        internal static readonly PropertyStore s_Globals = new PropertyStore();
 
         /// <summary>The same id for the same name for the whole run; ids are handed out in order of first use.</summary>
         public static int PropertyToID(string name)
@@ -36,30 +35,9 @@ namespace UnityEngine
         }
 
         public int renderQueue { get; set; } = 2000;
-        public bool isSupported => true;
 
         public static void EnableKeyword(string keyword) { s_GlobalKeywords.Add(keyword); }
         public static void DisableKeyword(string keyword) { s_GlobalKeywords.Remove(keyword); }
-        public static bool IsKeywordEnabled(string keyword) => s_GlobalKeywords.Contains(keyword);
-
-        public static void SetGlobalFloat(string name, float value) => s_Globals.Set(PropertyToID(name), value);
-        public static void SetGlobalFloat(int nameID, float value) => s_Globals.Set(nameID, value);
-        public static float GetGlobalFloat(string name) => s_Globals.Get<float>(PropertyToID(name));
-        public static float GetGlobalFloat(int nameID) => s_Globals.Get<float>(nameID);
-        public static void SetGlobalInt(string name, int value) => s_Globals.Set(PropertyToID(name), (float)value);
-        public static void SetGlobalInt(int nameID, int value) => s_Globals.Set(nameID, (float)value);
-        public static int GetGlobalInt(string name) => (int)s_Globals.Get<float>(PropertyToID(name));
-        public static void SetGlobalColor(string name, Color value) => s_Globals.Set(PropertyToID(name), value);
-        public static void SetGlobalColor(int nameID, Color value) => s_Globals.Set(nameID, value);
-        public static Color GetGlobalColor(string name) => s_Globals.Get<Color>(PropertyToID(name));
-        public static void SetGlobalVector(string name, Vector4 value) => s_Globals.Set(PropertyToID(name), value);
-        public static void SetGlobalVector(int nameID, Vector4 value) => s_Globals.Set(nameID, value);
-        public static Vector4 GetGlobalVector(string name) => s_Globals.Get<Vector4>(PropertyToID(name));
-        public static void SetGlobalMatrix(string name, Matrix4x4 value) => s_Globals.Set(PropertyToID(name), value);
-        public static void SetGlobalMatrix(int nameID, Matrix4x4 value) => s_Globals.Set(nameID, value);
-        public static void SetGlobalTexture(string name, Texture value) => s_Globals.Set(PropertyToID(name), value);
-        public static void SetGlobalTexture(int nameID, Texture value) => s_Globals.Set(nameID, value);
-        public static Texture GetGlobalTexture(string name) => s_Globals.Get<Texture>(PropertyToID(name));
     }
 
     /// <summary>
@@ -143,20 +121,6 @@ namespace UnityEngine
         }
 
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
-        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
-
-        public string[] shaderKeywords
-        {
-            get { return _keywords.ToArray(); }
-            set
-            {
-                _keywords.Clear();
-                if (value != null)
-                    _keywords.AddRange(value.Distinct());
-            }
-        }
 
         public void EnableKeyword(string keyword)
         {
@@ -165,11 +129,6 @@ namespace UnityEngine
         }
 
         public void DisableKeyword(string keyword) { _keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
-
-        /// <summary>True for a property that has a value on this material.</summary>
-        public bool HasProperty(string name) => Properties.Has(Shader.PropertyToID(name));
-        public bool HasProperty(int nameID) => Properties.Has(nameID);
 
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => Properties.Set(nameID, value);
@@ -192,35 +151,9 @@ namespace UnityEngine
 
         public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
         public void SetVector(int nameID, Vector4 value) => Properties.Set(nameID, value);
-        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID) => Properties.Get<Vector4>(nameID);
-
-        public void SetMatrix(string name, Matrix4x4 value) => SetMatrix(Shader.PropertyToID(name), value);
-        public void SetMatrix(int nameID, Matrix4x4 value) => Properties.Set(nameID, value);
-        public Matrix4x4 GetMatrix(string name) => GetMatrix(Shader.PropertyToID(name));
-        public Matrix4x4 GetMatrix(int nameID) => Properties.Get<Matrix4x4>(nameID);
 
         public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) => Properties.Set(nameID, value);
-        public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
-        public Texture GetTexture(int nameID) => Properties.Get<Texture>(nameID);
-
-        public void SetTextureOffset(string name, Vector2 value) => Properties.Set(Shader.PropertyToID(name + "_ST_Offset"), value);
-        public Vector2 GetTextureOffset(string name) => Properties.Get<Vector2>(Shader.PropertyToID(name + "_ST_Offset"));
-        public void SetTextureScale(string name, Vector2 value) => Properties.Set(Shader.PropertyToID(name + "_ST_Scale"), value);
-
-        public Vector2 GetTextureScale(string name)
-        {
-            int id = Shader.PropertyToID(name + "_ST_Scale");
-            return Properties.Has(id) ? Properties.Get<Vector2>(id) : Vector2.one;
-        }
-
-        public void CopyPropertiesFromMaterial(Material mat)
-        {
-            Properties.CopyFrom(mat.Properties);
-            foreach (var keyword in mat._keywords)
-                EnableKeyword(keyword);
-        }
     }
 
     [System.Flags]
@@ -256,12 +189,7 @@ namespace UnityEngine
         public Color GetColor(int nameID) => _properties.Get<Color>(nameID);
         public void SetVector(string name, Vector4 value) => _properties.Set(Shader.PropertyToID(name), value);
         public void SetVector(int nameID, Vector4 value) => _properties.Set(nameID, value);
-        public Vector4 GetVector(string name) => _properties.Get<Vector4>(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID) => _properties.Get<Vector4>(nameID);
-        public void SetMatrix(string name, Matrix4x4 value) => _properties.Set(Shader.PropertyToID(name), value);
-        public void SetMatrix(int nameID, Matrix4x4 value) => _properties.Set(nameID, value);
         public void SetTexture(string name, Texture value) => _properties.Set(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) => _properties.Set(nameID, value);
-        public Texture GetTexture(string name) => _properties.Get<Texture>(Shader.PropertyToID(name));
     }
 }

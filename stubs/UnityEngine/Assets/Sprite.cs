@@ -55,16 +55,6 @@ namespace UnityEngine
 
         public int fontSize { get; set; }
         public bool dynamic => true;
-
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size)
-        {
-            return new Font(fontname) { fontSize = size };
-        }
-
-        public static string[] GetOSInstalledFontNames()
-        {
-            return new string[0];
-        }
     }
 
     public class TextAsset : Object

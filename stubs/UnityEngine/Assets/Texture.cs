@@ -27,13 +27,6 @@ namespace UnityEngine
         RG16 = 62
     }
 
-    public enum FilterMode
-    {
-        Point = 0,
-        Bilinear = 1,
-        Trilinear = 2
-    }
-
     public enum TextureWrapMode
     {
         Repeat = 0,
@@ -81,18 +74,13 @@ namespace UnityEngine
 
         public virtual int width { get { return _width; } set { _width = value; } }
         public virtual int height { get { return _height; } set { _height = value; } }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
         public virtual bool isReadable => true;
-        public Vector2 texelSize => new Vector2(width > 0 ? 1f / width : 0f, height > 0 ? 1f / height : 0f);
     }
 
     public sealed class Texture2D : Texture
     {
         private static Texture2D s_White;
-        private static Texture2D s_Black;
 
         private Color[] _pixels;
 
@@ -114,7 +102,6 @@ namespace UnityEngine
         public int mipmapCount { get; private set; }
 
         public static Texture2D whiteTexture => s_White ?? (s_White = Filled(Color.white, "UnityWhite"));
-        public static Texture2D blackTexture => s_Black ?? (s_Black = Filled(Color.black, "UnityBlack"));
 
         private static Texture2D Filled(Color color, string name)
         {
@@ -136,19 +123,6 @@ namespace UnityEngine
             if (x < 0 || y < 0 || x >= width || y >= height)
                 return;
             _pixels[y * width + x] = color;
-        }
-
-        public Color GetPixelBilinear(float u, float v)
-        {
-            float x = u * width - 0.5f;
-            float y = v * height - 0.5f;
-            int x0 = Mathf.FloorToInt(x);
-            int y0 = Mathf.FloorToInt(y);
-            float fx = x - x0;
-            float fy = y - y0;
-            Color bottom = Color.Lerp(GetPixel(x0, y0), GetPixel(x0 + 1, y0), fx);
-            Color top = Color.Lerp(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), fx);
-            return Color.Lerp(bottom, top, fy);
         }
 
         /// <summary>Row by row from the bottom-left, as Unity orders them.</summary>
@@ -182,22 +156,6 @@ namespace UnityEngine
             _pixels = pixels;
         }
 
-        public Color32[] GetPixels32()
-        {
-            var result = new Color32[_pixels.Length];
-            for (int i = 0; i < result.Length; i++)
-                result[i] = _pixels[i];
-            return result;
-        }
-
-        public void SetPixels32(Color32[] colors)
-        {
-            var pixels = new Color[width * height];
-            for (int i = 0; i < pixels.Length; i++)
-                pixels[i] = colors[i];
-            _pixels = pixels;
-        }
-
         /// <summary>Nothing to upload in the stand-in.</summary>
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 
@@ -219,23 +177,6 @@ namespace UnityEngine
         public bool Resize(int width, int height)
         {
             return Reinitialize(width, height);
-        }
-
-        /// <summary>Nothing is rendered, so pixels read from the screen or a render texture are black.</summary>
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
-        {
-            var pixels = (Color[])_pixels.Clone();
-            for (int y = 0; y < (int)source.height; y++)
-            {
-                for (int x = 0; x < (int)source.width; x++)
-                {
-                    int px = destX + x;
-                    int py = destY + y;
-                    if (px >= 0 && py >= 0 && px < width && py < height)
-                        pixels[py * width + px] = Color.black;
-                }
-            }
-            _pixels = pixels;
         }
 
         private static int Mod(int value, int size)
@@ -267,10 +208,7 @@ namespace UnityEngine
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
         public int antiAliasing { get; set; } = 1;
-        public bool useMipMap { get; set; }
-        public bool autoGenerateMips { get; set; } = true;
         public bool enableRandomWrite { get; set; }
-        public bool IsCreated() => _created;
 
         private bool _created;
 
@@ -284,8 +222,6 @@ namespace UnityEngine
         {
             _created = false;
         }
-
-        public void DiscardContents() { }
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
         {

@@ -7,12 +7,6 @@ namespace UnityEngine.Audio
     {
         private readonly Dictionary<string, float> _parameters = new Dictionary<string, float>();
 
-        /// <summary>The stand-in's own: declares an exposed parameter (Unity's are made in the editor).</summary>
-        public void ExposeParameter(string name, float value)
-        {
-            _parameters[name] = value;
-        }
-
         /// <summary>False for a parameter that is not exposed, as in Unity.</summary>
         public bool SetFloat(string name, float value)
         {
@@ -25,11 +19,6 @@ namespace UnityEngine.Audio
         public bool GetFloat(string name, out float value)
         {
             return _parameters.TryGetValue(name, out value);
-        }
-
-        public bool ClearFloat(string name)
-        {
-            return _parameters.ContainsKey(name);
         }
     }
 }

@@ -31,17 +31,12 @@ namespace Cinemachine
     {
         public float Value;
         public float m_InputAxisValue;
-        public string m_InputAxisName;
-        public float m_MaxSpeed;
         public float m_MinValue;
         public float m_MaxValue;
-        public bool m_Wrap;
     }
 
     public abstract class CinemachineVirtualCameraBase : MonoBehaviour, ICinemachineCamera
     {
-        public int m_Priority = 10;
-
         public string Name => name;
 
         public abstract Transform LookAt { get; set; }
@@ -65,7 +60,6 @@ namespace Cinemachine
 
     public abstract class CinemachineComponentBase : MonoBehaviour
     {
-        public CinemachineVirtualCameraBase VirtualCamera => GetComponentInParent<CinemachineVirtualCameraBase>();
     }
 
     public class CinemachinePOV : CinemachineComponentBase

@@ -49,29 +49,12 @@ namespace UnityEngine
         Hungarian = Hugarian
     }
 
-    public enum NetworkReachability
-    {
-        NotReachable = 0,
-        ReachableViaCarrierDataNetwork = 1,
-        ReachableViaLocalAreaNetwork = 2
-    }
-
     public enum ThreadPriority
     {
         Low = 0,
         BelowNormal = 1,
         Normal = 2,
         High = 4
-    }
-
-    public enum ApplicationInstallMode
-    {
-        Unknown = 0,
-        Store = 1,
-        DeveloperBuild = 2,
-        Adhoc = 3,
-        Enterprise = 4,
-        Editor = 5
     }
 
     public static class Application
@@ -105,33 +88,15 @@ namespace UnityEngine
 
         public static string dataPath => Path.Combine(_dataRoot, "data");
 
-        public static string consoleLogPath => Path.Combine(_dataRoot, "Player.log");
-
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
 
         public static bool isEditor => false;
 
         public static bool isPlaying => true;
 
-        public static bool isMobilePlatform => false;
-
-        public static bool isConsolePlatform => false;
-
-        public static bool isBatchMode => false;
-
         public static bool isFocused { get; internal set; } = true;
 
-        public static bool isLoadingLevel => false;
-
-        public static bool genuine => true;
-
-        public static bool genuineCheckAvailable => false;
-
-        public static string absoluteURL => "";
-
         public static string version => _version;
-
-        public static string unityVersion => "2022.3.0f1";
 
         public static string productName => _productName;
 
@@ -139,15 +104,7 @@ namespace UnityEngine
 
         public static string identifier => "com." + _companyName + "." + _productName;
 
-        public static string buildGUID => "00000000000000000000000000000000";
-
-        public static string cloudProjectId => "";
-
-        public static ApplicationInstallMode installMode => ApplicationInstallMode.Store;
-
         public static SystemLanguage systemLanguage => _systemLanguage;
-
-        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
 
         public static int targetFrameRate { get; set; } = -1;
 
@@ -178,10 +135,6 @@ namespace UnityEngine
         public static void Unload() => Quit();
 
         public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
-
-        public static bool CanStreamedLevelBeLoaded(string levelName) => SceneManagement.SceneUtility.GetBuildIndexByScenePath(levelName) >= 0;
-
-        public static bool CanStreamedLevelBeLoaded(int levelIndex) => levelIndex >= 0 && levelIndex < SceneManagement.SceneManager.sceneCountInBuildSettings;
 
         /// <summary>At the end of the frame in which Quit was accepted: OnApplicationQuit, quitting, then every object is destroyed.</summary>
         internal static void QuitIfRequested()

@@ -185,11 +185,7 @@ namespace UnityEngine
     {
         private static readonly ILogger s_Logger = new Logger(new ConsoleLogHandler());
 
-        public static ILogger unityLogger => s_Logger;
-
         public static bool isDebugBuild => false;
-
-        public static bool developerConsoleVisible { get; set; }
 
         public static void Log(object message) => s_Logger.Log(LogType.Log, message);
 
@@ -220,14 +216,6 @@ namespace UnityEngine
         public static void LogException(Exception exception) => s_Logger.LogException(exception, null);
 
         public static void LogException(Exception exception, Object context) => s_Logger.LogException(exception, context);
-
-        public static void LogAssertion(object message) => s_Logger.Log(LogType.Assert, message);
-
-        public static void LogAssertion(object message, Object context) => s_Logger.Log(LogType.Assert, (object)message, context);
-
-        public static void LogAssertionFormat(string format, params object[] args) => s_Logger.LogFormat(LogType.Assert, format, args);
-
-        public static void LogAssertionFormat(Object context, string format, params object[] args) => s_Logger.LogFormat(LogType.Assert, context, format, args);
 
         public static void Assert(bool condition)
         {
@@ -277,22 +265,6 @@ namespace UnityEngine
             }
         }
 
-        public static void AssertFormat(bool condition, string format, params object[] args)
-        {
-            if (!condition)
-            {
-                s_Logger.LogFormat(LogType.Assert, format, args);
-            }
-        }
-
-        public static void AssertFormat(bool condition, Object context, string format, params object[] args)
-        {
-            if (!condition)
-            {
-                s_Logger.LogFormat(LogType.Assert, context, format, args);
-            }
-        }
-
         public static void DrawLine(Vector3 start, Vector3 end)
         {
         }
@@ -309,31 +281,7 @@ namespace UnityEngine
         {
         }
 
-        public static void DrawRay(Vector3 start, Vector3 dir)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest)
-        {
-        }
-
         public static void Break()
-        {
-        }
-
-        public static void DebugBreak()
-        {
-        }
-
-        public static void ClearDeveloperConsole()
         {
         }
     }

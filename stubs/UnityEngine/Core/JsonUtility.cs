@@ -114,14 +114,5 @@ namespace UnityEngine
             }
             return JsonConvert.DeserializeObject(json, type, Settings(false));
         }
-
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json) || objectToOverwrite == null)
-            {
-                return;
-            }
-            JsonConvert.PopulateObject(json, objectToOverwrite, Settings(false));
-        }
     }
 }

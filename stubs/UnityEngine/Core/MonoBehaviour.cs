@@ -13,10 +13,6 @@ namespace UnityEngine
         internal bool _startPending;
         internal int _coroutineCount;
 
-        public bool useGUILayout { get; set; } = true;
-
-        public bool runInEditMode { get; set; }
-
         public static void print(object message) => Debug.Log(message);
 
         // ---- coroutines
@@ -43,23 +39,9 @@ namespace UnityEngine
             return null;
         }
 
-        public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutines(this, c => c._routine == routine);
-
-        public void StopCoroutine(Coroutine routine) => Engine.StopCoroutines(this, c => c == routine);
-
-        public void StopCoroutine(string methodName) => Engine.StopCoroutines(this, c => c._methodName == methodName);
-
-        public void StopAllCoroutines() => Engine.StopCoroutines(this, c => true);
-
         // ---- Invoke
 
         public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time, -1f);
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.AddInvoke(this, methodName, time, repeatRate);
-
-        public void CancelInvoke() => Engine.CancelInvokes(this, null);
-
-        public void CancelInvoke(string methodName) => Engine.CancelInvokes(this, methodName);
 
         public bool IsInvoking() => Engine.IsInvoking(this, null);
 

@@ -72,8 +72,6 @@ namespace UnityEngine
 
         public static void DeleteKey(string key) => Values.Remove(key);
 
-        public static void DeleteAll() => Values.Clear();
-
         public static void Save()
         {
             if (_values == null)

@@ -65,17 +65,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector3 anchoredPosition3D
-        {
-            get => new Vector3(_anchoredPosition.x, _anchoredPosition.y, _localPosition.z);
-            set
-            {
-                _anchoredPosition = new Vector2(value.x, value.y);
-                _localPosition.z = value.z;
-                Changed();
-            }
-        }
-
         public Vector2 offsetMin
         {
             get => _anchoredPosition - Vector2.Scale(_sizeDelta, _pivot);
@@ -163,33 +152,6 @@ namespace UnityEngine
             {
                 fourCornersArray[i] = matrix.MultiplyPoint3x4(fourCornersArray[i]);
             }
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            int i = (int)axis;
-            Vector2 parentSize = ParentRect.size;
-            Vector2 sizeDelta = _sizeDelta;
-            sizeDelta[i] = size - parentSize[i] * (_anchorMax[i] - _anchorMin[i]);
-            this.sizeDelta = sizeDelta;
-        }
-
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int i = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float anchor = end ? 1f : 0f;
-            ChangeRect(() =>
-            {
-                _anchorMin[i] = anchor;
-                _anchorMax[i] = anchor;
-                _sizeDelta[i] = size;
-                _anchoredPosition[i] = end ? -inset - size * (1f - _pivot[i]) : inset + size * _pivot[i];
-            });
-        }
-
-        public void ForceUpdateRectTransforms()
-        {
         }
 
         /// <summary>Applies a change and sends OnRectTransformDimensionsChange to the objects whose rect it changed.</summary>

@@ -58,10 +58,6 @@ namespace UnityEngine
 
         public static T GetBuiltinResource<T>(string path) where T : Object => Load<T>(path);
 
-        public static void UnloadAsset(Object assetToUnload)
-        {
-        }
-
         public static AsyncOperation UnloadUnusedAssets()
         {
             var operation = new AsyncOperation();

@@ -53,8 +53,6 @@ namespace UnityEngine
 
         public static Rect safeArea => new Rect(0f, 0f, _width, _height);
 
-        public static Rect[] cutouts => new Rect[0];
-
         public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRate = 60 };
 
         public static Resolution[] resolutions => new[]
@@ -77,14 +75,6 @@ namespace UnityEngine
         }
 
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-
-        public static bool autorotateToPortrait { get; set; }
-
-        public static bool autorotateToPortraitUpsideDown { get; set; }
-
-        public static bool autorotateToLandscapeLeft { get; set; } = true;
-
-        public static bool autorotateToLandscapeRight { get; set; } = true;
 
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 

@@ -20,25 +20,13 @@ namespace UnityEngine
 
         public static float time => (float)(_inFixedStep ? _fixedTime : _time);
 
-        public static double timeAsDouble => _inFixedStep ? _fixedTime : _time;
-
         public static float deltaTime => _inFixedStep ? _fixedDeltaTime : _deltaTime;
 
         public static float unscaledTime => (float)_unscaledTime;
 
-        public static double unscaledTimeAsDouble => _unscaledTime;
-
         public static float unscaledDeltaTime => _inFixedStep ? _fixedDeltaTime : _unscaledDeltaTime;
 
-        public static float smoothDeltaTime => deltaTime;
-
         public static float fixedTime => (float)_fixedTime;
-
-        public static double fixedTimeAsDouble => _fixedTime;
-
-        public static float fixedUnscaledTime => (float)_fixedUnscaledTime;
-
-        public static float fixedUnscaledDeltaTime => _fixedDeltaTime;
 
         public static float fixedDeltaTime
         {
@@ -48,13 +36,9 @@ namespace UnityEngine
 
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
 
-        public static float maximumParticleDeltaTime { get; set; } = 0.03f;
-
         public static float timeScale { get; set; } = 1f;
 
         public static int frameCount { get; internal set; }
-
-        public static int renderedFrameCount => frameCount;
 
         public static float realtimeSinceStartup => (float)_unscaledTime;
 
@@ -62,17 +46,7 @@ namespace UnityEngine
 
         public static float timeSinceLevelLoad => (float)(_time - _levelLoadTime);
 
-        public static double timeSinceLevelLoadAsDouble => _time - _levelLoadTime;
-
         public static int captureFramerate { get; set; }
-
-        public static float captureDeltaTime
-        {
-            get => captureFramerate > 0 ? 1f / captureFramerate : 0f;
-            set => captureFramerate = value > 0f ? Mathf.RoundToInt(1f / value) : 0;
-        }
-
-        public static bool inFixedTimeStep => _inFixedStep;
 
         internal static void BeginFrame()
         {

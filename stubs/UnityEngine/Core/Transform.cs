@@ -26,10 +26,6 @@ namespace UnityEngine
 
         public bool hasChanged { get; set; } = true;
 
-        public int hierarchyCapacity { get; set; } = 1;
-
-        public int hierarchyCount => CountHierarchy(this);
-
         private static int CountHierarchy(Transform t)
         {
             int count = 1;
@@ -153,24 +149,6 @@ namespace UnityEngine
         {
             this.position = position;
             this.rotation = rotation;
-        }
-
-        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation)
-        {
-            this.localPosition = localPosition;
-            this.localRotation = localRotation;
-        }
-
-        public void GetPositionAndRotation(out Vector3 position, out Quaternion rotation)
-        {
-            position = this.position;
-            rotation = this.rotation;
-        }
-
-        public void GetLocalPositionAndRotation(out Vector3 localPosition, out Quaternion localRotation)
-        {
-            localPosition = this.localPosition;
-            localRotation = _localRotation;
         }
 
         // ---- conversions
@@ -356,14 +334,6 @@ namespace UnityEngine
 
         private static float Divide(float a, float b) => b == 0f ? a : a / b;
 
-        public void DetachChildren()
-        {
-            foreach (Transform child in new List<Transform>(_children))
-            {
-                child.SetParent(null, true);
-            }
-        }
-
         public bool IsChildOf(Transform parent)
         {
             for (Transform t = this; t != null; t = t._parent)
@@ -411,26 +381,6 @@ namespace UnityEngine
         {
             return _parent != null ? _parent._children.IndexOf(this) : (_gameObject._scene?.roots.IndexOf(_gameObject) ?? 0);
         }
-
-        public void SetSiblingIndex(int index)
-        {
-            if (_parent != null)
-            {
-                List<Transform> siblings = _parent._children;
-                siblings.Remove(this);
-                siblings.Insert(Mathf.Clamp(index, 0, siblings.Count), this);
-            }
-            else if (_gameObject._scene != null)
-            {
-                List<GameObject> roots = _gameObject._scene.roots;
-                roots.Remove(_gameObject);
-                roots.Insert(Mathf.Clamp(index, 0, roots.Count), _gameObject);
-            }
-        }
-
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         public IEnumerator GetEnumerator()
         {

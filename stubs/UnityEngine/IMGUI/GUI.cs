@@ -38,20 +38,16 @@ namespace UnityEngine
         }
 
         public EventType type { get; set; }
-        public EventType rawType => type;
         public Vector2 mousePosition { get; set; }
         public Vector2 delta { get; set; }
         public int button { get; set; }
         public int clickCount { get; set; }
         public KeyCode keyCode { get; set; }
         public char character { get; set; }
-        public string commandName { get; set; }
         public bool shift { get; set; }
         public bool control { get; set; }
         public bool alt { get; set; }
         public bool command { get; set; }
-        public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
-        public bool isMouse => type == EventType.MouseDown || type == EventType.MouseUp || type == EventType.MouseMove || type == EventType.MouseDrag;
 
         public void Use()
         {
@@ -103,18 +99,6 @@ namespace UnityEngine
     public static class GUIUtility
     {
         public static string systemCopyBuffer { get; set; } = "";
-        public static int hotControl { get; set; }
-        public static int keyboardControl { get; set; }
-
-        public static Vector2 GUIToScreenPoint(Vector2 guiPoint)
-        {
-            return guiPoint;
-        }
-
-        public static Vector2 ScreenToGUIPoint(Vector2 screenPoint)
-        {
-            return screenPoint;
-        }
     }
 
     public static class GUI

@@ -240,11 +240,6 @@ namespace UnityEngine
             return lineCount * lineHeight + padding.vertical;
         }
 
-        public void CalcMinMaxWidth(GUIContent content, out float minWidth, out float maxWidth)
-        {
-            minWidth = maxWidth = CalcSize(content).x;
-        }
-
         public override string ToString()
         {
             return $"GUIStyle '{name}'";

@@ -24,29 +24,19 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 rawPosition { get; set; }
         public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
         public TouchType type { get; set; }
         public float pressure { get; set; }
-        public float maximumPossiblePressure { get; set; }
         public float radius { get; set; }
-        public float radiusVariance { get; set; }
-        public float altitudeAngle { get; set; }
-        public float azimuthAngle { get; set; }
     }
 
     public class Gyroscope
     {
         public bool enabled { get; set; }
         public Quaternion attitude { get; set; } = Quaternion.identity;
-        public Vector3 rotationRate { get; set; }
-        public Vector3 rotationRateUnbiased { get; set; }
         public Vector3 gravity { get; set; }
-        public Vector3 userAcceleration { get; set; }
-        public float updateInterval { get; set; }
     }
 
     public static class Input
@@ -58,16 +48,11 @@ namespace UnityEngine
         public static bool mousePresent => InputStandIn.mousePresent;
         public static bool touchSupported => InputStandIn.touchSupported;
         public static bool stylusTouchSupported => false;
-        public static bool multiTouchEnabled { get; set; } = true;
         public static bool simulateMouseWithTouches { get; set; } = true;
         public static int touchCount => InputStandIn.touches.Count;
         public static Touch[] touches => InputStandIn.touches.ToArray();
         public static Vector3 acceleration => Vector3.zero;
-        public static string inputString => "";
-        public static bool anyKey => InputStandIn.keys.Count > 0 || InputStandIn.mouseButtons.Count > 0;
-        public static bool anyKeyDown => InputStandIn.keysDown.Count > 0 || InputStandIn.mouseButtonsDown.Count > 0;
         public static Gyroscope gyro => s_Gyro;
-        public static bool backButtonLeavesApp { get; set; }
 
         public static Touch GetTouch(int index)
         {
@@ -77,28 +62,15 @@ namespace UnityEngine
         }
 
         public static bool GetKey(KeyCode key) => InputStandIn.keys.Contains(key);
-        public static bool GetKeyDown(KeyCode key) => InputStandIn.keysDown.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => InputStandIn.keysUp.Contains(key);
         public static bool GetKey(string name) => GetKey(InputStandIn.ParseKey(name));
-        public static bool GetKeyDown(string name) => GetKeyDown(InputStandIn.ParseKey(name));
-        public static bool GetKeyUp(string name) => GetKeyUp(InputStandIn.ParseKey(name));
 
         public static bool GetMouseButton(int button) => InputStandIn.mouseButtons.Contains(button);
         public static bool GetMouseButtonDown(int button) => InputStandIn.mouseButtonsDown.Contains(button);
-        public static bool GetMouseButtonUp(int button) => InputStandIn.mouseButtonsUp.Contains(button);
 
         public static float GetAxis(string axisName) => InputStandIn.GetAxis(axisName);
-        public static float GetAxisRaw(string axisName) => InputStandIn.GetAxis(axisName);
         public static bool GetButton(string buttonName) => InputStandIn.buttons.Contains(buttonName);
-        public static bool GetButtonDown(string buttonName) => InputStandIn.buttonsDown.Contains(buttonName);
-        public static bool GetButtonUp(string buttonName) => InputStandIn.buttonsUp.Contains(buttonName);
 
         public static string[] GetJoystickNames() => InputStandIn.joystickNames.ToArray();
-
-        public static void ResetInputAxes()
-        {
-            InputStandIn.Reset();
-        }
     }
 
     /// <summary>
@@ -125,36 +97,10 @@ namespace UnityEngine
         public static bool mousePresent { get; set; } = true;
         public static bool touchSupported { get; set; }
 
-        public static void SetKey(KeyCode key, bool pressed)
-        {
-            Set(keys, keysDown, keysUp, key, pressed);
-        }
-
-        public static void SetMouseButton(int button, bool pressed)
-        {
-            Set(mouseButtons, mouseButtonsDown, mouseButtonsUp, button, pressed);
-        }
-
-        public static void SetButton(string buttonName, bool pressed)
-        {
-            Set(buttons, buttonsDown, buttonsUp, buttonName, pressed);
-        }
-
-        public static void SetAxis(string axisName, float value)
-        {
-            axes[axisName] = value;
-        }
-
         public static void SetTouches(params Touch[] current)
         {
             touches.Clear();
             touches.AddRange(current);
-        }
-
-        public static void SetJoystickNames(params string[] names)
-        {
-            joystickNames.Clear();
-            joystickNames.AddRange(names);
         }
 
         /// <summary>Called by the host after the frame's updates: this frame's presses and releases stop counting as new.</summary>

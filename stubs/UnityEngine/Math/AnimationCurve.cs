@@ -61,7 +61,6 @@ namespace UnityEngine
         public float outTangent { get => m_OutTangent; set => m_OutTangent = value; }
         public float inWeight { get => m_InWeight; set => m_InWeight = value; }
         public float outWeight { get => m_OutWeight; set => m_OutWeight = value; }
-        public WeightedMode weightedMode { get => (WeightedMode)m_WeightedMode; set => m_WeightedMode = (int)value; }
     }
 
     // Keys are kept sorted by time. Between two keys the curve is a cubic Hermite spline built from
@@ -90,38 +89,10 @@ namespace UnityEngine
             }
         }
 
-        public Keyframe this[int index] => _keys[index];
         public int length => _keys.Count;
 
         public WrapMode preWrapMode { get; set; } = WrapMode.ClampForever;
         public WrapMode postWrapMode { get; set; } = WrapMode.ClampForever;
-
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-        public int AddKey(Keyframe key)
-        {
-            for (int i = 0; i < _keys.Count; i++)
-            {
-                if (_keys[i].time == key.time) return -1;
-                if (_keys[i].time > key.time)
-                {
-                    _keys.Insert(i, key);
-                    return i;
-                }
-            }
-            _keys.Add(key);
-            return _keys.Count - 1;
-        }
-
-        public int MoveKey(int index, Keyframe key)
-        {
-            _keys.RemoveAt(index);
-            int i = AddKey(key);
-            return i;
-        }
-
-        public void RemoveKey(int index) => _keys.RemoveAt(index);
-
-        public void ClearKeys() => _keys.Clear();
 
         public float Evaluate(float time)
         {
@@ -177,12 +148,6 @@ namespace UnityEngine
             if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
             float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0.0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0.0f));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0.0f, 0.0f), new Keyframe(timeEnd, valueEnd, 0.0f, 0.0f));
         }
 
         public override bool Equals(object o) => o is AnimationCurve c && Equals(c);

@@ -43,13 +43,6 @@ namespace UnityEngine
         }
         public void Expand(Vector3 amount) => extents += amount * .5f;
 
-        public bool Intersects(Bounds bounds)
-        {
-            return (min.x <= bounds.max.x) && (max.x >= bounds.min.x) &&
-                (min.y <= bounds.max.y) && (max.y >= bounds.min.y) &&
-                (min.z <= bounds.max.z) && (max.z >= bounds.min.z);
-        }
-
         public bool Contains(Vector3 point)
         {
             Vector3 mn = min, mx = max;

@@ -63,8 +63,6 @@ namespace UnityEngine
                 && position.x < xMax && position.y < yMax && position.z < zMax;
         }
 
-        public PositionEnumerator allPositionsWithin => new PositionEnumerator(min, max);
-
         public struct PositionEnumerator : IEnumerator<Vector3Int>
         {
             private readonly Vector3Int _min, _max;

@@ -95,12 +95,6 @@ namespace UnityEngine
 
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
-        public static float LerpAngle(float a, float b, float t)
-        {
-            float delta = Repeat((b - a), 360);
-            if (delta > 180) delta -= 360;
-            return a + delta * Clamp01(t);
-        }
         public static float InverseLerp(float a, float b, float value)
         {
             if (a != b) return Clamp01((value - a) / (b - a));
@@ -117,20 +111,6 @@ namespace UnityEngine
             if (-maxDelta < deltaAngle && deltaAngle < maxDelta) return target;
             target = current + deltaAngle;
             return MoveTowards(current, target, maxDelta);
-        }
-        public static float SmoothStep(float from, float to, float t)
-        {
-            t = Clamp01(t);
-            t = -2.0F * t * t * t + 3.0F * t * t;
-            return to * t + from * (1F - t);
-        }
-        public static float Gamma(float value, float absmax, float gamma)
-        {
-            bool negative = value < 0F;
-            float absval = Abs(value);
-            if (absval > absmax) return negative ? -absval : absval;
-            float result = Pow(absval / absmax, gamma) * absmax;
-            return negative ? -result : result;
         }
 
         public static bool Approximately(float a, float b)
@@ -187,7 +167,6 @@ namespace UnityEngine
             return delta;
         }
 
-        public static bool IsPowerOfTwo(int value) => (value & (value - 1)) == 0;
         public static int NextPowerOfTwo(int value)
         {
             if (value <= 0) return 0;
@@ -212,13 +191,6 @@ namespace UnityEngine
             if (value <= 0.04045F) return value / 12.92F;
             if (value < 1.0F) return Pow((value + 0.055F) / 1.055F, 2.4F);
             return Pow(value, 2.2F);
-        }
-        public static float LinearToGammaSpace(float value)
-        {
-            if (value <= 0.0F) return 0.0F;
-            if (value <= 0.0031308F) return 12.92F * value;
-            if (value < 1.0F) return 1.055F * Pow(value, 0.4166667F) - 0.055F;
-            return Pow(value, 0.45454545F);
         }
 
         // Classic gradient noise in 0..1 (0.5 at integer lattice points), like Unity's PerlinNoise.

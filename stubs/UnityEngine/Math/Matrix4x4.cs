@@ -162,7 +162,6 @@ namespace UnityEngine
             m.m30 = 0F; m.m31 = 0F; m.m32 = 0F; m.m33 = 1F;
             return m;
         }
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) => this = TRS(pos, q, s);
 
         // Object-to-world matrix at "from" whose +Z looks at "to".
         public static Matrix4x4 LookAt(Vector3 from, Vector3 to, Vector3 up)
@@ -200,37 +199,6 @@ namespace UnityEngine
             m.m23 = -2F * zFar * zNear / (zFar - zNear);
             m.m32 = -1F;
             return m;
-        }
-
-        public static Matrix4x4 Frustum(float left, float right, float bottom, float top, float zNear, float zFar)
-        {
-            Matrix4x4 m = zero;
-            m.m00 = 2F * zNear / (right - left);
-            m.m11 = 2F * zNear / (top - bottom);
-            m.m02 = (right + left) / (right - left);
-            m.m12 = (top + bottom) / (top - bottom);
-            m.m22 = -(zFar + zNear) / (zFar - zNear);
-            m.m23 = -2F * zFar * zNear / (zFar - zNear);
-            m.m32 = -1F;
-            return m;
-        }
-
-        public float determinant => Determinant(this);
-        public static float Determinant(Matrix4x4 m)
-        {
-            double s0 = (double)m.m00 * m.m11 - (double)m.m10 * m.m01;
-            double s1 = (double)m.m00 * m.m12 - (double)m.m10 * m.m02;
-            double s2 = (double)m.m00 * m.m13 - (double)m.m10 * m.m03;
-            double s3 = (double)m.m01 * m.m12 - (double)m.m11 * m.m02;
-            double s4 = (double)m.m01 * m.m13 - (double)m.m11 * m.m03;
-            double s5 = (double)m.m02 * m.m13 - (double)m.m12 * m.m03;
-            double c5 = (double)m.m22 * m.m33 - (double)m.m32 * m.m23;
-            double c4 = (double)m.m21 * m.m33 - (double)m.m31 * m.m23;
-            double c3 = (double)m.m21 * m.m32 - (double)m.m31 * m.m22;
-            double c2 = (double)m.m20 * m.m33 - (double)m.m30 * m.m23;
-            double c1 = (double)m.m20 * m.m32 - (double)m.m30 * m.m22;
-            double c0 = (double)m.m20 * m.m31 - (double)m.m30 * m.m21;
-            return (float)(s0 * c5 - s1 * c4 + s2 * c3 + s3 * c2 - s4 * c1 + s5 * c0);
         }
 
         public Matrix4x4 inverse => Inverse(this);
@@ -276,8 +244,6 @@ namespace UnityEngine
         public static Matrix4x4 Transpose(Matrix4x4 m)
             => new Matrix4x4(m.GetRow(0), m.GetRow(1), m.GetRow(2), m.GetRow(3));
 
-        public bool isIdentity => this == identity;
-
         public Vector3 lossyScale
         {
             get
@@ -301,19 +267,6 @@ namespace UnityEngine
                 if (c0 == Vector3.zero || c1 == Vector3.zero) return Quaternion.identity;
                 return Quaternion.FromBasis(c0, c1, c2);
             }
-        }
-
-        // A matrix is a valid TRS when its bottom row is (0,0,0,1) and its 3x3 part is orthogonal with no zero scale.
-        public bool ValidTRS()
-        {
-            if (m30 != 0F || m31 != 0F || m32 != 0F || m33 != 1F) return false;
-            Vector3 c0 = GetColumn(0), c1 = GetColumn(1), c2 = GetColumn(2);
-            float l0 = c0.magnitude, l1 = c1.magnitude, l2 = c2.magnitude;
-            if (l0 < Vector3.kEpsilon || l1 < Vector3.kEpsilon || l2 < Vector3.kEpsilon) return false;
-            const float tol = 1e-4F;
-            return Mathf.Abs(Vector3.Dot(c0, c1) / (l0 * l1)) < tol
-                && Mathf.Abs(Vector3.Dot(c0, c2) / (l0 * l2)) < tol
-                && Mathf.Abs(Vector3.Dot(c1, c2) / (l1 * l2)) < tol;
         }
 
         public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs)

@@ -28,18 +28,6 @@ namespace UnityEngine
             m_Distance = -Vector3.Dot(m_Normal, a);
         }
 
-        public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint)
-        {
-            m_Normal = Vector3.Normalize(inNormal);
-            m_Distance = -Vector3.Dot(m_Normal, inPoint);
-        }
-        public void Set3Points(Vector3 a, Vector3 b, Vector3 c)
-        {
-            m_Normal = Vector3.Normalize(Vector3.Cross(b - a, c - a));
-            m_Distance = -Vector3.Dot(m_Normal, a);
-        }
-
-        public void Flip() { m_Normal = -m_Normal; m_Distance = -m_Distance; }
         public Plane flipped => new Plane(-m_Normal, -m_Distance);
         public void Translate(Vector3 translation) => m_Distance += Vector3.Dot(m_Normal, translation);
         public static Plane Translate(Plane plane, Vector3 translation) => new Plane(plane.m_Normal, plane.m_Distance + Vector3.Dot(plane.m_Normal, translation));
@@ -48,14 +36,6 @@ namespace UnityEngine
         {
             float pointToPlaneDistance = Vector3.Dot(m_Normal, point) + m_Distance;
             return point - (m_Normal * pointToPlaneDistance);
-        }
-        public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
-        public bool GetSide(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance > 0.0F;
-        public bool SameSide(Vector3 inPt0, Vector3 inPt1)
-        {
-            float d0 = GetDistanceToPoint(inPt0);
-            float d1 = GetDistanceToPoint(inPt1);
-            return (d0 > 0.0f && d1 > 0.0f) || (d0 <= 0.0f && d1 <= 0.0f);
         }
 
         // enter is the distance along the ray; false (enter may be negative) when the ray points away or runs parallel.

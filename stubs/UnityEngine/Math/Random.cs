@@ -33,8 +33,6 @@ namespace UnityEngine
             return _state.s3;
         }
 
-        public static void InitState(int seed) => _state = Seeded(seed);
-
         public static State state
         {
             get => _state;
@@ -55,15 +53,6 @@ namespace UnityEngine
             return (int)(minInclusive - (long)(Next() % (uint)((long)minInclusive - maxExclusive)));
         }
 
-        public static Vector3 insideUnitSphere
-        {
-            get
-            {
-                Vector3 dir = onUnitSphere;
-                return dir * Mathf.Pow(value, 1F / 3F);
-            }
-        }
-
         public static Vector2 insideUnitCircle
         {
             get
@@ -71,17 +60,6 @@ namespace UnityEngine
                 float angle = value * Mathf.PI * 2F;
                 float r = Mathf.Sqrt(value);
                 return new Vector2(Mathf.Cos(angle) * r, Mathf.Sin(angle) * r);
-            }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float z = value * 2F - 1F;
-                float angle = value * Mathf.PI * 2F;
-                float r = Mathf.Sqrt(Mathf.Max(0F, 1F - z * z));
-                return new Vector3(Mathf.Cos(angle) * r, Mathf.Sin(angle) * r, z);
             }
         }
 

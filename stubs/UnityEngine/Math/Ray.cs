@@ -18,8 +18,6 @@ namespace UnityEngine
         public Vector3 origin { get => m_Origin; set => m_Origin = value; }
         public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
 
-        public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
-
         public override string ToString() => ToString(null, null);
         public string ToString(string format) => ToString(format, null);
         public string ToString(string format, IFormatProvider formatProvider)
@@ -43,8 +41,6 @@ namespace UnityEngine
 
         public Vector2 origin { get => m_Origin; set => m_Origin = value; }
         public Vector2 direction { get => m_Direction; set => m_Direction = value.normalized; }
-
-        public Vector2 GetPoint(float distance) => m_Origin + m_Direction * distance;
 
         public override string ToString() => ToString(null, null);
         public string ToString(string format) => ToString(format, null);

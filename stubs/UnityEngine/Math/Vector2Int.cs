@@ -15,28 +15,6 @@ namespace UnityEngine
 
         public void Set(int x, int y) { this.x = x; this.y = y; }
 
-        public int this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    default: throw new IndexOutOfRangeException(string.Format("Invalid Vector2Int index addressed: {0}!", index));
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    default: throw new IndexOutOfRangeException(string.Format("Invalid Vector2Int index addressed: {0}!", index));
-                }
-            }
-        }
-
         public float magnitude => Mathf.Sqrt((float)(x * x + y * y));
         public int sqrMagnitude => x * x + y * y;
 

@@ -77,7 +77,6 @@ namespace UnityEngine
         public static float Distance(Vector4 a, Vector4 b) => Magnitude(a - b);
         public static float Magnitude(Vector4 a) => (float)Math.Sqrt(Dot(a, a));
         public float magnitude => (float)Math.Sqrt(Dot(this, this));
-        public static float SqrMagnitude(Vector4 a) => Dot(a, a);
         public float sqrMagnitude => Dot(this, this);
 
         public static Vector4 Min(Vector4 lhs, Vector4 rhs) => new Vector4(Mathf.Min(lhs.x, rhs.x), Mathf.Min(lhs.y, rhs.y), Mathf.Min(lhs.z, rhs.z), Mathf.Min(lhs.w, rhs.w));
@@ -86,7 +85,6 @@ namespace UnityEngine
         public static Vector4 zero => new Vector4(0F, 0F, 0F, 0F);
         public static Vector4 one => new Vector4(1F, 1F, 1F, 1F);
         public static Vector4 positiveInfinity => new Vector4(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
-        public static Vector4 negativeInfinity => new Vector4(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
 
         public static Vector4 operator +(Vector4 a, Vector4 b) => new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
         public static Vector4 operator -(Vector4 a, Vector4 b) => new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);

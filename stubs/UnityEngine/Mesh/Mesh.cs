@@ -77,12 +77,6 @@ namespace UnityEngine
             set => _boneWeights = value == null ? new BoneWeight[0] : (BoneWeight[])value.Clone();
         }
 
-        public Matrix4x4[] bindposes
-        {
-            get => (Matrix4x4[])_bindposes.Clone();
-            set => _bindposes = value == null ? new Matrix4x4[0] : (Matrix4x4[])value.Clone();
-        }
-
         public void Clear() => Clear(true);
         // Removes all vertex data, attributes and indices (the GPU-side layout kept by keepVertexLayout has
         // no counterpart here).
@@ -97,10 +91,7 @@ namespace UnityEngine
             _bindposes = new Matrix4x4[0];
         }
 
-        public void MarkDynamic() { }
         public void Optimize() { }
-        public void OptimizeIndexBuffers() { }
-        public void OptimizeReorderVertexBuffer() { }
         public void UploadMeshData(bool markNoLongerReadable)
         {
             if (markNoLongerReadable) _readable = false;
@@ -274,20 +265,6 @@ namespace UnityEngine
 
         public bool HasVertexAttribute(VertexAttribute attr) => _channels.ContainsKey(attr);
         public int GetVertexAttributeDimension(VertexAttribute attr) => _channels.TryGetValue(attr, out var ch) ? ch.dimension : 0;
-        public VertexAttributeFormat GetVertexAttributeFormat(VertexAttribute attr) => _channels.TryGetValue(attr, out var ch) ? ch.format : VertexAttributeFormat.Float32;
-        public int GetVertexAttributeStream(VertexAttribute attr) => _channels.TryGetValue(attr, out var ch) ? ch.stream : -1;
-
-        public int GetVertexAttributeOffset(VertexAttribute attr)
-        {
-            if (!_channels.TryGetValue(attr, out var ch)) return -1;
-            int offset = 0;
-            foreach (var kv in _channels)
-            {
-                if (kv.Key == attr) return offset;
-                if (kv.Value.stream == ch.stream) offset += FormatSize(kv.Value.format) * kv.Value.dimension;
-            }
-            return -1;
-        }
 
         public void SetVertexBufferParams(int vertexCount, params VertexAttributeDescriptor[] attributes)
         {
@@ -473,9 +450,6 @@ namespace UnityEngine
             if (!CheckSubMesh(submesh, "getting topology")) return MeshTopology.Triangles;
             return _subMeshes[submesh].topology;
         }
-        public uint GetIndexCount(int submesh) => CheckSubMesh(submesh, "getting index count") ? (uint)_subMeshes[submesh].indexCount : 0;
-        public uint GetIndexStart(int submesh) => CheckSubMesh(submesh, "getting index start") ? (uint)_subMeshes[submesh].indexStart : 0;
-        public uint GetBaseVertex(int submesh) => CheckSubMesh(submesh, "getting base vertex") ? (uint)_subMeshes[submesh].baseVertex : 0;
 
         static int IndicesPerPrimitive(MeshTopology topology)
         {
@@ -610,22 +584,6 @@ namespace UnityEngine
                 var idx = RawIndices(s, true).ToArray();
                 for (int i = 0; i + 2 < idx.Length; i += 3) yield return new[] { idx[i], idx[i + 1], idx[i + 2] };
             }
-        }
-
-        // Per-vertex sum of the area-weighted normals of the triangles that use the vertex, normalized.
-        public void RecalculateNormals() => RecalculateNormals(MeshUpdateFlags.Default);
-        public void RecalculateNormals(MeshUpdateFlags flags)
-        {
-            if (_vertexCount == 0) return;
-            var p = vertices;
-            var n = new Vector3[_vertexCount];
-            foreach (var t in Triangles())
-            {
-                Vector3 face = Vector3.Cross(p[t[1]] - p[t[0]], p[t[2]] - p[t[0]]);
-                n[t[0]] += face; n[t[1]] += face; n[t[2]] += face;
-            }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            normals = n;
         }
 
         // Tangents from UV channel 0 and the normals (w = handedness), Gram-Schmidt orthogonalised.

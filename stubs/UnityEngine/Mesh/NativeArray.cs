@@ -41,7 +41,6 @@ namespace Unity.Collections
         }
 
         public int Length => m_Array == null ? 0 : m_Array.Length;
-        public bool IsCreated => m_Array != null;
 
         public T this[int index]
         {

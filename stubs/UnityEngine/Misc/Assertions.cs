@@ -18,19 +18,5 @@ namespace UnityEngine.Assertions
             if (!condition)
                 Debug.LogError("Assertion failed. Value was False\nExpected: True\n" + message);
         }
-
-        [Conditional("UNITY_ASSERTIONS")]
-        public static void IsFalse(bool condition, string message = null)
-        {
-            if (condition)
-                Debug.LogError("Assertion failed. Value was True\nExpected: False\n" + message);
-        }
-
-        [Conditional("UNITY_ASSERTIONS")]
-        public static void IsNotNull(object value, string message = null)
-        {
-            if (value == null || (value is Object o && o == null))
-                Debug.LogError("Assertion failed. Value was Null\nExpected: Value was not Null\n" + message);
-        }
     }
 }

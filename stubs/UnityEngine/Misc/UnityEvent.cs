@@ -29,16 +29,6 @@ namespace UnityEngine.Events
 
         /// <summary>A copy, so a listener may add or remove listeners while the event is raised.</summary>
         protected Delegate[] Listeners => _listeners.ToArray();
-
-        public void RemoveAllListeners()
-        {
-            _listeners.Clear();
-        }
-
-        public int GetPersistentEventCount()
-        {
-            return 0;
-        }
     }
 
     [Serializable]

@@ -24,12 +24,6 @@ namespace UnityEngine
         RandomColor = 4
     }
 
-    public enum ParticleSystemStopBehavior
-    {
-        StopEmittingAndClear = 0,
-        StopEmitting = 1
-    }
-
     public sealed class ParticleSystem : Component
     {
         private readonly List<Particle> _particles = new List<Particle>();
@@ -52,7 +46,6 @@ namespace UnityEngine
             public float startLifetime { get; set; }
             public float remainingLifetime { get; set; }
             public Color32 startColor { get; set; }
-            public float startSize { get; set; }
         }
 
         public struct EmitParams

@@ -3,22 +3,16 @@ namespace UnityEngine
 {
     public class PhysicMaterial : Object
     {
-        public float dynamicFriction { get; set; } = 0.6f;
-        public float staticFriction { get; set; } = 0.6f;
-        public float bounciness { get; set; }
     }
 
     public class Collider : Component
     {
         [SerializeField] private bool m_Enabled = true;
-        [SerializeField] private bool m_IsTrigger;
         [SerializeField] private PhysicMaterial m_Material;
 
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-        public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
         public PhysicMaterial sharedMaterial { get { return m_Material; } set { m_Material = value; } }
         public PhysicMaterial material { get { return m_Material; } set { m_Material = value; } }
-        public float contactOffset { get; set; } = 0.01f;
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 
         /// <summary>World-space axis-aligned bounds of the shape; empty at the object's position for a plain Collider.</summary>
@@ -26,11 +20,6 @@ namespace UnityEngine
 
         /// <summary>The point on the collider closest to the given one; the point itself when it is inside.</summary>
         public virtual Vector3 ClosestPoint(Vector3 position)
-        {
-            return bounds.ClosestPoint(position);
-        }
-
-        public Vector3 ClosestPointOnBounds(Vector3 position)
         {
             return bounds.ClosestPoint(position);
         }

@@ -26,7 +26,6 @@ namespace UnityEngine
     {
         public float targetVelocity { get; set; }
         public float force { get; set; }
-        public bool freeSpin { get; set; }
     }
 
     public struct JointSpring
@@ -40,16 +39,11 @@ namespace UnityEngine
     {
         public float min { get; set; }
         public float max { get; set; }
-        public float bounciness { get; set; }
-        public float bounceMinVelocity { get; set; }
-        public float contactDistance { get; set; }
     }
 
     public struct SoftJointLimit
     {
         public float limit { get; set; }
-        public float bounciness { get; set; }
-        public float contactDistance { get; set; }
     }
 
     public struct SoftJointLimitSpring
@@ -60,9 +54,6 @@ namespace UnityEngine
 
     public struct JointDrive
     {
-        public float positionSpring { get; set; }
-        public float positionDamper { get; set; }
-        public float maximumForce { get; set; }
     }
 
     public class ArticulationBody : Behaviour

@@ -25,14 +25,6 @@ namespace UnityEngine
         Extrapolate = 2
     }
 
-    public enum CollisionDetectionMode
-    {
-        Discrete = 0,
-        Continuous = 1,
-        ContinuousDynamic = 2,
-        ContinuousSpeculative = 3
-    }
-
     public class Rigidbody : Component
     {
         private float _mass = 1f;
@@ -46,19 +38,13 @@ namespace UnityEngine
         public float angularDrag { get; set; } = 0.05f;
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
-        public bool detectCollisions { get; set; } = true;
-        public bool freezeRotation { get; set; }
         public RigidbodyConstraints constraints { get; set; }
         public RigidbodyInterpolation interpolation { get; set; }
-        public CollisionDetectionMode collisionDetectionMode { get; set; }
         public Vector3 centerOfMass { get; set; }
         public Vector3 inertiaTensor { get; set; } = Vector3.one;
         public Quaternion inertiaTensorRotation { get; set; } = Quaternion.identity;
         public float sleepThreshold { get; set; } = 0.005f;
         public float maxAngularVelocity { get; set; } = 7f;
-        public float maxDepenetrationVelocity { get; set; } = 1e+32f;
-        public int solverIterations { get; set; } = 6;
-        public int solverVelocityIterations { get; set; } = 1;
 
         /// <summary>Clamped to a tiny positive value, as Unity does.</summary>
         public float mass
@@ -99,11 +85,6 @@ namespace UnityEngine
             AddForce(new Vector3(x, y, z), mode);
         }
 
-        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            AddForce(transform.TransformDirection(force), mode);
-        }
-
         public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
         {
             switch (mode)
@@ -114,11 +95,6 @@ namespace UnityEngine
                 case ForceMode.VelocityChange: angularVelocity += torque; break;
             }
             _sleeping = false;
-        }
-
-        public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
-        {
-            AddTorque(transform.TransformDirection(torque), mode);
         }
 
         /// <summary>A force at a point adds the force and the torque it exerts about the centre of mass.</summary>
@@ -141,19 +117,6 @@ namespace UnityEngine
             AddForce(direction * (explosionForce * falloff), mode);
         }
 
-        public Vector3 GetAccumulatedForce(float step = 0f) => _accumulatedForce;
-        public Vector3 GetAccumulatedTorque(float step = 0f) => _accumulatedTorque;
-
-        public Vector3 GetPointVelocity(Vector3 worldPoint)
-        {
-            return velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
-        }
-
-        public Vector3 GetRelativePointVelocity(Vector3 relativePoint)
-        {
-            return GetPointVelocity(transform.TransformPoint(relativePoint));
-        }
-
         public void MovePosition(Vector3 position)
         {
             this.position = position;
@@ -165,10 +128,6 @@ namespace UnityEngine
         }
 
         public void Sleep() { _sleeping = true; }
-        public void WakeUp() { _sleeping = false; }
-        public bool IsSleeping() => _sleeping;
-        public void ResetCenterOfMass() { centerOfMass = Vector3.zero; }
-        public void ResetInertiaTensor() { inertiaTensor = Vector3.one; inertiaTensorRotation = Quaternion.identity; }
     }
 
     public class Joint : Component
@@ -185,8 +144,6 @@ namespace UnityEngine
         public bool enablePreprocessing { get; set; } = true;
         public float massScale { get; set; } = 1f;
         public float connectedMassScale { get; set; } = 1f;
-        public Vector3 currentForce => Vector3.zero;
-        public Vector3 currentTorque => Vector3.zero;
     }
 
     public class FixedJoint : Joint { }

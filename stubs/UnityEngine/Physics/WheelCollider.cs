@@ -7,8 +7,6 @@ namespace UnityEngine
         public float radius { get; set; } = 0.5f;
         public float motorTorque { get; set; }
         public float brakeTorque { get; set; }
-        public float steerAngle { get; set; }
-        public float rpm => 0f;
 
         public void GetWorldPose(out Vector3 pos, out Quaternion quat)
         {

@@ -52,17 +52,5 @@ namespace UnityEngine
     {
         [SerializeField] public PropertyName exposedName;
         [SerializeField] public Object defaultValue;
-
-        /// <summary>The table's object for exposedName if it holds one, else defaultValue.</summary>
-        public T Resolve(IExposedPropertyTable resolver)
-        {
-            if (resolver != null)
-            {
-                Object value = resolver.GetReferenceValue(exposedName, out bool idValid);
-                if (idValid)
-                    return value as T;
-            }
-            return defaultValue as T;
-        }
     }
 }

@@ -97,12 +97,9 @@ namespace UnityEngine.Playables
         public Playable GetInput(int inputPort) => new Playable(_node.inputs[inputPort]);
         public float GetInputWeight(int inputIndex) => _node.weights[inputIndex];
         public void SetInputWeight(int inputIndex, float weight) => _node.weights[inputIndex] = weight;
-        public double GetTime() => _node.time;
         public void SetTime(double value) => _node.time = value;
-        public PlayState GetPlayState() => _node.state;
         public void Play() => _node.state = PlayState.Playing;
         public void Pause() => _node.state = PlayState.Paused;
-        public Type GetPlayableType() => _node.behaviour == null ? typeof(Playable) : typeof(ScriptPlayable<>).MakeGenericType(_node.behaviour.GetType());
 
         public bool Equals(Playable other) => _node == other._node;
         public override bool Equals(object obj) => obj is Playable other && Equals(other);

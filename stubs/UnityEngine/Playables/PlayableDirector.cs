@@ -165,12 +165,6 @@ namespace UnityEngine.Playables
                 _bindings[key] = value;
         }
 
-        public void ClearGenericBinding(Object key)
-        {
-            if (key != null)
-                _bindings.Remove(key);
-        }
-
         public void SetReferenceValue(PropertyName id, Object value) => _references[id] = value;
 
         /// <summary>idValid tells whether the table holds an entry for id (which may be null).</summary>

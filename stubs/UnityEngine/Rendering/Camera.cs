@@ -66,8 +66,6 @@ namespace UnityEngine
 
         public static Camera[] allCameras => Enabled().ToArray();
 
-        public static int allCamerasCount => Enabled().Count();
-
         public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = value; } }
         public Vector2 lensShift { get; set; }
         public float nearClipPlane { get { return m_NearClipPlane; } set { m_NearClipPlane = value; } }
@@ -76,15 +74,10 @@ namespace UnityEngine
         public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
         public Rect rect { get { return m_Rect; } set { m_Rect = value; } }
         public float depth { get { return m_Depth; } set { m_Depth = value; } }
-        public int cullingMask { get { return m_CullingMask; } set { m_CullingMask = value; } }
         public CameraClearFlags clearFlags { get { return m_ClearFlags; } set { m_ClearFlags = value; } }
         public Color backgroundColor { get { return m_BackgroundColor; } set { m_BackgroundColor = value; } }
         public RenderTexture targetTexture { get { return m_TargetTexture; } set { m_TargetTexture = value; } }
         public DepthTextureMode depthTextureMode { get; set; }
-        public bool allowHDR { get; set; } = true;
-        public bool allowMSAA { get; set; } = true;
-        public bool useOcclusionCulling { get; set; } = true;
-        public int targetDisplay { get; set; }
 
         /// <summary>Width over height of the pixel rect unless set.</summary>
         public float aspect
@@ -109,13 +102,9 @@ namespace UnityEngine
 
         public int pixelWidth => Mathf.RoundToInt(pixelRect.width);
         public int pixelHeight => Mathf.RoundToInt(pixelRect.height);
-        public int scaledPixelWidth => pixelWidth;
-        public int scaledPixelHeight => pixelHeight;
 
         /// <summary>World to camera space; the camera looks down its negative z, as in OpenGL.</summary>
         public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
-
-        public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
 
         /// <summary>The culling parameters of the camera's view: its view-projection matrix. False when the viewport is empty.</summary>
         public bool TryGetCullingParameters(out Rendering.ScriptableCullingParameters cullingParameters)

@@ -45,15 +45,6 @@ namespace UnityEngine
         public static ShadowQuality shadows { get; set; } = ShadowQuality.All;
         public static ShadowResolution shadowResolution { get; set; } = ShadowResolution.High;
         public static ShadowProjection shadowProjection { get; set; } = ShadowProjection.StableFit;
-        public static float shadowDistance { get; set; } = 150f;
-        public static int shadowCascades { get; set; } = 4;
-        public static float lodBias { get; set; } = 2f;
-        public static int maximumLODLevel { get; set; }
-        public static int pixelLightCount { get; set; } = 4;
-        public static AnisotropicFiltering anisotropicFiltering { get; set; } = AnisotropicFiltering.ForceEnable;
-        public static int globalTextureMipmapLimit { get; set; }
-        public static bool softParticles { get; set; }
-        public static bool realtimeReflectionProbes { get; set; } = true;
 
         /// <summary>The current level's pipeline; setting it overrides the level's own.</summary>
         public static RenderPipelineAsset renderPipeline
@@ -64,22 +55,7 @@ namespace UnityEngine
 
         public static int GetQualityLevel() => s_Level;
 
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true)
-        {
-            s_Level = Mathf.Clamp(index, 0, s_Names.Length - 1);
-        }
-
         public static RenderPipelineAsset GetRenderPipelineAssetAt(int index) => s_LevelPipelines[index];
-
-        public static void IncreaseLevel(bool applyExpensiveChanges = false) => SetQualityLevel(s_Level + 1);
-        public static void DecreaseLevel(bool applyExpensiveChanges = false) => SetQualityLevel(s_Level - 1);
-    }
-
-    public enum AnisotropicFiltering
-    {
-        Disable = 0,
-        Enable = 1,
-        ForceEnable = 2
     }
 
     public static class Graphics
@@ -107,9 +83,6 @@ namespace UnityEngine
         {
             DrawMesh(mesh, Matrix4x4.TRS(position, rotation, Vector3.one), material, layer, camera, submeshIndex);
         }
-
-        public static void Blit(Texture source, RenderTexture dest) { }
-        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1) { }
     }
 }
 
@@ -119,8 +92,6 @@ namespace UnityEngine
     public sealed class ShaderVariantCollection : Object
     {
         public bool isWarmedUp { get; private set; }
-        public int shaderCount => 0;
-        public int variantCount => 0;
 
         public void WarmUp()
         {

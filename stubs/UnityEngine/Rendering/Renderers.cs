@@ -23,7 +23,6 @@ namespace UnityEngine
         [SerializeField] private bool m_ReceiveShadows = true;
         [SerializeField] private uint m_RenderingLayerMask = 1;
         [SerializeField] private int m_SortingOrder;
-        [SerializeField] private string m_SortingLayerName = "Default";
 
         /// <summary>Materials this renderer instantiated for itself through material/materials.</summary>
         private readonly HashSet<Material> _ownInstances = new HashSet<Material>();
@@ -33,10 +32,7 @@ namespace UnityEngine
         public ShadowCastingMode shadowCastingMode { get { return m_CastShadows; } set { m_CastShadows = value; } }
         public bool receiveShadows { get { return m_ReceiveShadows; } set { m_ReceiveShadows = value; } }
         public uint renderingLayerMask { get { return m_RenderingLayerMask; } set { m_RenderingLayerMask = value; } }
-        public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
-        public string sortingLayerName { get { return m_SortingLayerName; } set { m_SortingLayerName = value; } }
         public bool isVisible => false;
-        public int lightmapIndex { get; set; } = -1;
 
         /// <summary>A copy of the material array: changing it changes nothing until it is assigned back.</summary>
         public Material[] sharedMaterials
@@ -94,37 +90,16 @@ namespace UnityEngine
 
         public Bounds localBounds { get; set; }
 
-        public bool HasPropertyBlock() => _propertyBlock != null && !_propertyBlock.isEmpty;
-
         public void GetPropertyBlock(MaterialPropertyBlock properties)
         {
             properties.Clear();
             if (_propertyBlock != null)
                 properties.CopyFrom(_propertyBlock);
         }
-
-        public void SetPropertyBlock(MaterialPropertyBlock properties)
-        {
-            if (properties == null)
-            {
-                _propertyBlock = null;
-                return;
-            }
-            _propertyBlock = new MaterialPropertyBlock();
-            _propertyBlock.CopyFrom(properties);
-        }
-
-        public void GetSharedMaterials(List<Material> m)
-        {
-            m.Clear();
-            m.AddRange(m_Materials);
-        }
     }
 
     public class MeshRenderer : Renderer
     {
-        public Mesh additionalVertexStreams { get; set; }
-
         /// <summary>The world bounds of the mesh on the same object's MeshFilter.</summary>
         public override Bounds bounds
         {
@@ -186,60 +161,16 @@ namespace UnityEngine
     {
         public Mesh sharedMesh { get; set; }
         public Transform[] bones { get; set; } = new Transform[0];
-        public Transform rootBone { get; set; }
-        public bool updateWhenOffscreen { get; set; }
-
-        private readonly Dictionary<int, float> _blendShapeWeights = new Dictionary<int, float>();
-
-        public float GetBlendShapeWeight(int index) => _blendShapeWeights.TryGetValue(index, out float weight) ? weight : 0f;
-        public void SetBlendShapeWeight(int index, float value) { _blendShapeWeights[index] = value; }
-
-        /// <summary>No skinning: the baked mesh is a copy of the shared mesh.</summary>
-        public void BakeMesh(Mesh mesh)
-        {
-            if (sharedMesh == null)
-                return;
-            mesh.Clear();
-            mesh.vertices = sharedMesh.vertices;
-            mesh.normals = sharedMesh.normals;
-            mesh.triangles = sharedMesh.triangles;
-        }
     }
 
     public class LineRenderer : Renderer
     {
         private Vector3[] _positions = new Vector3[0];
 
-        public bool useWorldSpace { get; set; } = true;
         public bool loop { get; set; }
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public AnimationCurve widthCurve { get; set; }
-        public Gradient colorGradient { get; set; }
-
-        public int positionCount
-        {
-            get { return _positions.Length; }
-            set { System.Array.Resize(ref _positions, Mathf.Max(0, value)); }
-        }
 
         public void SetPosition(int index, Vector3 position) { _positions[index] = position; }
         public Vector3 GetPosition(int index) => _positions[index];
-
-        public void SetPositions(Vector3[] positions)
-        {
-            int count = Mathf.Min(positions.Length, _positions.Length);
-            System.Array.Copy(positions, _positions, count);
-        }
-
-        public int GetPositions(Vector3[] positions)
-        {
-            int count = Mathf.Min(positions.Length, _positions.Length);
-            System.Array.Copy(_positions, positions, count);
-            return count;
-        }
     }
 }

@@ -54,12 +54,6 @@ namespace UnityEngine.SceneManagement
 
         public bool isDirty => false;
 
-        public bool isSubScene
-        {
-            get => false;
-            set { }
-        }
-
         public int rootCount => Data?.roots.Count ?? 0;
 
         public GameObject[] GetRootGameObjects()

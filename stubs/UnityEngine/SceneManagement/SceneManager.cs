@@ -67,8 +67,6 @@ namespace UnityEngine.SceneManagement
         {
             return buildIndex >= 0 && buildIndex < SceneManager._registered.Count ? SceneManager.PathOf(SceneManager._registered[buildIndex].Key) : "";
         }
-
-        public static int GetBuildIndexByScenePath(string scenePath) => SceneManager.IndexOf(scenePath);
     }
 
     public static class SceneManager
@@ -320,8 +318,6 @@ namespace UnityEngine.SceneManagement
 
         public static int sceneCount => _loaded.Count;
 
-        public static int loadedSceneCount => _loaded.Count(s => s.isLoaded);
-
         public static int sceneCountInBuildSettings => _registered.Count;
 
         public static Scene GetActiveScene() => new Scene(_active.handle);
@@ -356,8 +352,6 @@ namespace UnityEngine.SceneManagement
             SceneData data = _loaded.FirstOrDefault(s => s.name == name || s.path == name);
             return data != null ? new Scene(data.handle) : default;
         }
-
-        public static Scene GetSceneByPath(string scenePath) => GetSceneByName(scenePath);
 
         public static Scene GetSceneByBuildIndex(int buildIndex)
         {
@@ -445,15 +439,6 @@ namespace UnityEngine.SceneManagement
                 throw new ArgumentException("Scene is invalid or not loaded.");
             }
             MoveToScene(go, data);
-        }
-
-        public static void MergeScenes(Scene sourceScene, Scene destinationScene)
-        {
-            foreach (GameObject root in sourceScene.GetRootGameObjects())
-            {
-                MoveGameObjectToScene(root, destinationScene);
-            }
-            Unload(sourceScene.Data);
         }
     }
 }

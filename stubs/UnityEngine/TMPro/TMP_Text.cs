@@ -40,17 +40,6 @@ namespace TMPro
         Highlight = 512
     }
 
-    public enum TextOverflowModes
-    {
-        Overflow = 0,
-        Ellipsis = 1,
-        Masking = 2,
-        Truncate = 3,
-        ScrollRect = 4,
-        Page = 5,
-        Linked = 6
-    }
-
     public class TMP_FontAsset : ScriptableObject
     {
         public List<TMP_FontAsset> fallbackFontAssetTable = new List<TMP_FontAsset>();
@@ -61,12 +50,9 @@ namespace TMPro
         [SerializeField] protected string m_text = string.Empty;
         [SerializeField] protected TMP_FontAsset m_fontAsset;
         [SerializeField] protected float m_fontSize = 36;
-        [SerializeField] protected bool m_enableAutoSizing;
         [SerializeField] protected FontStyles m_fontStyle = FontStyles.Normal;
         [SerializeField] protected TextAlignmentOptions m_textAlignment = TextAlignmentOptions.TopLeft;
         [SerializeField] protected bool m_isRichText = true;
-        [SerializeField] protected bool m_enableWordWrapping = true;
-        [SerializeField] protected TextOverflowModes m_overflowMode = TextOverflowModes.Overflow;
         [SerializeField] protected int m_maxVisibleCharacters = 99999;
 
         public virtual string text
@@ -77,12 +63,9 @@ namespace TMPro
 
         public TMP_FontAsset font { get { return m_fontAsset; } set { m_fontAsset = value; } }
         public float fontSize { get { return m_fontSize; } set { m_fontSize = value; } }
-        public bool enableAutoSizing { get { return m_enableAutoSizing; } set { m_enableAutoSizing = value; } }
         public FontStyles fontStyle { get { return m_fontStyle; } set { m_fontStyle = value; } }
         public TextAlignmentOptions alignment { get { return m_textAlignment; } set { m_textAlignment = value; } }
         public bool richText { get { return m_isRichText; } set { m_isRichText = value; } }
-        public bool enableWordWrapping { get { return m_enableWordWrapping; } set { m_enableWordWrapping = value; } }
-        public TextOverflowModes overflowMode { get { return m_overflowMode; } set { m_overflowMode = value; } }
         public int maxVisibleCharacters { get { return m_maxVisibleCharacters; } set { m_maxVisibleCharacters = value; } }
 
         /// <summary>No glyphs are laid out, so text never overflows.</summary>
@@ -102,8 +85,6 @@ namespace TMPro
         {
             text = sourceText.ToString();
         }
-
-        public virtual void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) { }
     }
 
     public class TextMeshProUGUI : TMP_Text

@@ -63,12 +63,8 @@ namespace UnityEngine.Timeline
     public class SignalEmitter : Marker, INotification
     {
         [SerializeField] private SignalAsset m_Asset;
-        [SerializeField] private bool m_Retroactive;
-        [SerializeField] private bool m_EmitOnce;
 
         public SignalAsset asset { get => m_Asset; set => m_Asset = value; }
-        public bool retroactive { get => m_Retroactive; set => m_Retroactive = value; }
-        public bool emitOnce { get => m_EmitOnce; set => m_EmitOnce = value; }
     }
 
     public class TimelineClip
@@ -92,8 +88,6 @@ namespace UnityEngine.Timeline
         public IEnumerable<TimelineClip> GetClips() => _clips;
 
         public IEnumerable<IMarker> GetMarkers() => _markers;
-
-        public int GetMarkerCount() => _markers.Count;
 
         /// <summary>Adds a clip after the last one, as long as its asset (or 5 s if it has no length).</summary>
         public TimelineClip CreateClip<T>() where T : ScriptableObject, IPlayableAsset
@@ -161,8 +155,6 @@ namespace UnityEngine.Timeline
 
         /// <summary>Every track of the stand-in is a root track (tracks are not grouped).</summary>
         public IEnumerable<TrackAsset> GetRootTracks() => _tracks;
-
-        public int outputTrackCount => _tracks.Count;
 
         public override IEnumerable<PlayableBinding> outputs => _tracks.SelectMany(t => t.outputs);
 

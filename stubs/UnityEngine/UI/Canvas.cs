@@ -8,16 +8,6 @@ namespace UnityEngine
         WorldSpace = 2
     }
 
-    public enum AdditionalCanvasShaderChannels
-    {
-        None = 0,
-        TexCoord1 = 1,
-        TexCoord2 = 2,
-        TexCoord3 = 4,
-        Normal = 8,
-        Tangent = 16
-    }
-
     public sealed class Canvas : Behaviour
     {
         public delegate void WillRenderCanvases();
@@ -27,42 +17,17 @@ namespace UnityEngine
 
         [SerializeField] private RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
         [SerializeField] private Camera m_Camera;
-        [SerializeField] private float m_PlaneDistance = 100f;
-        [SerializeField] private bool m_PixelPerfect;
         [SerializeField] private bool m_OverrideSorting;
         [SerializeField] private int m_SortingOrder;
-        [SerializeField] private int m_TargetDisplay;
         [SerializeField] private float m_ScaleFactor = 1f;
         [SerializeField] private float m_ReferencePixelsPerUnit = 100f;
-        [SerializeField] private AdditionalCanvasShaderChannels m_AdditionalShaderChannels;
 
         public RenderMode renderMode { get { return m_RenderMode; } set { m_RenderMode = value; } }
         public Camera worldCamera { get { return m_Camera; } set { m_Camera = value; } }
-        public float planeDistance { get { return m_PlaneDistance; } set { m_PlaneDistance = value; } }
-        public bool pixelPerfect { get { return m_PixelPerfect; } set { m_PixelPerfect = value; } }
         public bool overrideSorting { get { return m_OverrideSorting; } set { m_OverrideSorting = value; } }
-        public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
-        public int targetDisplay { get { return m_TargetDisplay; } set { m_TargetDisplay = value; } }
         public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = value; } }
-        public float referencePixelsPerUnit { get { return m_ReferencePixelsPerUnit; } set { m_ReferencePixelsPerUnit = value; } }
-        public AdditionalCanvasShaderChannels additionalShaderChannels { get { return m_AdditionalShaderChannels; } set { m_AdditionalShaderChannels = value; } }
 
         public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
-
-        public Canvas rootCanvas
-        {
-            get
-            {
-                Canvas root = this;
-                for (var t = transform.parent; t != null; t = t.parent)
-                {
-                    var canvas = t.GetComponent<Canvas>();
-                    if (canvas != null)
-                        root = canvas;
-                }
-                return root;
-            }
-        }
 
         public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
 
@@ -94,7 +59,6 @@ namespace UnityEngine
 
         public void SetColor(Color color) { _color = color; }
         public Color GetColor() { return _color; }
-        public void SetAlpha(float alpha) { _alpha = alpha; }
         public float GetAlpha() { return _alpha; }
     }
 
@@ -140,11 +104,6 @@ namespace UnityEngine
             if (cam == null)
                 return new Vector2(worldPoint.x, worldPoint.y);
             return cam.WorldToScreenPoint(worldPoint);
-        }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam = null)
-        {
-            return ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 local) && rect.rect.Contains(local);
         }
     }
 }

@@ -7,13 +7,6 @@ namespace UnityEngine.UI
 {
     public class ScrollRect : UIBehaviour, ICanvasElement
     {
-        public enum MovementType
-        {
-            Unrestricted,
-            Elastic,
-            Clamped
-        }
-
         [Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2> { }
 
@@ -21,9 +14,7 @@ namespace UnityEngine.UI
         [SerializeField] private RectTransform m_Viewport;
         [SerializeField] private bool m_Horizontal = true;
         [SerializeField] private bool m_Vertical = true;
-        [SerializeField] private MovementType m_MovementType = MovementType.Elastic;
         [SerializeField] private bool m_Inertia = true;
-        [SerializeField] private float m_ScrollSensitivity = 1.0f;
         [SerializeField] private Scrollbar m_HorizontalScrollbar;
         [SerializeField] private Scrollbar m_VerticalScrollbar;
         [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
@@ -34,9 +25,7 @@ namespace UnityEngine.UI
         public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
         public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
         public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
-        public MovementType movementType { get { return m_MovementType; } set { m_MovementType = value; } }
         public bool inertia { get { return m_Inertia; } set { m_Inertia = value; } }
-        public float scrollSensitivity { get { return m_ScrollSensitivity; } set { m_ScrollSensitivity = value; } }
         public Scrollbar horizontalScrollbar { get { return m_HorizontalScrollbar; } set { m_HorizontalScrollbar = value; } }
         public Scrollbar verticalScrollbar { get { return m_VerticalScrollbar; } set { m_VerticalScrollbar = value; } }
         public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
@@ -54,12 +43,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public float horizontalNormalizedPosition
-        {
-            get { return _normalizedPosition.x; }
-            set { normalizedPosition = new Vector2(value, _normalizedPosition.y); }
-        }
-
         public float verticalNormalizedPosition
         {
             get { return _normalizedPosition.y; }
@@ -69,10 +52,5 @@ namespace UnityEngine.UI
         public virtual void Rebuild(CanvasUpdate executing) { }
         public virtual void LayoutComplete() { }
         public virtual void GraphicUpdateComplete() { }
-
-        public virtual void StopMovement()
-        {
-            velocity = Vector2.zero;
-        }
     }
 }

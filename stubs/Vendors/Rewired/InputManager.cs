@@ -14,8 +14,6 @@ namespace Rewired
 
         private bool _owner;
 
-        public UserData userData => _userData;
-
         private void Awake()
         {
             // Only the first InputManager runs Rewired; a second one stays idle.

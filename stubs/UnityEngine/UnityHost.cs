@@ -185,7 +185,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Destroys every object (OnDisable/OnDestroy run), forgets scenes and their registrations, pending
-        /// work, Resources, PlayerPrefs held in memory, Application/SceneManager event handlers, the player
+        /// work, Resources, PlayerPrefs held in memory, the fed input, Application/SceneManager event handlers, the player
         /// loop and the clocks, so the next test starts from one empty active scene. The data folder stays.
         /// </summary>
         public static void Reset()
@@ -198,6 +198,7 @@ namespace UnityEngine
             Screen.Reset();
             PlayerPrefs.Reset();
             Resources.Reset();
+            InputStandIn.Reset();
         }
     }
 }

@@ -7,6 +7,12 @@ namespace UnityEngine.Audio
     {
         private readonly Dictionary<string, float> _parameters = new Dictionary<string, float>();
 
+        /// <summary>The stand-in's own, for the host: exposes a parameter as the mixer asset does (Unity's are made in the editor).</summary>
+        public void ExposeParameter(string name, float value)
+        {
+            _parameters[name] = value;
+        }
+
         /// <summary>False for a parameter that is not exposed, as in Unity.</summary>
         public bool SetFloat(string name, float value)
         {

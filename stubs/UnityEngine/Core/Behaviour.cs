@@ -15,11 +15,15 @@ namespace UnityEngine
                     return;
                 }
                 _enabled = value;
-                if (this is MonoBehaviour behaviour)
-                {
-                    Engine.RefreshBehaviour(behaviour);
-                }
+                Engine.RefreshBehaviour(this);
             }
+        }
+
+        internal bool _engineEnabled;
+
+        /// <summary>The stand-in's hook for Unity's own behaviours: called when the component becomes active and enabled.</summary>
+        internal virtual void OnEngineEnable()
+        {
         }
 
         public bool isActiveAndEnabled => this is MonoBehaviour behaviour

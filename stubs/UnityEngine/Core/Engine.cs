@@ -48,7 +48,7 @@ namespace UnityEngine
         private static MonoBehaviour[] _sorted = new MonoBehaviour[0];
         private static bool _sortedDirty;
         private static readonly List<MonoBehaviour> _pendingStart = new List<MonoBehaviour>();
-        private static readonly List<MonoBehaviour> _deferred = new List<MonoBehaviour>();
+        private static readonly List<Behaviour> _deferred = new List<Behaviour>();
         private static int _suspended;
         private static readonly List<Coroutine> _coroutines = new List<Coroutine>();
         private static readonly List<Invocation> _invocations = new List<Invocation>();
@@ -172,7 +172,7 @@ namespace UnityEngine
         {
             if (--_suspended == 0 && _deferred.Count > 0)
             {
-                List<MonoBehaviour> deferred = _deferred.ToList();
+                List<Behaviour> deferred = _deferred.ToList();
                 _deferred.Clear();
                 Refresh(deferred);
             }
@@ -180,29 +180,41 @@ namespace UnityEngine
 
         internal static void ComponentAdded(Component component)
         {
-            if (component is MonoBehaviour behaviour)
+            if (component is Behaviour behaviour)
             {
                 RefreshBehaviour(behaviour);
             }
         }
 
-        internal static void RefreshBehaviour(MonoBehaviour behaviour) => Refresh(new List<MonoBehaviour> { behaviour });
+        internal static void RefreshBehaviour(Behaviour behaviour) => Refresh(new List<Behaviour> { behaviour });
 
         internal static void RefreshHierarchy(GameObject go)
         {
-            Refresh(Subtree(go).SelectMany(g => g._components.OfType<MonoBehaviour>()).ToList());
+            Refresh(Subtree(go).SelectMany(g => g._components.OfType<Behaviour>()).ToList());
         }
 
-        private static void Refresh(List<MonoBehaviour> behaviours)
+        private static void Refresh(List<Behaviour> behaviours)
         {
             if (_suspended > 0)
             {
                 _deferred.AddRange(behaviours);
                 return;
             }
-            foreach (MonoBehaviour b in behaviours.OrderBy(b => MessagesOf(b.GetType()).Order).ThenBy(b => b._sequence).ToList())
+            foreach (Behaviour b in behaviours.OrderBy(b => MessagesOf(b.GetType()).Order).ThenBy(b => b._sequence).ToList())
             {
-                UpdateState(b);
+                if (b is MonoBehaviour script)
+                {
+                    UpdateState(script);
+                }
+                else if (!b._destroyed && b.isActiveAndEnabled != b._engineEnabled)
+                {
+                    // Unity's own behaviours (no script messages) learn that they were enabled.
+                    b._engineEnabled = !b._engineEnabled;
+                    if (b._engineEnabled)
+                    {
+                        b.OnEngineEnable();
+                    }
+                }
             }
         }
 

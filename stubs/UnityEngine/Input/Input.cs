@@ -62,6 +62,7 @@ namespace UnityEngine
         }
 
         public static bool GetKey(KeyCode key) => InputStandIn.keys.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => InputStandIn.keysDown.Contains(key);
         public static bool GetKey(string name) => GetKey(InputStandIn.ParseKey(name));
 
         public static bool GetMouseButton(int button) => InputStandIn.mouseButtons.Contains(button);
@@ -97,6 +98,32 @@ namespace UnityEngine
         public static bool mousePresent { get; set; } = true;
         public static bool touchSupported { get; set; }
 
+        public static void SetKey(KeyCode key, bool pressed)
+        {
+            Set(keys, keysDown, keysUp, key, pressed);
+        }
+
+        public static void SetMouseButton(int button, bool pressed)
+        {
+            Set(mouseButtons, mouseButtonsDown, mouseButtonsUp, button, pressed);
+        }
+
+        public static void SetButton(string buttonName, bool pressed)
+        {
+            Set(buttons, buttonsDown, buttonsUp, buttonName, pressed);
+        }
+
+        public static void SetAxis(string axisName, float value)
+        {
+            axes[axisName] = value;
+        }
+
+        public static void SetJoystickNames(params string[] names)
+        {
+            joystickNames.Clear();
+            joystickNames.AddRange(names);
+        }
+
         public static void SetTouches(params Touch[] current)
         {
             touches.Clear();
@@ -123,6 +150,7 @@ namespace UnityEngine
             buttons.Clear();
             axes.Clear();
             touches.Clear();
+            joystickNames.Clear();
         }
 
         internal static float GetAxis(string axisName)

@@ -63,6 +63,13 @@ namespace UnityEngine.Playables
             }
         }
 
+        /// <summary>A director that plays on awake starts when it is enabled, as in Unity.</summary>
+        internal override void OnEngineEnable()
+        {
+            if (playOnAwake && !_playing)
+                Play();
+        }
+
         public void Play()
         {
             if (!_graph.IsValid())

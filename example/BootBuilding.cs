@@ -142,9 +142,10 @@ static class BootBuilding
         return shapeAndColor;
     }
 
-    /// <summary>A brick as its build prefab holds it: collider, state bindings, shape binding and the Brick.</summary>
+    /// <summary>A brick as its build prefab holds it: on the Brick layer, collider, state bindings, shape binding and the Brick.</summary>
     internal static GameObject BrickObject(GameObject go, BrickShapeAndColor shapeAndColor)
     {
+        go.layer = LayerMask.NameToLayer("Brick");
         var collider = go.AddComponent<BoxCollider>();
         collider.center = new Vector3(0, 12, 0);
         collider.size = shapeAndColor.brickConfiguration.LocalBounds.size;

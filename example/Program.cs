@@ -22,6 +22,7 @@ static class Program
         }
 
         UnityHost.SetDataFolder(data);
+        SceneData.NameLayers();
         Assembly[] game = new[] { "ZALVETIA", "ZALVETIA.InstructionMachine", "TelroDex" }
             .Select(Assembly.Load).ToArray();
 

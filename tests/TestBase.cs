@@ -26,6 +26,7 @@ namespace Tests
         protected TestBase()
         {
             UnityHost.Reset();
+            SceneData.NameLayers();
             // The clock restarts with every test but the game's statics do not: a high frame rate asked for is let go.
             typeof(FrameRateController).GetField("_highUntil", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
         }

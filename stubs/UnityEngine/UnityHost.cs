@@ -22,6 +22,9 @@ namespace UnityEngine
             Application._version = version;
         }
 
+        /// <summary>Names a user layer (8-31) as the project's Tags and Layers settings do; LayerMask.NameToLayer finds it.</summary>
+        public static void SetLayerName(int layer, string name) => LayerMask.LayerNames[layer] = name;
+
         public static void SetSystemLanguage(SystemLanguage language) => Application._systemLanguage = language;
 
         /// <summary>

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine colliders: Collider, BoxCollider, SphereCollider, CapsuleCollider, MeshCollider, PhysicMaterial; shapes held, ClosestPoint and bounds computed from them.
+// Stand-in for UnityEngine colliders: Collider, BoxCollider, SphereCollider, CapsuleCollider, MeshCollider, PhysicMaterial; shapes held, ClosestPoint and bounds computed from them, raycasts against the bounds.
 namespace UnityEngine
 {
     public class PhysicMaterial : Object
@@ -9,10 +9,12 @@ namespace UnityEngine
     {
         [SerializeField] private bool m_Enabled = true;
         [SerializeField] private PhysicMaterial m_Material;
+        [SerializeField] private bool m_IsTrigger;
 
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
         public PhysicMaterial sharedMaterial { get { return m_Material; } set { m_Material = value; } }
         public PhysicMaterial material { get { return m_Material; } set { m_Material = value; } }
+        public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 
         /// <summary>World-space axis-aligned bounds of the shape; empty at the object's position for a plain Collider.</summary>
@@ -24,10 +26,14 @@ namespace UnityEngine
             return bounds.ClosestPoint(position);
         }
 
+        /// <summary>The ray against this collider's world bounds alone (see PhysicsQueries).</summary>
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
-            return false;
+            if (!PhysicsQueries.RaycastBox(bounds, ray.origin, ray.direction, maxDistance, out float distance, out Vector3 normal))
+                return false;
+            hitInfo = new RaycastHit { collider = this, distance = distance, normal = normal, point = ray.origin + ray.direction * distance };
+            return true;
         }
 
         protected Bounds WorldBoundsOfLocalBox(Vector3 center, Vector3 size)

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine physics queries and types: Physics, RaycastHit, Collision, ContactPoint and the enums; no solver, so queries hit nothing.
+// Stand-in for UnityEngine physics queries and types: Physics, RaycastHit, Collision, ContactPoint and the enums; the
+// queries test the colliders' world bounds (PhysicsQueries); no solver.
 using System;
 
 namespace UnityEngine
@@ -69,7 +70,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>The stand-in has no physics scene: every query finds nothing.</summary>
+    /// <summary>Queries of the default physics scene (see PhysicsQueries); no solver.</summary>
     public static class Physics
     {
         public const int DefaultRaycastLayers = -5;
@@ -77,63 +78,62 @@ namespace UnityEngine
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitBackfaces { get; set; }
+        public static bool queriesHitTriggers { get; set; } = true;
         public static float sleepThreshold { get; set; } = 0.005f;
 
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return false;
+            return Raycast(origin, direction, out _, maxDistance, layerMask, queryTriggerInteraction);
         }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            hitInfo = default;
-            return false;
+            return PhysicsQueries.Nearest(PhysicsQueries.Raycast(0, origin, direction, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
         }
 
         public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return false;
+            return Raycast(ray.origin, ray.direction, out _, maxDistance, layerMask, queryTriggerInteraction);
         }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            hitInfo = default;
-            return false;
+            return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
         }
 
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return new RaycastHit[0];
+            return RaycastAll(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
         }
 
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return new RaycastHit[0];
+            return PhysicsQueries.Raycast(0, origin, direction, maxDistance, layerMask, queryTriggerInteraction).ToArray();
         }
 
         public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return 0;
+            return RaycastNonAlloc(ray.origin, ray.direction, results, maxDistance, layerMask, queryTriggerInteraction);
         }
 
         public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return 0;
+            return PhysicsQueries.Fill(PhysicsQueries.Raycast(0, origin, direction, maxDistance, layerMask, queryTriggerInteraction), results);
         }
 
         public static int BoxCastNonAlloc(Vector3 center, Vector3 halfExtents, Vector3 direction, RaycastHit[] results, Quaternion orientation, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return 0;
+            return PhysicsQueries.Fill(PhysicsQueries.BoxCast(0, center, halfExtents, direction, orientation, maxDistance, layerMask, queryTriggerInteraction), results);
         }
 
         public static int BoxCastNonAlloc(Vector3 center, Vector3 halfExtents, Vector3 direction, RaycastHit[] results)
         {
-            return 0;
+            return BoxCastNonAlloc(center, halfExtents, direction, results, Quaternion.identity);
         }
 
         public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation = default, int mask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return 0;
+            return PhysicsQueries.Fill(PhysicsQueries.OverlapBox(0, center, halfExtents, orientation, mask, queryTriggerInteraction), results);
         }
 
         public static void Simulate(float step) { }

@@ -14,6 +14,8 @@ namespace UnityEngine.SceneManagement
         public int buildIndex = -1;
         public bool isLoaded;
         public bool valid = true;
+        /// <summary>Made with LocalPhysicsMode.Physics3D: its colliders are in a physics scene of their own.</summary>
+        public bool localPhysics;
         public readonly List<GameObject> roots = new List<GameObject>();
     }
 

@@ -427,6 +427,7 @@ namespace UnityEngine.SceneManagement
                 throw new ArgumentException("A scene with the name '" + sceneName + "' is already loaded.");
             }
             SceneData data = NewScene(sceneName, "", -1, true);
+            data.localPhysics = parameters.localPhysicsMode == LocalPhysicsMode.Physics3D;
             _loaded.Add(data);
             return new Scene(data.handle);
         }

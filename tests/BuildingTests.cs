@@ -209,6 +209,21 @@ namespace Tests
         }
 
         [Fact] // J41
+        public void AStepTowardABrickJumpsBeyondWhatStandsInTheWayAndAJumpUpStopsAtTheSpotsTop()
+        {
+            var scene = Build("blocked", (0, new Vector3Int(60, 0, 0), 0));
+            var translator = scene.world.GetComponentInChildren<BrickTranslator2>();
+            var brick = Placed(scene, scene.brick2x2, new Vector3Int(100, 0, 0));
+
+            // The level brick (x 40 to 80), then the anchor (x -20 to 20) stand in the way.
+            Assert.True(translator.MoveOrTeleportSelectedBricks(Vector3Int.left, true, new List<Brick> { brick }));
+            Assert.Equal(new Vector3Int(-40, 0, 0), brick.ConstructionSpotSpacePosition);
+            // With nothing above, the jump goes to the top of the spot's bounds (200 less the brick's 24).
+            Assert.True(translator.MoveOrTeleportSelectedBricks(Vector3Int.up, false, new List<Brick> { brick }));
+            Assert.Equal(new Vector3Int(-40, 176, 0), brick.ConstructionSpotSpacePosition);
+        }
+
+        [Fact] // J41
         public void InSandboxModeABrickFromOutsideTheSetIsClonedAndTheCloneIsUndone()
         {
             var scene = Build("clone", (2, new Vector3Int(0, 24, 20), 0));

@@ -737,9 +737,11 @@ public class BrickTranslator2 : ACursorPositionManipulator, IBrickTranslationDel
 		{
 			if (dirInGrid == Vector3Int.up || dirInGrid == Vector3Int.down)
 			{
-				// A non-stepped vertical move goes the full distance to the nearest face; a
-				// stepped one goes a single grid row.
-				offset = dirInGrid * (stepped ? LegoGrid.gridSize.y : faceProjection.distanceAlongAxis);
+				// A non-stepped vertical move goes the full distance to the nearest face, or to the
+				// spot's bounds when there is none; a stepped one goes a single grid row.
+				offset = dirInGrid * (stepped ? LegoGrid.gridSize.y
+					: faceProjection.mode == FaceProjectionResult.Mode.HitNothing ? selectedConstructionSpotBinding.Data.Bounds.ConstructionSpotBoundsInt.size.y
+					: faceProjection.distanceAlongAxis);
 			}
 			else
 			{

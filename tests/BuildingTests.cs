@@ -316,7 +316,6 @@ namespace Tests
 
             // A third brick on top of the others, then the graph makes all three active.
             var brick = Placed(scene, scene.brick2x2, new Vector3Int(20, 72, 0));
-            brick.UpdateBuildVolumeIntersection();
             new BuildModeGraph("Test").CreateGraph(scene.spot.ActiveBricks);
             Assert.True(brick.IsBrickActive);
             Assert.Equal(0, finished);

@@ -130,6 +130,17 @@ namespace ZALVETIA.Essentials
             {
                 var enables = _pendingEnables.OrderBy(x => (x as InitializationBehaviour)?.HierarchyDepth ?? 0).ToArray();
                 _pendingEnables.Clear();
+                // All of them start before any is enabled, so one that a dependent starts early (a Brick
+                // asking for its bindings) still waits for its turn behind the components before it.
+                _lockCount++;
+                foreach (var behaviour in enables)
+                {
+                    if (behaviour as Object != null)
+                    {
+                        StartInitialization(behaviour, true);
+                    }
+                }
+                _lockCount--;
                 foreach (var behaviour in enables)
                 {
                     if (behaviour as Object != null)

@@ -259,15 +259,9 @@ namespace Tests
             Assert.True(brick.IsBrickActive);
 
             // Two steps back it overlaps the no-build volume beside the anchor (x -100 to -60); the
-            // translator's end-of-move check flips the brick's state.
+            // step itself flips the brick's state.
             Assert.True(translator.MoveOrTeleportSelectedBricks(Vector3Int.left, true, new List<Brick> { brick }));
             Assert.True(translator.MoveOrTeleportSelectedBricks(Vector3Int.left, true, new List<Brick> { brick }));
-            var flipped = new List<Brick>();
-            Action<Brick> onFlip = x => flipped.Add(x);
-            NoBuildVolumeIntersectionUpdater.NoBuildVolumeIntersectionUpdated += onFlip;
-            NoBuildVolumeIntersectionUpdater.UpdateNoBuildVolumeIntersection(brick, scene.spot.ActiveBricks);
-            NoBuildVolumeIntersectionUpdater.NoBuildVolumeIntersectionUpdated -= onFlip;
-            Assert.Equal(new[] { brick }, flipped);
             graph.CreateGraph(scene.spot.ActiveBricks);
             Frames();
             Assert.True(brick.IsIntersectingNoBuildVolume);

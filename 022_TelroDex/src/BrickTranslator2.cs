@@ -766,6 +766,7 @@ public class BrickTranslator2 : ACursorPositionManipulator, IBrickTranslationDel
 		{
 			brick.ConstructionSpotSpacePosition += offset;
 		}
+		NoBuildVolumeIntersectionUpdater.UpdateNoBuildVolumeIntersection(bricks, bricks.First().ConstructionSpot.ActiveBricks);
 
 		TranslateUpdated?.Invoke(bricks, true, true);
 

@@ -296,6 +296,23 @@ namespace Tests
             Assert.Equal(2, ConstructionMatcher.GetIntersectingBricksCount(fromJson.Bricks, saved.Bricks));
         }
 
+        [Fact] // J43
+        public void ALoadedConstructionSkipsABrickWhoseShapeIsUnknownAndPlacesTheRest()
+        {
+            var scene = Build("unknown");
+            var construction = new SerializedConstruction { Name = "1", Bricks = new List<SerializedBrick>
+            {
+                new SerializedBrick { LegoBrickId = "9999", LegoColorId = 21, Position = new Vector3(60, 0, 0), BrickValid = true },
+                new SerializedBrick { LegoBrickId = "3003", LegoColorId = 21, Position = new Vector3(20, 24, 0), BrickValid = true },
+            } };
+
+            // In sandbox mode, as the game's configuration lookup by lego id is kept from test to test.
+            ConstructionSerializer.RuntimeLoadSerializedConstruction(construction, scene.spot, true);
+            Frames();
+
+            Assert.Equal(("3003", new Vector3Int(20, 24, 0), 0), Layout(scene).Single());
+        }
+
         [Fact] // J44
         public void TheLevelFinishesWhenEnoughBricksAreActive()
         {

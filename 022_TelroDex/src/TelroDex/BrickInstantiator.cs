@@ -30,8 +30,8 @@ namespace TelroDex
 
             if (!brickShapeAndColor.HasBrickConfiguration)
             {
-                Debug.LogWarning("BrickShapeAndColor " + brickShapeAndColor.Quoted() +
-                    " is invalid on Spot " + constructionSpot.name);
+                Debug.LogWarning("BrickShapeAndColor without a shape (colour " + (brickShapeAndColor.brickColor?.name).Quoted() +
+                    ") is invalid on Spot " + constructionSpot.name);
                 return false;
             }
 

@@ -121,12 +121,12 @@ namespace TelroDex
                                                                          brickData, Vector3Int.RoundToInt(serializedBrick.Position),
                                                                          serializedBrick.Rotation, sandbox || serializedBrick.BrickValid, out instantiatedBrick))
                         {
-                            Debug.LogWarning($"[ConstructionSerializer] Unable to instantiate brick {brickData.Quoted()}. Enough in Palette?");
+                            Debug.LogWarning($"[ConstructionSerializer] Unable to instantiate brick {serializedBrick.LegoBrickId.Quoted()}. Enough in Palette?");
                         }
                     }
                     catch (System.Exception e)
                     {
-                        Debug.LogError($"[ConstructionSerializer] Error instantiating brick {brickData.Quoted()}\n{e}");
+                        Debug.LogError($"[ConstructionSerializer] Error instantiating brick {serializedBrick.LegoBrickId.Quoted()}\n{e}");
                     }
                 }
             }

@@ -54,17 +54,17 @@ namespace Rewired
         Axis = AxisActive,
         /// <summary>Every frame the axis is not zero, and the frame it returns to zero.</summary>
         AxisActiveOrJustInactive,
-        /// <summary>Not raised by the stand-in (the frame a button has been held for the given time).</summary>
+        /// <summary>The frame a button has been held for the given time.</summary>
         ButtonJustPressedForTime,
-        /// <summary>Not raised by the stand-in (every frame after a button has been held for the given time).</summary>
+        /// <summary>Every frame after a button has been held for the given time.</summary>
         ButtonPressedForTime,
-        /// <summary>Not raised by the stand-in (the release of a button held within the given times).</summary>
+        /// <summary>The release of a button held for at least the first and at most the second time given.</summary>
         ButtonPressedForTimeJustReleased,
-        /// <summary>Not raised by the stand-in (press or release within the given times, as the game's callers name it).</summary>
+        /// <summary>The press, and the release within the given times, as the game's callers name it.</summary>
         ButtonJustPressedOrJustReleasedOrUp_UpImmediate,
-        /// <summary>Every frame the button is not held.</summary>
+        /// <summary>Every frame the button is not held; with times given, the release of a press within them (a click), as the game's callers use it.</summary>
         ButtonUnpressed,
-        /// <summary>Not raised by the stand-in (a long press that a listener may consume, as the game's callers name it).</summary>
+        /// <summary>The frame a button has been held for the given time, as the game's callers name it (the stand-in does not consume it).</summary>
         ButtonLongPressConsumable,
         /// <summary>The double press as the game's callers name it.</summary>
         ButtonDoubleTapped = ButtonDoublePressed

@@ -19,6 +19,7 @@ namespace Rewired
             public UpdateLoopType updateLoop;
             public InputActionEventType eventType;
             public int actionId;
+            public float[] arguments = new float[0];
         }
 
         private readonly List<Listener> _listeners = new List<Listener>();
@@ -27,6 +28,8 @@ namespace Rewired
         private readonly float[] _lastPressTime;
         private readonly bool[] _doublePressed;
         private readonly List<InputActionSourceData>[] _sources;
+        /// <summary>Unscaled time of this input update and of the one before.</summary>
+        private float _time, _lastTime;
 
         public int id { get; }
         public string name { get; }
@@ -92,10 +95,14 @@ namespace Rewired
             _listeners.Add(new Listener { callback = callback, updateLoop = updateLoop, eventType = eventType, actionId = -1 });
         }
 
-        /// <summary>The arguments of the event type are not used by the stand-in.</summary>
+        /// <summary>The arguments of the timed event types: a time in seconds, or the shortest and longest press.</summary>
         public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, string actionName, params object[] arguments)
         {
             AddInputEventDelegate(callback, updateLoop, eventType, actionName);
+            if (ActionId(actionName) >= 0)
+            {
+                _listeners[_listeners.Count - 1].arguments = arguments.Select(Convert.ToSingle).ToArray();
+            }
         }
 
         public void RemoveInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType)
@@ -120,6 +127,8 @@ namespace Rewired
         /// <summary>Works out every action from the enabled element maps of the player's controllers.</summary>
         internal void UpdateActions()
         {
+            _lastTime = _time;
+            _time = Time.unscaledTime;
             for (int a = 0; a < _values.Length; a++)
             {
                 _previous[a] = _values[a];
@@ -159,8 +168,8 @@ namespace Rewired
                 _doublePressed[a] = false;
                 if (_values[a] != 0f && _previous[a] == 0f)
                 {
-                    _doublePressed[a] = Time.unscaledTime - _lastPressTime[a] <= DoublePressTime;
-                    _lastPressTime[a] = Time.unscaledTime;
+                    _doublePressed[a] = _time - _lastPressTime[a] <= DoublePressTime;
+                    _lastPressTime[a] = _time;
                 }
             }
             controllers.UpdateLastActive();
@@ -172,7 +181,7 @@ namespace Rewired
             {
                 for (int a = Math.Max(listener.actionId, 0); a < (listener.actionId < 0 ? _values.Length : listener.actionId + 1); a++)
                 {
-                    if (listener.updateLoop == UpdateLoopType.Update && _listeners.Contains(listener) && Happened(listener.eventType, a))
+                    if (listener.updateLoop == UpdateLoopType.Update && _listeners.Contains(listener) && Happened(listener, a))
                     {
                         listener.callback(new InputActionEventData(this, a, listener.eventType));
                     }
@@ -180,11 +189,18 @@ namespace Rewired
             }
         }
 
-        private bool Happened(InputActionEventType eventType, int a)
+        private bool Happened(Listener listener, int a)
         {
             bool now = _values[a] != 0f;
             bool before = _previous[a] != 0f;
-            switch (eventType)
+            // How long the press has lasted (at the release: how long it lasted), and as of the update before.
+            float heldFor = _time - _lastPressTime[a];
+            float heldBefore = _lastTime - _lastPressTime[a];
+            float[] arguments = listener.arguments;
+            float time = arguments.Length > 0 ? arguments[0] : 0f;
+            float longest = arguments.Length > 1 ? arguments[1] : float.MaxValue;
+            bool releasedWithin = !now && before && heldFor >= time && heldFor <= longest;
+            switch (listener.eventType)
             {
                 case InputActionEventType.ButtonPressed: return now;
                 case InputActionEventType.ButtonJustPressed: return now && !before;
@@ -192,7 +208,12 @@ namespace Rewired
                 case InputActionEventType.ButtonDoublePressed: return _doublePressed[a];
                 case InputActionEventType.AxisActive: return now;
                 case InputActionEventType.AxisActiveOrJustInactive: return now || before;
-                case InputActionEventType.ButtonUnpressed: return !now;
+                case InputActionEventType.ButtonPressedForTime: return now && heldFor >= time;
+                case InputActionEventType.ButtonJustPressedForTime:
+                case InputActionEventType.ButtonLongPressConsumable: return now && heldFor >= time && !(before && heldBefore >= time);
+                case InputActionEventType.ButtonPressedForTimeJustReleased: return releasedWithin;
+                case InputActionEventType.ButtonJustPressedOrJustReleasedOrUp_UpImmediate: return (now && !before) || releasedWithin;
+                case InputActionEventType.ButtonUnpressed: return arguments.Length > 0 ? releasedWithin : !now;
                 default: return false;
             }
         }

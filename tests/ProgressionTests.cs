@@ -144,6 +144,8 @@ namespace Tests
             var buyGo = Child(scene, "Buy");
             var buy = buyGo.AddComponent<UnityEngine.UI.Button>();
             Add<WardrobeItemBuyButton>(buyGo, "buyableBindingName", "Offer", "equippedBindingName", "Equipped");
+            var nextPreset = Child(scene, "NextPreset").AddComponent<UnityEngine.UI.Button>();
+            Add<WardrobePresetButton>(nextPreset.gameObject, "SourceName", "WardrobeSlot");
             scene.SetActive(true);
             Frames(3);
             Assert.Same(cap, hat.CurrentMinifigureWardrobeItem);
@@ -166,6 +168,12 @@ namespace Tests
             buy.onClick.Invoke();
             Assert.False(rewards.HasReward("BoughtCastle"));
             Assert.False(InventoryHandler.CanUnlock("BoughtCastle"));
+
+            // The next preset is an empty slot: the drawer falls back to the cap, and the slot is kept.
+            nextPreset.onClick.Invoke();
+            Frames();
+            Assert.Same(cap, hat.CurrentMinifigureWardrobeItem);
+            Assert.Equal(1, minifigureProfile.SerializedMinifigure.selectedWardrobeSlotId);
 
             SaveAndRestart();
             minifigureProfile.GetMinifigureWardrobe(0, out var saved);

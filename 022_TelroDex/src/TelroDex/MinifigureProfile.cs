@@ -70,6 +70,7 @@ namespace TelroDex
 
         public void SetSelectedMinifigureWardrobeSlot(int saveSlotId)
         {
+            if (SerializedMinifigure.selectedWardrobeSlotId == saveSlotId) return;
             SerializedMinifigure.selectedWardrobeSlotId = saveSlotId;
             SetChanged();
         }

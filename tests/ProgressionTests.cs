@@ -264,6 +264,8 @@ namespace Tests
                 var game = Child(scene, "SlidingBlocks");
                 var blocks = Child(game, "Blocks");
                 Child(blocks, "Block").AddComponent<PointOfInterest>();
+                // A second block two tiles (of 40 units) to the right.
+                Child(blocks, "Other").AddComponent<PointOfInterest>().transform.localPosition = new Vector3(80, 0, 0);
                 Add<Minigame_MoveBlock>(game, "persistentDataId", "SlidingBlocks", "moveableBlocksContainer", blocks.transform,
                     "moveAreaBlockedState", Grid(3, 1));
                 scene.SetActive(true);
@@ -279,6 +281,11 @@ namespace Tests
             Assert.True(sequencer.HasFlag("Move_Success"));
             Vector3 position = block.transform.localPosition;
             Assert.NotEqual(Vector3.zero, position);
+            // The other block holds the next tile, from the start on.
+            sequencer.ExecuteInstructionBlock("SlideRight");
+            Assert.True(UnityHost.RunUntil(() => sequencer.Idle, 20));
+            Assert.True(sequencer.HasFlag("Move_Fail"));
+            Assert.Equal(position, block.transform.localPosition);
 
             SaveAndRestart();
             var second = Scene(out _, out _);

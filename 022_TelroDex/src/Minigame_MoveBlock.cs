@@ -46,6 +46,7 @@ public class Minigame_MoveBlock : TelroDex.Minigames.AMinigame_PersistentData, T
         }
         CalcBlockMoveOffset();
         tileIndicesOccupiedByBlocks = new System.Collections.Generic.List<UnityEngine.Vector2Int>();
+        UpdateBlockOccupation();
     }
     protected override void OnEnableEx() {
         base.OnEnableEx();

@@ -187,7 +187,7 @@ namespace Tests
             return button;
         }
 
-        static ConfigurableLocalizer.LanguageConfig Language(Localizer.LanguageId id, string culture, string table)
+        internal static ConfigurableLocalizer.LanguageConfig Language(Localizer.LanguageId id, string culture, string table)
         {
             var config = new ConfigurableLocalizer.LanguageConfig();
             Set(config, "languageId", id);

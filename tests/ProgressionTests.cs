@@ -456,28 +456,62 @@ namespace Tests
         }
 
         [Fact] // J53
-        public void TheLocalizationTestToolBrowsesACsvLanguageFile()
+        public void TheLocalizationTestToolBrowsesCsvLanguageFilesInItsDialogBox()
         {
-            var file = new ConfigurableLocalizer.LocalizerTextAsset();
-            Set(file, "_textFile", new TextAsset("Key,English,German\nHello,Hello,Hallo\nBye,Goodbye,Tschuess\n") { name = "Dialogue" });
-            var storage = new LocalizationStorage(new List<ConfigurableLocalizer.LocalizerTextAsset> { file });
-            var selection = new Selection();
+            ConfigurableLocalizer.LocalizerTextAsset File(string name, string csv)
+            {
+                var file = new ConfigurableLocalizer.LocalizerTextAsset();
+                Set(file, "_textFile", new TextAsset(csv) { name = name });
+                return file;
+            }
+            var files = new List<ConfigurableLocalizer.LocalizerTextAsset> { File("Menu", "Key,English\nStart,Start game\n"), File("Dialogue", "Key,English,German\nHello,Hello,Hallo\n") };
+            // The dialog box prefab: its bindings and the text box that the tool looks up by path.
+            var prefab = UnityHost.CreatePrefab("DialogBox");
+            prefab.AddComponent<HierarchyServicesProvider>();
+            Add<BoolRootBinding>(prefab, "_injectName", "SpeakingBinding");
+            Add<StringRootBinding>(prefab, "_injectName", "TextBinding");
+            var text = Child(Child(Child(Child(Child(prefab, "Canvas"), "MaxBounds"), "MaxSize"), "TextBox"), "Text");
+            text.AddComponent<TMPro.TextMeshProUGUI>();
+            text.AddComponent<Febucci.UI.TextAnimator>();
+            text.AddComponent<Febucci.UI.TextAnimatorPlayer>();
+            var go = Root("Localization");
+            Add<ConfigurableLocalizer>(go, "localisations", new[] { Framework2Tests.Language(Localizer.LanguageId.English, "en", "LC_HI\tHello") }, "additionalLocalizerTextFiles", files);
+            Add<LocalizationTestTool>(go, "prefab", prefab);
+            go.SetActive(true);
+            string Shown() => Object.FindObjectsOfType<StringRootBinding>().Single(x => x.InjectName == "TextBinding").Data;
 
-            Reader.ReadFile(selection, storage);
-            var selected = storage.GetSelected(selection);
-            Assert.Equal(("Hello", "English", "Hello", "1/2", "1/2"), (selected.localizationKey, selected.language, selected.text, selected.languageIndexText, selected.localizationKeyIndexText));
+            Config_Essentials.DebugBuild = true;
+            UnityHost.CallOnGUI = true;
+            try
+            {
+                var cheatGui = new GameObject("CheatGui").AddComponent<ZALVETIA.Essentials.CheatGui.CheatGui>();
+                Frames();
+                cheatGui.enabled = true;
+                Frames();
+                GUIStandIn.Type("", nameof(LocalizationTestTool));
+                GUIStandIn.Click(ZALVETIA.Essentials.CheatGui.CheatGui.GetFoldoutPrefix(false) + "\t" + typeof(LocalizationTestTool));
+                Frames();
+                GUIStandIn.Click("Show");
+                Frames();
+                Assert.Equal("Start game", Shown());
 
-            selection.SelectNextLanguage(storage);
-            selection.SelectNextLocalizationKey(storage);
-            selected = storage.GetSelected(selection);
-            Assert.Equal(("Bye", "German", "Tschuess"), (selected.localizationKey, selected.language, selected.text));
+                // The first arrow steps the file, the second the language: the dialogue in German.
+                GUIStandIn.Click("→");
+                GUIStandIn.Click("→");
+                Frames();
+                Assert.Equal("Hallo", Shown());
 
-            selection.SelectNextLanguage(storage);
-            selection.SelectNextLocalizationKey(storage);
-            Assert.Equal("Hello", storage.GetSelected(selection).text);
-            Assert.False(selection.TrySetLocalizationKey("Missing", storage));
-            Assert.True(selection.TrySetLocalizationKey("Bye", storage));
-            Assert.Equal("Goodbye", storage.GetSelected(selection).text);
+                // Back to the menu, which has no German: its one language is shown.
+                GUIStandIn.Click("→");
+                Frames();
+                Assert.Equal("Start game", Shown());
+            }
+            finally
+            {
+                Config_Essentials.DebugBuild = false;
+                UnityHost.CallOnGUI = false;
+                GUIStandIn.Clear();
+            }
         }
     }
 }

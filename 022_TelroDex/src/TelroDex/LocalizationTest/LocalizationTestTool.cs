@@ -143,9 +143,10 @@ namespace TelroDex.LocalizationTest
         {
             Reader.ReadFile(selection, localizationStorage);
             
-            // The key is reset to the first row because the old index may be past the end of the
-            // new file.
+            // The key is reset to the first row and the language kept within the new file's columns,
+            // because the old indices may be past the end of the new file.
             selection.localizationKeyIndex = 0;
+            selection.languageIndex = Mathf.Min(selection.languageIndex, localizationStorage.FieldHeadersCount - 1);
             SelectedLocalization selected = localizationStorage.GetSelected(selection);
             inGamePanel.localizationKeyText = selected.localizationKey;
             inGamePanel.errorText = "";

@@ -51,13 +51,19 @@ namespace Tests
             UnityHost.LoadFirstScene();
             var go = Root("SceneFader");
             var fader = Add<SceneFader>(go, "fadeOutDuration", 0.1f);
+            var overlay = Child(go, "Overlay").AddComponent<CanvasGroup>();
+            overlay.gameObject.AddComponent<SceneFaderAlphaSetter>();
             Object.DontDestroyOnLoad(go);
             go.SetActive(true);
             Frames();
 
             fader.LoadScene("Castle", true);
             Assert.Equal(SceneFader.FadeState.FadingOut, fader.State);
-            Assert.True(UnityHost.RunUntil(() => fader.State == SceneFader.FadeState.FadedIn, 60));
+            // The overlay blocks clicks while it covers the screen, and lets them through once it has faded in.
+            Assert.True(UnityHost.RunUntil(() => overlay.alpha == 1f, 60));
+            Assert.True(overlay.blocksRaycasts);
+            Assert.True(UnityHost.RunUntil(() => fader.State == SceneFader.FadeState.FadedIn && overlay.alpha == 0f, 60));
+            Assert.False(overlay.blocksRaycasts);
             Assert.Equal("Castle", SceneManager.GetActiveScene().name);
             Assert.NotNull(GameObject.Find("Gate"));
         }

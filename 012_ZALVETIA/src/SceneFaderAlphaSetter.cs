@@ -3,8 +3,8 @@ using ZALVETIA.Essentials;
 using UnityEngine;
 
 /// <summary>
-/// Mirrors the fader onto a CanvasGroup. It blocks raycasts only while it is fully transparent, at
-/// a fade value of exactly 0.
+/// Mirrors the fader onto a CanvasGroup. It blocks raycasts while it covers the screen, at any fade
+/// value above 0, and lets them through once it is fully transparent.
 /// </summary>
 public class SceneFaderAlphaSetter : InitializationBehaviour
 {
@@ -18,7 +18,7 @@ public class SceneFaderAlphaSetter : InitializationBehaviour
 		set
 		{
 			cGroup.alpha = value;
-			cGroup.blocksRaycasts = value == 0f;
+			cGroup.blocksRaycasts = value > 0f;
 		}
 	}
 

@@ -22,18 +22,16 @@ namespace Tests
             return config;
         }
 
+        /// <summary>The option with its menu entry, a prefab with a toggle.</summary>
         private static OptionEntry Entry(SavedOptionConfig config)
         {
             var entry = new OptionEntry();
             Set(entry, "savedOptionConfig", config);
+            var prefab = UnityHost.CreatePrefab(config.OptionKey);
+            Add<ToggleOptionEntry>(prefab, "savedOption", config);
+            Add<Toggle>(Child(prefab, "Toggle"));
+            Set(entry, "objectReference", prefab);
             return entry;
-        }
-
-        private static Toggle ToggleEntry(GameObject parent, SavedOptionConfig config)
-        {
-            var go = Child(parent, config.OptionKey);
-            Add<ToggleOptionEntry>(go, "savedOption", config);
-            return Add<Toggle>(Child(go, "Toggle"));
         }
 
         [Fact] // J20
@@ -50,8 +48,7 @@ namespace Tests
             Add<OptionsManager>(Child(root, "OptionsManager"), "optionsEntries", new List<OptionEntry> { Entry(vibration), Entry(invert) });
             Add<GameSDKOptionsHandler>(Child(root, "GameSDKOptions"), "savedOption_ControllerVibration", vibration, "savedOption_ControllerRotateInvertH", invert);
             var menu = Child(root, "OptionsMenu");
-            var vibrationToggle = ToggleEntry(menu, vibration);
-            var invertToggle = ToggleEntry(menu, invert);
+            Add<OptionsViewCreator>(menu, "instantiationParent", menu.transform);
             var apply = Child(menu, "Apply");
             apply.AddComponent<ApplyOptionsButton>();
             var applyButton = apply.AddComponent<Button>();
@@ -60,6 +57,11 @@ namespace Tests
             var cancelButton = cancel.AddComponent<Button>();
             root.SetActive(true);
             Frames(10);
+            // The menu's entries are made from their prefabs and linked for controller navigation.
+            var toggles = menu.GetComponentsInChildren<Toggle>();
+            var (vibrationToggle, invertToggle) = (toggles[0], toggles[1]);
+            Assert.Same(invertToggle, vibrationToggle.navigation.selectOnDown);
+            Assert.Same(vibrationToggle, invertToggle.navigation.selectOnUp);
             Assert.True(vibrationToggle.isOn);
             Assert.True(Config_GameSDK.ControllerVibration);
 

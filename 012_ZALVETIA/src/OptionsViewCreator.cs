@@ -172,7 +172,7 @@ public class OptionsViewCreator : InitializationBehaviour
 
                 if (naviagtionList != NaviationList.None)
                 {
-                    Selectable createdSelectable = createdGameObject.GetComponentInChildren<Selectable>();
+                    Selectable createdSelectable = createdGameObject.GetComponentInChildren<Selectable>(true);
 
                     // The first Selectable only becomes the anchor; links are made once a second
                     // one exists.

@@ -132,6 +132,13 @@ namespace Tests
             Add<TelroDex.Skills.SkillConfigDefaultValueRootBinding>(root, "_injectName", "CurrentSkill");
             var figure = Add<MinifigureAnimatorUpdater>(minifigure, "animator", minifigure.AddComponent<Animator>(), "currentSkillConfigBindingName", "CurrentSkill");
             var selected = Add<SelectedMinifigureBinding>(Child(root, "SelectedMinifigure"), "_injectName", "SelectedMinifigure");
+            // The face: its material setter with its material provider and the eye and mouth targets.
+            var face = Child(minifigure, "Face");
+            face.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material(Shader.Find("Minifigure/Face")) { name = "FaceMat" } };
+            Add<RendererMaterialInstanceHandler>(face, "_injectName", "FaceMaterials");
+            Add<TransformDefaultValueRootBinding>(minifigure, "_injectName", "Eyes", "defaultValue", Child(minifigure, "Eyes_Target").transform);
+            Add<TransformDefaultValueRootBinding>(minifigure, "_injectName", "Mouth", "defaultValue", Child(minifigure, "Mouth_Target").transform);
+            Add<MinifigureFacialAnimations_MaterialPropertySetter>(face, "materialProviderName", "FaceMaterials", "eyesMappingTransformBindingName", "Eyes", "mouthMappingTransformBindingName", "Mouth");
             var spot = Child(root, "Bridge");
             spot.transform.position = new Vector3(40, 0, 8);
             spot.transform.rotation = Quaternion.Euler(0, 90, 0);
@@ -145,6 +152,8 @@ namespace Tests
             selected.Set(figure);
             Frames(2);
 
+            // The face's start-up gets its material provider and finishes.
+            Assert.True(face.GetComponent<MinifigureFacialAnimations_MaterialPropertySetter>().IsInitialized());
             Assert.Equal(new[] { spot.GetComponent<LandingSpot>() }, root.GetComponent<LandingSpotHandler>().Data);
             var button = Assert.Single(root.GetComponentsInChildren<LandingSpotButton>());
             button.GetComponent<Button>().onClick.Invoke();

@@ -15,8 +15,12 @@ public abstract class AMaterialPropertySetter : InitializationBehaviour
 
     protected override IEnumerable AwakeEx()
     {
-        yield return WaitAll(base.AwakeEx(),
-            GetService(out materialProvider, materialProviderName));
+        // The provider is also an IEnumerable<Material>: yielded, the coroutine would walk its
+        // materials as a nested routine, so its start-up is awaited by its state instead.
+        var provider = GetService(out materialProvider, materialProviderName);
+        yield return base.AwakeEx();
+        while (!provider.IsFinished())
+            yield return null;
     }
 
     protected Material GetMaterial(int idx)

@@ -251,7 +251,7 @@ namespace Tests
         }
 
         [Fact] // J40
-        public void WorldSpaceCanvasTurnsWithTheCameraAndKeepsItsSizeOnScreen()
+        public void WorldSpaceCanvasTurnsWithTheCameraAndKeepsItsSizeOnScreenAndTheBackButtonGoesBack()
         {
             var cameraObject = Root("Main Camera");
             cameraObject.tag = "MainCamera";
@@ -268,6 +268,22 @@ namespace Tests
             Assert.Equal(cameraObject.transform.rotation, canvas.transform.rotation);
             Assert.Equal(0.05f, canvas.transform.localScale.x, 4);
             Assert.Equal(8, image.material.GetInt("unity_GUIZTestMode"));
+
+            // The back key performs the first handler whose condition holds: from the options to the main screen.
+            AndroidBackButtonHandling.AndroidBackButtonCondition Back(string condition, string state)
+            {
+                var handler = new AndroidBackButtonHandling.AndroidBackButtonCondition { condition = condition };
+                Set(handler, "layerState", new ZALVETIA.Essentials.States.LayerState("Screens", state));
+                return handler;
+            }
+            var ui = Root("UI");
+            var states = Add<ZALVETIA.Essentials.States.StateManager>(ui, "layerDefinitions", SceneData.LayerDefinitions("Screens:Options"));
+            Add<AndroidBackButtonHandling>(ui, "backButtonHandlers", new List<AndroidBackButtonHandling.AndroidBackButtonCondition> { Back("Screens:Options", "Main"), Back("Screens:Main", "Options") });
+            ui.SetActive(true);
+            Frames();
+            InputStandIn.SetKey(KeyCode.Escape, true);
+            Frames();
+            Assert.True(ZALVETIA.Essentials.States.StateManager.IsSet("Screens", "Main", states));
         }
     }
 }

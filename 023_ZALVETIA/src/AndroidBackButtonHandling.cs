@@ -13,6 +13,33 @@ public class AndroidBackButtonHandling : InitializationBehaviour
    [SerializeField]
    private List<AndroidBackButtonCondition> backButtonHandlers = new List<AndroidBackButtonCondition>();
 
+   protected override System.Collections.IEnumerable AwakeEx()
+   {
+      yield return WaitAll(base.AwakeEx(), GetService(out stateManager, stateManagerName));
+   }
+
+   /// <summary>
+   /// The back button is Escape in Unity; it performs only the first handler whose condition holds.
+   /// </summary>
+   private void Update()
+   {
+      if(!Input.GetKeyDown(KeyCode.Escape))
+      {
+         return;
+      }
+      AndroidBackButtonCondition handler = backButtonHandlers.Find(x => x.Match(LayerState_EvalFunction));
+      if(handler != null)
+      {
+         handler.Perform(stateManager);
+      }
+   }
+
+   private LogicalExpressionEvalFunctionOutput LayerState_EvalFunction(LayerState arg)
+   {
+      bool wasError;
+      return new LogicalExpressionEvalFunctionOutput() { retValue = StateManager.IsSet(arg, out wasError, stateManager), wasError = wasError };
+   }
+
    [System.Serializable]
    public class AndroidBackButtonCondition
    {

@@ -10,18 +10,6 @@ namespace Tests
 {
     public class OptionsTests : TestBase
     {
-        private static SavedOptionConfig BoolOption(string key, string defaultValue)
-        {
-            var config = ScriptableObject.CreateInstance<SavedOptionConfig>();
-            config.name = "Option_" + key;
-            var settings = new SavedOptionConfig.OptionEntrySettings();
-            Set(settings, "defaultValue", defaultValue);
-            Set(config, "optionKey", key);
-            Set(config, "settings", settings);
-            Set(config, "overrideSettings", new List<SavedOptionConfig.PlatformOptionEntries>());
-            return config;
-        }
-
         private static OptionEntry Entry(SavedOptionConfig config)
         {
             var entry = new OptionEntry();

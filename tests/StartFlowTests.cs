@@ -6,11 +6,13 @@ using TelroDex;
 using TelroDex.Unlockables;
 using UnityEngine;
 using UnityEngine.AI;
+using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.States;
+using ZALVETIA.GameSDK;
 using ZALVETIA.GameSDK.PlayerInput;
 using ZALVETIA.GameSDK.PlayerInput.Rewired;
 using ZALVETIA.GameSDK.PlayerInput.Rewired.Vibration;
@@ -158,6 +160,62 @@ namespace Tests
             Assert.Empty(root.GetComponentsInChildren<LandingSpotButton>());
         }
 
+        [Fact] // J56
+        public void HoldingTheMouseOverTheGroundSteersTheSelectedMinifigureTowardThePointUnderTheCursor()
+        {
+            DataFolder("steering");
+            var data = new UserData();
+            data.actions.AddRange(new[] { "Horizontal", "Vertical" });
+            data.customControllers.Add(new UserData.CustomControllerData { name = "PointAndClick", axisCount = 2 });
+            var steer = new UserData.ControllerMapData { controllerType = ControllerType.Custom };
+            steer.elements.Add(new UserData.ActionElementMapData { action = "Horizontal", elementId = 0 });
+            steer.elements.Add(new UserData.ActionElementMapData { action = "Vertical", elementId = 1 });
+            data.maps.Add(steer);
+            var root = Root("Level");
+            ProfileServices(root);
+            Add<OptionsProfile>(Child(root, "OptionsProfile"));
+            InputServices(root, data);
+            root.AddComponent<PointerTypeSetter_Rewired>();
+            Add<NavMeshSurface>(root, "m_LayerMask", (LayerMask)(1 << 9));
+            Add<StateManager>(root, "layerDefinitions", SceneData.LayerDefinitions());
+            Add<ConsistentServicesStepper>(root, "simulatingLayerStates", new List<LayerState>(), "pauseLayerStates", new List<LayerState>(), "resetLayerStateTransitions", new List<LayerStateTransition>());
+            Add<TelroDex.Skills.SkillConfigDefaultValueRootBinding>(root, "_injectName", "CurrentSkill");
+            Add<SelectedMinifigureBinding>(Child(root, "SelectedMinifigure"), "_injectName", "SelectedMinifigure");
+            var minifigure = Child(root, "Minifigure");
+            Add<MinifigureAnimatorUpdater>(minifigure, "animator", minifigure.AddComponent<Animator>(), "currentSkillConfigBindingName", "CurrentSkill");
+            Add<FrictionCharacterController_ConsistentStepped>(minifigure, "_massDistributionRays", new List<ProjectAgentRaySetting>());
+            Add<SelectMinifigureOnEnable>(minifigure, "selectedMinifigureRootBindingName", "SelectedMinifigure");
+            var camera = Child(root, "MainCamera");
+            camera.tag = "MainCamera";
+            camera.transform.position = new Vector3(0, 50, 0);
+            camera.transform.rotation = Quaternion.Euler(90, 0, 0);
+            var view = Add<Camera>(camera, "m_Orthographic", true, "m_OrthographicSize", 60f);
+            // A raised step of ground, on the surface's layer, under the cursor.
+            var step = Child(root, "Step");
+            step.layer = 9;
+            step.transform.position = new Vector3(30, 1, 40);
+            step.AddComponent<BoxCollider>().size = new Vector3(20, 2, 20);
+            var indicator = UnityHost.CreatePrefab("TargetIndicator");
+            Add<PnCSteeringInput>(Child(root, "Steering"), "targetIndicatorPrefab", indicator,
+                "stopOnFingerUpOptionConfig", BoolOption("StopOnFingerUp", "false"), "stopOnMouseUpOptionConfig", BoolOption("StopOnMouseUp", "false"));
+            root.SetActive(true);
+            Frames(5);
+            var player = ReInput.players.GetPlayer(0);
+            Assert.Equal(Vector2.zero, player.GetAxis2D("Horizontal", "Vertical"));
+
+            InputStandIn.mousePosition = view.WorldToScreenPoint(new Vector3(30, 2, 40));
+            InputStandIn.SetMouseButton(0, true);
+            Frames(2);
+
+            // Toward the hit on the step, (30, 40) from the minifigure, as a unit axis.
+            Vector2 axes = player.GetAxis2D("Horizontal", "Vertical");
+            Assert.Equal(0.6f, axes.x, 3);
+            Assert.Equal(0.8f, axes.y, 3);
+            // The indicator's copy (the game names copies with a leading °) stands on the step, not on the plane under the minifigure.
+            var target = GameObject.Find("°TargetIndicator").transform.position;
+            Assert.Equal(0f, Vector3.Distance(new Vector3(30, 2, 40), target), 3);
+        }
+
         static SandboxBrickSetHandler Palette(BrickSet red, BrickSet blue, out BrickSetDefaultValueRootBinding selected, out BrickSetDefaultValueRootBinding picked)
         {
             var root = Root("SandboxPalette");
@@ -275,6 +333,34 @@ namespace Tests
             Frames();
 
             Assert.True(states.IsSet("Windows", "Thanks"));
+        }
+
+        [Fact] // J60
+        public void TheShowFloorDemoMutesTheMixerWithoutInputAndAKeyBringsTheSoundBack()
+        {
+            var mixer = new AudioMixer();
+            mixer.ExposeParameter("MasterVolume", 0f);
+            var root = Root("ShowFloor");
+            root.AddComponent<HierarchyServicesProvider>();
+            InputServices(root, new UserData());
+            root.AddComponent<PointerTypeSetter_Rewired>();
+            var playing = Add<BoolRootBinding>(root, "_injectName", "DemoVideoPlaying");
+            Add<SHOWFLOORDEMOVideoHandler>(Child(root, "DemoVideo"), "globalAudioMixerMaster", mixer, "noInputTimerSec", 1f, "demoVideoPlayingBindingName", "DemoVideoPlaying");
+            UnityHost.FrameTime = 0.25f;
+            root.SetActive(true);
+            Frames(3);
+            Assert.True(mixer.GetFloat("MasterVolume", out float volume) && volume == 0f);
+            Assert.False(playing.Data);
+
+            Frames(3);
+            Assert.True(mixer.GetFloat("MasterVolume", out volume) && volume == -80f);
+            Assert.True(playing.Data);
+
+            InputStandIn.SetKey(KeyCode.Space, true);
+            Frames();
+
+            Assert.True(mixer.GetFloat("MasterVolume", out volume) && volume == 0f);
+            Assert.False(playing.Data);
         }
     }
 }

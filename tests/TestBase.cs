@@ -64,6 +64,21 @@ namespace Tests
         }
 
         /// <summary>
+        /// A bool option's config asset with its key and default value.
+        /// </summary>
+        protected static SavedOptionConfig BoolOption(string key, string defaultValue)
+        {
+            var config = ScriptableObject.CreateInstance<SavedOptionConfig>();
+            config.name = "Option_" + key;
+            var settings = new SavedOptionConfig.OptionEntrySettings();
+            Set(settings, "defaultValue", defaultValue);
+            Set(config, "optionKey", key);
+            Set(config, "settings", settings);
+            Set(config, "overrideSettings", new List<SavedOptionConfig.PlatformOptionEntries>());
+            return config;
+        }
+
+        /// <summary>
         /// The path of a folder under the system's temp folder, removed if it is there.
         /// </summary>
         protected static string EmptyFolder(string name)

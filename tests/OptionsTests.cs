@@ -10,18 +10,6 @@ namespace Tests
 {
     public class OptionsTests : TestBase
     {
-        private static SavedOptionConfig BoolOption(string key, string defaultValue)
-        {
-            var config = ScriptableObject.CreateInstance<SavedOptionConfig>();
-            config.name = "Option_" + key;
-            var settings = new SavedOptionConfig.OptionEntrySettings();
-            Set(settings, "defaultValue", defaultValue);
-            Set(config, "optionKey", key);
-            Set(config, "settings", settings);
-            Set(config, "overrideSettings", new List<SavedOptionConfig.PlatformOptionEntries>());
-            return config;
-        }
-
         /// <summary>The option with its menu entry, a prefab with a toggle.</summary>
         private static OptionEntry Entry(SavedOptionConfig config)
         {

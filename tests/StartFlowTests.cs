@@ -86,27 +86,37 @@ namespace Tests
             Assert.False(SceneManager.GetSceneByName("Castle").IsValid());
         }
 
-        [Fact] // J55
-        public void TheCameraDelegatorTurnsAFedRotateAxisIntoItsRotateEvent()
+        /// <summary>
+        /// The camera's input delegator with the scene's input services, under an inactive root. Rewired's configuration maps a
+        /// gamepad's right stick to rotate, and the mouse's left button and wheel to the pointer-down and zoom actions.
+        /// </summary>
+        static Camera_InputDelegator CameraInput(out GameObject root)
         {
             var data = new UserData();
             data.joysticks.Add(new UserData.JoystickData());
-            var map = new UserData.ControllerMapData { controllerType = ControllerType.Joystick, category = "Default" };
-            foreach (var (action, element) in new[] { ("CameraRotateX", 2), ("CameraRotateY", 3) })
+            var stick = new UserData.ControllerMapData { controllerType = ControllerType.Joystick };
+            var mouse = new UserData.ControllerMapData { controllerType = ControllerType.Mouse };
+            foreach (var (map, action, element) in new[] { (stick, "CameraRotateX", 2), (stick, "CameraRotateY", 3), (mouse, "FingerDown", 3), (mouse, "Zoom", 2) })
             {
                 data.actions.Add(action);
                 map.elements.Add(new UserData.ActionElementMapData { action = action, elementId = element });
             }
-            data.actions.AddRange(new[] { "FingerDown", "CameraHorizontal", "CameraVertical", "CameraPanX", "CameraPanY", "Zoom", "Recenter" });
-            data.maps.Add(map);
-            var root = Root("Camera");
+            data.actions.AddRange(new[] { "CameraHorizontal", "CameraVertical", "CameraPanX", "CameraPanY", "Recenter", "CursorHorizontal", "CursorVertical" });
+            data.maps.AddRange(new[] { stick, mouse });
+            root = Root("Camera");
             root.AddComponent<HierarchyServicesProvider>();
             InputServices(root, data);
             Add<StateManager>(root, "layerDefinitions", SceneData.LayerDefinitions());
             Add<BoolRootBinding>(root, "_injectName", "InputModifierDown");
             Add<BrickHandlerMetaRootBinding>(root, "_injectName", "ManipulatedBrickMeta");
-            var camera = Add<Camera_InputDelegator>(Child(root, "CameraInput"), "recenterTransitions", new List<Camera_InputDelegator.RecenterConfig>(),
+            return Add<Camera_InputDelegator>(Child(root, "CameraInput"), "recenterTransitions", new List<Camera_InputDelegator.RecenterConfig>(),
                 "inputModifierDownBindingName", "InputModifierDown");
+        }
+
+        [Fact] // J55
+        public void TheCameraDelegatorTurnsAFedRotateAxisIntoItsRotateEvent()
+        {
+            var camera = CameraInput(out var root);
             root.SetActive(true);
             Frames(3);
             PointerTypeManager.instance.LastPointerType = PointerTypeManager.PointerType.Touch;
@@ -120,6 +130,27 @@ namespace Tests
 
             // value = input * multiplier (1, 1) * touch sensitivity 0.1
             Assert.Equal(new Vector2(0.05f, 0f), rotations[rotations.Count - 1]);
+        }
+
+        [Fact] // J55
+        public void DraggingWithTheMouseRotatesTheCameraByTheCursorsMove()
+        {
+            var camera = CameraInput(out var root);
+            root.AddComponent<PointerTypeSetter_Rewired>();
+            root.AddComponent<CursorInputDelegator_Rewired>();
+            root.AddComponent<ZALVETIA.GameSDK.Cursor.CursorPosition>();
+            root.SetActive(true);
+            Frames(3);
+            var rotations = new List<Vector2>();
+            camera.Rotate += rotations.Add;
+            InputStandIn.mousePosition = new Vector3(500, 300);
+            InputStandIn.SetMouseButton(0, true);
+            Frames(2);
+            InputStandIn.mousePosition = new Vector3(540, 320);
+            Frames();
+
+            // value = the cursor's move * mouse sensitivity 0.5 * multiplier (1, 1)
+            Assert.Equal(new Vector2(20f, 10f), rotations[rotations.Count - 1]);
         }
 
         [Fact] // J56

@@ -5,6 +5,7 @@ using TelroDex.Grid;
 using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.States;
 using ZALVETIA.GameSDK;
+using ZALVETIA.GameSDK.Cursor;
 using UnityEngine;
 
 namespace TelroDex
@@ -20,6 +21,9 @@ namespace TelroDex
 
         [Injected]
         StateManager stateManager;
+
+        [Injected]
+        CursorPositionSnapper cursorPositionSnapper;
 
         bool _allowHighlight;
 
@@ -46,7 +50,8 @@ namespace TelroDex
         {
             yield return InitializationBehaviour.WaitAll(
                 base.AwakeEx(),
-                GetService(out stateManager)
+                GetService(out stateManager),
+                GetService(out cursorPositionSnapper)
             );
         }
 
@@ -113,18 +118,22 @@ namespace TelroDex
         
         /// <summary>
         /// The manipulation lock is polled every frame, and the allowed state is only recomputed
-        /// when it changes.
+        /// when it changes. While highlighting is allowed, the brick under the cursor is picked
+        /// through the main camera into the meta binding.
         /// </summary>
         void Update()
         {
             var isLocked = ElementManipulationLock.IsLocked;
-            if (elementManipulationLocked == isLocked)
+            if (elementManipulationLocked != isLocked)
             {
-                return;
+                elementManipulationLocked = isLocked;
+                UpdateAllowHighlight();
             }
 
-            elementManipulationLocked = isLocked;
-            UpdateAllowHighlight();
+            if (AllowVisualHighlight)
+            {
+                metaRootBinding.SetImmediate(BrickHandlerMeta.GetMeta(Camera.main, cursorPositionSnapper.SnappedCursorPosition_SS));
+            }
         }
     }
 }

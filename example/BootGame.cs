@@ -10,6 +10,7 @@
 // first start), loads its scene behind the loading screen, raises SceneSwapComplete and saves the profile;
 // then Done is true.
 using Type = System.Type;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -137,8 +138,6 @@ static class BootGame
     /// <summary>The startup scene: the scene handler with its hub world, kept for the whole game.</summary>
     static void BuildStartupScene()
     {
-        string lastWorld = Object.FindObjectOfType<WorldProfile>()?.SerializedWorlds?.lastWorld;
-        Debug.Log($"[BootGame] startup scene; last played world in the profile: {(string.IsNullOrEmpty(lastWorld) ? "none (first start)" : lastWorld)}");
         var go = new GameObject("SingleSceneHandler");
         go.SetActive(false);
         handler = go.AddComponent<SingleSceneHandler>();
@@ -162,6 +161,15 @@ static class BootGame
         }
         Object.DontDestroyOnLoad(go);
         go.SetActive(true);
+        handler.StartCoroutine(LogLastWorld());
+    }
+
+    /// <summary>Logs the world the profile names once it has loaded (after the user has signed in).</summary>
+    static IEnumerator LogLastWorld()
+    {
+        yield return new WaitUntil(() => ProfilesHandler.instance.ProfileState == ProfilesHandler.State.Loaded);
+        string lastWorld = Object.FindObjectOfType<WorldProfile>().SerializedWorlds?.lastWorld;
+        Debug.Log($"[BootGame] startup scene; last played world in the profile: {(string.IsNullOrEmpty(lastWorld) ? "none (first start)" : lastWorld)}");
     }
 
     static World World(string name)

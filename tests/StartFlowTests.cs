@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using Rewired;
 using Rewired.Data;
@@ -15,6 +16,7 @@ using ZALVETIA.GameSDK.PlayerInput;
 using ZALVETIA.GameSDK.PlayerInput.Rewired;
 using ZALVETIA.GameSDK.PlayerInput.Rewired.Vibration;
 using ZALVETIA.GameSDK.Profiles;
+using ZALVETIA.UserHandling;
 
 namespace Tests
 {
@@ -49,11 +51,14 @@ namespace Tests
 
             Assert.Equal("Hub", SceneManager.GetActiveScene().name);
             Assert.True(SingleSceneHandler.instance.HubSceneActive);
-            Assert.NotNull(BootGame.ProfileFile);
+            // The profile lies in the signed-in user's folder.
+            Assert.Equal(Path.Combine(Application.persistentDataPath, UserContext.instance.CurrentUser.UserId, "Profile.dat"), BootGame.ProfileFile);
 
             UnityHost.Reset();
+            var log = new List<string>();
+            Application.logMessageReceived += (message, stack, type) => log.Add(message);
             Start(data);
-            Assert.Equal("Hub", Object.FindObjectOfType<WorldProfile>().SerializedWorlds.lastWorld);
+            Assert.Contains("[BootGame] startup scene; last played world in the profile: Hub", log);
             Assert.True(RewardProfile.instance.HasReward("SceneLoadedOnce_Hub"));
         }
 

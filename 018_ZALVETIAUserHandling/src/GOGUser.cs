@@ -18,8 +18,9 @@ namespace ZALVETIA.UserHandling
 		{
 			try
 			{
-				// Waits frame by frame until the platform manager finishes its own setup; sign-in
-				// calls made earlier would fail.
+				// Brings the platform manager up (it may not have woken yet) and waits frame by frame
+				// until it finishes its setup; sign-in calls made earlier would fail.
+				SingletonInitializationBehaviour<GOGManager>.instance.Initialize();
 				while (SingletonInitializationBehaviour<GOGManager>.instance.InitializationPending)
 				{
 					await Task.Yield();

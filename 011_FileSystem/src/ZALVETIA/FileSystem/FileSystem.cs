@@ -79,9 +79,8 @@ namespace ZALVETIA.FileSystem
                     State = SystemState.preparing;
                     
                     // The user context is brought up first and awaited because the backend may
-                    // depend on it; loadResources false keeps this from creating one that does not
-                    // exist yet.
-                    if (SingletonInitializationBehaviour<UserContext>.DoesSingletonInstanceExist(loadResources: false))
+                    // depend on it; it is looked for in the scene, as it may not have woken yet.
+                    if (SingletonInitializationBehaviour<UserContext>.DoesSingletonInstanceExist(searchInHierarchy: true))
                     {
                         UserContext.instance.Initialize();
                         while (UserContext.instance.State == SystemState.preparing)

@@ -80,6 +80,8 @@ static class BootInstructions
     {
         var root = new GameObject("InstructionMachine");
         root.SetActive(false);
+        // The machine and its handlers are found from anywhere, so world scenes' unlockables and points play on it.
+        root.AddComponent<HierarchyServicesProvider>();
         root.AddComponent<InstructionMachine>();
         Set(root.AddComponent<ExcelInstructionBlockProvider>(), "sources", new List<ExcelInstructionBlockProvider.CsvFileConfiguration_Excel>());
         Set(root.AddComponent<AirtableInstructionBlockProvider>(), "sources", new List<AInstructionBlockProvider.CsvFileConfiguration>());

@@ -90,6 +90,9 @@ static class BootInstructions
         {
             Set(handlers.AddComponent(handler), "_instructionName", instruction);
         }
+        // The text a Text line shows, bound by its own name.
+        Set(Child(root, "InstructionText").AddComponent<StringRootBinding>(), "_injectName", "InstructionText");
+        Set(handlers.GetComponent<TextInstructionHandler>(), "textBindingName", "InstructionText");
         // The speech labels of the points, found by the WorldUIText handlers from anywhere.
         var worldUI = Child(root, "WorldUI");
         worldUI.AddComponent<HierarchyServicesProvider>();

@@ -1,5 +1,5 @@
 // A construction spot as the game's world scenes hold it (part 022, issue 9): the spot with its brick
-// registries, bounds, build and no-build volumes and an anchor brick; its palette (brick set handler
+// registries, bounds, build and no-build volumes, an anchor brick and its saved construction; its palette (brick set handler
 // and a slot per brick shape, shown while the spot is selected, which spawns the bricks to build with
 // once the spot's construction is loaded); and the building handlers
 // (brick translator, rotator, selection, errors, construction events, level finish, the constructions
@@ -33,7 +33,10 @@ static class BootBuilding
         // The building's services sit on its root and are found from the spot up the hierarchy.
         var building = new GameObject("Building");
         building.SetActive(false);
-        Set(building.AddComponent<ConstructionSpotRootBinding>(), "_injectName", "SelectedConstructionSpot");
+        // The selected spot is found from anywhere through its services provider (the boot's instruction handlers read it).
+        var selectedSpot = Child(building, "SelectedConstructionSpot");
+        selectedSpot.AddComponent<HierarchyServicesProvider>();
+        Set(selectedSpot.AddComponent<ConstructionSpotRootBinding>(), "_injectName", "SelectedConstructionSpot");
         Set(building.AddComponent<BrickHandlerMetaRootBinding>(), "_injectName", "SelectedBrickMeta");
         Set(building.AddComponent<BrickHandlerMetaRootBinding>(), "_injectName", "ManipulatedBrickMeta");
         building.AddComponent<ConstructionsProfile>();
@@ -82,6 +85,11 @@ static class BootBuilding
         Set(spot, "_instantiationParent", Child(spotObject, "Bricks").transform);
         Set(spot, "_constructionFinishedBindingName", "ConstructionFinished");
         Set(spot, "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
+        // The spot's saved construction, which instruction lines load by name: a 2x2 on the anchor.
+        var saved = new SerializedConstruction { Name = "Default" };
+        saved.Bricks.Add(new SerializedBrick { LegoBrickId = "3003", LegoColorId = 21, Position = new Vector3(0, 24, 0) });
+        Set(spot, "_constructionSpotConstructions", Child(spotObject, "Constructions").AddComponent<SerializedConstructionSpotConstructions>());
+        Set(spot.ConstructionSpotConstructions, "constructions", new List<NamedConstruction> { new NamedConstruction("Default", saved.ToBinary()) });
 
         building.SetActive(true);
     }

@@ -93,6 +93,7 @@ static class BootInstructions
         // The text a Text line shows, bound by its own name.
         Set(Child(root, "InstructionText").AddComponent<StringRootBinding>(), "_injectName", "InstructionText");
         Set(handlers.GetComponent<TextInstructionHandler>(), "textBindingName", "InstructionText");
+        Set(handlers.GetComponent<ConstructionSpotLoadConstructionInstructionHandler>(), "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
         // The speech labels of the points, found by the WorldUIText handlers from anywhere.
         var worldUI = Child(root, "WorldUI");
         worldUI.AddComponent<HierarchyServicesProvider>();

@@ -12,6 +12,7 @@ using TelroDex;
 using TelroDex.Grid;
 using UnityEngine;
 using ZALVETIA.Essentials;
+using ZALVETIA.GameSDK.PlayerInput.Rewired.Vibration;
 using static SceneData;
 
 static class BootBuilding
@@ -46,7 +47,12 @@ static class BootBuilding
         Set(building.AddComponent<ConstructionChangedEventHandler>(), "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
         Set(building.AddComponent<BrickSelectionHandler>(), "metaRootBindingName", "SelectedBrickMeta");
         var shake = Child(building, "CameraShake").AddComponent<CinemachineImpulseTrigger>();
-        Set(building.AddComponent<BrickErrorHandler>(), "cinemachineImpulseTrigger", shake);
+        // A rumble on each error (not one on its own every 0.1 s).
+        var rumble = Child(building, "Rumble").AddComponent<VibrationImpulseTrigger>();
+        Set(rumble, "autoTriggerInLateUpdateInterval", -1f);
+        var errors = building.AddComponent<BrickErrorHandler>();
+        Set(errors, "cinemachineImpulseTrigger", shake);
+        Set(errors, "vibrationImpulseTrigger", rumble);
         building.AddComponent<LevelFinishHandler>();
 
         var spotObject = Child(building, "Spot");

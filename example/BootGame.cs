@@ -110,8 +110,9 @@ static class BootGame
         cursor.AddComponent<CursorPositionSnapper>();
         var stepper = Child(game, "ConsistentServicesStepper").AddComponent<ConsistentServicesStepper>();
         Set(stepper, "simulatingLayerStates", new List<LayerState> { new LayerState("ConstructionSpot", "SimulateMode") });
+        // Leaving simulate mode (back to build mode) stops the simulation and restores the spot; no state of the game pauses it.
         Set(stepper, "pauseLayerStates", new List<LayerState>());
-        Set(stepper, "resetLayerStateTransitions", new List<LayerStateTransition>());
+        Set(stepper, "resetLayerStateTransitions", new List<LayerStateTransition> { LayerStateTransition.FromSpecificToAnyBut(new LayerState("ConstructionSpot", "SimulateMode")) });
         Set(Child(game, "WorldProfile").AddComponent<WorldProfile>(), "worlds", worlds);
         Child(game, "RewardProfile").AddComponent<RewardProfile>();
         Child(game, "SandboxProfile").AddComponent<SandboxProfile>();

@@ -3,8 +3,9 @@
 // and a slot per brick shape, shown while the spot is selected, which spawns the bricks to build with
 // once the spot's construction is loaded); and the building handlers
 // (brick translator, rotator, selection, errors, construction events, level finish, the constructions
-// profile, the colour provider and the selection bindings). The brick configurations, colour and brick
-// set are assets, made here in code with placeholder geometry (a 2x2 and a 2x4 brick, LDraw units).
+// profile, the colour provider and the selection bindings). The brick configurations (with their build,
+// navigate and simulate prefabs), colour and brick set are assets, made here in code with placeholder geometry
+// (a 2x2 and a 2x4 brick, LDraw units).
 // The boot scene's services are expected: profiles, state manager (layers "Diorama", "ConstructionSpot",
 // "Screens", "SpotHUD", "Sky"), input with cursor, reward profile and the consistent services stepper.
 using System.Collections.Generic;
@@ -112,13 +113,18 @@ static class BootBuilding
         Set(slot.AddComponent<BrickSetHandlerToBrickShapeAndColorCountBinding>(), "SourceName", "SlotBrick");
         slot.AddComponent<BrickShapeAndColorCountToCountBinding>();
         slot.AddComponent<BrickPalette>();
-        var reference = Child(slot, "Reference");
-        Set(reference.AddComponent<BrickShapeAndColorDefaultValueRootBinding>(), "defaultValue", shapeAndColor);
-        var visual = Child(reference, "Visual");
-        visual.AddComponent<MeshRenderer>();
-        var referenceBrick = reference.AddComponent<Brick_Base>();
-        Set(referenceBrick, "visualRenderer", visual.GetComponent<MeshRenderer>());
-        Set(referenceBrick, "renderersToToggleInPaletteGhostBrick", new Renderer[0]);
+        Shown<Brick_Base>(Child(slot, "Reference"), shapeAndColor);
+    }
+
+    /// <summary>A brick that is shown but not built (a palette's reference, a navigate or a simulated brick): its shape and visual.</summary>
+    static T Shown<T>(GameObject go, BrickShapeAndColor shapeAndColor) where T : Brick_Base
+    {
+        Set(go.AddComponent<BrickShapeAndColorDefaultValueRootBinding>(), "defaultValue", shapeAndColor);
+        var visual = Child(go, "Visual").AddComponent<MeshRenderer>();
+        var brick = go.AddComponent<T>();
+        Set(brick, "visualRenderer", visual);
+        Set(brick, "renderersToToggleInPaletteGhostBrick", new Renderer[0]);
+        return brick;
     }
 
     /// <summary>A brick shape as its asset holds it.</summary>
@@ -145,23 +151,35 @@ static class BootBuilding
         Set(configuration, "downStuds", down);
         Set(configuration, "rotationalSymmetry", symmetry);
         Set(configuration, "brickSize", new Vector3Int(studsX, 3, studsZ));
+        // The first stud's cell in brick space (its centre lies on a half cell, rounded up), from which the studs count.
+        Set(configuration, "studSpaceOrigin", new Vector3Int(-((studsX - 1) / 2), 0, -((studsZ - 1) / 2)));
         return configuration;
     }
 
-    /// <summary>The build prefab (an asset) of the shape, and the shape with its colour.</summary>
+    /// <summary>The build, navigate and simulate prefabs (assets) of the shape, and the shape with its colour.</summary>
     internal static BrickShapeAndColor ShapeAndColor(BrickConfiguration configuration, BrickColorConfiguration color)
     {
         var shapeAndColor = new BrickShapeAndColor(configuration, color);
         Set(configuration, "buildPrefab", BrickObject(UnityHost.CreatePrefab(configuration.LegoId), shapeAndColor));
+        Set(configuration, "navigatePrefab", Shown<Brick_Base>(UnityHost.CreatePrefab(configuration.LegoId + "_Navigate"), shapeAndColor).gameObject);
+        var simulated = Shown<SimulatedBrick>(UnityHost.CreatePrefab(configuration.LegoId + "_Simulate"), shapeAndColor).gameObject;
+        Collider(simulated, configuration);
+        Set(configuration, "simulatePrefab", simulated);
         return shapeAndColor;
+    }
+
+    static BoxCollider Collider(GameObject go, BrickConfiguration configuration)
+    {
+        var collider = go.AddComponent<BoxCollider>();
+        collider.center = new Vector3(0, 12, 0);
+        collider.size = configuration.LocalBounds.size;
+        return collider;
     }
 
     /// <summary>A brick as its build prefab holds it: collider, state bindings, shape binding and the Brick.</summary>
     internal static GameObject BrickObject(GameObject go, BrickShapeAndColor shapeAndColor)
     {
-        var collider = go.AddComponent<BoxCollider>();
-        collider.center = new Vector3(0, 12, 0);
-        collider.size = shapeAndColor.brickConfiguration.LocalBounds.size;
+        var collider = Collider(go, shapeAndColor.brickConfiguration);
         foreach (var name in new[] { "HasPathToAnchor", "InsideBuildVolume", "BrickError", "InPalette" })
         {
             Set(go.AddComponent<BoolRootBinding>(), "_injectName", name);

@@ -27,21 +27,6 @@ namespace Tests
             public Brick anchor;
         }
 
-        /// <summary>The shape with its colour and its build prefab (as the start makes them), and its simulated copy.</summary>
-        static BrickShapeAndColor ShapeAndColor(BrickConfiguration configuration, BrickColorConfiguration color)
-        {
-            var shapeAndColor = BootBuilding.ShapeAndColor(configuration, color);
-            // The simulated copy: shape binding, collider and the SimulatedBrick.
-            var simulated = UnityHost.CreatePrefab(configuration.LegoId + "_Simulate");
-            var collider = simulated.AddComponent<BoxCollider>();
-            collider.center = new Vector3(0, 12, 0);
-            collider.size = configuration.LocalBounds.size;
-            Add<BrickShapeAndColorDefaultValueRootBinding>(simulated);
-            simulated.AddComponent<SimulatedBrick>();
-            Set(configuration, "simulatePrefab", simulated);
-            return shapeAndColor;
-        }
-
         static Scene Build(string data, params (int shape, Vector3Int position, int rotation)[] levelBricks)
         {
             DataFolder(data);
@@ -52,10 +37,10 @@ namespace Tests
             Set(red, "legoId", 21);
             var colors = ScriptableObject.CreateInstance<BrickColorConfigurationContainer>();
             Set(colors, "colors", new List<BrickColorConfiguration> { red });
-            scene.brick2x2 = ShapeAndColor(BootBuilding.Configuration("3003", 2, 2, RotationalSymmetry.FourFold), red);
-            scene.brick2x4 = ShapeAndColor(BootBuilding.Configuration("3001", 2, 4, RotationalSymmetry.TwoFold), red);
+            scene.brick2x2 = BootBuilding.ShapeAndColor(BootBuilding.Configuration("3003", 2, 2, RotationalSymmetry.FourFold), red);
+            scene.brick2x4 = BootBuilding.ShapeAndColor(BootBuilding.Configuration("3001", 2, 4, RotationalSymmetry.TwoFold), red);
             // Not in the spot's brick set.
-            scene.brick1x2 = ShapeAndColor(BootBuilding.Configuration("3004", 1, 2, RotationalSymmetry.TwoFold), red);
+            scene.brick1x2 = BootBuilding.ShapeAndColor(BootBuilding.Configuration("3004", 1, 2, RotationalSymmetry.TwoFold), red);
             var brickSet = ScriptableObject.CreateInstance<BrickSet>();
             brickSet.Bricks.Add(new BrickShapeAndColorCount(scene.brick2x2, 4, -1));
             brickSet.Bricks.Add(new BrickShapeAndColorCount(scene.brick2x4, 4, -1));

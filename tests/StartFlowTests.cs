@@ -243,7 +243,7 @@ namespace Tests
             profile.GetOrCreateSerializedLevel("Bridge").LevelConstructions.Add(new SerializedLevelConstruction
             {
                 ConstructionName = "Bridge.Slot1",
-                ConstructionData = new SerializedConstruction { Name = "Slot1", Finished = true }.ToBinary()
+                ConstructionData = new SerializedConstruction { Name = "Slot1", Finished = true, Bricks = { new SerializedBrick { LegoBrickId = "3003", LegoColorId = 21, Position = new Vector3(0, 24, 0), BrickValid = true } } }.ToBinary()
             });
             profile.SetSelectedSlot("Bridge", "Slot1");
 
@@ -262,7 +262,9 @@ namespace Tests
 
             var construction = Assert.Single(loaded);
             Assert.Equal("Slot1", construction.Name);
-            Assert.NotNull(loader.transform.Find("ConstructionParent"));
+            // Its brick is shown by the hub's navigate prefab of its shape.
+            var brick = Assert.Single(loader.transform.Find("ConstructionParent").GetComponentsInChildren<Brick_Base>());
+            Assert.Equal("3003_Navigate", brick.name);
         }
 
         [Fact] // J60

@@ -3,7 +3,8 @@
 // and a slot per brick shape, shown while the spot is selected, which spawns the bricks to build with
 // once the spot's construction is loaded); and the building handlers
 // (brick translator, rotator, selection, errors, construction events, level finish, the constructions
-// profile, the colour provider and the selection bindings). The brick configurations (with their build,
+// profile, the colour provider and the selection bindings); and the spot's simulation (physics handler, spawner of
+// simulated bricks, cluster manager, build environment). The brick configurations (with their build,
 // navigate and simulate prefabs), colour and brick set are assets, made here in code with placeholder geometry
 // (a 2x2 and a 2x4 brick, LDraw units).
 // The boot scene's services are expected: profiles, state manager (layers "Diorama", "ConstructionSpot",
@@ -13,7 +14,9 @@ using TelroDex;
 using TelroDex.Grid;
 using UnityEngine;
 using ZALVETIA.Essentials;
+using ZALVETIA.GameSDK.ConsistentPhysics;
 using ZALVETIA.GameSDK.PlayerInput.Rewired.Vibration;
+using ZALVETIA.MRBPhysics;
 using static SceneData;
 
 static class BootBuilding
@@ -98,7 +101,32 @@ static class BootBuilding
         Set(spot, "_constructionSpotConstructions", Child(spotObject, "Constructions").AddComponent<SerializedConstructionSpotConstructions>());
         Set(spot.ConstructionSpotConstructions, "constructions", new List<NamedConstruction> { new NamedConstruction("Default", saved.ToBinary()) });
 
+        // The spot is simulated; what it copies into the simulation beside its bricks: nothing here.
+        Set(spot, "_spotType", ConstructionSpot.ConstructionSpotType.Simulated);
+        Set(spot, "_copyOnSimulate", Child(spotObject, "CopyOnSimulate").transform);
+        Set(spot, "_copyOnSimulate_SimulateOnly", Child(spotObject, "CopyOnSimulate_SimulateOnly").transform);
         building.SetActive(true);
+
+        // The spot's simulation: copies of its active bricks (their simulate prefabs), joined into clusters, in a physics
+        // scene of their own, into which the build environment around the spot moves while it runs.
+        var environment = new GameObject("BuildEnvironment");
+        environment.AddComponent<HierarchyServicesProvider>();
+        Set(environment.AddComponent<TransformDefaultValueRootBinding>(), "_injectName", "BuildEnvironmentPivot");
+        new GameObject("GlobalEntityInstantiator").AddComponent<GlobalEntityInstantiator>();
+        var simulation = new GameObject("Simulation");
+        simulation.SetActive(false);
+        var physics = simulation.AddComponent<ConstructionSpotPhysicsHandler>();
+        Set(physics, "constructionSpotBindingName", "SelectedConstructionSpot");
+        Set(physics, "buildEnvironmentPivotBindingName", "BuildEnvironmentPivot");
+        simulation.AddComponent<SimulatedBrickSpawner>();
+        var cluster = UnityHost.CreatePrefab("Cluster");
+        cluster.AddComponent<Rigidbody>();
+        cluster.AddComponent<ClusterRootBinding>();
+        Set(simulation.AddComponent<BrickClusterManager>(), "clusterPrefab", cluster);
+        Set(simulation.AddComponent<PhysicsManager>(), "MRBPhysicsParameters", ScriptableObject.CreateInstance<PhysicsParameters>());
+        simulation.AddComponent<ChecksumWatcher>();
+        Set(simulation.AddComponent<BoolRootBinding>(), "_injectName", "PlayableSimulationLock");
+        simulation.SetActive(true);
     }
 
     /// <summary>A palette slot: the brick it hands out, its counts, and a reference brick where new ones appear.</summary>

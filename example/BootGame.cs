@@ -1,7 +1,7 @@
 // The game's start (part 022), played as Unity plays it. RegisterScenes adds the build's scenes after the
 // boot scene by the names the game's code uses: the startup scene, the loading screen, the physics scene, the
 // tracker's consent scene (its Yes and No buttons) and the worlds' scenes (blank placeholders for their art;
-// the hub holds BootBuilding's construction spot).
+// the hub holds BootBuilding's construction spot and its simulation).
 // Build fills the boot scene: the boot objects of the other parts (framework, platform and save services,
 // input, instruction machine, log overlay, Razer Chroma), the cursor, the consistent services stepper, the
 // game's profiles, the world bindings and LoadSceneOnEnable, which loads the startup scene once the splash

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Rewired;
 using Rewired.Data;
@@ -12,10 +13,13 @@ using UnityEngine.UI;
 using Xunit;
 using ZALVETIA.Essentials;
 using ZALVETIA.Essentials.States;
+using ZALVETIA.GameSDK;
 using ZALVETIA.GameSDK.PlayerInput;
 using ZALVETIA.GameSDK.PlayerInput.Rewired;
 using ZALVETIA.GameSDK.PlayerInput.Rewired.Vibration;
 using ZALVETIA.GameSDK.Profiles;
+using ZALVETIA.InstructionMachine;
+using ZALVETIA.InstructionMachine.Excel;
 using ZALVETIA.UserHandling;
 
 namespace Tests
@@ -26,7 +30,11 @@ namespace Tests
         static void Start(string data)
         {
             UnityHost.SetDataFolder(data);
-            UnityHost.RegisterScene("Boot", scene => BootGame.Build());
+            UnityHost.RegisterScene("Boot", scene =>
+            {
+                BootGame.Build();
+                BootProgression.Build();
+            });
             BootGame.RegisterScenes();
             Assembly[] game = { typeof(InitializationBehaviour).Assembly, typeof(ZALVETIA.InstructionMachine.InstructionMachine).Assembly, typeof(SingleSceneHandler).Assembly };
             UnityHost.RunRuntimeInitializeOnLoadMethods(true, game);
@@ -51,6 +59,7 @@ namespace Tests
 
             Assert.Equal("Hub", SceneManager.GetActiveScene().name);
             Assert.True(SingleSceneHandler.instance.HubSceneActive);
+            Assert.Equal("Hub", Localizer.Text(SingleSceneHandler.instance.CurrentWorld.WorldNameLokaKey));
             // The profile lies in the signed-in user's folder.
             Assert.Equal(Path.Combine(Application.persistentDataPath, UserContext.instance.CurrentUser.UserId, "Profile.dat"), BootGame.ProfileFile);
 
@@ -87,6 +96,76 @@ namespace Tests
             Assert.True(UnityHost.RunUntil(() => handler.HubSceneActive, 100));
             Assert.Equal(new[] { "Hub>Castle", "Castle>Hub" }, swaps);
             Assert.False(SceneManager.GetSceneByName("Castle").IsValid());
+        }
+
+        /// <summary>The hub's construction spot, entered in build mode and selected, as the game enters it.</summary>
+        static ConstructionSpot EnterSpot()
+        {
+            var spot = Object.FindObjectOfType<ConstructionSpot>();
+            var states = Object.FindObjectOfType<StateManager>();
+            states.Set("Diorama", "ConstructionSpot");
+            states.Set("ConstructionSpot", "BuildMode");
+            Service<ConstructionSpotRootBinding>("SelectedConstructionSpot").SetImmediate(spot);
+            Frames(2);
+            return spot;
+        }
+
+        [Fact] // J14, J46
+        public void AWorldUnlockablePlaysItsSequenceOnTheBootMachineWhichShowsItsTextAndLoadsTheSpotsSavedConstruction()
+        {
+            Start(DataFolder("sequence"));
+            var spot = EnterSpot();
+            // The hub's sequences and an unlockable that plays one once its reward is held.
+            var door = Root("Door");
+            var source = new ExcelInstructionBlockProvider.CsvFileConfiguration_Excel();
+            Set(source, "csv", new TextAsset("Block,Label,Instruction,Parameters\nOpenDoor,,Text,Welcome\n,,ConstructionSpotLoadConstruction,Default\n" +
+                "LoadOther,,ConstructionSpotLoadConstruction,Nowhere\n") { name = "HubSequences" });
+            Add<ExcelInstructionBlockProvider>(door, "sources", new List<ExcelInstructionBlockProvider.CsvFileConfiguration_Excel> { source });
+            var unlockable = Add<PlaySequenceUnlockable>(door, "_id", "Door", "_rewardRequirement", "Key", "sequenceName", "OpenDoor");
+            door.SetActive(true);
+            Frames(2);
+
+            RewardProfile.instance.Reward("Key");
+            Assert.True(UnityHost.RunUntil(() => RewardProfile.instance.HasRewardConsumed(unlockable), 60));
+
+            Assert.Equal("Welcome", Service<StringRootBinding>("InstructionText").Data);
+            Assert.Equal("Hub", SingleSceneHandler.instance.ActiveSceneName);
+            Assert.Contains(spot.BrickRegistry.Elements, x => !x.InPalette && !x.IsAnchor && x.ConstructionSpotSpacePosition == new Vector3Int(0, 24, 0));
+            // A construction the spot does not hold ends the block with an error.
+            var machine = Object.FindObjectOfType<InstructionMachine>();
+            var ended = new List<bool>();
+            machine.Ended += (m, ok) => ended.Add(ok);
+            machine.ExecuteInstructionBlock("LoadOther");
+            Assert.True(UnityHost.RunUntil(() => machine.Idle, 10));
+            Assert.Equal(new[] { false }, ended);
+        }
+
+        [Fact] // J41, J45
+        public void InTheHubsSpotABlockedMoveShowsABrickErrorAndSimulateModeRunsCopiesOfTheBricksUntilBuildMode()
+        {
+            Start(DataFolder("simulate"));
+            var spot = EnterSpot();
+            var brick2x2 = Object.FindObjectsOfType<BrickShapeAndColorDefaultValueRootBinding>().First(x => x.InjectName == "SlotBrick" && x.Data.LegoBrickId == "3003").Data;
+            // A brick at the spot's edge can't move further out: the error shows and the game goes on.
+            Assert.True(BrickInstantiator.TryInstantiateBrickAtSpot(spot, false, brick2x2, new Vector3Int(180, 0, 0), 0, true, out var edge));
+            Assert.False(Object.FindObjectOfType<BrickTranslator2>().MoveOrTeleportSelectedBricks(Vector3Int.right, true, new List<Brick> { edge }));
+            Assert.True(edge.GetComponents<BoolRootBinding>().Single(x => x.InjectName == "BrickError").Data);
+            Assert.True(BrickInstantiator.TryInstantiateBrickAtSpot(spot, false, brick2x2, new Vector3Int(0, 24, 0), 0, true, out _));
+            var stepper = ConsistentServicesStepper.instance;
+            var states = Object.FindObjectOfType<StateManager>();
+
+            states.Set("ConstructionSpot", "SimulateMode");
+            Frames(5);
+            // The brick on the anchor is simulated by a copy in a cluster; the loose one at the edge is not.
+            Assert.Equal(ConsistentServicesStepper.SimulationState.Started, stepper.CurrentSimulationState);
+            Assert.Single(Object.FindObjectsOfType<SimulatedBrick>());
+            Assert.Single(Object.FindObjectsOfType<ZALVETIA.MRBPhysics.ClusterRootBinding>());
+
+            states.Set("ConstructionSpot", "BuildMode");
+            Frames(2);
+            Assert.Equal(ConsistentServicesStepper.SimulationState.Stopped, stepper.CurrentSimulationState);
+            Assert.Empty(Object.FindObjectsOfType<SimulatedBrick>());
+            Assert.Empty(Object.FindObjectsOfType<ZALVETIA.MRBPhysics.ClusterRootBinding>());
         }
 
         [Fact] // J55

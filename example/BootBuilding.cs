@@ -1,10 +1,12 @@
 // A construction spot as the game's world scenes hold it (part 022, issue 9): the spot with its brick
-// registries, bounds, build and no-build volumes and an anchor brick; its palette (brick set handler
+// registries, bounds, build and no-build volumes, an anchor brick and its saved construction; its palette (brick set handler
 // and a slot per brick shape, shown while the spot is selected, which spawns the bricks to build with
 // once the spot's construction is loaded); and the building handlers
 // (brick translator, rotator, selection, errors, construction events, level finish, the constructions
-// profile, the colour provider and the selection bindings). The brick configurations, colour and brick
-// set are assets, made here in code with placeholder geometry (a 2x2 and a 2x4 brick, LDraw units).
+// profile, the colour provider and the selection bindings); and the spot's simulation (physics handler, spawner of
+// simulated bricks, cluster manager, build environment). The brick configurations (with their build,
+// navigate and simulate prefabs), colour and brick set are assets, made here in code with placeholder geometry
+// (a 2x2 and a 2x4 brick, LDraw units).
 // The boot scene's services are expected: profiles, state manager (layers "Diorama", "ConstructionSpot",
 // "Screens", "SpotHUD", "Sky"), input with cursor, reward profile and the consistent services stepper.
 using System.Collections.Generic;
@@ -12,6 +14,9 @@ using TelroDex;
 using TelroDex.Grid;
 using UnityEngine;
 using ZALVETIA.Essentials;
+using ZALVETIA.GameSDK.ConsistentPhysics;
+using ZALVETIA.GameSDK.PlayerInput.Rewired.Vibration;
+using ZALVETIA.MRBPhysics;
 using static SceneData;
 
 static class BootBuilding
@@ -33,7 +38,10 @@ static class BootBuilding
         // The building's services sit on its root and are found from the spot up the hierarchy.
         var building = new GameObject("Building");
         building.SetActive(false);
-        Set(building.AddComponent<ConstructionSpotRootBinding>(), "_injectName", "SelectedConstructionSpot");
+        // The selected spot is found from anywhere through its services provider (the boot's instruction handlers read it).
+        var selectedSpot = Child(building, "SelectedConstructionSpot");
+        selectedSpot.AddComponent<HierarchyServicesProvider>();
+        Set(selectedSpot.AddComponent<ConstructionSpotRootBinding>(), "_injectName", "SelectedConstructionSpot");
         Set(building.AddComponent<BrickHandlerMetaRootBinding>(), "_injectName", "SelectedBrickMeta");
         Set(building.AddComponent<BrickHandlerMetaRootBinding>(), "_injectName", "ManipulatedBrickMeta");
         building.AddComponent<ConstructionsProfile>();
@@ -43,7 +51,12 @@ static class BootBuilding
         Set(building.AddComponent<ConstructionChangedEventHandler>(), "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
         Set(building.AddComponent<BrickSelectionHandler>(), "metaRootBindingName", "SelectedBrickMeta");
         var shake = Child(building, "CameraShake").AddComponent<CinemachineImpulseTrigger>();
-        Set(building.AddComponent<BrickErrorHandler>(), "cinemachineImpulseTrigger", shake);
+        // A rumble on each error (not one on its own every 0.1 s).
+        var rumble = Child(building, "Rumble").AddComponent<VibrationImpulseTrigger>();
+        Set(rumble, "autoTriggerInLateUpdateInterval", -1f);
+        var errors = building.AddComponent<BrickErrorHandler>();
+        Set(errors, "cinemachineImpulseTrigger", shake);
+        Set(errors, "vibrationImpulseTrigger", rumble);
         building.AddComponent<LevelFinishHandler>();
 
         var spotObject = Child(building, "Spot");
@@ -82,8 +95,38 @@ static class BootBuilding
         Set(spot, "_instantiationParent", Child(spotObject, "Bricks").transform);
         Set(spot, "_constructionFinishedBindingName", "ConstructionFinished");
         Set(spot, "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
+        // The spot's saved construction, which instruction lines load by name: a 2x2 on the anchor.
+        var saved = new SerializedConstruction { Name = "Default" };
+        saved.Bricks.Add(new SerializedBrick { LegoBrickId = "3003", LegoColorId = 21, Position = new Vector3(0, 24, 0) });
+        Set(spot, "_constructionSpotConstructions", Child(spotObject, "Constructions").AddComponent<SerializedConstructionSpotConstructions>());
+        Set(spot.ConstructionSpotConstructions, "constructions", new List<NamedConstruction> { new NamedConstruction("Default", saved.ToBinary()) });
 
+        // The spot is simulated; what it copies into the simulation beside its bricks: nothing here.
+        Set(spot, "_spotType", ConstructionSpot.ConstructionSpotType.Simulated);
+        Set(spot, "_copyOnSimulate", Child(spotObject, "CopyOnSimulate").transform);
+        Set(spot, "_copyOnSimulate_SimulateOnly", Child(spotObject, "CopyOnSimulate_SimulateOnly").transform);
         building.SetActive(true);
+
+        // The spot's simulation: copies of its active bricks (their simulate prefabs), joined into clusters, in a physics
+        // scene of their own, into which the build environment around the spot moves while it runs.
+        var environment = new GameObject("BuildEnvironment");
+        environment.AddComponent<HierarchyServicesProvider>();
+        Set(environment.AddComponent<TransformDefaultValueRootBinding>(), "_injectName", "BuildEnvironmentPivot");
+        new GameObject("GlobalEntityInstantiator").AddComponent<GlobalEntityInstantiator>();
+        var simulation = new GameObject("Simulation");
+        simulation.SetActive(false);
+        var physics = simulation.AddComponent<ConstructionSpotPhysicsHandler>();
+        Set(physics, "constructionSpotBindingName", "SelectedConstructionSpot");
+        Set(physics, "buildEnvironmentPivotBindingName", "BuildEnvironmentPivot");
+        simulation.AddComponent<SimulatedBrickSpawner>();
+        var cluster = UnityHost.CreatePrefab("Cluster");
+        cluster.AddComponent<Rigidbody>();
+        cluster.AddComponent<ClusterRootBinding>();
+        Set(simulation.AddComponent<BrickClusterManager>(), "clusterPrefab", cluster);
+        Set(simulation.AddComponent<PhysicsManager>(), "MRBPhysicsParameters", ScriptableObject.CreateInstance<PhysicsParameters>());
+        simulation.AddComponent<ChecksumWatcher>();
+        Set(simulation.AddComponent<BoolRootBinding>(), "_injectName", "PlayableSimulationLock");
+        simulation.SetActive(true);
     }
 
     /// <summary>A palette slot: the brick it hands out, its counts, and a reference brick where new ones appear.</summary>
@@ -98,13 +141,18 @@ static class BootBuilding
         Set(slot.AddComponent<BrickSetHandlerToBrickShapeAndColorCountBinding>(), "SourceName", "SlotBrick");
         slot.AddComponent<BrickShapeAndColorCountToCountBinding>();
         slot.AddComponent<BrickPalette>();
-        var reference = Child(slot, "Reference");
-        Set(reference.AddComponent<BrickShapeAndColorDefaultValueRootBinding>(), "defaultValue", shapeAndColor);
-        var visual = Child(reference, "Visual");
-        visual.AddComponent<MeshRenderer>();
-        var referenceBrick = reference.AddComponent<Brick_Base>();
-        Set(referenceBrick, "visualRenderer", visual.GetComponent<MeshRenderer>());
-        Set(referenceBrick, "renderersToToggleInPaletteGhostBrick", new Renderer[0]);
+        Shown<Brick_Base>(Child(slot, "Reference"), shapeAndColor);
+    }
+
+    /// <summary>A brick that is shown but not built (a palette's reference, a navigate or a simulated brick): its shape and visual.</summary>
+    static T Shown<T>(GameObject go, BrickShapeAndColor shapeAndColor) where T : Brick_Base
+    {
+        Set(go.AddComponent<BrickShapeAndColorDefaultValueRootBinding>(), "defaultValue", shapeAndColor);
+        var visual = Child(go, "Visual").AddComponent<MeshRenderer>();
+        var brick = go.AddComponent<T>();
+        Set(brick, "visualRenderer", visual);
+        Set(brick, "renderersToToggleInPaletteGhostBrick", new Renderer[0]);
+        return brick;
     }
 
     /// <summary>A brick shape as its asset holds it.</summary>
@@ -131,24 +179,37 @@ static class BootBuilding
         Set(configuration, "downStuds", down);
         Set(configuration, "rotationalSymmetry", symmetry);
         Set(configuration, "brickSize", new Vector3Int(studsX, 3, studsZ));
+        // The first stud's cell in brick space (its centre lies on a half cell, rounded up), from which the studs count.
+        Set(configuration, "studSpaceOrigin", new Vector3Int(-((studsX - 1) / 2), 0, -((studsZ - 1) / 2)));
         return configuration;
     }
 
-    /// <summary>The build prefab (an asset) of the shape, and the shape with its colour.</summary>
+    /// <summary>The build, navigate and simulate prefabs (assets) of the shape, and the shape with its colour.</summary>
     internal static BrickShapeAndColor ShapeAndColor(BrickConfiguration configuration, BrickColorConfiguration color)
     {
         var shapeAndColor = new BrickShapeAndColor(configuration, color);
         Set(configuration, "buildPrefab", BrickObject(UnityHost.CreatePrefab(configuration.LegoId), shapeAndColor));
+        Set(configuration, "navigatePrefab", Shown<Brick_Base>(UnityHost.CreatePrefab(configuration.LegoId + "_Navigate"), shapeAndColor).gameObject);
+        var simulated = Shown<SimulatedBrick>(UnityHost.CreatePrefab(configuration.LegoId + "_Simulate"), shapeAndColor).gameObject;
+        Collider(simulated, configuration);
+        Set(configuration, "simulatePrefab", simulated);
         return shapeAndColor;
     }
 
-    /// <summary>A brick as its build prefab holds it: on the Brick layer, collider, state bindings, shape binding and the Brick.</summary>
-    internal static GameObject BrickObject(GameObject go, BrickShapeAndColor shapeAndColor)
+    /// <summary>The brick's collider, on the Brick layer.</summary>
+    static BoxCollider Collider(GameObject go, BrickConfiguration configuration)
     {
         go.layer = LayerMask.NameToLayer("Brick");
         var collider = go.AddComponent<BoxCollider>();
         collider.center = new Vector3(0, 12, 0);
-        collider.size = shapeAndColor.brickConfiguration.LocalBounds.size;
+        collider.size = configuration.LocalBounds.size;
+        return collider;
+    }
+
+    /// <summary>A brick as its build prefab holds it: collider, state bindings, shape binding and the Brick.</summary>
+    internal static GameObject BrickObject(GameObject go, BrickShapeAndColor shapeAndColor)
+    {
+        var collider = Collider(go, shapeAndColor.brickConfiguration);
         foreach (var name in new[] { "HasPathToAnchor", "InsideBuildVolume", "BrickError", "InPalette" })
         {
             Set(go.AddComponent<BoolRootBinding>(), "_injectName", name);

@@ -1,7 +1,7 @@
 // The game's start (part 022), played as Unity plays it. RegisterScenes adds the build's scenes after the
 // boot scene by the names the game's code uses: the startup scene, the loading screen, the physics scene, the
 // tracker's consent scene (its Yes and No buttons) and the worlds' scenes (blank placeholders for their art;
-// the hub holds BootBuilding's construction spot).
+// the hub holds BootBuilding's construction spot and its simulation).
 // Build fills the boot scene: the boot objects of the other parts (framework, platform and save services,
 // input, instruction machine, log overlay, Razer Chroma), the cursor, the consistent services stepper, the
 // game's profiles, the world bindings and LoadSceneOnEnable, which loads the startup scene once the splash
@@ -10,6 +10,7 @@
 // first start), loads its scene behind the loading screen, raises SceneSwapComplete and saves the profile;
 // then Done is true.
 using Type = System.Type;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -109,8 +110,9 @@ static class BootGame
         cursor.AddComponent<CursorPositionSnapper>();
         var stepper = Child(game, "ConsistentServicesStepper").AddComponent<ConsistentServicesStepper>();
         Set(stepper, "simulatingLayerStates", new List<LayerState> { new LayerState("ConstructionSpot", "SimulateMode") });
+        // Leaving simulate mode (back to build mode) stops the simulation and restores the spot; no state of the game pauses it.
         Set(stepper, "pauseLayerStates", new List<LayerState>());
-        Set(stepper, "resetLayerStateTransitions", new List<LayerStateTransition>());
+        Set(stepper, "resetLayerStateTransitions", new List<LayerStateTransition> { LayerStateTransition.FromSpecificToAnyBut(new LayerState("ConstructionSpot", "SimulateMode")) });
         Set(Child(game, "WorldProfile").AddComponent<WorldProfile>(), "worlds", worlds);
         Child(game, "RewardProfile").AddComponent<RewardProfile>();
         Child(game, "SandboxProfile").AddComponent<SandboxProfile>();
@@ -137,8 +139,6 @@ static class BootGame
     /// <summary>The startup scene: the scene handler with its hub world, kept for the whole game.</summary>
     static void BuildStartupScene()
     {
-        string lastWorld = Object.FindObjectOfType<WorldProfile>()?.SerializedWorlds?.lastWorld;
-        Debug.Log($"[BootGame] startup scene; last played world in the profile: {(string.IsNullOrEmpty(lastWorld) ? "none (first start)" : lastWorld)}");
         var go = new GameObject("SingleSceneHandler");
         go.SetActive(false);
         handler = go.AddComponent<SingleSceneHandler>();
@@ -162,6 +162,15 @@ static class BootGame
         }
         Object.DontDestroyOnLoad(go);
         go.SetActive(true);
+        handler.StartCoroutine(LogLastWorld());
+    }
+
+    /// <summary>Logs the world the profile names once it has loaded (after the user has signed in).</summary>
+    static IEnumerator LogLastWorld()
+    {
+        yield return new WaitUntil(() => ProfilesHandler.instance.ProfileState == ProfilesHandler.State.Loaded);
+        string lastWorld = Object.FindObjectOfType<WorldProfile>().SerializedWorlds?.lastWorld;
+        Debug.Log($"[BootGame] startup scene; last played world in the profile: {(string.IsNullOrEmpty(lastWorld) ? "none (first start)" : lastWorld)}");
     }
 
     static World World(string name)

@@ -80,6 +80,8 @@ static class BootInstructions
     {
         var root = new GameObject("InstructionMachine");
         root.SetActive(false);
+        // The machine and its handlers are found from anywhere, so world scenes' unlockables and points play on it.
+        root.AddComponent<HierarchyServicesProvider>();
         root.AddComponent<InstructionMachine>();
         Set(root.AddComponent<ExcelInstructionBlockProvider>(), "sources", new List<ExcelInstructionBlockProvider.CsvFileConfiguration_Excel>());
         Set(root.AddComponent<AirtableInstructionBlockProvider>(), "sources", new List<AInstructionBlockProvider.CsvFileConfiguration>());
@@ -88,6 +90,10 @@ static class BootInstructions
         {
             Set(handlers.AddComponent(handler), "_instructionName", instruction);
         }
+        // The text a Text line shows, bound by its own name.
+        Set(Child(root, "InstructionText").AddComponent<StringRootBinding>(), "_injectName", "InstructionText");
+        Set(handlers.GetComponent<TextInstructionHandler>(), "textBindingName", "InstructionText");
+        Set(handlers.GetComponent<ConstructionSpotLoadConstructionInstructionHandler>(), "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
         // The speech labels of the points, found by the WorldUIText handlers from anywhere.
         var worldUI = Child(root, "WorldUI");
         worldUI.AddComponent<HierarchyServicesProvider>();

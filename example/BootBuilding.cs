@@ -3,7 +3,8 @@
 // and a slot per brick shape, shown while the spot is selected, which spawns the bricks to build with
 // once the spot's construction is loaded); and the building handlers
 // (brick translator, rotator, selection, errors, construction events, level finish, the constructions
-// profile, the colour provider and the selection bindings); and the spot's simulation (physics handler, spawner of
+// profile, the colour provider and the selection bindings); the level's camera and the building's input (highlighting,
+// selection, moving, jumping and removing bricks by mouse); and the spot's simulation (physics handler, spawner of
 // simulated bricks, cluster manager, build environment). The brick configurations (with their build,
 // navigate and simulate prefabs), colour and brick set are assets, made here in code with placeholder geometry
 // (a 2x2 and a 2x4 brick, LDraw units).
@@ -14,6 +15,7 @@ using TelroDex;
 using TelroDex.Grid;
 using UnityEngine;
 using ZALVETIA.Essentials;
+using ZALVETIA.Essentials.States;
 using ZALVETIA.GameSDK.ConsistentPhysics;
 using ZALVETIA.GameSDK.PlayerInput.Rewired.Vibration;
 using ZALVETIA.MRBPhysics;
@@ -101,6 +103,38 @@ static class BootBuilding
         Set(spot, "_constructionSpotConstructions", Child(spotObject, "Constructions").AddComponent<SerializedConstructionSpotConstructions>());
         Set(spot.ConstructionSpotConstructions, "constructions", new List<NamedConstruction> { new NamedConstruction("Default", saved.ToBinary()) });
 
+        // The level's camera, looking straight down on the spot.
+        var camera = new GameObject("Main Camera");
+        camera.tag = "MainCamera";
+        camera.transform.SetPositionAndRotation(new Vector3(0, 500, 0), Quaternion.Euler(90, 0, 0));
+        var lens = camera.AddComponent<Camera>();
+        lens.orthographic = true;
+        lens.orthographicSize = 250;
+
+        // The building's input: while the spot is in build mode the brick under the cursor is highlighted, a click
+        // selects it, a drag moves the selected brick and the remove action removes the brick under the cursor.
+        var input = Child(building, "Input");
+        foreach (var name in new[] { "HighlightedBrickMeta", "GizmoBrickMeta" })
+        {
+            Set(input.AddComponent<BrickHandlerMetaRootBinding>(), "_injectName", name);
+        }
+        foreach (var name in new[] { "BuildDown", "AxisWasLockedOnDown", "InputModifierDown" })
+        {
+            Set(input.AddComponent<BoolRootBinding>(), "_injectName", name);
+        }
+        var highlighting = input.AddComponent<BrickHighlightingHandler>();
+        Set(highlighting, "metaRootBindingName", "HighlightedBrickMeta");
+        Set(highlighting, "activeStates", new List<LayerState> { new LayerState("ConstructionSpot", "BuildMode") });
+        Set(input.AddComponent<BrickSelector_Rewired>(), "buildDownBindingName", "BuildDown");
+        Set(input.AddComponent<BrickMoving_InputDelegator>(), "modifierBindingName", "InputModifierDown");
+        Set(input.AddComponent<BrickJump_InputDelegator>(), "modifierBindingName", "InputModifierDown");
+        var mover = input.AddComponent<BrickMover>();
+        Set(mover, "buildDownBindingName", "BuildDown");
+        Set(mover, "axisWasLockedOnDownBindingName", "AxisWasLockedOnDown");
+        Set(mover, "modifierBindingName", "InputModifierDown");
+        input.AddComponent<BrickRemover_Rewired>();
+        Set(input.AddComponent<BrickBuilder>(), "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
+
         // The spot is simulated; what it copies into the simulation beside its bricks: nothing here.
         Set(spot, "_spotType", ConstructionSpot.ConstructionSpotType.Simulated);
         Set(spot, "_copyOnSimulate", Child(spotObject, "CopyOnSimulate").transform);
@@ -129,7 +163,7 @@ static class BootBuilding
         simulation.SetActive(true);
     }
 
-    /// <summary>A palette slot: the brick it hands out, its counts, and a reference brick where new ones appear.</summary>
+    /// <summary>A palette slot: the brick it hands out, its counts, and a reference brick with the slot's area where new ones appear.</summary>
     static void Slot(GameObject palette, BrickShapeAndColor shapeAndColor, Vector3 position)
     {
         var slot = Child(palette, shapeAndColor.LegoBrickId);
@@ -141,16 +175,23 @@ static class BootBuilding
         Set(slot.AddComponent<BrickSetHandlerToBrickShapeAndColorCountBinding>(), "SourceName", "SlotBrick");
         slot.AddComponent<BrickShapeAndColorCountToCountBinding>();
         slot.AddComponent<BrickPalette>();
-        Shown<Brick_Base>(Child(slot, "Reference"), shapeAndColor);
+        // The slot's area, where the palette looks for the brick it handed out.
+        Collider(Shown<Brick_Base>(Child(slot, "Reference"), shapeAndColor).gameObject, shapeAndColor.brickConfiguration, false);
     }
 
     /// <summary>A brick that is shown but not built (a palette's reference, a navigate or a simulated brick): its shape and visual.</summary>
     static T Shown<T>(GameObject go, BrickShapeAndColor shapeAndColor) where T : Brick_Base
     {
         Set(go.AddComponent<BrickShapeAndColorDefaultValueRootBinding>(), "defaultValue", shapeAndColor);
-        var visual = Child(go, "Visual").AddComponent<MeshRenderer>();
-        var brick = go.AddComponent<T>();
+        return Visual(go.AddComponent<T>());
+    }
+
+    /// <summary>The brick's visual: a child with its renderer.</summary>
+    static T Visual<T>(T brick) where T : Brick_Base
+    {
+        var visual = Child(brick.gameObject, "Visual").AddComponent<MeshRenderer>();
         Set(brick, "visualRenderer", visual);
+        Set(brick, "visualTransform", visual.transform);
         Set(brick, "renderersToToggleInPaletteGhostBrick", new Renderer[0]);
         return brick;
     }
@@ -196,17 +237,17 @@ static class BootBuilding
         return shapeAndColor;
     }
 
-    /// <summary>The brick's collider, on the Brick layer.</summary>
-    static BoxCollider Collider(GameObject go, BrickConfiguration configuration)
+    /// <summary>The brick's collider, on the Brick layer if it is a brick (a palette slot's is not).</summary>
+    static BoxCollider Collider(GameObject go, BrickConfiguration configuration, bool brick = true)
     {
-        go.layer = LayerMask.NameToLayer("Brick");
+        go.layer = LayerMask.NameToLayer(brick ? "Brick" : "Default");
         var collider = go.AddComponent<BoxCollider>();
         collider.center = new Vector3(0, 12, 0);
         collider.size = configuration.LocalBounds.size;
         return collider;
     }
 
-    /// <summary>A brick as its build prefab holds it: collider, state bindings, shape binding and the Brick.</summary>
+    /// <summary>A brick as its build prefab holds it: collider, state bindings, shape binding, the Brick and its visual.</summary>
     internal static GameObject BrickObject(GameObject go, BrickShapeAndColor shapeAndColor)
     {
         var collider = Collider(go, shapeAndColor.brickConfiguration);
@@ -221,7 +262,7 @@ static class BootBuilding
         var shape = go.AddComponent<BrickShapeAndColorDefaultValueRootBinding>();
         Set(shape, "defaultValue", shapeAndColor);
         Set(shape, "setDefaultOnEnable", DefaultValueRootBinding<BrickShapeAndColor>.RebindType.Always);
-        var brick = go.AddComponent<Brick>();
+        var brick = Visual(go.AddComponent<Brick>());
         Set(brick, "hasPathToAnchorBindingName", "HasPathToAnchor");
         Set(brick, "isCompletelyInsideBuildVolumeBindingName", "InsideBuildVolume");
         Set(brick, "brickActiveBindingName", "BrickActive");

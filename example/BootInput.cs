@@ -1,6 +1,6 @@
 // The boot scene's input objects (part 014): Rewired's input manager with the input configuration
 // (the actions the game's input code names, mapped on the keyboard in the "Default" and "Menu"
-// categories), an event system, the pointer type manager with its Rewired setter, and the
+// categories, and the building's on the mouse), an event system, the pointer type manager with its Rewired setter, and the
 // controller-meta and control-map handlers, each with the serialized values the scene would give
 // it. PointerTypeManager, CSTouchInput and PointerTypeSetter_Rewired also run their
 // [RuntimeInitializeOnLoadMethod]s, which the start calls.
@@ -24,6 +24,9 @@ static class BootInput
         ("Left", KeyCode.LeftArrow), ("Right", KeyCode.RightArrow),
     };
 
+    /// <summary>Actions on the mouse's buttons (Rewired's element 3 is the left button, 4 the right one).</summary>
+    static readonly (string action, int button)[] MouseButtons = { ("SelectBrick", 3), ("GrabBrick", 3), ("RemoveBrick", 4) };
+
     public static void Build()
     {
         var input = new GameObject("Input");
@@ -42,7 +45,8 @@ static class BootInput
     static UserData Configuration()
     {
         var data = new UserData();
-        data.actions.AddRange(new[] { "Submit", "Up", "Down", "Left", "Right", "Horizontal", "Vertical", "CursorHorizontal", "CursorVertical" });
+        data.actions.AddRange(new[] { "Submit", "Up", "Down", "Left", "Right", "Horizontal", "Vertical", "CursorHorizontal", "CursorVertical",
+            "SelectBrick", "GrabBrick", "RemoveBrick", "Cancel", "MoveBrick" });
         data.mapCategories.Add("Menu");
         foreach (var category in data.mapCategories)
         {
@@ -53,6 +57,13 @@ static class BootInput
             }
             data.maps.Add(map);
         }
+        // The building's mouse: the left button selects and grabs a brick, the right one removes it.
+        var mouse = new UserData.ControllerMapData { controllerType = ControllerType.Mouse };
+        foreach (var (action, button) in MouseButtons)
+        {
+            mouse.elements.Add(new UserData.ActionElementMapData { action = action, elementId = button });
+        }
+        data.maps.Add(mouse);
         return data;
     }
 }

@@ -93,7 +93,11 @@ static class BootInstructions
         // The text a Text line shows, bound by its own name.
         Set(Child(root, "InstructionText").AddComponent<StringRootBinding>(), "_injectName", "InstructionText");
         Set(handlers.GetComponent<TextInstructionHandler>(), "textBindingName", "InstructionText");
-        Set(handlers.GetComponent<ConstructionSpotLoadConstructionInstructionHandler>(), "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
+        foreach (var spotHandler in new[] { typeof(ConstructionSpotLoadConstructionInstructionHandler), typeof(EvaluateConstructionSpotFlagInstructionHandler),
+            typeof(SwitchSandboxModeActiveInstructionHandler), typeof(WaitForMatchIntersectionEqualsMaskInstructionHandler) })
+        {
+            Set(handlers.GetComponent(spotHandler), "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
+        }
         // The speech labels of the points, found by the WorldUIText handlers from anywhere.
         var worldUI = Child(root, "WorldUI");
         worldUI.AddComponent<HierarchyServicesProvider>();

@@ -111,6 +111,35 @@ namespace Tests
             return spot;
         }
 
+        [Fact] // J41
+        public void InTheHubsSpotTheBrickUnderTheMouseIsHighlightedAClickSelectsItAndADragMovesItUndoably()
+        {
+            Start(DataFolder("picking"));
+            var spot = EnterSpot();
+            var brick2x2 = Object.FindObjectsOfType<BrickShapeAndColorDefaultValueRootBinding>().First(x => x.InjectName == "SlotBrick" && x.Data.LegoBrickId == "3003").Data;
+            Assert.True(BrickInstantiator.TryInstantiateBrickAtSpot(spot, false, brick2x2, new Vector3Int(80, 0, 0), 0, true, out var brick));
+            void Point(float x) => InputStandIn.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(x, 24, 0));
+
+            Point(80);
+            Frames(2);
+            Assert.Equal(brick, Service<BrickHandlerMetaRootBinding>("HighlightedBrickMeta").Data.Brick);
+            InputStandIn.SetMouseButton(0, true);
+            Frames(2);
+            Assert.Equal(brick, Service<BrickHandlerMetaRootBinding>("SelectedBrickMeta").Data.Brick);
+            // The drag, over some frames, to x 120.
+            Point(100);
+            Frames();
+            Point(120);
+            Frames(2);
+            InputStandIn.SetMouseButton(0, false);
+            Frames(2);
+            Assert.Equal(new Vector3Int(120, 0, 0), brick.ConstructionSpotSpacePosition);
+
+            ZALVETIA.Undo.ChangeHistory.Undo();
+            Frames();
+            Assert.Contains(spot.ActiveBricks, x => !x.InPalette && x.ConstructionSpotSpacePosition == new Vector3Int(80, 0, 0));
+        }
+
         [Fact] // J14, J46
         public void AWorldUnlockablePlaysItsSequenceOnTheBootMachineWhichShowsItsTextAndLoadsTheSpotsSavedConstruction()
         {

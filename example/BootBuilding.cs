@@ -3,7 +3,8 @@
 // and a slot per brick shape, shown while the spot is selected, which spawns the bricks to build with
 // once the spot's construction is loaded); and the building handlers
 // (brick translator, rotator, selection, errors, construction events, level finish, the constructions
-// profile, the colour provider and the selection bindings); the level's camera and the building's input (highlighting,
+// profile and handler, the colour provider and the selection bindings); the spot's loader of its saved construction
+// and its graph of paths to the anchor; the level's camera and the building's input (highlighting,
 // selection, moving, jumping and removing bricks by mouse); and the spot's simulation (physics handler, spawner of
 // simulated bricks, cluster manager, build environment). The brick configurations (with their build,
 // navigate and simulate prefabs), colour and brick set are assets, made here in code with placeholder geometry
@@ -60,6 +61,7 @@ static class BootBuilding
         Set(errors, "cinemachineImpulseTrigger", shake);
         Set(errors, "vibrationImpulseTrigger", rumble);
         building.AddComponent<LevelFinishHandler>();
+        building.AddComponent<ConstructionsHandler>();
 
         var spotObject = Child(building, "Spot");
         var bounds = Volume(spotObject, "Bounds", new Vector3(0, 100, 0), new Vector3(400, 200, 400));
@@ -134,6 +136,15 @@ static class BootBuilding
         Set(mover, "modifierBindingName", "InputModifierDown");
         input.AddComponent<BrickRemover_Rewired>();
         Set(input.AddComponent<BrickBuilder>(), "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
+
+        // The spot's saved construction is loaded when it starts, and its bricks' paths to the anchor are kept in a graph.
+        var navMesh = spotObject.AddComponent<TelroDex.NavMeshBuilder>();
+        Set(navMesh, "navMeshSurface", spotObject.AddComponent<UnityEngine.AI.NavMeshSurface>());
+        Set(navMesh, "visibilityCondition", "Diorama:Navigate");
+        Set(navMesh, "selectedMinifigureBindingName", "SelectedMinifigure");
+        Set(building.AddComponent<SelectedMinifigureBinding>(), "_injectName", "SelectedMinifigure");
+        spotObject.AddComponent<ConstructionSpotInitialSavegameLoader>();
+        Set(spotObject.AddComponent<ConstructionSpotBuildGraphHandler>(), "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
 
         // The spot is simulated; what it copies into the simulation beside its bricks: nothing here.
         Set(spot, "_spotType", ConstructionSpot.ConstructionSpotType.Simulated);

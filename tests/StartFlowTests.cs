@@ -140,6 +140,29 @@ namespace Tests
             Assert.Contains(spot.ActiveBricks, x => !x.InPalette && x.ConstructionSpotSpacePosition == new Vector3Int(80, 0, 0));
         }
 
+        [Fact] // J44
+        public void AConstructionLoadedFromTheProfileFinishesTheHubsLevelOnceItMeetsTheCriteria()
+        {
+            Start(DataFolder("finish"));
+            var spot = Object.FindObjectOfType<ConstructionSpot>();
+            int finished = 0;
+            Object.FindObjectOfType<LevelFinishHandler>().LevelFinished += () => finished++;
+            var goal = Root("Goal");
+            goal.transform.SetParent(spot.transform, false);
+            Add<FinishCriteria_ValidBrickCount>(goal, "count", 2);
+            goal.SetActive(true);
+            var saved = new SerializedConstruction { Name = "1" };
+            foreach (var z in new[] { 0, 40 })
+                saved.Bricks.Add(new SerializedBrick { LegoBrickId = "3003", LegoColorId = 21, Position = new Vector3(0, 24, z), BrickValid = true });
+            Object.FindObjectOfType<ConstructionsProfile>().SaveConstructionSpotSavegame(spot, saved, false);
+            EnterSpot();
+
+            ConstructionsHandler.instance.LoadSavegameIntoSpot(spot, "1", ConstructionsProfile.ConstructionLoadOrder.SlotSaved);
+            Frames(3);
+
+            Assert.Equal(1, finished);
+        }
+
         [Fact] // J14, J46
         public void AWorldUnlockablePlaysItsSequenceOnTheBootMachineWhichShowsItsTextAndLoadsTheSpotsSavedConstruction()
         {
@@ -186,9 +209,9 @@ namespace Tests
 
             states.Set("ConstructionSpot", "SimulateMode");
             Frames(5);
-            // The brick on the anchor is simulated by a copy in a cluster; the loose one at the edge is not.
+            // The anchor and the brick on it are simulated by copies in one cluster; the loose one at the edge is not.
             Assert.Equal(ConsistentServicesStepper.SimulationState.Started, stepper.CurrentSimulationState);
-            Assert.Single(Object.FindObjectsOfType<SimulatedBrick>());
+            Assert.Equal(2, Object.FindObjectsOfType<SimulatedBrick>().Length);
             Assert.Single(Object.FindObjectsOfType<ZALVETIA.MRBPhysics.ClusterRootBinding>());
 
             states.Set("ConstructionSpot", "BuildMode");

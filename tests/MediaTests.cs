@@ -101,8 +101,8 @@ namespace Tests
 
             stage.SetActive(true);
             Frames();
+            // The director plays on awake, as the scene's does.
             Assert.Same(receiver, director.GetGenericBinding(track));
-            director.Play();
             Assert.True(UnityHost.RunUntil(() => lamp.lit.Count > 0, 60));
             Frames(30);
 

@@ -1,15 +1,15 @@
 // A construction spot as the game's world scenes hold it (part 022, issue 9): the spot with its brick
 // registries, bounds, build and no-build volumes, an anchor brick and its saved construction; its palette (brick set handler
-// and a slot per brick shape, shown while the spot is selected, which spawns the bricks to build with
+// and a slot per brick shape, shown while the spot is selected and in build mode, which spawns the bricks to build with
 // once the spot's construction is loaded); and the building handlers
 // (brick translator, rotator, selection, errors, construction events, level finish, the constructions
-// profile and handler, the colour provider and the selection bindings); the spot's loader of its saved construction
+// handler, the selected spot's savegame handler, the colour provider and the selection bindings); the spot's loader of its saved construction
 // and its graph of paths to the anchor; the level's camera and the building's input (highlighting,
 // selection, moving, jumping and removing bricks by mouse); and the spot's simulation (physics handler, spawner of
 // simulated bricks, cluster manager, build environment). The brick configurations (with their build,
-// navigate and simulate prefabs), colour and brick set are assets, made here in code with placeholder geometry
+// navigate and simulate prefabs), colour and brick set are assets, made once in a run here in code with placeholder geometry
 // (a 2x2 and a 2x4 brick, LDraw units).
-// The boot scene's services are expected: profiles, state manager (layers "Diorama", "ConstructionSpot",
+// The boot scene's services are expected: profiles (the constructions profile among them), state manager (layers "Diorama", "ConstructionSpot",
 // "Screens", "SpotHUD", "Sky"), input with cursor, reward profile and the consistent services stepper.
 using System.Collections.Generic;
 using TelroDex;
@@ -24,19 +24,28 @@ using static SceneData;
 
 static class BootBuilding
 {
-    public static void BuildSpot()
+    static BrickColorConfigurationContainer colors;
+    static BrickShapeAndColor brick2x2, brick2x4;
+    static BrickSet brickSet;
+
+    /// <summary>The spot's assets (colour, shapes with their prefabs, brick set): made once in a run, as a build holds them, for every load of the hub.</summary>
+    public static void MakeAssets()
     {
         var red = ScriptableObject.CreateInstance<BrickColorConfiguration>();
         red.name = "Red";
         Set(red, "legoId", 21);
-        var colors = ScriptableObject.CreateInstance<BrickColorConfigurationContainer>();
+        colors = ScriptableObject.CreateInstance<BrickColorConfigurationContainer>();
         Set(colors, "colors", new List<BrickColorConfiguration> { red });
-        var brick2x2 = ShapeAndColor(Configuration("3003", 2, 2, RotationalSymmetry.FourFold), red);
-        var brick2x4 = ShapeAndColor(Configuration("3001", 2, 4, RotationalSymmetry.TwoFold), red);
-        var brickSet = ScriptableObject.CreateInstance<BrickSet>();
+        brick2x2 = ShapeAndColor(Configuration("3003", 2, 2, RotationalSymmetry.FourFold), red);
+        brick2x4 = ShapeAndColor(Configuration("3001", 2, 4, RotationalSymmetry.TwoFold), red);
+        brickSet = ScriptableObject.CreateInstance<BrickSet>();
         brickSet.name = "SpotBricks";
         brickSet.Bricks.Add(new BrickShapeAndColorCount(brick2x2, 6, -1));
         brickSet.Bricks.Add(new BrickShapeAndColorCount(brick2x4, 6, -1));
+    }
+
+    public static void BuildSpot()
+    {
 
         // The building's services sit on its root and are found from the spot up the hierarchy.
         var building = new GameObject("Building");
@@ -47,7 +56,6 @@ static class BootBuilding
         Set(selectedSpot.AddComponent<ConstructionSpotRootBinding>(), "_injectName", "SelectedConstructionSpot");
         Set(building.AddComponent<BrickHandlerMetaRootBinding>(), "_injectName", "SelectedBrickMeta");
         Set(building.AddComponent<BrickHandlerMetaRootBinding>(), "_injectName", "ManipulatedBrickMeta");
-        building.AddComponent<ConstructionsProfile>();
         Set(building.AddComponent<BrickColorConfigurationsProvider>(), "brickColorsContainer", colors);
         Set(building.AddComponent<BrickTranslator2>(), "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
         Set(building.AddComponent<BrickRotator>(), "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
@@ -62,6 +70,12 @@ static class BootBuilding
         Set(errors, "vibrationImpulseTrigger", rumble);
         building.AddComponent<LevelFinishHandler>();
         building.AddComponent<ConstructionsHandler>();
+        // The selected spot's build is loaded on entering it and saved on leaving it and on leaving build mode, into its slot.
+        Set(building.AddComponent<IntRootBinding>(), "_injectName", "SelectedSlotIdx");
+        var savegame = building.AddComponent<SelectedConstructionSpotSavegameHandler>();
+        Set(savegame, "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
+        Set(savegame, "selectedSlotIdxBindingName", "SelectedSlotIdx");
+        Set(savegame, "autoSaveSelectedSpotTransitions", new List<LayerStateTransition> { LayerStateTransition.FromSpecificToAnyBut(new LayerState("ConstructionSpot", "BuildMode")) });
 
         var spotObject = Child(building, "Spot");
         var bounds = Volume(spotObject, "Bounds", new Vector3(0, 100, 0), new Vector3(400, 200, 400));
@@ -72,7 +86,7 @@ static class BootBuilding
         spotObject.AddComponent<PointOfInterest>();
         BrickObject(Child(Child(spotObject, "Anchors"), "Anchor"), brick2x4);
 
-        // The palette: brick set handler and, shown while the spot is selected, a slot per shape.
+        // The palette: brick set handler and, shown while the spot is selected and in build mode, a slot per shape.
         var palette = Child(spotObject, "Palette");
         var brickSets = palette.AddComponent<BrickSetListDefaultValueRootBinding>();
         Set(brickSets, "_injectName", "BrickSets");
@@ -80,11 +94,11 @@ static class BootBuilding
         Set(brickSets, "setDefaultOnEnable", DefaultValueRootBinding<List<BrickSet>>.RebindType.Always);
         var brickSetHandler = palette.AddComponent<BrickSetHandler>();
         Set(brickSetHandler, "brickSetsBindingName", "BrickSets");
-        Set(palette.AddComponent<ConstructionSpotToConstructionSpotBinding>(), "_injectName", "PaletteSpot");
         var slots = Child(palette, "Slots");
-        var shown = slots.AddComponent<IsSelectedConstructionSpotVisibility>();
+        var shown = slots.AddComponent<ConstructionSpotVisibility>();
         Set(shown, "SourceName", "SelectedConstructionSpot");
-        Set(shown, "Source2Name", "PaletteSpot");
+        Set(shown, "constructionSpotState", new LayerState("ConstructionSpot", "BuildMode"));
+        Set(shown, "visibleWhenInNoSpot", false);
         Slot(slots, brick2x2, new Vector3(-40, 0, 140));
         Slot(slots, brick2x4, new Vector3(40, 0, 140));
 
@@ -258,13 +272,14 @@ static class BootBuilding
         return collider;
     }
 
-    /// <summary>A brick as its build prefab holds it: collider, state bindings, shape binding, the Brick and its visual.</summary>
+    /// <summary>A brick as its build prefab holds it: collider, state bindings (highlighted and selected too), shape binding, the Brick and its visual.</summary>
     internal static GameObject BrickObject(GameObject go, BrickShapeAndColor shapeAndColor)
     {
         var collider = Collider(go, shapeAndColor.brickConfiguration);
-        foreach (var name in new[] { "HasPathToAnchor", "InsideBuildVolume", "BrickError", "InPalette" })
+        var bools = new Dictionary<string, BoolRootBinding>();
+        foreach (var name in new[] { "HasPathToAnchor", "InsideBuildVolume", "BrickError", "InPalette", "Highlighted", "Selected" })
         {
-            Set(go.AddComponent<BoolRootBinding>(), "_injectName", name);
+            Set(bools[name] = go.AddComponent<BoolRootBinding>(), "_injectName", name);
         }
         var active = go.AddComponent<BrickActiveBinding>();
         Set(active, "_injectName", "BrickActive");
@@ -280,6 +295,8 @@ static class BootBuilding
         Set(brick, "brickErrorBindingName", "BrickError");
         Set(brick, "inPaletteBindingName", "InPalette");
         Set(brick, "boxColliders", new[] { collider });
+        Set(brick, "highlightedBinding", bools["Highlighted"]);
+        Set(brick, "selectedBinding", bools["Selected"]);
         return go;
     }
 

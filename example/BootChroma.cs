@@ -4,6 +4,7 @@
 // it runs, disabling the effects manager ends it).
 using System.Collections.Generic;
 using UnityEngine;
+using ZALVETIA.Essentials;
 using ZALVETIA.RazerChroma;
 using static SceneData;
 
@@ -13,6 +14,8 @@ static class BootChroma
     {
         var chroma = new GameObject("RazerChroma");
         chroma.SetActive(false);
+        // Its managers are found from anywhere, as the other boot roots' services are.
+        chroma.AddComponent<HierarchyServicesProvider>();
         chroma.AddComponent<RazerChromaManager>();
         var layer = new RazerChromaEffectsLayer();
         Set(layer, "layerName", "Game");

@@ -1,10 +1,10 @@
 // The game's start (part 022), played as Unity plays it. RegisterScenes adds the build's scenes after the
 // boot scene by the names the game's code uses: the startup scene, the loading screen, the physics scene, the
 // tracker's consent scene (its Yes and No buttons) and the worlds' scenes (blank placeholders for their art;
-// the hub holds BootBuilding's construction spot and its simulation).
+// the hub holds BootBuilding's construction spot and its simulation, with the assets made here once).
 // Build fills the boot scene: the boot objects of the other parts (framework, platform and save services,
 // input, instruction machine, log overlay, Razer Chroma), the cursor, the consistent services stepper, the
-// game's profiles, the world bindings and LoadSceneOnEnable, which loads the startup scene once the splash
+// game's profiles (world, reward, sandbox, constructions), the world bindings and LoadSceneOnEnable, which loads the startup scene once the splash
 // is over. The boot objects live as long as the game (DontDestroyOnLoad). The startup scene holds
 // SingleSceneHandler with the hub World: it picks the last played world from the profile (the hub on the
 // first start), loads its scene behind the loading screen, raises SceneSwapComplete and saves the profile;
@@ -55,6 +55,7 @@ static class BootGame
         saved = false;
         handler = null;
         worlds.Clear();
+        BootBuilding.MakeAssets();
         UnityHost.RegisterScene(StartupScene, scene => BuildStartupScene());
         UnityHost.RegisterScene(LoadingScene, scene => new GameObject("LoadingScreen"));
         UnityHost.RegisterScene(PhysicsScene, null);
@@ -116,6 +117,7 @@ static class BootGame
         Set(Child(game, "WorldProfile").AddComponent<WorldProfile>(), "worlds", worlds);
         Child(game, "RewardProfile").AddComponent<RewardProfile>();
         Child(game, "SandboxProfile").AddComponent<SandboxProfile>();
+        Child(game, "ConstructionsProfile").AddComponent<ConstructionsProfile>();
         Set(Child(game, "CurrentWorld").AddComponent<WorldDefaultValueRootBinding>(), "_injectName", "CurrentWorld");
         Set(Child(game, "SelectedWorld").AddComponent<WorldDefaultValueRootBinding>(), "_injectName", "SelectedWorld");
         Set(Child(game, "CurrentWorldSceneName").AddComponent<StringRootBinding>(), "_injectName", "CurrentWorldSceneName");

@@ -28,7 +28,7 @@ namespace Tests
     public class StartFlowTests : TestBase
     {
         /// <summary>The start as example/ plays it, until the handler has swapped to the world and saved the profile.</summary>
-        static void Start(string data)
+        internal static void Start(string data)
         {
             UnityHost.SetDataFolder(data);
             UnityHost.RegisterScene("Boot", scene =>
@@ -104,9 +104,9 @@ namespace Tests
         {
             var spot = Object.FindObjectOfType<ConstructionSpot>();
             var states = Object.FindObjectOfType<StateManager>();
-            states.Set("Diorama", "ConstructionSpot");
-            states.Set("ConstructionSpot", "BuildMode");
             Service<ConstructionSpotRootBinding>("SelectedConstructionSpot").SetImmediate(spot);
+            states.Set("ConstructionSpot", "BuildMode");
+            states.Set("Diorama", "ConstructionSpot");
             Frames(2);
             return spot;
         }
@@ -123,9 +123,12 @@ namespace Tests
             Point(80);
             Frames(2);
             Assert.Equal(brick, Service<BrickHandlerMetaRootBinding>("HighlightedBrickMeta").Data.Brick);
+            bool Shows(string state) => brick.GetComponents<BoolRootBinding>().Single(x => x.InjectName == state).Data;
+            Assert.True(Shows("Highlighted"));
             InputStandIn.SetMouseButton(0, true);
             Frames(2);
             Assert.Equal(brick, Service<BrickHandlerMetaRootBinding>("SelectedBrickMeta").Data.Brick);
+            Assert.True(Shows("Selected"));
             // The drag, over some frames, to x 120.
             Point(100);
             Frames();
@@ -141,26 +144,48 @@ namespace Tests
         }
 
         [Fact] // J44
-        public void AConstructionLoadedFromTheProfileFinishesTheHubsLevelOnceItMeetsTheCriteria()
+        public void AConstructionSavedOnLeavingTheSpotIsLoadedOnEnteringItAfterAWorldTripAndFinishesTheLevel()
         {
             Start(DataFolder("finish"));
-            var spot = Object.FindObjectOfType<ConstructionSpot>();
+            var spot = EnterSpot();
+            var brick2x2 = Object.FindObjectsOfType<BrickShapeAndColorDefaultValueRootBinding>().First(x => x.InjectName == "SlotBrick" && x.Data.LegoBrickId == "3003").Data;
+            // The spot's default construction (a 2x2 on the anchor) and a second brick, saved on leaving the spot.
+            Assert.True(BrickInstantiator.TryInstantiateBrickAtSpot(spot, false, brick2x2, new Vector3Int(0, 24, 40), 0, true, out _));
+            Object.FindObjectOfType<StateManager>().Set("Diorama", "Navigate");
+            Frames();
+            var handler = SingleSceneHandler.instance;
+            Service<WorldDefaultValueRootBinding>("SelectedWorld").SetImmediate(Object.FindObjectOfType<WorldProfile>().GetWorldByName("Castle"));
+            handler.StartLoadWorldAsync();
+            handler.TransitionIntoLoadedSceneASAP();
+            Assert.True(UnityHost.RunUntil(() => SceneManager.GetActiveScene().name == "Castle", 100));
+            handler.StartLoadHubAsync();
+            handler.TransitionIntoLoadedSceneASAP();
+            Assert.True(UnityHost.RunUntil(() => handler.HubSceneActive, 100));
+            Frames(3);
+
+            spot = Object.FindObjectOfType<ConstructionSpot>();
             int finished = 0;
             Object.FindObjectOfType<LevelFinishHandler>().LevelFinished += () => finished++;
             var goal = Root("Goal");
             goal.transform.SetParent(spot.transform, false);
             Add<FinishCriteria_ValidBrickCount>(goal, "count", 2);
             goal.SetActive(true);
-            var saved = new SerializedConstruction { Name = "1" };
-            foreach (var z in new[] { 0, 40 })
-                saved.Bricks.Add(new SerializedBrick { LegoBrickId = "3003", LegoColorId = 21, Position = new Vector3(0, 24, z), BrickValid = true });
-            Object.FindObjectOfType<ConstructionsProfile>().SaveConstructionSpotSavegame(spot, saved, false);
             EnterSpot();
-
-            ConstructionsHandler.instance.LoadSavegameIntoSpot(spot, "1", ConstructionsProfile.ConstructionLoadOrder.SlotSaved);
             Frames(3);
 
             Assert.Equal(1, finished);
+            Assert.Contains(spot.BrickRegistry.Elements, x => !x.InPalette && x.ConstructionSpotSpacePosition == new Vector3Int(0, 24, 40));
+            // The palette hands out bricks again.
+            Assert.Contains(spot.BrickRegistry.Elements, x => x.InPalette);
+
+            // The clear button empties the spot and saves it so.
+            var clear = Root("Clear");
+            clear.AddComponent<Button>();
+            Add<ClearConstructionButton>(clear, "constructionSpotBindingName", "SelectedConstructionSpot");
+            clear.SetActive(true);
+            Frames();
+            clear.GetComponent<Button>().onClick.Invoke();
+            Assert.Empty(Object.FindObjectOfType<ConstructionsProfile>().GetConstructionSpotSavegame(spot, "0", ConstructionsProfile.ConstructionLoadOrder.SlotSaved).Bricks);
         }
 
         [Fact] // J14, J46
@@ -203,7 +228,6 @@ namespace Tests
             Assert.True(BrickInstantiator.TryInstantiateBrickAtSpot(spot, false, brick2x2, new Vector3Int(180, 0, 0), 0, true, out var edge));
             Assert.False(Object.FindObjectOfType<BrickTranslator2>().MoveOrTeleportSelectedBricks(Vector3Int.right, true, new List<Brick> { edge }));
             Assert.True(edge.GetComponents<BoolRootBinding>().Single(x => x.InjectName == "BrickError").Data);
-            Assert.True(BrickInstantiator.TryInstantiateBrickAtSpot(spot, false, brick2x2, new Vector3Int(0, 24, 0), 0, true, out _));
             var stepper = ConsistentServicesStepper.instance;
             var states = Object.FindObjectOfType<StateManager>();
 
@@ -213,12 +237,15 @@ namespace Tests
             Assert.Equal(ConsistentServicesStepper.SimulationState.Started, stepper.CurrentSimulationState);
             Assert.Equal(2, Object.FindObjectsOfType<SimulatedBrick>().Length);
             Assert.Single(Object.FindObjectsOfType<ZALVETIA.MRBPhysics.ClusterRootBinding>());
+            // The palette's slots show in build mode only.
+            Assert.Empty(Object.FindObjectsOfType<BrickPalette>());
 
             states.Set("ConstructionSpot", "BuildMode");
             Frames(2);
             Assert.Equal(ConsistentServicesStepper.SimulationState.Stopped, stepper.CurrentSimulationState);
             Assert.Empty(Object.FindObjectsOfType<SimulatedBrick>());
             Assert.Empty(Object.FindObjectsOfType<ZALVETIA.MRBPhysics.ClusterRootBinding>());
+            Assert.Equal(2, Object.FindObjectsOfType<BrickPalette>().Length);
         }
 
         /// <summary>
@@ -475,7 +502,7 @@ namespace Tests
             });
             profile.SetSelectedSlot("Bridge", "Slot1");
 
-            // A navigate view of the hub's construction spot, next to the spot's building services.
+            // A navigate view of the hub's construction spot.
             var level = Root("Navigate");
             level.AddComponent<HierarchyServicesProvider>();
             Add<SelectedMinifigureBinding>(level, "_injectName", "SelectedMinifigure");
@@ -484,7 +511,6 @@ namespace Tests
             var loader = Add<NavigateConstructionLoader>(Child(level, "Bridge"), "spotName", "Bridge", "onlyFinished", true);
             var loaded = new List<SerializedConstruction>();
             loader.OnConstructionLoaded += loaded.Add;
-            level.transform.SetParent(profile.transform, false);
             level.SetActive(true);
             Frames(2);
 

@@ -29,7 +29,7 @@ namespace Tests
             SceneData.NameLayers();
             // The clock restarts with every test but the game's statics do not: a high frame rate asked for is let go.
             typeof(FrameRateController).GetField("_highUntil", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
-            // Nor are the brick configurations that were looked up by id: each test makes its own.
+            // Nor are the brick configurations that were looked up by id: each test is a run of its own, with its own assets.
             ((System.Collections.IDictionary)typeof(TelroDex.BrickConfigurationsHandler).GetField("configurationsByLegoId", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         }
 

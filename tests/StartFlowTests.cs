@@ -237,8 +237,9 @@ namespace Tests
             Assert.Equal(ConsistentServicesStepper.SimulationState.Started, stepper.CurrentSimulationState);
             Assert.Equal(2, Object.FindObjectsOfType<SimulatedBrick>().Length);
             Assert.Single(Object.FindObjectsOfType<ZALVETIA.MRBPhysics.ClusterRootBinding>());
-            // The palette's slots show in build mode only.
+            // The palette's slots show in build mode only; leaving it saved the build (the brick on the anchor and the edge one).
             Assert.Empty(Object.FindObjectsOfType<BrickPalette>());
+            Assert.Equal(2, Object.FindObjectOfType<ConstructionsProfile>().GetConstructionSpotSavegame(spot, "0", ConstructionsProfile.ConstructionLoadOrder.SlotSaved).Bricks.Count);
 
             states.Set("ConstructionSpot", "BuildMode");
             Frames(2);

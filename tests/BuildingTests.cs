@@ -54,6 +54,7 @@ namespace Tests
             var selectedSpot = Add<ConstructionSpotRootBinding>(bindings, "_injectName", "SelectedConstructionSpot");
             Add<BrickHandlerMetaRootBinding>(bindings, "_injectName", "SelectedBrickMeta");
             Add<BrickHandlerMetaRootBinding>(bindings, "_injectName", "ManipulatedBrickMeta");
+            Add<BoolRootBinding>(bindings, "_injectName", "InputModifierDown");
             Add<BrickColorConfigurationsProvider>(Child(world, "Colors"), "brickColorsContainer", colors);
             // The boot scene's input: Rewired's input manager, pointer type, cursor and its snapper.
             var input = Child(world, "Input");
@@ -64,6 +65,8 @@ namespace Tests
             var building = Child(world, "Building");
             Add<BrickTranslator2>(building, "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
             Add<BrickRotator>(building, "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
+            Add<BrickRotator_Rewired>(building, "modifierBindingName", "InputModifierDown");
+            Child(building, "RotateButton").AddComponent<UnityEngine.UI.Button>().gameObject.AddComponent<BrickRotateButton>();
             Add<ConstructionChangedEventHandler>(building, "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
             Add<BrickErrorHandler>(building, "cinemachineImpulseTrigger", Add<CinemachineImpulseTrigger>(Child(building, "Shake")));
             Add<LevelFinishHandler>(building);
@@ -158,7 +161,7 @@ namespace Tests
         {
             var scene = Build("build");
             var translator = scene.world.GetComponentInChildren<BrickTranslator2>();
-            var rotator = scene.world.GetComponentInChildren<BrickRotator>();
+            var rotateButton = scene.world.GetComponentInChildren<UnityEngine.UI.Button>();
             Assert.NotNull(ChangeHistory.CurrentContext);
 
             var brick = Placed(scene, scene.brick2x4, new Vector3Int(0, 24, 0));
@@ -176,8 +179,10 @@ namespace Tests
             Frames();
             Assert.Equal(("3001", new Vector3Int(0, 24, 0), 0), Layout(scene).Single());
 
-            brick = scene.spot.ActiveBricks.Single(x => !x.IsAnchor);
-            rotator.RotateClockwise(new BrickHandlerMeta { Brick = brick });
+            // The selected brick turns a quarter turn at a click on the rotate button.
+            scene.world.GetComponentInChildren<BrickHandlerMetaRootBinding>().SetImmediate(new BrickHandlerMeta { Brick = scene.spot.ActiveBricks.Single(x => !x.IsAnchor) });
+            Frames();
+            rotateButton.onClick.Invoke();
             Assert.Equal(("3001", new Vector3Int(0, 24, 0), 90), Layout(scene).Single());
             ChangeHistory.Undo();
             Frames();

@@ -182,7 +182,8 @@ namespace Rewired
 
         public float GetAxis() => _player.GetAxis(actionId);
 
-        public IList<InputActionSourceData> GetCurrentInputSources() => _player.GetCurrentInputSources(actionId);
+        /// <summary>No sources (null) when the event has no player, as the default event data an on-screen button passes.</summary>
+        public IList<InputActionSourceData> GetCurrentInputSources() => _player?.GetCurrentInputSources(actionId);
 
         public bool IsCurrentInputSource(ControllerType controllerType)
         {

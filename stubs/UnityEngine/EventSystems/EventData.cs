@@ -95,7 +95,7 @@ namespace UnityEngine.EventSystems
         public InputButton button { get; set; }
     }
 
-    /// <summary>One hit of an event-system raycast. The stand-in has no raycasters, so none are produced.</summary>
+    /// <summary>One hit of an event-system raycast: a graphic under the pointer, found by a GraphicRaycaster.</summary>
     public struct RaycastResult
     {
         private GameObject m_GameObject;
@@ -123,6 +123,21 @@ namespace UnityEngine.EventSystems
 
     public abstract class BaseRaycaster : UIBehaviour
     {
+        /// <summary>The enabled raycasters, which EventSystem.RaycastAll asks.</summary>
+        internal static readonly List<BaseRaycaster> enabledRaycasters = new List<BaseRaycaster>();
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            enabledRaycasters.Add(this);
+        }
+
+        protected override void OnDisable()
+        {
+            enabledRaycasters.Remove(this);
+            base.OnDisable();
+        }
+
         public abstract Camera eventCamera { get; }
 
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);

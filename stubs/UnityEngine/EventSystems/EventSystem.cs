@@ -1,5 +1,7 @@
-// Stand-in for UnityEngine.EventSystems.EventSystem and ExecuteEvents: selection and event dispatch; no input modules or raycasters.
+// Stand-in for UnityEngine.EventSystems.EventSystem and ExecuteEvents: selection, event dispatch and raycasts through the
+// enabled raycasters; no input modules.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.EventSystems
 {
@@ -80,10 +82,16 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        /// <summary>No raycasters exist in the stand-in: the result list is cleared and left empty.</summary>
+        /// <summary>Clears the list and fills it with the hits of every enabled raycaster, topmost first: the canvas sorted
+        /// highest, then the graphic drawn last.</summary>
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
+            foreach (var raycaster in BaseRaycaster.enabledRaycasters.ToArray())
+                raycaster.Raycast(eventData, raycastResults);
+            var sorted = raycastResults.OrderByDescending(r => r.module.GetComponent<Canvas>()?.sortingOrder ?? 0).ThenByDescending(r => r.depth).ToList();
+            raycastResults.Clear();
+            raycastResults.AddRange(sorted);
         }
 
         public void UpdateModules() { }

@@ -25,6 +25,7 @@ namespace UnityEngine
         public RenderMode renderMode { get { return m_RenderMode; } set { m_RenderMode = value; } }
         public Camera worldCamera { get { return m_Camera; } set { m_Camera = value; } }
         public bool overrideSorting { get { return m_OverrideSorting; } set { m_OverrideSorting = value; } }
+        internal int sortingOrder => m_SortingOrder;
         public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = value; } }
 
         public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;

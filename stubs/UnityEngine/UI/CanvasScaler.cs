@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.UI.CanvasScaler and GraphicRaycaster: their settings held; the scaler computes the scale factor it would give the canvas.
+// Stand-in for UnityEngine.UI.CanvasScaler and GraphicRaycaster: their settings held; the scaler computes the scale factor it would give the
+// canvas; the raycaster finds the canvas's graphics under a screen position.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -75,7 +76,50 @@ namespace UnityEngine.UI
             }
         }
 
-        /// <summary>Nothing is drawn, so nothing is hit.</summary>
-        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
+        /// <summary>
+        /// Appends the canvas's active, enabled graphics that are raycast targets and whose screen rect holds the
+        /// position, topmost (last drawn: later in the hierarchy) first; a CanvasGroup that does not block raycasts
+        /// or an ICanvasRaycastFilter that rejects the point lets the ray through.
+        /// </summary>
+        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
+        {
+            var camera = eventCamera;
+            var graphics = GetComponentsInChildren<Graphic>();
+            for (int depth = graphics.Length - 1; depth >= 0; depth--)
+            {
+                var graphic = graphics[depth];
+                if (!graphic.isActiveAndEnabled || !graphic.raycastTarget || graphic.rectTransform == null
+                    || !RectTransformUtility.ScreenPointToWorldPointInRectangle(graphic.rectTransform, eventData.position, camera, out Vector3 worldPoint)
+                    || !graphic.rectTransform.rect.Contains(graphic.rectTransform.InverseTransformPoint(worldPoint)) || !Hit(graphic.transform, eventData.position, camera))
+                    continue;
+                resultAppendList.Add(new RaycastResult
+                {
+                    gameObject = graphic.gameObject, module = this, depth = depth, worldPosition = worldPoint, screenPosition = eventData.position,
+                    distance = camera != null ? Vector3.Distance(camera.transform.position, worldPoint) : 0f, index = resultAppendList.Count
+                });
+            }
+        }
+
+        private static bool Hit(Transform t, Vector2 position, Camera camera)
+        {
+            bool groups = true;
+            for (; t != null; t = t.parent)
+            {
+                foreach (var component in t.GetComponents<Component>())
+                {
+                    if (component is Behaviour behaviour && !behaviour.isActiveAndEnabled)
+                        continue;
+                    if (component is CanvasGroup group && groups)
+                    {
+                        if (!group.blocksRaycasts)
+                            return false;
+                        groups = !group.ignoreParentGroups;
+                    }
+                    if (component is ICanvasRaycastFilter filter && !filter.IsRaycastLocationValid(position, camera))
+                        return false;
+                }
+            }
+            return true;
+        }
     }
 }

@@ -7,6 +7,9 @@ namespace UnityEngine.UI
     {
         [SerializeField] protected Material m_Material;
         [SerializeField] private Color m_Color = Color.white;
+        [SerializeField] private bool m_RaycastTarget = true;
+
+        internal bool raycastTarget => m_RaycastTarget;
 
         public virtual Color color
         {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
+using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
 using Xunit;
 using ZALVETIA.GameSDK;
@@ -35,6 +36,14 @@ namespace Tests
             var profile = Add<OptionsProfile>(Child(root, "OptionsProfile"));
             Add<OptionsManager>(Child(root, "OptionsManager"), "optionsEntries", new List<OptionEntry> { Entry(vibration), Entry(invert) });
             Add<GameSDKOptionsHandler>(Child(root, "GameSDKOptions"), "savedOption_ControllerVibration", vibration, "savedOption_ControllerRotateInvertH", invert);
+            // The quality level picks a pipeline and renderer data: low (0) without depth priming, high (2) with it.
+            var quality = BoolOption("QualityLevel", "0");
+            Set(quality, "dataType", SavedOptionConfig.OptionDataType.Int);
+            var highData = ScriptableObject.CreateInstance<UniversalRendererData>();
+            highData.depthPrimingMode = DepthPrimingMode.Forced;
+            Add<QualityLevelOptionHandler>(Child(root, "Quality"), "savedOption_qualityLevel", quality,
+                "lowRenderPipeline", UniversalRenderPipelineAsset.Create(), "lowRendererAssets", new ScriptableRendererData[] { ScriptableObject.CreateInstance<UniversalRendererData>() },
+                "highRenderPipeline", UniversalRenderPipelineAsset.Create(), "highRendererAssets", new ScriptableRendererData[] { highData });
             var menu = Child(root, "OptionsMenu");
             Add<OptionsViewCreator>(menu, "instantiationParent", menu.transform);
             var apply = Child(menu, "Apply");
@@ -63,6 +72,12 @@ namespace Tests
             Assert.True(profile.GetBoolOptionValue("ControllerRotateInvertH", out bool inverted) && !inverted);
             Assert.False(Config_GameSDK.ControllerRotateInvertH);
 
+            // The pipeline in use is a copy of the level's, with the renderer made from the level's data.
+            Assert.Equal(DepthPrimingMode.Disabled, ((UniversalRenderer)RuntimeURPInstanceHandler.RenderPipelineAsset.GetRenderer(0)).depthPrimingMode);
+            profile.SetIntOptionValue(quality, 2);
+            Assert.Equal(DepthPrimingMode.Forced, ((UniversalRenderer)RuntimeURPInstanceHandler.RenderPipelineAsset.GetRenderer(0)).depthPrimingMode);
+
+            QualitySettings.renderPipeline = null;
             Config_GameSDK.controllerVibrationEval = null;
             Config_GameSDK.controllerRotateInvertHEval = null;
         }

@@ -49,18 +49,21 @@ namespace UnityEngine.Rendering.Universal
     {
         [SerializeField] private ScriptableRendererData[] m_RendererDataList = new ScriptableRendererData[0];
         [SerializeField] private int m_DefaultRendererIndex;
-        private ScriptableRenderer[] m_Renderers = new ScriptableRenderer[0];
+        private ScriptableRenderer[] m_Renderers;
 
-        /// <summary>
-        /// An asset using the given renderer data (a UniversalRendererData if none). The stand-in makes
-        /// the renderers here, where Unity makes them when the pipeline is first used.
-        /// </summary>
+        /// <summary>An asset using the given renderer data (a UniversalRendererData if none).</summary>
         public static UniversalRenderPipelineAsset Create(params ScriptableRendererData[] rendererData)
         {
             var asset = CreateInstance<UniversalRenderPipelineAsset>();
             asset.m_RendererDataList = rendererData == null || rendererData.Length == 0 ? new ScriptableRendererData[] { CreateInstance<UniversalRendererData>() } : rendererData;
-            asset.m_Renderers = asset.m_RendererDataList.Select(d => d.InternalCreateRenderer()).ToArray();
             return asset;
+        }
+
+        /// <summary>A renderer from each renderer data of the list (none for an empty entry), as Unity makes them when the
+        /// pipeline is first used; QualityLevelOptionHandler calls it by reflection after replacing the list.</summary>
+        private void CreateRenderers()
+        {
+            m_Renderers = m_RendererDataList.Select(d => d != null ? d.InternalCreateRenderer() : null).ToArray();
         }
 
         public ScriptableRenderer scriptableRenderer => GetRenderer(m_DefaultRendererIndex);
@@ -74,9 +77,11 @@ namespace UnityEngine.Rendering.Universal
         /// <summary>1 (off), 2, 4 or 8 samples.</summary>
         public int msaaSampleCount { get => m_MSAA; set => m_MSAA = value; }
 
-        /// <summary>-1 or an index out of range gives the default renderer.</summary>
+        /// <summary>-1 or an index out of range gives the default renderer; the renderers are made at the first call.</summary>
         public ScriptableRenderer GetRenderer(int index)
         {
+            if (m_Renderers == null || m_Renderers.Length != m_RendererDataList.Length)
+                CreateRenderers();
             if (index < 0 || index >= m_Renderers.Length)
                 index = m_DefaultRendererIndex;
             return index < m_Renderers.Length ? m_Renderers[index] : null;

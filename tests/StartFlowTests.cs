@@ -206,6 +206,13 @@ namespace Tests
             Assert.True(BrickInstantiator.TryInstantiateBrickAtSpot(spot, false, brick2x2, new Vector3Int(0, 24, 0), 0, true, out _));
             var stepper = ConsistentServicesStepper.instance;
             var states = Object.FindObjectOfType<StateManager>();
+            var jewel = brick2x2.brickConfiguration.SimulatePrefab;
+            Add<Spot_Jungle_CaveDoorMechanism_Centerpiece>(jewel, "offHierarchy", Child(jewel, "Closed"), "onHierarchy", Child(jewel, "Open")).transform.Find("Open").gameObject.SetActive(false);
+            var ray = Root("LightRay");
+            ray.transform.position = new Vector3(0, 500, 0);
+            var (line, switchTop) = (Child(ray, "Beam").AddComponent<LineRenderer>(), Child(ray, "SwitchTop"));
+            Add<Spot_Jungle_CaveDoorMechanism_LightRay>(ray, "jewelBrickName", "3003", "switchTop", switchTop, "switchBox", Child(ray, "SwitchBox").AddComponent<Rigidbody>(), "line", line);
+            ray.SetActive(true);
 
             states.Set("ConstructionSpot", "SimulateMode");
             Frames(5);
@@ -213,6 +220,10 @@ namespace Tests
             Assert.Equal(ConsistentServicesStepper.SimulationState.Started, stepper.CurrentSimulationState);
             Assert.Equal(2, Object.FindObjectsOfType<SimulatedBrick>().Length);
             Assert.Single(Object.FindObjectsOfType<ZALVETIA.MRBPhysics.ClusterRootBinding>());
+            // The jungle's light ray falls on the jewel (the 2x2's copy) and opens the cave door: its switch and centrepiece.
+            Assert.Equal(Vector3.down * 452, line.GetPosition(1));
+            Assert.False(switchTop.activeSelf);
+            Assert.True(Object.FindObjectsOfType<SimulatedBrick>().Single(x => x.name == "3003").transform.Find("Open").gameObject.activeSelf);
 
             states.Set("ConstructionSpot", "BuildMode");
             Frames(2);

@@ -165,12 +165,13 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
-        private Vector3[] _positions = new Vector3[0];
+        /// <summary>Two positions to begin with, (0,0,0) and (0,0,1), as Unity's new line renderer has.</summary>
+        [SerializeField] private Vector3[] m_Positions = { Vector3.zero, Vector3.forward };
 
         public bool loop { get; set; }
         public Color startColor { get; set; } = Color.white;
 
-        public void SetPosition(int index, Vector3 position) { _positions[index] = position; }
-        public Vector3 GetPosition(int index) => _positions[index];
+        public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
+        public Vector3 GetPosition(int index) => m_Positions[index];
     }
 }

@@ -669,7 +669,7 @@ namespace UnityEngine
 
         internal static IEnumerable<Component> Collect(GameObject go, Type type, bool children, bool includeInactive, bool selfOnly)
         {
-            IEnumerable<GameObject> objects = selfOnly ? new[] { go } : Subtree(go).Where(g => includeInactive || g.activeInHierarchy);
+            IEnumerable<GameObject> objects = selfOnly ? new[] { go } : Subtree(go).Where(g => includeInactive || g.activeForSearch);
             foreach (GameObject g in objects)
             {
                 foreach (Component c in g._components.ToList())

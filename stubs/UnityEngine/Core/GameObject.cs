@@ -79,6 +79,11 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>What GetComponent(s)InChildren count as active: in a scene, active in the hierarchy; in an asset (a prefab,
+        /// in no scene), active by its own and its parents' flags, as Unity finds a prefab's components.</summary>
+        internal bool activeForSearch => transform.root.gameObject._scene != null ? activeInHierarchy
+            : _activeSelf && (transform.parent == null || transform.parent.gameObject.activeForSearch);
+
         [Obsolete("Use activeSelf or activeInHierarchy")]
         public bool active { get => activeInHierarchy; set => SetActive(value); }
 

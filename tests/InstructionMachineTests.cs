@@ -70,7 +70,19 @@ namespace Tests
             Assert.True(root.GetComponent<BoolRootBinding>().Data);
             Assert.Empty(ended);
 
-            InstructionMachine.FireInstructionEvent("Go");
+            // The event comes from an animation state: its behaviour fires it as the animator enters the state.
+            var callbacks = new StateMachineBehaviourCallbackConfiguration();
+            Set(callbacks, "onStateEnter", true);
+            var fire = ScriptableObject.CreateInstance<FireInstructionEventStateMachineBehaviour>();
+            Set(fire, "eventName", "Go");
+            Set(fire, "callbacks", callbacks);
+            var animator = Child(root, "Door").AddComponent<Animator>();
+            animator.runtimeAnimatorController = new RuntimeAnimatorController
+            {
+                triggerTransitions = new Dictionary<string, string> { { "open", "Open" } },
+                stateBehaviours = new Dictionary<string, StateMachineBehaviour[]> { { "Open", new StateMachineBehaviour[] { fire } } },
+            };
+            animator.SetTrigger("open");
             Assert.True(UnityHost.RunUntil(() => machine.Idle, 5));
             Assert.Equal(new[] { true }, ended);
             Assert.False(machine.HasFlag("ignored"));

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine animation as data: Animator (parameters, layers, current state), RuntimeAnimatorController, AnimatorStateInfo, StateMachineBehaviour, AnimationClip, AnimationEvent, Animation; no curves are evaluated, only a clip's time runs and fires its events.
+// Stand-in for UnityEngine animation as data: Animator (parameters, layers, current state, its states' behaviours called), RuntimeAnimatorController, AnimatorStateInfo, StateMachineBehaviour, AnimationClip, AnimationEvent, Animation; no curves are evaluated, only a clip's time runs and fires its events.
 using System.Collections.Generic;
 using System.Text;
 
@@ -59,6 +59,8 @@ namespace UnityEngine
         public Dictionary<string, string> triggerTransitions { get; set; } = new Dictionary<string, string>();
         /// <summary>The clip each base-layer state plays.</summary>
         public Dictionary<string, AnimationClip> stateClips { get; set; } = new Dictionary<string, AnimationClip>();
+        /// <summary>The state machine behaviours on each state (by name), called as an animator enters, stays in and leaves it.</summary>
+        public Dictionary<string, StateMachineBehaviour[]> stateBehaviours { get; set; } = new Dictionary<string, StateMachineBehaviour[]>();
     }
 
     public struct AnimatorStateInfo
@@ -82,6 +84,9 @@ namespace UnityEngine
         private readonly Dictionary<int, int> _ints = new Dictionary<int, int>();
         private readonly Dictionary<int, bool> _bools = new Dictionary<int, bool>();
         private readonly Dictionary<int, AnimatorStateInfo> _currentStates = new Dictionary<int, AnimatorStateInfo>();
+        /// <summary>Per layer: the state played, and the state whose behaviours were entered (with its info).</summary>
+        private readonly Dictionary<int, string> _stateNames = new Dictionary<int, string>();
+        private readonly Dictionary<int, (string name, AnimatorStateInfo info)> _enteredStates = new Dictionary<int, (string, AnimatorStateInfo)>();
         private AnimationClip _clip;
         private float _clipTime;
         private bool _clipEntered;
@@ -103,6 +108,8 @@ namespace UnityEngine
                 _ints.Clear();
                 _bools.Clear();
                 _currentStates.Clear();
+                _stateNames.Clear();
+                _enteredStates.Clear();
                 _clip = null;
                 if (value == null)
                     return;
@@ -185,6 +192,7 @@ namespace UnityEngine
             int layerIndex = layer < 0 ? 0 : layer;
             string layerName = _controller != null && layerIndex < _controller.layerNames.Length ? _controller.layerNames[layerIndex] : "Base Layer";
             int fullPath = hash;
+            _stateNames[layerIndex] = ShortName(stateName, hash);
             if (stateName != null && !stateName.Contains("."))
                 fullPath = StringToHash(layerName + "." + stateName);
             else if (stateName == null && _controller != null && _controller.states.TryGetValue(layerIndex, out var names))
@@ -192,7 +200,10 @@ namespace UnityEngine
                 foreach (var name in names)
                 {
                     if (StringToHash(name) == hash)
+                    {
                         fullPath = StringToHash(layerName + "." + name);
+                        _stateNames[layerIndex] = name;
+                    }
                 }
             }
             _currentStates[layerIndex] = new AnimatorStateInfo
@@ -212,8 +223,10 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Takes a transition whose trigger is set (consuming it) into its state, then runs the base-layer state's clip
-        /// by deltaTime: the events it passes are called, and the clip stops at its end. No curves are evaluated.
+        /// Takes a transition whose trigger is set (consuming it) into its state, calls the state machine behaviours of each
+        /// layer's state (OnStateExit of the state left and OnStateEnter of the state entered, else OnStateUpdate), then runs
+        /// the base-layer state's clip by deltaTime: the events it passes are called, and the clip stops at its end. No
+        /// curves are evaluated.
         /// </summary>
         public void Update(float deltaTime)
         {
@@ -230,6 +243,8 @@ namespace UnityEngine
                 _clipEntered = true;
                 break;
             }
+            foreach (var state in new List<KeyValuePair<int, string>>(_stateNames))
+                CallBehaviours(state.Key, state.Value);
             if (_clip == null)
                 return;
             AnimationClip clip = _clip;
@@ -246,6 +261,25 @@ namespace UnityEngine
                 if ((animationEvent.time > from || entered && animationEvent.time >= from) && animationEvent.time <= _clipTime)
                     gameObject.SendMessage(animationEvent.functionName, SendMessageOptions.RequireReceiver);
             }
+        }
+
+        private void CallBehaviours(int layer, string state)
+        {
+            AnimatorStateInfo info = _currentStates[layer];
+            bool had = _enteredStates.TryGetValue(layer, out var entered);
+            bool enters = !had || entered.name != state;
+            if (had && enters && _controller.stateBehaviours.TryGetValue(entered.name ?? "", out var exited))
+                foreach (StateMachineBehaviour behaviour in exited)
+                    behaviour.OnStateExit(this, entered.info, layer);
+            _enteredStates[layer] = (state, info);
+            if (_controller.stateBehaviours.TryGetValue(state ?? "", out var behaviours))
+                foreach (StateMachineBehaviour behaviour in behaviours)
+                {
+                    if (enters)
+                        behaviour.OnStateEnter(this, info, layer);
+                    else
+                        behaviour.OnStateUpdate(this, info, layer);
+                }
         }
 
         /// <summary>The stand-in's frame step for the active animators (called after the Update phase).</summary>

@@ -282,13 +282,21 @@ namespace UnityEngine
                 }
         }
 
-        /// <summary>The stand-in's frame step for the active animators (called after the Update phase).</summary>
+        /// <summary>The stand-in's frame step for the active animators (called after the Update phase); an exception in one
+        /// (a state machine behaviour's, say) is logged and the others and the frame go on, as Unity does.</summary>
         internal static void UpdateAll()
         {
             foreach (Animator animator in FindObjectsOfType<Animator>())
             {
-                if (animator._controller != null && animator.isActiveAndEnabled)
-                    animator.Update(animator.updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime);
+                try
+                {
+                    if (animator._controller != null && animator.isActiveAndEnabled)
+                        animator.Update(animator.updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime);
+                }
+                catch (System.Exception e)
+                {
+                    Debug.LogException(e, animator);
+                }
             }
         }
     }

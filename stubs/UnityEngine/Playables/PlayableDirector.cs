@@ -143,24 +143,34 @@ namespace UnityEngine.Playables
             _lastTime = time;
         }
 
-        /// <summary>The stand-in's frame step for the playing directors in the game-time modes (called in the Update phase).</summary>
+        /// <summary>
+        /// The stand-in's frame step for the playing directors in the game-time modes (called in the Update phase). An
+        /// exception in a director's update is logged and the others and the frame go on, as Unity does.
+        /// </summary>
         internal static void UpdateAll()
         {
             foreach (PlayableDirector director in FindObjectsOfType<PlayableDirector>())
             {
                 if (!director._playing || !director._graph.IsValid() || director.timeUpdateMode == DirectorUpdateMode.Manual || !director.isActiveAndEnabled)
                     continue;
-                director.time += director.timeUpdateMode == DirectorUpdateMode.UnscaledGameTime ? Time.unscaledDeltaTime : Time.deltaTime;
-                if (director.time >= director.duration)
+                try
                 {
-                    if (director.extrapolationMode == DirectorWrapMode.None)
+                    director.time += director.timeUpdateMode == DirectorUpdateMode.UnscaledGameTime ? Time.unscaledDeltaTime : Time.deltaTime;
+                    if (director.time >= director.duration)
                     {
-                        director.Stop();
-                        continue;
+                        if (director.extrapolationMode == DirectorWrapMode.None)
+                        {
+                            director.Stop();
+                            continue;
+                        }
+                        director.time = director.extrapolationMode == DirectorWrapMode.Loop && director.duration > 0 ? director.time % director.duration : director.duration;
                     }
-                    director.time = director.extrapolationMode == DirectorWrapMode.Loop && director.duration > 0 ? director.time % director.duration : director.duration;
+                    director.EvaluateGraph();
                 }
-                director.EvaluateGraph();
+                catch (System.Exception e)
+                {
+                    Debug.LogException(e, director);
+                }
             }
         }
 

@@ -206,6 +206,7 @@ namespace Tests
             Assert.True(BrickInstantiator.TryInstantiateBrickAtSpot(spot, false, brick2x2, new Vector3Int(0, 24, 0), 0, true, out _));
             var stepper = ConsistentServicesStepper.instance;
             var states = Object.FindObjectOfType<StateManager>();
+            // A jungle light ray above the spot; the 2x2's simulate prefab is the jewel, holding the cave door's centrepiece.
             var jewel = brick2x2.brickConfiguration.SimulatePrefab;
             Add<Spot_Jungle_CaveDoorMechanism_Centerpiece>(jewel, "offHierarchy", Child(jewel, "Closed"), "onHierarchy", Child(jewel, "Open")).transform.Find("Open").gameObject.SetActive(false);
             var ray = Root("LightRay");

@@ -230,6 +230,14 @@ namespace Tests
             Assert.True(edge.GetComponents<BoolRootBinding>().Single(x => x.InjectName == "BrickError").Data);
             var stepper = ConsistentServicesStepper.instance;
             var states = Object.FindObjectOfType<StateManager>();
+            // A jungle light ray above the spot; the 2x2's simulate prefab is the jewel, holding the cave door's centrepiece.
+            var jewel = brick2x2.brickConfiguration.SimulatePrefab;
+            Add<Spot_Jungle_CaveDoorMechanism_Centerpiece>(jewel, "offHierarchy", Child(jewel, "Closed"), "onHierarchy", Child(jewel, "Open")).transform.Find("Open").gameObject.SetActive(false);
+            var ray = Root("LightRay");
+            ray.transform.position = new Vector3(0, 500, 0);
+            var (line, switchTop) = (Child(ray, "Beam").AddComponent<LineRenderer>(), Child(ray, "SwitchTop"));
+            Add<Spot_Jungle_CaveDoorMechanism_LightRay>(ray, "jewelBrickName", "3003", "switchTop", switchTop, "switchBox", Child(ray, "SwitchBox").AddComponent<Rigidbody>(), "line", line);
+            ray.SetActive(true);
 
             states.Set("ConstructionSpot", "SimulateMode");
             Frames(5);
@@ -240,6 +248,10 @@ namespace Tests
             // The palette's slots show in build mode only; leaving it saved the build (the brick on the anchor and the edge one).
             Assert.Empty(Object.FindObjectsOfType<BrickPalette>());
             Assert.Equal(2, Object.FindObjectOfType<ConstructionsProfile>().GetConstructionSpotSavegame(spot, "0", ConstructionsProfile.ConstructionLoadOrder.SlotSaved).Bricks.Count);
+            // The jungle's light ray falls on the jewel (the 2x2's copy) and opens the cave door: its switch and centrepiece.
+            Assert.Equal(Vector3.down * 452, line.GetPosition(1));
+            Assert.False(switchTop.activeSelf);
+            Assert.True(Object.FindObjectsOfType<SimulatedBrick>().Single(x => x.name == "3003").transform.Find("Open").gameObject.activeSelf);
 
             states.Set("ConstructionSpot", "BuildMode");
             Frames(2);

@@ -160,9 +160,21 @@ namespace Tests
             var translator = scene.world.GetComponentInChildren<BrickTranslator2>();
             var rotator = scene.world.GetComponentInChildren<BrickRotator>();
             Assert.NotNull(ChangeHistory.CurrentContext);
+            // The build prefab's material setter, first on it but late in order (1000), colours each brick from the world's material cachers.
+            var template = new Material((Shader)null) { name = "Red" };
+            var subMeshType = new BrickSubMeshType { legoColorId = 21 };
+            subMeshType.variants.Add(new BrickSubMeshType.Variant { shaderKeywordFloat = ShaderKeywordFloat.TopAndSide__Default_AND__LowPrio, material = template });
+            var subMeshTypes = ScriptableObject.CreateInstance<BrickSubMeshTypeContainer>();
+            Set(subMeshTypes, "subMeshTypes", new List<BrickSubMeshType> { subMeshType });
+            Add<BrickSubMeshTypeCacher>(scene.world, "brickSubMeshTypeContainer", subMeshTypes);
+            scene.world.AddComponent<BrickColorMaterialCacher>();
+            var prefab = UnityHost.CreatePrefab("3001");
+            prefab.AddComponent<BrickMaterialSetter>();
+            Set(scene.brick2x4.brickConfiguration, "buildPrefab", BootBuilding.BrickObject(prefab, scene.brick2x4));
 
             var brick = Placed(scene, scene.brick2x4, new Vector3Int(0, 24, 0));
             Assert.Single(Layout(scene));
+            Assert.Equal("Red_21", brick.VisualRenderer.sharedMaterial.name);
             ChangeHistory.Undo();
             Frames();
             Assert.Empty(Layout(scene));
@@ -191,6 +203,7 @@ namespace Tests
             ChangeHistory.Undo();
             Frames();
             Assert.Equal(("3001", new Vector3Int(0, 24, 0), 0), Layout(scene).Single());
+            Assert.Equal("Red_21", scene.spot.ActiveBricks.Single(x => !x.IsAnchor).VisualRenderer.sharedMaterial.name);
         }
 
         [Fact] // J41

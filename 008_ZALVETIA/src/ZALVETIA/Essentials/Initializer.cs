@@ -128,23 +128,19 @@ namespace ZALVETIA.Essentials
 
             while (_lockCount == 0 && _pendingEnables.Count > 0)
             {
-                var enables = _pendingEnables.OrderBy(x => (x as InitializationBehaviour)?.HierarchyDepth ?? 0).ToArray();
+                var enables = _pendingEnables.OrderBy(x => ((DefaultExecutionOrder)System.Attribute.GetCustomAttribute(x.GetType(), typeof(DefaultExecutionOrder)))?.order ?? 0)
+                    .ThenBy(x => (x as InitializationBehaviour)?.HierarchyDepth ?? 0).ToArray();
                 _pendingEnables.Clear();
-                // All of them start before any is enabled, so one that a dependent starts early (a Brick
-                // asking for its bindings) still waits for its turn behind the components before it.
-                _lockCount++;
+                // Each starts and is enabled in Unity's order (execution order, then the object's), as Unity
+                // runs Awake and OnEnable; it starts locked, so one that a dependent starts early (a Brick
+                // asked for by its active binding) still waits for its turn behind the components before it.
                 foreach (var behaviour in enables)
                 {
                     if (behaviour as Object != null)
                     {
+                        _lockCount++;
                         StartInitialization(behaviour, true);
-                    }
-                }
-                _lockCount--;
-                foreach (var behaviour in enables)
-                {
-                    if (behaviour as Object != null)
-                    {
+                        _lockCount--;
                         Enable(behaviour);
                     }
                 }

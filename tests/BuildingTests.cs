@@ -372,6 +372,17 @@ namespace Tests
             clusters.RebuildAllClusters(clusterable, graph);
             Assert.Single(clusters.Clusters);
             Assert.False(clusters.ConstructionBroken);
+
+            // The physics step reports two bodies in an area; its count binding follows.
+            var area = Add<FixedRigidbodyIntersectionArea>(Child(physics, "Area"), "allowedLayerMask", (LayerMask)~0);
+            var count = area.gameObject.AddComponent<AreaToIntersectionCountBinding>();
+            foreach (var body in new[] { Child(physics, "Body1"), Child(physics, "Body2") })
+            {
+                body.AddComponent<Rigidbody>();
+                area.SendMessage("OnTriggerEnter", body.AddComponent<BoxCollider>());
+            }
+            Frames();
+            Assert.Equal(2, count.Data);
         }
     }
 }

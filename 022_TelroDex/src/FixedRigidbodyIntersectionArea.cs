@@ -43,6 +43,7 @@ public class FixedRigidbodyIntersectionArea : ARigidbodyIntersectionArea
         Entered(entered);
         RbEntered?.Invoke(rb);
         IntersectionsChanged?.Invoke();
+        SetChanged();
     }
 
     protected virtual void FixedUpdate()
@@ -62,6 +63,9 @@ public class FixedRigidbodyIntersectionArea : ARigidbodyIntersectionArea
         }
 
         if (changed)
+        {
             IntersectionsChanged?.Invoke();
+            SetChanged();
+        }
     }
 }

@@ -152,6 +152,10 @@ namespace Tests
                 "simulatingLayerStates", new List<LayerState> { new LayerState("Mode", "Simulate") },
                 "pauseLayerStates", new List<LayerState> { new LayerState("Mode", "Build") },
                 "resetLayerStateTransitions", new List<LayerStateTransition>());
+            // A body whose drag clamps its speed on the consistent step.
+            var body = Child(root, "Body").AddComponent<Rigidbody>();
+            body.velocity = new Vector3(10, 0, 0);
+            Add<TelroDex.AdvancedDrag>(body.gameObject, "maxVelocity", 4f);
             root.SetActive(true);
             Frames();
             var calls = new List<string>();
@@ -167,6 +171,7 @@ namespace Tests
             Assert.Equal(steps, ConsistentServicesStepper.Step);
             Assert.Equal(ConsistentServicesStepper.SimulationState.Paused, stepper.CurrentSimulationState);
             Assert.Equal(new[] { "early.init", "late.init", "early.before", "late.before", "early.update", "late.update" }, calls.GetRange(0, 6));
+            Assert.Equal(new Vector3(4, 0, 0), body.velocity);
         }
     }
 }

@@ -7,8 +7,8 @@ using UnityEngine;
 namespace TelroDex
 {
     /// <summary>
-    /// Clamps speed and applies quadratic drag on the consistent physics step. This class never
-    /// registers itself with ConsistentServicesStepper.
+    /// Clamps speed and applies quadratic drag on the consistent physics step, registered with
+    /// ConsistentServicesStepper while enabled.
     /// </summary>
     [RequireComponent(typeof(Rigidbody))]
     public class AdvancedDrag : InitializationBehaviour, IConsistentService
@@ -24,6 +24,18 @@ namespace TelroDex
         public Action InitializeSimulation => null;
         public Action BeforePhysics2D => null;
         public Action UpdateConsistent => UpdateDrag;
+
+        protected override void OnEnableEx()
+        {
+            base.OnEnableEx();
+            ConsistentServicesStepper.RegisterConsistentService(this);
+        }
+
+        protected override void OnDisableEx()
+        {
+            base.OnDisableEx();
+            ConsistentServicesStepper.UnRegisterConsistentService(this);
+        }
 
         protected override IEnumerable AwakeEx()
         {

@@ -135,7 +135,21 @@ namespace Tests
             Add<RewiredButton>(go, "_action", "Submit");
             int clicks = 0;
             button.onClick.AddListener(() => clicks++);
+            // Its label shows the action's glyph from the controller meta table.
+            object glyph = new ControllerMetaTable.ControllerMetaElementContainer();
+            Set(glyph, "tMPTextSpriteTag", "<sprite name=\"A\">");
+            var table = ScriptableObject.CreateInstance<ControllerMetaTable>();
+            Set(table, "mapping", new GenericDictionary<string, ControllerMetaTable.ControllerMetaElementContainer> { ["Action_Bottom_Row_1"] = (ControllerMetaTable.ControllerMetaElementContainer)glyph });
+            var entry = new RewiredControllerMetaHandler.RewiredInputActionControllerMetaHanderMetaTable();
+            Set(entry, "pointerType", PointerType.CONTROLLER);
+            Set(entry, "objectReference", table);
+            Set(root.GetComponent<RewiredControllerMetaHandler>(), "metaTables", new List<RewiredControllerMetaHandler.RewiredInputActionControllerMetaHanderMetaTable> { entry });
+            var text = go.AddComponent<TMPro.TextMeshProUGUI>();
+            Add<ComponentPropertyText>(go, "propertyName", "name", "pattern", "Press <action=\"Submit\"> for {0}", "unityObj", go,
+                "textUpdater", go.AddComponent<RewiredInputActionControllerTMPTagReplacerUITextUpdater>());
             Start(root, PointerType.CONTROLLER);
+            Frames();
+            Assert.Equal("Press <sprite name=\"A\"> for OK", text.text);
 
             Pad.SetButtonValue(ActionBottomRow1, true);
             Frames(2);

@@ -4,8 +4,8 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 
 /// <summary>
-/// Declares only the pattern for action tags, e.g. &lt;action="Jump"&gt;, with no replacement logic
-/// here.
+/// Replaces each action tag, e.g. &lt;action="Jump"&gt;, with the sprite tag of that action's glyph
+/// from the controller meta handler.
 /// </summary>
 public class RewiredInputActionControllerTMPTagReplacerUITextUpdater : AUITextUpdater
 {
@@ -17,6 +17,6 @@ public class RewiredInputActionControllerTMPTagReplacerUITextUpdater : AUITextUp
 
     protected override void UpdateText(string newText)
     {
-        uiText.text = newText;
+        uiText.text = ActionRegex.Replace(newText, x => RewiredControllerMetaHandler.GetActionMeta(x.Value.Split('"')[1]).TMPTextSpriteTag);
     }
 }

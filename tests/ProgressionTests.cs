@@ -146,9 +146,17 @@ namespace Tests
             Add<WardrobeItemBuyButton>(buyGo, "buyableBindingName", "Offer", "equippedBindingName", "Equipped");
             var nextPreset = Child(scene, "NextPreset").AddComponent<UnityEngine.UI.Button>();
             Add<WardrobePresetButton>(nextPreset.gameObject, "SourceName", "WardrobeSlot");
+            var selectedDrawer = Add<MinifigureWardrobe_Drawer_DefaultValueRootBinding>(scene, "_injectName", "SelectedDrawer");
+            Add<MinifigureWardrobe_ResetPreviewOnDrawerBindingChanged>(scene, "sourceName", "SelectedDrawer");
             scene.SetActive(true);
             Frames(3);
             Assert.Same(cap, hat.CurrentMinifigureWardrobeItem);
+
+            // Selecting a drawer drops the preview.
+            wardrobe.PreviewItem(crown);
+            selectedDrawer.SetImmediate(hat);
+            Frames();
+            Assert.Null(hat.CurrentMinifigureWardrobeItemPreview);
 
             // Preview and apply: the drawer wears the previewed item, and the profile is saved.
             wardrobe.PreviewItem(crown);
@@ -317,8 +325,15 @@ namespace Tests
             scene.SetActive(false);
             var machine = Sequencer(scene, "Block,Label,Instruction,Parameters\nOpenGate,,AddFlags,gateOpened\n,,Reward,\n",
                 (typeof(AddFlagsInstructionHandler), "AddFlags"), (typeof(RewardInstructionHandler), "Reward")).GetComponent<InstructionMachine>();
-            Add<PointOfInterestRootBinding>(scene, "_injectName", "SelectedPointOfInterest", "resetOnLayerStateTransition", new ZALVETIA.Essentials.States.LayerStateTransition("", "", ""));
+            var selected = Add<PointOfInterestRootBinding>(scene, "_injectName", "SelectedPointOfInterest", "resetOnLayerStateTransition", new ZALVETIA.Essentials.States.LayerStateTransition("", "", ""));
+            // The selected point's quest text, and the gate's interaction text from its state.
+            Add<ConfigurableLocalizer>(scene, "localisations", new[] { Framework2Tests.Language(Localizer.LanguageId.English, "en", "LC_Open\tWalk through the gate") });
+            Add<PointOfInterestToCurrentPOIStateBinding>(scene, "_injectName", "SelectedState", "SourceName", "SelectedPointOfInterest");
+            var quest = Child(scene, "Quest").AddComponent<TMPro.TextMeshProUGUI>();
+            Add<QuestText>(quest.gameObject, "SourceName", "SelectedState");
+            var interaction = Add<StringRootBinding>(scene, "_injectName", "Interaction");
             var gate = Child(scene, "Gate");
+            Add<PointOfInterestStateInteractionTextBinder>(gate, "targetBindingName", "Interaction");
             gate.AddComponent<PointOfInterest>();
             var state = Add<PointOfInterestState>(gate, "rewardStateMapping", new List<PointOfInterestState.POIRewardStateMapping>
             {
@@ -336,11 +351,15 @@ namespace Tests
             rewards.Reward("GateKey");
             Frames();
             Assert.Equal("Unlocked", state.Data);
+            Assert.Equal("LC_UseUnlocked", interaction.Data);
 
             player.PlaySequence();
             Assert.True(UnityHost.RunUntil(() => machine.Idle && state.Data == "Open", 30));
             Assert.True(machine.HasFlag("gateOpened"));
             Assert.True(rewards.HasReward("GateOpened"));
+            selected.SetImmediate(gate.GetComponent<PointOfInterest>());
+            Frames();
+            Assert.Equal("Walk through the gate", quest.text);
         }
 
         static PointOfInterestState.POIRewardStateMapping StateMapping(string threshold, string state)
@@ -348,6 +367,7 @@ namespace Tests
             var mapping = new PointOfInterestState.POIRewardStateMapping();
             Set(mapping, "_rewardThreshold", threshold);
             Set(mapping, "_state", state);
+            Set(mapping, "_interactionLokaKey", "LC_Use" + state);
             return mapping;
         }
 

@@ -85,18 +85,30 @@ namespace Tests
             Add<WorldDefaultValueRootBinding>(entry, "_injectName", "EntryWorld", "defaultValue", castle);
             Add<SetWorldBindingDataButton>(entry, "SourceName", "EntryWorld", "Source2Name", "SelectedWorld");
             var button = entry.AddComponent<Button>();
+            // The map's Castle marker (kept over scene loads): the map camera looks at it once its scene is loaded.
+            var marker = Root("Map");
+            Object.DontDestroyOnLoad(marker);
+            Add<SceneReferenceDefaultValueRootBinding>(marker, "_injectName", "MarkerScene", "defaultValue", castle.Scenes[0]);
+            var lookAt = Add<TransformDefaultValueRootBinding>(marker, "_injectName", "MapLookAt");
+            Add<CurrentSceneMapCameraTargetBinder>(marker, "cameraLookAt", marker.transform, "loadedSceneNameBindingName", "CurrentWorldSceneName",
+                "correspondingSceneBindingName", "MarkerScene", "cameraLookAtBindingName", "MapLookAt");
+            marker.SetActive(true);
             entry.SetActive(true);
             Frames();
             button.onClick.Invoke();
             handler.StartLoadWorldAsync();
             handler.TransitionIntoLoadedSceneASAP();
             Assert.True(UnityHost.RunUntil(() => SceneManager.GetActiveScene().name == "Castle" && !handler.HubSceneActive && handler.CurrentWorld == castle, 100));
+            Assert.Same(marker.transform, lookAt.Data);
 
             handler.StartLoadHubAsync();
             handler.TransitionIntoLoadedSceneASAP();
             Assert.True(UnityHost.RunUntil(() => handler.HubSceneActive, 100));
             Assert.Equal(new[] { "Hub>Castle", "Castle>Hub" }, swaps);
             Assert.False(SceneManager.GetSceneByName("Castle").IsValid());
+            // Closed here: destroyed by the host's reset after the dependency synchronizer, it would queue work with none left.
+            Object.Destroy(marker);
+            Frames();
         }
 
         /// <summary>The hub's construction spot, entered in build mode and selected, as the game enters it.</summary>

@@ -25,7 +25,7 @@ public class CurrentSceneMapCameraTargetBinder : InitializationBehaviour
         return WaitAll(base.AwakeEx(),
             GetService(out loadedSceneNameBinding, loadedSceneNameBindingName, false, true, true),
             GetService(out correspondingSceneBinding, correspondingSceneBindingName, false, true, true),
-            GetService(out cameraLookAtBinding, cameraLookAtBindingName));
+            GetService(out cameraLookAtBinding, cameraLookAtBindingName, false, true, false));
     }
 
     protected override void OnServiceChanged()

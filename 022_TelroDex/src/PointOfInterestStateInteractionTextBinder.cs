@@ -14,7 +14,7 @@ public class PointOfInterestStateInteractionTextBinder: InitializationBehaviour<
 	{
 		yield return InitializationBehaviour.WaitAll(
 			base.AwakeEx(),
-			GetService(out targetBinding, targetBindingName)
+			GetService(out targetBinding, targetBindingName, false, true, false)
 		);
 	}
 	

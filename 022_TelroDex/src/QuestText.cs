@@ -6,13 +6,13 @@ using TelroDex;
 public class QuestText: UIText_Localized<IBinding<PointOfInterestState>>
 {
 	/// <summary>
-	/// The localization key is "LC_" followed by the bound value's string form; empty while
-	/// unbound.
+	/// The localization key is "LC_" followed by the bound point of interest's current state;
+	/// empty while unbound.
 	/// </summary>
 	protected override string GetText()
 	{
 		return Source.IsBound
-			? Localizer.Text(string.Format("LC_{0}", Source.Data))
+			? Localizer.Text(string.Format("LC_{0}", Source.Data.Data))
 			: "";
 	}
 }

@@ -14,12 +14,13 @@ namespace TelroDex.Wardrobe
         {
             yield return WaitAll(
                 base.AwakeEx(),
-                GetService(out wardrobe));
+                GetService(out wardrobe, null, false, true, false));
         }
         protected override void OnServiceChanged()
         {
             base.OnServiceChanged();
-            // The guard stops re-entry if ResetPreview's SetChanged triggers this handler again.
+            // The wardrobe is got without registering on its change, so ResetPreview's SetChanged does
+            // not call this again; the guard stops a re-entry within the call.
             if (changing) return;
             changing = true;
 

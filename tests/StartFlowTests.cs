@@ -311,6 +311,7 @@ namespace Tests
             minifigure.AddComponent<NavMeshAgent>();
             Add<TelroDex.Skills.SkillConfigDefaultValueRootBinding>(root, "_injectName", "CurrentSkill");
             var figure = Add<MinifigureAnimatorUpdater>(minifigure, "animator", minifigure.AddComponent<Animator>(), "currentSkillConfigBindingName", "CurrentSkill");
+            var figureBinding = Add<MinifigureToMinifigureBinding>(minifigure, "_injectName", "Minifigure");
             var selected = Add<SelectedMinifigureBinding>(Child(root, "SelectedMinifigure"), "_injectName", "SelectedMinifigure");
             // The face: its material setter with its material provider and the eye and mouth targets.
             var face = Child(minifigure, "Face");
@@ -332,8 +333,9 @@ namespace Tests
             selected.Set(figure);
             Frames(2);
 
-            // The face's start-up gets its material provider and finishes.
+            // The face's start-up gets its material provider and finishes; the minifigure's own binding holds it.
             Assert.True(face.GetComponent<MinifigureFacialAnimations_MaterialPropertySetter>().IsInitialized());
+            Assert.Same(figure, figureBinding.Data);
             Assert.Equal(new[] { spot.GetComponent<LandingSpot>() }, root.GetComponent<LandingSpotHandler>().Data);
             var button = Assert.Single(root.GetComponentsInChildren<LandingSpotButton>());
             button.GetComponent<Button>().onClick.Invoke();

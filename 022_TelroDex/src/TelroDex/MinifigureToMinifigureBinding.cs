@@ -3,11 +3,11 @@ using ZALVETIA.Essentials;
 namespace TelroDex
 {
     /// <summary>
-    /// Binding from the MinifigureAnimatorUpdater service to a binding of the same type; the class
-    /// adds nothing.
+    /// Binding from the MinifigureAnimatorUpdater service to a binding of the same type, bound to
+    /// the service itself.
     /// </summary>
     public class MinifigureToMinifigureBinding : ServiceToBinding<MinifigureAnimatorUpdater, MinifigureAnimatorUpdater>
     {
-
+        protected override MinifigureAnimatorUpdater GetData() => Source;
     }
 }

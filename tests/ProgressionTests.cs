@@ -326,11 +326,13 @@ namespace Tests
             var machine = Sequencer(scene, "Block,Label,Instruction,Parameters\nOpenGate,,AddFlags,gateOpened\n,,Reward,\n",
                 (typeof(AddFlagsInstructionHandler), "AddFlags"), (typeof(RewardInstructionHandler), "Reward")).GetComponent<InstructionMachine>();
             var selected = Add<PointOfInterestRootBinding>(scene, "_injectName", "SelectedPointOfInterest", "resetOnLayerStateTransition", new ZALVETIA.Essentials.States.LayerStateTransition("", "", ""));
-            // The selected point's quest text, and the gate's interaction text from its state.
-            Add<ConfigurableLocalizer>(scene, "localisations", new[] { Framework2Tests.Language(Localizer.LanguageId.English, "en", "LC_Open\tWalk through the gate") });
+            // The selected point's quest text, typed in by its tracker, and the gate's interaction text from its state.
+            Add<ConfigurableLocalizer>(scene, "localisations", new[] { Framework2Tests.Language(Localizer.LanguageId.English, "en", "LC_Closed\tFind the key") });
             Add<PointOfInterestToCurrentPOIStateBinding>(scene, "_injectName", "SelectedState", "SourceName", "SelectedPointOfInterest");
             var quest = Child(scene, "Quest").AddComponent<TMPro.TextMeshProUGUI>();
-            Add<QuestText>(quest.gameObject, "SourceName", "SelectedState");
+            var tracker = Add<QuestTrackerTextUpdater>(quest.gameObject, "animator", quest.gameObject.AddComponent<Animator>(), "aniVisibilityParameter", "Visible",
+                "textWriteTime", 0.1f, "newTextShowTime", 0.05f);
+            Add<QuestText>(quest.gameObject, "SourceName", "SelectedState", "textUpdater", tracker);
             var interaction = Add<StringRootBinding>(scene, "_injectName", "Interaction");
             var gate = Child(scene, "Gate");
             Add<PointOfInterestStateInteractionTextBinder>(gate, "targetBindingName", "Interaction");
@@ -347,6 +349,9 @@ namespace Tests
             scene.SetActive(true);
             Frames(3);
             Assert.Equal("Closed", state.Data);
+            // The quest text comes while the empty one is shown: it is typed in, shown, then hidden.
+            selected.SetImmediate(gate.GetComponent<PointOfInterest>());
+            Assert.True(UnityHost.RunUntil(() => { System.Threading.Thread.Sleep(5); return quest.text == "Find the key" && !quest.GetComponent<Animator>().GetBool("Visible"); }, 100));
 
             rewards.Reward("GateKey");
             Frames();
@@ -357,9 +362,6 @@ namespace Tests
             Assert.True(UnityHost.RunUntil(() => machine.Idle && state.Data == "Open", 30));
             Assert.True(machine.HasFlag("gateOpened"));
             Assert.True(rewards.HasReward("GateOpened"));
-            selected.SetImmediate(gate.GetComponent<PointOfInterest>());
-            Frames();
-            Assert.Equal("Walk through the gate", quest.text);
         }
 
         static PointOfInterestState.POIRewardStateMapping StateMapping(string threshold, string state)

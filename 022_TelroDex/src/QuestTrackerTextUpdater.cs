@@ -44,6 +44,7 @@ public class QuestTrackerTextUpdater : AUITextUpdater
             return;
         
         cts = new CancellationTokenSource();
+        var callCts = cts;
         
         try
         {
@@ -142,10 +143,12 @@ public class QuestTrackerTextUpdater : AUITextUpdater
         }
         finally
         {
-            // Marks the text as shown only if this call ran to the end without being cancelled.
-            successfullyShownText = cts != null && !cts.IsCancellationRequested;
-            cts?.Dispose();
-            cts = null;
+            // Marks the text as shown only if this call ran to the end without being cancelled;
+            // a newer call's token is left to that call.
+            successfullyShownText = !callCts.IsCancellationRequested;
+            callCts.Dispose();
+            if(cts == callCts)
+                cts = null;
         }
     }
 }

@@ -163,9 +163,21 @@ namespace Tests
             var translator = scene.world.GetComponentInChildren<BrickTranslator2>();
             var rotateButton = scene.world.GetComponentInChildren<UnityEngine.UI.Button>();
             Assert.NotNull(ChangeHistory.CurrentContext);
+            // The build prefab's material setter, first on it but late in order (1000), colours each brick from the world's material cachers.
+            var template = new Material((Shader)null) { name = "Red" };
+            var subMeshType = new BrickSubMeshType { legoColorId = 21 };
+            subMeshType.variants.Add(new BrickSubMeshType.Variant { shaderKeywordFloat = ShaderKeywordFloat.TopAndSide__Default_AND__LowPrio, material = template });
+            var subMeshTypes = ScriptableObject.CreateInstance<BrickSubMeshTypeContainer>();
+            Set(subMeshTypes, "subMeshTypes", new List<BrickSubMeshType> { subMeshType });
+            Add<BrickSubMeshTypeCacher>(scene.world, "brickSubMeshTypeContainer", subMeshTypes);
+            scene.world.AddComponent<BrickColorMaterialCacher>();
+            var prefab = UnityHost.CreatePrefab("3001");
+            prefab.AddComponent<BrickMaterialSetter>();
+            Set(scene.brick2x4.brickConfiguration, "buildPrefab", BootBuilding.BrickObject(prefab, scene.brick2x4));
 
             var brick = Placed(scene, scene.brick2x4, new Vector3Int(0, 24, 0));
             Assert.Single(Layout(scene));
+            Assert.Equal("Red_21", brick.VisualRenderer.sharedMaterial.name);
             ChangeHistory.Undo();
             Frames();
             Assert.Empty(Layout(scene));
@@ -196,6 +208,7 @@ namespace Tests
             ChangeHistory.Undo();
             Frames();
             Assert.Equal(("3001", new Vector3Int(0, 24, 0), 0), Layout(scene).Single());
+            Assert.Equal("Red_21", scene.spot.ActiveBricks.Single(x => !x.IsAnchor).VisualRenderer.sharedMaterial.name);
         }
 
         [Fact] // J41
@@ -364,6 +377,17 @@ namespace Tests
             clusters.RebuildAllClusters(clusterable, graph);
             Assert.Single(clusters.Clusters);
             Assert.False(clusters.ConstructionBroken);
+
+            // The physics step reports two bodies in an area; its count binding follows.
+            var area = Add<FixedRigidbodyIntersectionArea>(Child(physics, "Area"), "allowedLayerMask", (LayerMask)~0);
+            var count = area.gameObject.AddComponent<AreaToIntersectionCountBinding>();
+            foreach (var body in new[] { Child(physics, "Body1"), Child(physics, "Body2") })
+            {
+                body.AddComponent<Rigidbody>();
+                area.SendMessage("OnTriggerEnter", body.AddComponent<BoxCollider>());
+            }
+            Frames();
+            Assert.Equal(2, count.Data);
         }
     }
 }

@@ -146,9 +146,17 @@ namespace Tests
             Add<WardrobeItemBuyButton>(buyGo, "buyableBindingName", "Offer", "equippedBindingName", "Equipped");
             var nextPreset = Child(scene, "NextPreset").AddComponent<UnityEngine.UI.Button>();
             Add<WardrobePresetButton>(nextPreset.gameObject, "SourceName", "WardrobeSlot");
+            var selectedDrawer = Add<MinifigureWardrobe_Drawer_DefaultValueRootBinding>(scene, "_injectName", "SelectedDrawer");
+            Add<MinifigureWardrobe_ResetPreviewOnDrawerBindingChanged>(scene, "sourceName", "SelectedDrawer");
             scene.SetActive(true);
             Frames(3);
             Assert.Same(cap, hat.CurrentMinifigureWardrobeItem);
+
+            // Selecting a drawer drops the preview.
+            wardrobe.PreviewItem(crown);
+            selectedDrawer.SetImmediate(hat);
+            Frames();
+            Assert.Null(hat.CurrentMinifigureWardrobeItemPreview);
 
             // Preview and apply: the drawer wears the previewed item, and the profile is saved.
             wardrobe.PreviewItem(crown);
@@ -317,8 +325,17 @@ namespace Tests
             scene.SetActive(false);
             var machine = Sequencer(scene, "Block,Label,Instruction,Parameters\nOpenGate,,AddFlags,gateOpened\n,,Reward,\n",
                 (typeof(AddFlagsInstructionHandler), "AddFlags"), (typeof(RewardInstructionHandler), "Reward")).GetComponent<InstructionMachine>();
-            Add<PointOfInterestRootBinding>(scene, "_injectName", "SelectedPointOfInterest", "resetOnLayerStateTransition", new ZALVETIA.Essentials.States.LayerStateTransition("", "", ""));
+            var selected = Add<PointOfInterestRootBinding>(scene, "_injectName", "SelectedPointOfInterest", "resetOnLayerStateTransition", new ZALVETIA.Essentials.States.LayerStateTransition("", "", ""));
+            // The selected point's quest text, typed in by its tracker, and the gate's interaction text from its state.
+            Add<ConfigurableLocalizer>(scene, "localisations", new[] { Framework2Tests.Language(Localizer.LanguageId.English, "en", "LC_Closed\tFind the key") });
+            Add<PointOfInterestToCurrentPOIStateBinding>(scene, "_injectName", "SelectedState", "SourceName", "SelectedPointOfInterest");
+            var quest = Child(scene, "Quest").AddComponent<TMPro.TextMeshProUGUI>();
+            var tracker = Add<QuestTrackerTextUpdater>(quest.gameObject, "animator", quest.gameObject.AddComponent<Animator>(), "aniVisibilityParameter", "Visible",
+                "textWriteTime", 0.1f, "newTextShowTime", 0.05f);
+            Add<QuestText>(quest.gameObject, "SourceName", "SelectedState", "textUpdater", tracker);
+            var interaction = Add<StringRootBinding>(scene, "_injectName", "Interaction");
             var gate = Child(scene, "Gate");
+            Add<PointOfInterestStateInteractionTextBinder>(gate, "targetBindingName", "Interaction");
             gate.AddComponent<PointOfInterest>();
             var state = Add<PointOfInterestState>(gate, "rewardStateMapping", new List<PointOfInterestState.POIRewardStateMapping>
             {
@@ -332,10 +349,14 @@ namespace Tests
             scene.SetActive(true);
             Frames(3);
             Assert.Equal("Closed", state.Data);
+            // The quest text comes while the empty one is shown: it is typed in, shown, then hidden.
+            selected.SetImmediate(gate.GetComponent<PointOfInterest>());
+            Assert.True(UnityHost.RunUntil(() => { System.Threading.Thread.Sleep(5); return quest.text == "Find the key" && !quest.GetComponent<Animator>().GetBool("Visible"); }, 100));
 
             rewards.Reward("GateKey");
             Frames();
             Assert.Equal("Unlocked", state.Data);
+            Assert.Equal("LC_UseUnlocked", interaction.Data);
 
             player.PlaySequence();
             Assert.True(UnityHost.RunUntil(() => machine.Idle && state.Data == "Open", 30));
@@ -348,6 +369,7 @@ namespace Tests
             var mapping = new PointOfInterestState.POIRewardStateMapping();
             Set(mapping, "_rewardThreshold", threshold);
             Set(mapping, "_state", state);
+            Set(mapping, "_interactionLokaKey", "LC_Use" + state);
             return mapping;
         }
 

@@ -85,18 +85,30 @@ namespace Tests
             Add<WorldDefaultValueRootBinding>(entry, "_injectName", "EntryWorld", "defaultValue", castle);
             Add<SetWorldBindingDataButton>(entry, "SourceName", "EntryWorld", "Source2Name", "SelectedWorld");
             var button = entry.AddComponent<Button>();
+            // The map's Castle marker (kept over scene loads): the map camera looks at it once its scene is loaded.
+            var marker = Root("Map");
+            Object.DontDestroyOnLoad(marker);
+            Add<SceneReferenceDefaultValueRootBinding>(marker, "_injectName", "MarkerScene", "defaultValue", castle.Scenes[0]);
+            var lookAt = Add<TransformDefaultValueRootBinding>(marker, "_injectName", "MapLookAt");
+            Add<CurrentSceneMapCameraTargetBinder>(marker, "cameraLookAt", marker.transform, "loadedSceneNameBindingName", "CurrentWorldSceneName",
+                "correspondingSceneBindingName", "MarkerScene", "cameraLookAtBindingName", "MapLookAt");
+            marker.SetActive(true);
             entry.SetActive(true);
             Frames();
             button.onClick.Invoke();
             handler.StartLoadWorldAsync();
             handler.TransitionIntoLoadedSceneASAP();
             Assert.True(UnityHost.RunUntil(() => SceneManager.GetActiveScene().name == "Castle" && !handler.HubSceneActive && handler.CurrentWorld == castle, 100));
+            Assert.Same(marker.transform, lookAt.Data);
 
             handler.StartLoadHubAsync();
             handler.TransitionIntoLoadedSceneASAP();
             Assert.True(UnityHost.RunUntil(() => handler.HubSceneActive, 100));
             Assert.Equal(new[] { "Hub>Castle", "Castle>Hub" }, swaps);
             Assert.False(SceneManager.GetSceneByName("Castle").IsValid());
+            // Closed here: destroyed by the host's reset after the dependency synchronizer, it would queue work with none left.
+            Object.Destroy(marker);
+            Frames();
         }
 
         /// <summary>The hub's construction spot, entered in build mode and selected, as the game enters it.</summary>
@@ -339,6 +351,7 @@ namespace Tests
             minifigure.AddComponent<NavMeshAgent>();
             Add<TelroDex.Skills.SkillConfigDefaultValueRootBinding>(root, "_injectName", "CurrentSkill");
             var figure = Add<MinifigureAnimatorUpdater>(minifigure, "animator", minifigure.AddComponent<Animator>(), "currentSkillConfigBindingName", "CurrentSkill");
+            var figureBinding = Add<MinifigureToMinifigureBinding>(minifigure, "_injectName", "Minifigure");
             var selected = Add<SelectedMinifigureBinding>(Child(root, "SelectedMinifigure"), "_injectName", "SelectedMinifigure");
             // The face: its material setter with its material provider and the eye and mouth targets.
             var face = Child(minifigure, "Face");
@@ -360,8 +373,9 @@ namespace Tests
             selected.Set(figure);
             Frames(2);
 
-            // The face's start-up gets its material provider and finishes.
+            // The face's start-up gets its material provider and finishes; the minifigure's own binding holds it.
             Assert.True(face.GetComponent<MinifigureFacialAnimations_MaterialPropertySetter>().IsInitialized());
+            Assert.Same(figure, figureBinding.Data);
             Assert.Equal(new[] { spot.GetComponent<LandingSpot>() }, root.GetComponent<LandingSpotHandler>().Data);
             var button = Assert.Single(root.GetComponentsInChildren<LandingSpotButton>());
             button.GetComponent<Button>().onClick.Invoke();

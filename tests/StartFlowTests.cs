@@ -106,9 +106,6 @@ namespace Tests
             Assert.True(UnityHost.RunUntil(() => handler.HubSceneActive, 100));
             Assert.Equal(new[] { "Hub>Castle", "Castle>Hub" }, swaps);
             Assert.False(SceneManager.GetSceneByName("Castle").IsValid());
-            // Closed here: destroyed by the host's reset after the dependency synchronizer, it would queue work with none left.
-            Object.Destroy(marker);
-            Frames();
         }
 
         /// <summary>The hub's construction spot, entered in build mode and selected, as the game enters it.</summary>

@@ -827,11 +827,15 @@ namespace UnityEngine
             EnsureMainThread();
             _suspended = 0;
             _deferred.Clear();
-            foreach (SceneData scene in SceneManager.LoadedWithDontDestroyOnLoad().ToList())
+            // Objects made while others are destroyed (a service recreated by an OnDestroy) are destroyed too.
+            for (int pass = 0; pass < 10 && SceneManager.LoadedWithDontDestroyOnLoad().Any(scene => scene.roots.Count > 0); pass++)
             {
-                foreach (GameObject root in scene.roots.ToList())
+                foreach (SceneData scene in SceneManager.LoadedWithDontDestroyOnLoad().ToList())
                 {
-                    DestroyNow(root);
+                    foreach (GameObject root in scene.roots.ToList())
+                    {
+                        DestroyNow(root);
+                    }
                 }
             }
             _enabled.Clear();

@@ -1,6 +1,6 @@
 // A construction spot as the game's world scenes hold it (part 022, issue 9): the spot with its brick
 // registries, bounds, build and no-build volumes, an anchor brick and its saved construction; its palette (brick set handler
-// and a slot per brick shape, shown while the spot is selected and in build mode, which spawns the bricks to build with
+// and a slot per brick shape, shown while the spot is selected, entered and in build mode, which spawns the bricks to build with
 // once the spot's construction is loaded); and the building handlers
 // (brick translator, rotator, selection, errors, construction events, level finish, the constructions
 // handler, the selected spot's savegame handler, the colour provider and the selection bindings); the spot's loader of its saved construction
@@ -86,7 +86,7 @@ static class BootBuilding
         spotObject.AddComponent<PointOfInterest>();
         BrickObject(Child(Child(spotObject, "Anchors"), "Anchor"), brick2x4);
 
-        // The palette: brick set handler and, shown while the spot is selected and in build mode, a slot per shape.
+        // The palette: brick set handler and, shown while the spot is selected, entered and in build mode, a slot per shape.
         var palette = Child(spotObject, "Palette");
         var brickSets = palette.AddComponent<BrickSetListDefaultValueRootBinding>();
         Set(brickSets, "_injectName", "BrickSets");
@@ -94,11 +94,16 @@ static class BootBuilding
         Set(brickSets, "setDefaultOnEnable", DefaultValueRootBinding<List<BrickSet>>.RebindType.Always);
         var brickSetHandler = palette.AddComponent<BrickSetHandler>();
         Set(brickSetHandler, "brickSetsBindingName", "BrickSets");
-        var slots = Child(palette, "Slots");
-        var shown = slots.AddComponent<ConstructionSpotVisibility>();
-        Set(shown, "SourceName", "SelectedConstructionSpot");
-        Set(shown, "constructionSpotState", new LayerState("ConstructionSpot", "BuildMode"));
-        Set(shown, "visibleWhenInNoSpot", false);
+        // Selected and entered (Diorama:ConstructionSpot), and inside it in build mode.
+        var slots = palette;
+        foreach (var state in new[] { new LayerState("Diorama", "ConstructionSpot"), new LayerState("ConstructionSpot", "BuildMode") })
+        {
+            slots = Child(slots, "Slots");
+            var shown = slots.AddComponent<ConstructionSpotVisibility>();
+            Set(shown, "SourceName", "SelectedConstructionSpot");
+            Set(shown, "constructionSpotState", state);
+            Set(shown, "visibleWhenInNoSpot", false);
+        }
         Slot(slots, brick2x2, new Vector3(-40, 0, 140));
         Slot(slots, brick2x4, new Vector3(40, 0, 140));
 

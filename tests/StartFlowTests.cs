@@ -162,6 +162,8 @@ namespace Tests
             Assert.True(BrickInstantiator.TryInstantiateBrickAtSpot(spot, false, brick2x2, new Vector3Int(0, 24, 40), 0, true, out _));
             Object.FindObjectOfType<StateManager>().Set("Diorama", "Navigate");
             Frames();
+            // Outside the spot its palette's slots are hidden.
+            Assert.Empty(Object.FindObjectsOfType<BrickPalette>());
             var handler = SingleSceneHandler.instance;
             Service<WorldDefaultValueRootBinding>("SelectedWorld").SetImmediate(Object.FindObjectOfType<WorldProfile>().GetWorldByName("Castle"));
             handler.StartLoadWorldAsync();

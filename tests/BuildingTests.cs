@@ -381,13 +381,17 @@ namespace Tests
             // The physics step reports two bodies in an area; its count binding follows.
             var area = Add<FixedRigidbodyIntersectionArea>(Child(physics, "Area"), "allowedLayerMask", (LayerMask)~0);
             var count = area.gameObject.AddComponent<AreaToIntersectionCountBinding>();
+            var colliders = new List<BoxCollider>();
             foreach (var body in new[] { Child(physics, "Body1"), Child(physics, "Body2") })
             {
                 body.AddComponent<Rigidbody>();
-                area.SendMessage("OnTriggerEnter", body.AddComponent<BoxCollider>());
+                colliders.Add(body.AddComponent<BoxCollider>());
+                area.SendMessage("OnTriggerEnter", colliders[^1]);
             }
             Frames();
             Assert.Equal(2, count.Data);
+            // The second body leaves: only the first is still reported staying, and the count falls once the hop protection has passed.
+            Assert.True(UnityHost.RunUntil(() => { area.SendMessage("OnTriggerStay", colliders[0]); return count.Data == 1; }, 20));
         }
     }
 }

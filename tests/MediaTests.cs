@@ -156,9 +156,13 @@ namespace Tests
                 var monitorObject = Root("Overdraw");
                 Add<Camera>(monitorObject).GetUniversalAdditionalCameraData().SetRenderer(1);
                 Add<OverdrawMonitor>(monitorObject, "active", true, "showOnScreen", true);
+                var errors = new List<string>();
+                Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) errors.Add(message); };
                 mainCamera.SetActive(true);
                 monitorObject.SetActive(true);
-                Frames(2);
+                Frames();
+                Assert.Empty(errors);
+                Frames();
 
                 FieldInfo simulate = typeof(OverdrawRendererData).GetField("m_SimulateDepthPriming", BindingFlags.Instance | BindingFlags.NonPublic);
                 Assert.True((bool)simulate.GetValue(overdrawData));

@@ -327,7 +327,7 @@ namespace Tests
                 (typeof(AddFlagsInstructionHandler), "AddFlags"), (typeof(RewardInstructionHandler), "Reward")).GetComponent<InstructionMachine>();
             var selected = Add<PointOfInterestRootBinding>(scene, "_injectName", "SelectedPointOfInterest", "resetOnLayerStateTransition", new ZALVETIA.Essentials.States.LayerStateTransition("", "", ""));
             // The selected point's quest text, typed in by its tracker, and the gate's interaction text from its state.
-            Add<ConfigurableLocalizer>(scene, "localisations", new[] { Framework2Tests.Language(Localizer.LanguageId.English, "en", "LC_Closed\tFind the key") });
+            Add<ConfigurableLocalizer>(scene, "localisations", new[] { Framework2Tests.Language(Localizer.LanguageId.English, "en", "LC_Closed\tFind the key\r\nLC_Unlocked\tOpen the gate") });
             Add<PointOfInterestToCurrentPOIStateBinding>(scene, "_injectName", "SelectedState", "SourceName", "SelectedPointOfInterest");
             var quest = Child(scene, "Quest").AddComponent<TMPro.TextMeshProUGUI>();
             var tracker = Add<QuestTrackerTextUpdater>(quest.gameObject, "animator", quest.gameObject.AddComponent<Animator>(), "aniVisibilityParameter", "Visible",
@@ -349,14 +349,18 @@ namespace Tests
             scene.SetActive(true);
             Frames(3);
             Assert.Equal("Closed", state.Data);
-            // The quest text comes while the empty one is shown: it is typed in, shown, then hidden.
+            // The quest text comes while the empty one is shown and is typed in; the next state's text comes while
+            // it is being typed: the first call stops, and the new text is typed, shown, then hidden.
             selected.SetImmediate(gate.GetComponent<PointOfInterest>());
-            Assert.True(UnityHost.RunUntil(() => { System.Threading.Thread.Sleep(5); return quest.text == "Find the key" && !quest.GetComponent<Animator>().GetBool("Visible"); }, 100));
-
+            Assert.True(UnityHost.RunUntil(() => quest.text == "Find", 100));
             rewards.Reward("GateKey");
             Frames();
             Assert.Equal("Unlocked", state.Data);
             Assert.Equal("LC_UseUnlocked", interaction.Data);
+            var shown = new List<string>();
+            Assert.True(UnityHost.RunUntil(() => { System.Threading.Thread.Sleep(5); shown.Add(quest.text); return !quest.GetComponent<Animator>().GetBool("Visible"); }, 200));
+            Assert.Equal("Open the gate", quest.text);
+            Assert.Contains("Open", shown);
 
             player.PlaySequence();
             Assert.True(UnityHost.RunUntil(() => machine.Idle && state.Data == "Open", 30));

@@ -1,10 +1,11 @@
+using System.Linq;
 using ZALVETIA.Essentials;
 
 public class AreaToIntersectionCountBinding : ServiceToBinding<ARigidbodyIntersectionArea, int>
 {
     protected override int GetData()
     {
-        // The count includes entries already flagged exited.
-        return Source.IntersectingBodies.Count;
+        // Counts only the bodies still inside; entries flagged exited stay in the list.
+        return Source.IntersectingBodies.Count(body => !body.exited);
     }
 }

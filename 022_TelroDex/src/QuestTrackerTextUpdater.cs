@@ -49,14 +49,14 @@ public class QuestTrackerTextUpdater : AUITextUpdater
         try
         {
             animator.SetBool(aniVisibilityParameter, true);
-            if(cts == null || cts.IsCancellationRequested)
+            if(callCts.IsCancellationRequested)
                 return;
 
             if(currentText == newText)
             {
                 // Same text after an interrupted show: just shows it again for the full time.
-                await Task.Delay((int)(newTextShowTime * 1000), cts.Token);
-                if(cts == null || cts.IsCancellationRequested)
+                await Task.Delay((int)(newTextShowTime * 1000), callCts.Token);
+                if(callCts.IsCancellationRequested)
                     return;
                 animator.SetBool(aniVisibilityParameter, false);
                 return;
@@ -90,7 +90,7 @@ public class QuestTrackerTextUpdater : AUITextUpdater
                         // Yield resumes on the Unity main thread, so Time.deltaTime and uiText
                         // stay valid.
                         await Task.Yield();
-                        if(cts == null || cts.IsCancellationRequested)
+                        if(callCts.IsCancellationRequested)
                         {
                             // On cancel the text is set at once to this call's target.
                             uiText.text = newText;
@@ -123,7 +123,7 @@ public class QuestTrackerTextUpdater : AUITextUpdater
                         }
                 
                         await Task.Yield();
-                        if(cts == null || cts.IsCancellationRequested)
+                        if(callCts.IsCancellationRequested)
                         {
                             uiText.text = newText;
                             return;
@@ -132,7 +132,7 @@ public class QuestTrackerTextUpdater : AUITextUpdater
                 }
 
                 // remain at new text for certain amount of time
-                await Task.Delay((int)(newTextShowTime * 1000), cts.Token);
+                await Task.Delay((int)(newTextShowTime * 1000), callCts.Token);
             }
             
             animator.SetBool(aniVisibilityParameter, false);

@@ -6,6 +6,10 @@ namespace UnityEngine.Rendering
 {
     public abstract class RenderPipelineAsset : ScriptableObject
     {
+        /// <summary>Called when the asset becomes the pipeline in use.</summary>
+        internal virtual void InternalCreatePipeline()
+        {
+        }
     }
 }
 
@@ -46,11 +50,16 @@ namespace UnityEngine
         public static ShadowResolution shadowResolution { get; set; } = ShadowResolution.High;
         public static ShadowProjection shadowProjection { get; set; } = ShadowProjection.StableFit;
 
-        /// <summary>The current level's pipeline; setting it overrides the level's own.</summary>
+        /// <summary>The current level's pipeline; setting it overrides the level's own and puts it in use.</summary>
         public static RenderPipelineAsset renderPipeline
         {
             get { return s_LevelPipelines[s_Level]; }
-            set { s_LevelPipelines[s_Level] = value; }
+            set
+            {
+                s_LevelPipelines[s_Level] = value;
+                if (value != null)
+                    value.InternalCreatePipeline();
+            }
         }
 
         public static int GetQualityLevel() => s_Level;

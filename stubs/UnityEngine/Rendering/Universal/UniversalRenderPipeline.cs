@@ -60,11 +60,13 @@ namespace UnityEngine.Rendering.Universal
         }
 
         /// <summary>A renderer from each renderer data of the list (none for an empty entry), as Unity makes them when the
-        /// pipeline is first used; QualityLevelOptionHandler calls it by reflection after replacing the list.</summary>
+        /// asset becomes the pipeline in use; QualityLevelOptionHandler calls it by reflection after replacing the list.</summary>
         private void CreateRenderers()
         {
             m_Renderers = m_RendererDataList.Select(d => d != null ? d.InternalCreateRenderer() : null).ToArray();
         }
+
+        internal override void InternalCreatePipeline() => CreateRenderers();
 
         public ScriptableRenderer scriptableRenderer => GetRenderer(m_DefaultRendererIndex);
 

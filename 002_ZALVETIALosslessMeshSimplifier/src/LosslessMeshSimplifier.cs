@@ -119,6 +119,7 @@ namespace ZALVETIA.LosslessMeshSimplifier
             // Load Mesh
             var descriptors = mesh.GetVertexAttributes();
             hasColors32 = false;
+            hasColors = false;
             if (!options.removeColor) {
                 // Color32 is chosen only when the mesh stores its colours as 8-bit UNorm.
                 // Otherwise colours are read as floating-point Color.
@@ -224,7 +225,7 @@ namespace ZALVETIA.LosslessMeshSimplifier
                     } else {
                         // Index numbers are assigned only to vertices that are kept, so mapping[]
                         // translates each original index to its compacted index.
-                        redundantVertices.Add((VertexData)vertex, vertexIndex);
+                        redundantVertices[(VertexData)vertex] = vertexIndex;
                         vertex.remappedIndex = vertexIndex;
                         vertices.AddLast(vertex);
                         if (options.removeRedundantVertices && vertexMergeRadius > 0f) {
@@ -815,14 +816,14 @@ namespace ZALVETIA.LosslessMeshSimplifier
         /// The checks run in this order. First, a vertex with no edges can be removed if the option
         /// allows it. The vertex is kept if its triangles span more than one submesh or are not
         /// coplanar within normalTolerance. It is also kept if any UV channel's gradient differs
-        /// between triangles, since then the refill would distort texturing. Note that when the
-        /// first check is skipped, a vertex with no triangles makes triangles[0] throw.
+        /// between triangles, since then the refill would distort texturing. A vertex with no
+        /// edges is kept when the option does not allow removing it.
         /// </summary>
         RemoveReason CanPotentiallyRemoveVertex(Vertex v)
         {
-            if (options.removeVerticesWithoutTriangles && v.edges.Count == 0)
+            if (v.edges.Count == 0)
             {
-                return RemoveReason.NoTriangles;
+                return options.removeVerticesWithoutTriangles ? RemoveReason.NoTriangles : RemoveReason.DontRemove;
             }
             Vector3 surfaceNormal = v.surfaceNormal;
             int submesh = v.triangles[0].Value.subMesh;

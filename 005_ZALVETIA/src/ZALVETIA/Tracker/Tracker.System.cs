@@ -39,12 +39,12 @@ namespace ZALVETIA.Tracker
 
         public static void Unlock()
         {
-            TrackLock--;
-            if(TrackLock < 0)
+            if(TrackLock == 0)
             {
                 TrackLock = 0;
                 throw new InvalidOperationException("[Tracker] Tried to unlock Tracker, but it wasn't locked.");
             }
+            TrackLock--;
         }
 
         public struct UnlockOnDispose : IDisposable

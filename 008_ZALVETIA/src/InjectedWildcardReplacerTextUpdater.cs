@@ -60,6 +60,16 @@ using UnityEngine.UI;
 
      void Binding_Changed(IDependencyObject obj)
      {
+         if (this == null)
+         {
+             if (!binding.IsNull())
+                 binding.Changed -= Binding_Changed;
+             if (!binding2.IsNull())
+                 binding2.Changed -= Binding_Changed;
+             if (!binding3.IsNull())
+                 binding3.Changed -= Binding_Changed;
+             return;
+         }
          WildcardText();
      }
 

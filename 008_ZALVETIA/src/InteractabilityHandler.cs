@@ -53,6 +53,6 @@ public class InteractabilityHandler : MonoBehaviour
         // is called.
         if(selectable != null)
             selectable.interactable = interactabilityDisabler.Count(x => !(x is MonoBehaviour) || ((MonoBehaviour)x).isActiveAndEnabled) == 0;
-        else canvasGroup.interactable = interactabilityDisabler.Count(x => !(x is MonoBehaviour) || ((MonoBehaviour)x).isActiveAndEnabled) == 0;
+        else if (canvasGroup != null) canvasGroup.interactable = interactabilityDisabler.Count(x => !(x is MonoBehaviour) || ((MonoBehaviour)x).isActiveAndEnabled) == 0;
     }
 }

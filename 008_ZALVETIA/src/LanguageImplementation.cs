@@ -53,12 +53,14 @@ public class LanguageImplementation
       return "";
     }
 
-    // Replaces as many leading characters as identifierPrefix has with the no-store prefix. For
+    // Replaces identifierPrefix, when the id starts with it, with the no-store prefix. For
     // example, "LC_MENU" becomes "LC_NOSTORE_MENU", and that variant wins when it exists.
-    string sanitizedTextID = localizer.prefix_noStore + textID.Substring(localizer.identifierPrefix.Length);
+    string sanitizedTextID = textID.StartsWith(localizer.identifierPrefix, StringComparison.OrdinalIgnoreCase)
+      ? localizer.prefix_noStore + textID.Substring(localizer.identifierPrefix.Length)
+      : null;
 
     string text;
-    if (TextDictionary.TryGetValue(sanitizedTextID.ToLowerInvariant(), out text))
+    if (sanitizedTextID != null && TextDictionary.TryGetValue(sanitizedTextID.ToLowerInvariant(), out text))
     {
       return text;
     }

@@ -231,7 +231,11 @@ public class MeshUtils
         bool ContainsTriangleCenter(Vector3 v1, Vector3 v2, Vector3 v3)
         {
             var center = (v1 + v2 + v3) / 3;
-            return bounds.Contains(center);
+            var min = bounds.min;
+            var max = bounds.max;
+            return center.x >= min.x && center.x < max.x
+                && center.y >= min.y && center.y < max.y
+                && center.z >= min.z && center.z < max.z;
         }
 
         public OctreeNode[] Divide()

@@ -33,7 +33,7 @@ public class PoseBindingGameObjectPositioner : InitializationBehaviour<IBinding<
 	protected override void OnServiceChanged()
 	{
 		var pose = constraint.Constrain(source.Data);
-		transform.SetPositionAndRotation(pose.position, pose.rotation);
+		(target != null ? target : transform).SetPositionAndRotation(pose.position, pose.rotation);
 	}
 
 	private void Source_OnDataChanged(bool wasBoundBefore)
@@ -42,6 +42,6 @@ public class PoseBindingGameObjectPositioner : InitializationBehaviour<IBinding<
 		if (!changeImmediateOnBindingDataChanged || !source.IsBound) return;
 
 		var pose = constraint.Constrain(source.Data);
-		transform.SetPositionAndRotation(pose.position, pose.rotation);
+		(target != null ? target : transform).SetPositionAndRotation(pose.position, pose.rotation);
 	}
 }

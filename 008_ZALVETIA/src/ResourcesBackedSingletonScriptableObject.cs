@@ -10,9 +10,9 @@ public abstract class ResourcesBackedSingletonScriptableObject<T> : ScriptableOb
     {
         get
         {
-            // ReferenceEquals ignores Unity's null overload, so a destroyed instance is kept
-            // rather than reloaded.
-            if (ReferenceEquals(_instance, null))
+            // Unity's null overload treats a destroyed instance as null, so it is
+            // reloaded.
+            if (_instance == null)
             {
                 _instance = FindResourceInstance();
             }

@@ -43,7 +43,7 @@ public class TabDelimitedTableReader: TableReader
       for(int k = 0; k < _table[i].Length; k++)
       {
         string cell = _table[i][k];
-        if (cell.StartsWith("\""))
+        if (cell.StartsWith("\"") && cell.Length > 1)
           cell = cell.Substring(1, cell.Length - 2); // Remove excess escaping
 
         cell = cell.Replace("\"\"", "\""); // Correct escaping for quotes

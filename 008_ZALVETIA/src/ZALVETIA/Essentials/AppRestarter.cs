@@ -69,7 +69,7 @@ namespace ZALVETIA.Essentials
 				foreach (GameObject g in rootGameObjects) 
 				{
 					// Roots with this name are kept in every scene.
-					if(g.name != "prime[31]")
+					if(g.name != "prime[31]" && g.GetComponent<AppRestarterSurvivor>() == null)
 					{
 						GameObject.Destroy(g);
 					}

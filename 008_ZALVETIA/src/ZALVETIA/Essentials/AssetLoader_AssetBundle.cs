@@ -26,6 +26,11 @@ public static class AssetLoader_AssetBundle
             bundles.TryAdd(bundleName, bundleTask);
         }
         AssetLoader_AssetBundle_Bundle bundle = await bundleTask;
+        if(bundle.bundle == null)
+        {
+            ((ICollection<KeyValuePair<string, Task<AssetLoader_AssetBundle_Bundle>>>)bundles).Remove(new KeyValuePair<string, Task<AssetLoader_AssetBundle_Bundle>>(bundleName, bundleTask));
+            return default;
+        }
 
         // A blank asset name only loads the bundle and returns null, which works as a preload.
         if(string.IsNullOrWhiteSpace(assetName))
@@ -44,7 +49,7 @@ public static class AssetLoader_AssetBundle
             Debug.LogWarningFormat("[AssetLoader_AssetBundle]: Loading Bundle {0} failed!", bundleName);
         }
         else { Debug.LogFormat("[AssetLoader_AssetBundle]: Loading Asset-Bundle {0} done!", bundleName); }
-        // A failed load is still cached as a wrapper with a null bundle and is not retried.
+        // A failed load returns a wrapper with a null bundle; Load drops it from the cache so a later request retries.
         return new AssetLoader_AssetBundle_Bundle()
         {
             bundle = bundle

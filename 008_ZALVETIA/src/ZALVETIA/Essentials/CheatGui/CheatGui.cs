@@ -1091,7 +1091,7 @@ namespace ZALVETIA.Essentials.CheatGui
             // current value.
             if (selectedIndex == -1)
             {
-                selectedIndex = Array.IndexOf(enumConstants, enumValue.ToString());
+                selectedIndex = Mathf.Max(0, Array.IndexOf(enumConstants, enumValue.ToString()));
             }
 
             GUI.Label(new Rect(rectangle.x, rectangle.y, currentValueWidthCondensed,

@@ -15,12 +15,15 @@ namespace ZALVETIA.Essentials
       {
         foreach (PropertyInfo pi in type.GetProperties(bindingFlags))
         {
-          type.GetProperty(pi.Name).SetValue(target, pi.GetValue(source, null), null);
+          if (pi.CanWrite)
+          {
+            pi.SetValue(target, pi.GetValue(source, null), null);
+          }
         }
       }
       foreach (FieldInfo fi in type.GetFields(bindingFlags))
       {
-        type.GetField(fi.Name).SetValue(target, fi.GetValue(source));
+        fi.SetValue(target, fi.GetValue(source));
       }
     }
 
@@ -39,8 +42,8 @@ namespace ZALVETIA.Essentials
       {
         foreach (PropertyInfo pi in type.GetProperties(bindingFlags))
         {
-          object selfValue = type.GetProperty(pi.Name).GetValue(self, null);
-          object toValue = type.GetProperty(pi.Name).GetValue(to, null);
+          object selfValue = pi.GetValue(self, null);
+          object toValue = pi.GetValue(to, null);
 
           // Object != compares references; boxed values are always distinct, so Equals decides for
           // them.
@@ -52,8 +55,8 @@ namespace ZALVETIA.Essentials
       }
       foreach (FieldInfo fi in type.GetFields(bindingFlags))
       {
-        object selfValue = type.GetField(fi.Name).GetValue(self);
-        object toValue = type.GetField(fi.Name).GetValue(to);
+        object selfValue = fi.GetValue(self);
+        object toValue = fi.GetValue(to);
 
         if (selfValue != toValue && (selfValue == null || !selfValue.Equals(toValue)))
         {

@@ -110,11 +110,11 @@ namespace ZALVETIA.Essentials.ComponentDestroyer
         {
             foreach (var t in remainingTypesToCreateNodesFrom)
             {
-                // A type may already have a node as another type's dependency; in that case its
-                // own RequireComponent links are not added.
-                if (!nodes.ContainsKey(t))
+                // A type may already have a node as another type's dependency; in that case the
+                // node is reused and its own RequireComponent links are added to it.
+                if (!nodes.ContainsKey(t) || nodes[t].dependencies.Count == 0)
                 {
-                    var node = new ComponentNode(t);
+                    var node = GetOrCreateNode(t, nodes);
                     // RequireComponent is looked up with inheritance, so requirements declared on
                     // base classes count.
                     var requiredComponents = 

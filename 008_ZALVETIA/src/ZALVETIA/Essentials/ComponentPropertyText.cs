@@ -24,9 +24,14 @@ namespace ZALVETIA.Essentials
 				return "N/A";
 			}
 			// Looks the property up by name every frame, public or not.
-			value = this.unityObj.GetType().GetProperty(this.propertyName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this.unityObj);
+			PropertyInfo property = this.unityObj.GetType().GetProperty(this.propertyName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+			if(property == null)
+			{
+				return "N/A";
+			}
+			value = property.GetValue(this.unityObj);
 			// Only the literal {0} is replaced: "HP: {0}" with 5 shows "HP: 5".
-			return this.pattern.Replace("{0}", value.ToString());
+			return this.pattern.Replace("{0}", Convert.ToString(value));
 		}
 	}
 }

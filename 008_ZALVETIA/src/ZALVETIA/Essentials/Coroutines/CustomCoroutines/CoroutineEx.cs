@@ -90,8 +90,8 @@ namespace ZALVETIA.Essentials.Coroutines.CustomCoroutines
         {
             try
             {
-                // Yields that are already Done are skipped within the same call, so no frame is
-                // lost. Passing true forces one MoveNext even when Current is not a finished
+                // Yields that are already Done or Error are skipped within the same call, so no
+                // frame is lost. Passing true forces one MoveNext even when Current is not a finished
                 // yield.
                 while (performEnumeratorInitializationStep || IsDoneIYield(enumerator.Current))
                 {
@@ -238,7 +238,7 @@ namespace ZALVETIA.Essentials.Coroutines.CustomCoroutines
         static bool IsDoneIYield(object obj)
         {
             var yield = obj as IYield;
-            return yield != null && yield.State == YieldState.Done;
+            return yield != null && yield.IsFinished();
         }
 
         /// <summary>

@@ -41,12 +41,16 @@ namespace ZALVETIA.Essentials.Dependency
         }
 
         /// <summary>
-        /// The handle must come from Add and still be in a list; node.List is null once the node
-        /// has been dequeued or removed.
+        /// The handle must come from Add; node.List is null once the node has been dequeued or
+        /// removed, and such a handle is ignored.
         /// </summary>
         public void Remove(object handle)
         {
             var node = (LinkedListNode<T>)handle;
+            if (node.List == null)
+            {
+                return;
+            }
             node.List.Remove(node);
             _nodeCache.Add(node);
         }

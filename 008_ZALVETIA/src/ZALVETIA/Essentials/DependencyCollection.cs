@@ -160,8 +160,6 @@ namespace ZALVETIA.Essentials
 
         public void Add(T item)
         {
-            var node = _dataInternal.AddLast(item);
-
             Queue<LinkedListNode<T>> nodes;
             // Keys use T's default equality, so items that compare equal share one queue. A null
             // item throws, because Dictionary keys cannot be null.
@@ -169,6 +167,7 @@ namespace ZALVETIA.Essentials
             {
                 _dataInternalNodes.Add(item, nodes = new Queue<LinkedListNode<T>>());
             }
+            var node = _dataInternal.AddLast(item);
             nodes.Enqueue(node);
 
             this._ItemAdded(item);
@@ -356,11 +355,11 @@ namespace ZALVETIA.Essentials
 
 			changed = false;
 
-			var enumerator = _Changed.GetEnumerator();
+			var enumerator = _Changed.Keys.ToList().GetEnumerator();
 			while(enumerator.MoveNext())
 			{
-				if(enumerator.Current.Value)
-					enumerator.Current.Key(this);
+				if(_Changed[enumerator.Current])
+					enumerator.Current(this);
 			}
 		}
 
@@ -404,7 +403,7 @@ namespace ZALVETIA.Essentials
             if (Application.isPlaying)
             {
                 var depItem = item as IDependencyObject;
-                if (depItem != null)
+                if (depItem != null && !_dataInternalNodes.ContainsKey(item))
                 {
                     depItem.Changed -= ItemChanged;
                 }

@@ -51,11 +51,11 @@ namespace ZALVETIA.Essentials
             if (_Changed == null)
                 return;
 
-			var enumerator = _Changed.GetEnumerator();
+			var enumerator = new List<Action<IDependencyObject>>(_Changed.Keys).GetEnumerator();
 			while(enumerator.MoveNext())
 			{
-				if(enumerator.Current.Value)
-					enumerator.Current.Key(this);
+				if(_Changed[enumerator.Current])
+					enumerator.Current(this);
 			}
 		}
 

@@ -130,7 +130,7 @@ namespace ZALVETIA.Essentials
                         if (localPosition.HasValue)
                             rectTransform.anchoredPosition = localPosition.Value;
                         else
-                            rectTransform.anchoredPosition = prefab.transform.localPosition;
+                            rectTransform.anchoredPosition = prefab.transform is RectTransform prefabRect ? prefabRect.anchoredPosition : (Vector2)prefab.transform.localPosition;
                     }
                     else
                     {

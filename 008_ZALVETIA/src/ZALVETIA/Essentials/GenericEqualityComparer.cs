@@ -27,7 +27,9 @@ namespace ZALVETIA.Essentials
 
             Delegate del;
             // Cached delegates are always Compare<T> for their key type, so this cast holds.
-            if(comparers.TryGetValue(type, out del))
+            bool found;
+            lock (comparers) { found = comparers.TryGetValue(type, out del); }
+            if(found)
             {
                 return ((Compare<T>)del)(a, b);
             }
@@ -44,7 +46,7 @@ namespace ZALVETIA.Essentials
                     // Primitives without an overload below, such as IntPtr, throw here.
                     if(method == null) { throw new NotImplementedException("Equals for nullable Primitive not implemented. DO IT NOW!"); }
                     Compare<T> fwi = (Compare<T>)Delegate.CreateDelegate(typeof(Compare<T>), method);
-                    comparers[type] = fwi;
+                    lock (comparers) comparers[type] = fwi;
                     return fwi(a, b);
                 }
                 else if (nullableType.IsEnum)
@@ -54,12 +56,12 @@ namespace ZALVETIA.Essentials
                     // back to Equals.
                     if (System.Runtime.InteropServices.Marshal.SizeOf(Enum.GetUnderlyingType(nullableType)) <= 4)
                     {
-                        comparers[type] = new Compare<T>(GenericEqualityComparer.NullableEnumEquals<T>);
+                        lock (comparers) comparers[type] = new Compare<T>(GenericEqualityComparer.NullableEnumEquals<T>);
                         return NullableEnumEquals<T>(a, b);
                     }
                     else
                     {
-                        comparers[type] = new Compare<T>(GenericEqualityComparer.NullableValueTypeEquals<T>);
+                        lock (comparers) comparers[type] = new Compare<T>(GenericEqualityComparer.NullableValueTypeEquals<T>);
                         return NullableValueTypeEquals<T>(a, b);
                     }
                 }
@@ -71,12 +73,12 @@ namespace ZALVETIA.Essentials
                     if (methodInfo != null && methodInfo.ReturnType == typeof(bool))
                     {
                         Compare<T> compare = (Compare<T>)Delegate.CreateDelegate(typeof(Compare<T>), methodInfo);
-                        comparers[type] = compare;
+                        lock (comparers) comparers[type] = compare;
                         return compare(a, b);
                     }
                     else
                     {
-                        comparers[type] = new Compare<T>(GenericEqualityComparer.NullableValueTypeEquals<T>);
+                        lock (comparers) comparers[type] = new Compare<T>(GenericEqualityComparer.NullableValueTypeEquals<T>);
                         return NullableValueTypeEquals<T>(a, b);
                     }
                 }
@@ -86,19 +88,19 @@ namespace ZALVETIA.Essentials
                 MethodInfo method = typeof(GenericEqualityComparer).GetMethod("Equals", BindingFlags.Static | BindingFlags.Public, null, new Type[] { type, type }, null);
                 if (method == null) { throw new NotImplementedException("Equals for Primitive not implemented. DO IT NOW!"); }
                 Compare<T> fwi = (Compare<T>)Delegate.CreateDelegate(typeof(Compare<T>), method);
-                comparers[type] = fwi;
+                lock (comparers) comparers[type] = fwi;
                 return fwi(a, b);
             }
             else if (type.IsEnum)
             {
                 if(System.Runtime.InteropServices.Marshal.SizeOf(Enum.GetUnderlyingType(type)) <= 4)
                 {
-                    comparers[type] = new Compare<T>(GenericEqualityComparer.EnumEquals<T>);
+                    lock (comparers) comparers[type] = new Compare<T>(GenericEqualityComparer.EnumEquals<T>);
                     return EnumEquals<T>(a,b);
                 }
                 else
                 {
-                    comparers[type] = new Compare<T>(GenericEqualityComparer.ValueTypeEquals<T>);
+                    lock (comparers) comparers[type] = new Compare<T>(GenericEqualityComparer.ValueTypeEquals<T>);
                     return ValueTypeEquals<T>(a, b);
                 }
             }
@@ -110,7 +112,7 @@ namespace ZALVETIA.Essentials
                 if (methodInfo != null && methodInfo.ReturnType == typeof(bool))
                 {
                     Compare<T> compare = (Compare<T>) Delegate.CreateDelegate(typeof(Compare<T>), methodInfo);
-                    comparers[type] = compare;
+                    lock (comparers) comparers[type] = compare;
                     return compare(a, b);
                 }
 
@@ -119,11 +121,11 @@ namespace ZALVETIA.Essentials
                 if (methodInfo != null && methodInfo.ReturnType == typeof(bool))
                 {
                     Compare<T> compare = (Compare<T>)Delegate.CreateDelegate(typeof(Compare<T>), methodInfo);
-                    comparers[type] = compare;
+                    lock (comparers) comparers[type] = compare;
                     return compare(a, b);
                 }
 
-                comparers[type] = new Compare<T>(GenericEqualityComparer.ValueTypeEquals<T>);
+                lock (comparers) comparers[type] = new Compare<T>(GenericEqualityComparer.ValueTypeEquals<T>);
                 return ValueTypeEquals<T>(a, b);
             }
         }

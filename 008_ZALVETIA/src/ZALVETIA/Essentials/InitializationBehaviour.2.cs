@@ -62,7 +62,7 @@ namespace ZALVETIA.Essentials
         [SerializeField, FormerlySerializedAs("sourceName2")]
         protected string source2Name;
         [Injected]
-        protected T source2;
+        protected U source2;
 
         [SerializeField, FormerlySerializedAs("sourceName3")]
         protected string source3Name;

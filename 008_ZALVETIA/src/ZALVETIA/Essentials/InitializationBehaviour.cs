@@ -157,6 +157,7 @@ namespace ZALVETIA.Essentials {
                 {
                     cb[i]((ICustomCoroutineBehaviour)this);
                 }
+                cb.Clear();
                 _Coroutine_OnDisabledCache.Push(cb);
             }
             

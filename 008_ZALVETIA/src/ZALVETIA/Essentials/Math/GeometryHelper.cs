@@ -77,7 +77,7 @@ namespace ZALVETIA.Essentials.Math
 
             // Check if the ray origin is within the capsule
             if ((ray.origin - pointA).sqrMagnitude <= radius * radius || (ray.origin - pointB).sqrMagnitude <= radius * radius ||
-                Vector3.Project(ray.origin - capsuleCenter, capsuleAxis).magnitude <= height / 2 &&
+                Vector3.Project(ray.origin - capsuleCenter, capsuleAxis).magnitude <= height / 2 - radius &&
                 Vector3.Cross(ray.origin - capsuleCenter, capsuleAxis).magnitude <= radius)
             {
                 originWithinCapsule = true;

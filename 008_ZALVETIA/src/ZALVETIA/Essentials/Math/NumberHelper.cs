@@ -38,7 +38,7 @@ namespace ZALVETIA.Essentials.Math
         {
             // Parses with the current culture, so "1.5" can fall back on comma-decimal systems.
             // Null or empty input also returns fallback.
-            if (!float.TryParse(value, out var result))
+            if (!float.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out var result))
             {
                 result = fallback;
             }

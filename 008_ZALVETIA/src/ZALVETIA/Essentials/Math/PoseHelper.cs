@@ -6,11 +6,11 @@ namespace ZALVETIA.Essentials.Math
     {
         public static Pose GetInverseTransformedBy(this Pose p, Pose lhs)
         {
-            // The position is only offset, not rotated or scaled into lhs's frame; the Transform
-            // overload applies both.
+            // The position is offset and rotated into lhs's frame; unlike the Transform
+            // overload, no scale is applied since a Pose carries none.
             return new Pose
             {
-                position = p.position - lhs.position,
+                position = Quaternion.Inverse(lhs.rotation) * (p.position - lhs.position),
                 rotation = Quaternion.Inverse(lhs.rotation) * p.rotation
             };
         }

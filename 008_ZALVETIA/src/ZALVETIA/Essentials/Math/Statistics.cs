@@ -32,8 +32,20 @@ namespace ZALVETIA.Essentials.Math
                 return 1;
             }
 
-            // Example: Combination(5, 2) = 120 / (2 * 6) = 10.
-            return Factorial(a) / (Factorial(b) * Factorial(a - b));
+            if (b < 0 || b > a)
+            {
+                return 0;
+            }
+
+            // Example: Combination(5, 2) = (4 * 5) / (1 * 2) = 10.
+            long k = System.Math.Min(b, a - b);
+            long result = 1;
+            for (long i = 1; i <= k; i++)
+            {
+                result = result * (a - k + i) / i;
+            }
+
+            return result;
         }
 
         public static double BinomialProbability(int trials, int successes, double probabilityOfSuccess)

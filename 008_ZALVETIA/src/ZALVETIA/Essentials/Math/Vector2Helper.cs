@@ -405,7 +405,7 @@ namespace ZALVETIA.Essentials.Math
             // t is the projection of position onto the segment's line, as a fraction of the
             // segment. Values outside (0, 1) snap to the nearer endpoint. Example: segment
             // (0,0)->(4,0) with position (1,3) gives t = 0.25, foot (1,0), distance 3.
-            float t = Vector2.Dot(w, v) / magnitudeSqr;
+            float t = magnitudeSqr == 0f ? 0f : Vector2.Dot(w, v) / magnitudeSqr;
 
             if (t <= 0f)
             {
@@ -439,7 +439,7 @@ namespace ZALVETIA.Essentials.Math
             Vector2 w = position - startPoint;
 
             // Uses the same clamped projection as DistanceFromLineSegment; keep the two in step.
-            float t = Vector2.Dot(w, v) / magnitudeSqr;
+            float t = magnitudeSqr == 0f ? 0f : Vector2.Dot(w, v) / magnitudeSqr;
 
             if (t <= 0f)
             {
@@ -472,7 +472,7 @@ namespace ZALVETIA.Essentials.Math
             Vector2 w = position - startPoint;
 
             // Computes the closest point once and reuses it for the distance.
-            float t = Vector2.Dot(w, v) / magnitudeSqr;
+            float t = magnitudeSqr == 0f ? 0f : Vector2.Dot(w, v) / magnitudeSqr;
 
             if (t <= 0f)
             {

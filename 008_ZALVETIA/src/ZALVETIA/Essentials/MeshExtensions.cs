@@ -167,7 +167,7 @@ namespace ZALVETIA.Essentials
 
           // subdivide per submesh
           var submesh = mesh.GetSubMesh(subMeshIdx);
-          mesh.GetIndices(SubMeshIndexHelper, subMeshIdx);
+          mesh.GetIndices(SubMeshIndexHelper, subMeshIdx, false);
           for (int i = 0; i < submesh.indexCount; i++)
           {
             int iClamp = i;

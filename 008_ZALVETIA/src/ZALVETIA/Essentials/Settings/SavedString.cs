@@ -40,7 +40,7 @@ namespace ZALVETIA.Essentials.Settings
                 value = PlayerPrefs.GetString(name, defaultValue ?? "");
             }
 
-            return value;
+            return value ?? defaultValue ?? "";
         }
 
         /// <summary>

@@ -245,6 +245,18 @@ namespace ZALVETIA.Essentials
 			{
 				syncTask = Sync(cancellationTokenSource.Token);
 				await syncTask;
+				if (!cancellationTokenSource.IsCancellationRequested)
+				{
+					SyncState = SyncState.Done;
+				}
+			}
+			catch
+			{
+				if (!cancellationTokenSource.IsCancellationRequested)
+				{
+					SyncState = SyncState.Error;
+				}
+				throw;
 			}
 			finally
 			{

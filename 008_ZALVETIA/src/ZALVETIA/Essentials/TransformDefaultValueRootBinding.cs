@@ -35,9 +35,12 @@ namespace ZALVETIA.Essentials
             var data = Data;
 
             // Unity's Vector3 and Quaternion == are approximate, so moves below their tolerance
-            // are not reported. The snapshot is not refreshed here.
+            // are not reported. The snapshot is refreshed when a change is reported.
             if(lastPosition != data.position || lastRotation != data.rotation || lastScale != data.lossyScale)
             {
+                lastPosition = data.position;
+                lastRotation = data.rotation;
+                lastScale = data.lossyScale;
                 SetChanged();
             }
         }

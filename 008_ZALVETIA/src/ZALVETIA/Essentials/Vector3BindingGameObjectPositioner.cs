@@ -34,7 +34,7 @@ namespace ZALVETIA.Essentials
 
         protected override void OnServiceChanged()
         {
-            // This path applies the constraint; the immediate path does not.
+            // This path applies the constraint, as does the immediate path.
             target.transform.position = constraint.Constrain(source.Data);
         }
 
@@ -47,7 +47,7 @@ namespace ZALVETIA.Essentials
                 return;
             }
 
-            target.transform.position = source.Data;
+            target.transform.position = constraint.Constrain(source.Data);
         }
     }
 }

@@ -288,7 +288,7 @@ public class OverdrawMonitor : SingletonMonoBehaviour<OverdrawMonitor>, IEditorC
                 RenderTexture.ReleaseTemporary(overdrawTexture);
             }
 
-            overdrawTexture = RenderTexture.GetTemporary(overDrawCamera.pixelWidth, overDrawCamera.pixelHeight, 24, RenderTextureFormat.RFloat);
+            overdrawTexture = RenderTexture.GetTemporary(main.pixelWidth, main.pixelHeight, 24, RenderTextureFormat.RFloat);
             overdrawTexture.enableRandomWrite = true;
             overDrawCamera.targetTexture = overdrawTexture;
         }

@@ -256,7 +256,7 @@ Empty_ClipExposedReference
         else if (typeof(Component).IsAssignableFrom(outputType))
         {
             if (typeof(Component).IsAssignableFrom(t))
-                return result;
+                return outputType.IsAssignableFrom(t) ? result : (result as Component).GetComponent(outputType);
             else if (typeof(GameObject).IsAssignableFrom(t))
                 return (result as GameObject).GetComponent(outputType);
         }
@@ -468,7 +468,7 @@ Empty_ClipExposedReference
         }
         var clipAsset = trackAssetClipProperty.GetValue(clip) as PlayableAsset;
 
-        if (clipExposedReferenceField == null || clipExposedReferenceField.Name != _exposedReferenceFieldName)
+        if (clipExposedReferenceField == null || clipExposedReferenceField.Name != _exposedReferenceFieldName || !clipExposedReferenceField.DeclaringType.IsAssignableFrom(clipAsset.GetType()))
         {
             clipExposedReferenceField = ReflectionExtensions.GetField(clipAsset.GetType(), _exposedReferenceFieldName, false).field;
         }
@@ -522,6 +522,8 @@ Empty_ClipExposedReference
             if (!GetExposedPropertyName(availableClip, out PropertyName name, out Type type))
                 return;
             var bindTargetReference = GetBindTargetReference(type);
+            if (bindTargetReference == null)
+                return;
 
             var currentlyBoundReference = GetBoundObjectReference(name);
             if (currentlyBoundReference != null && !ReferenceEquals(currentlyBoundReference, bindTargetReference))
@@ -542,6 +544,8 @@ Empty_ClipExposedReference
                 return;
 
             var bindTargetReference = GetBindTargetReference(trackOutput.outputTargetType);
+            if (bindTargetReference == null)
+                return;
 
             var currentlyBoundReference = GetBoundObjectReference(trackOutput);
             if (currentlyBoundReference != null && !ReferenceEquals(currentlyBoundReference, bindTargetReference))

@@ -26,15 +26,26 @@ namespace ZALVETIA.FileSystem
 		}
 
 		/// <summary>
-		/// The destination is deleted first because File.Move throws when the target exists. If
-		/// Move throws, the code copies then deletes the source instead.
+		/// The destination is set aside first because File.Move throws when the target exists, and
+		/// is put back if nothing replaces it. If Move throws, the code copies then deletes the
+		/// source instead.
 		/// </summary>
 		public static async Task<ZALVETIA.Essentials.CallResult> MoveFileAsync(string source, string destination)
 		{
+			string backup = null;
 			try
 			{
-				await FileSystem.DeleteFile(destination);
+				if (IO.File.Exists(destination))
+				{
+					string temp = destination + "." + System.Guid.NewGuid().ToString("N") + ".tmp";
+					IO.File.Move(destination, temp);
+					backup = temp;
+				}
 				IO.File.Move(source, destination);
+				if (backup != null)
+				{
+					await FileSystem.DeleteFile(backup);
+				}
 				return ZALVETIA.Essentials.CallResult.Success;
 			}
 			catch (System.Exception exception)
@@ -46,7 +57,17 @@ namespace ZALVETIA.FileSystem
 			// source in place.
 			if (await CopyFileAsync(source, destination) == ZALVETIA.Essentials.CallResult.Success)
 			{
+				if (backup != null)
+				{
+					await FileSystem.DeleteFile(backup);
+				}
 				return await FileSystem.DeleteFile(source);
+			}
+
+			if (backup != null)
+			{
+				await FileSystem.DeleteFile(destination);
+				IO.File.Move(backup, destination);
 			}
 
 			return ZALVETIA.Essentials.CallResult.Error;

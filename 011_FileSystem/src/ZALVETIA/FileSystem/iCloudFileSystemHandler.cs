@@ -356,7 +356,7 @@ namespace ZALVETIA.FileSystem
 
 			// The local file is already gone, so Error here means only that the cloud copy
 			// remains.
-			if (!prime31ICloud.FileSystemIsAvailable)
+			if (!prime31ICloud || !prime31ICloud.FileSystemIsAvailable)
 			{
 				container.Result = CallResult.Error;
 				return;
@@ -426,7 +426,7 @@ namespace ZALVETIA.FileSystem
 					string fileNameWithRelativePath = GetRelativePath(iCloudfile);
 
 					Log("Deleting " + fileNameWithRelativePath.Quoted() + " " + DateTime.Now.ToString());
-					prime31ICloud.Delete(GetPathWithoutDirectory(fileNameWithRelativePath));
+					if (prime31ICloud) prime31ICloud.Delete(GetPathWithoutDirectory(fileNameWithRelativePath));
 				}
 				
 				Directory.Delete(dir, true);

@@ -32,6 +32,6 @@ public class CameraSMAAOptionRegistrar : InitializationBehaviour
     protected override void OnDisableEx()
     {
         base.OnDisableEx();
-        Registry<CameraSMAAOptionRegistrar>.AddDistinct(this);
+        Registry<CameraSMAAOptionRegistrar>.Remove(this);
     }
 }

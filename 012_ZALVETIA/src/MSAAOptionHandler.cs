@@ -9,7 +9,7 @@ using UnityEngine.Rendering.Universal;
 /// Keeps the anti-aliasing sample count in line with the saved option, whether the pipeline is URP
 /// or built-in.
 /// </summary>
-public class MSAAOptionHandler : SingletonInitializationBehaviour<SMAAOptionHandler>
+public class MSAAOptionHandler : SingletonInitializationBehaviour<MSAAOptionHandler>
 {
 	[CheatGuiDisplayable(false, true, true)]
 	public bool IsUsingSRP => QualitySettings.GetRenderPipelineAssetAt(QualitySettings.GetQualityLevel()) != null;

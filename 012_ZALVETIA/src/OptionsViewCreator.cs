@@ -141,12 +141,12 @@ public class OptionsViewCreator : InitializationBehaviour
                             createNewOptionGroup = !groupElementsWithEmptyOptionHeaders;
                         }
 
-                        if (!createNewOptionGroup)
-                        {
-                            // Resetting the parent here means the next non-default check sees the
-                            // root and starts a fresh container.
-                            currentParentForInstantiation = instantiationParent;
-                        }
+                    }
+                    else if (!hasOptionGroup)
+                    {
+                        // Ungrouped entries kept out of group prefabs go directly under the root.
+                        currentOptionGroup = "";
+                        currentParentForInstantiation = instantiationParent;
                     }
 
                     if (createNewOptionGroup)
@@ -191,9 +191,8 @@ public class OptionsViewCreator : InitializationBehaviour
                         }
                         else
                         {
-                            // Horizontal mode carries over the predecessor's up link as its left
-                            // link, not its left link.
-                            predecessor.navigation = new Navigation() { mode = Navigation.Mode.Explicit, selectOnLeft= predecessor.navigation.selectOnUp, selectOnRight= createdSelectable};
+                            // Horizontal mode keeps the predecessor's existing left link.
+                            predecessor.navigation = new Navigation() { mode = Navigation.Mode.Explicit, selectOnLeft= predecessor.navigation.selectOnLeft, selectOnRight= createdSelectable};
                             createdSelectable.navigation = new Navigation() { mode = Navigation.Mode.Explicit, selectOnLeft = predecessor};
                         }
 

@@ -236,6 +236,7 @@ namespace ZALVETIA.GameSDK.Profiles
                     }
 
                     serializedProfile = profile;
+                    ProfileState = State.Loaded;
 
                     for (var i = 0; i < profileDataHandlers.Count; i++)
                     {

@@ -76,8 +76,8 @@ namespace ZALVETIA.GamersNetwork.GDK
 
 			await reportResponse;
 
-			// Non-server results are treated as delivered and update RemotePayload.
-			if (reportResponse.Result == CallResult.ERROR_SERVER)
+			// Only an OK result is treated as delivered and updates RemotePayload.
+			if (reportResponse.Result != CallResult.OK)
 			{
 				response.CanRetry = true;
 				response.Result = CallResult.ERROR_INTERNAL;
@@ -86,6 +86,7 @@ namespace ZALVETIA.GamersNetwork.GDK
 			{
 				// Payload successfully reported!
 				RemotePayload = reportingValue;
+				response.Result = CallResult.OK;
 			}
 
 			IsReporting = false;

@@ -111,17 +111,19 @@ namespace ZALVETIA.GamersNetwork.PS5.Activities
 					if (SingletonSystem<GamersNetwork>.DebugLog) UnityEngine.Debug.Log($"[Activity] Reporting Activity end {StringHelper.Quoted(_activityId)}.");
 					m.EndActivity(_activityId, reportingOutcome, reportResponse);
 					break;
-				// Nothing is sent, yet the flow still reaches the await and records Abandoned as
-				// remote state.
+				// Nothing is sent; OK completes the await at once, so Abandoned is
+				// recorded as remote state.
 				case ActivityState.Abandoned:
 					if (SingletonSystem<GamersNetwork>.DebugLog) UnityEngine.Debug.Log($"[Activity] Reporting Activity abandoned {StringHelper.Quoted(_activityId)}. (NOT IMPLEMENTED)");
+					reportResponse.Result = CallResult.OK;
 					break;
-				// NotStarted lands here; IsReporting stays true on this path, so later reports of
-				// this object are rejected.
+				// NotStarted lands here; IsReporting is cleared on this path, so later reports of
+				// this object can still run.
 				default:
 					UnityEngine.Debug.LogError($"[Activity] Reporting Activity with State {StringHelper.Quoted(State)} not allowed!");
 					response.CanRetry = false;
 					response.Result = CallResult.ERROR_INTERNAL;
+					IsReporting = false;
 					return;
 			}
 
@@ -139,6 +141,7 @@ namespace ZALVETIA.GamersNetwork.PS5.Activities
 				// Activity successfully reported!
 				RemoteState = reportingState;
 				RemoteOutcome = reportingOutcome;
+				response.Result = CallResult.OK;
 			}
 
 			IsReporting = false;

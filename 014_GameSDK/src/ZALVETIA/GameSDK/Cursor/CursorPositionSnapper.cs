@@ -157,9 +157,11 @@ namespace ZALVETIA.GameSDK.Cursor
             Vector3 worldPosition = Vector3.zero;
             if (screenToWorldHandler != null)
             {
-                // The success result is ignored; worldPosition stays zero if the handler does not
-                // set it.
-                _ = screenToWorldHandler.ScreenToWorld(cursorCamera, cursorPosition.CursorPosition_SS, out worldPosition);
+                // When the cursor cannot be mapped to the world nothing is updated.
+                if (!screenToWorldHandler.ScreenToWorld(cursorCamera, cursorPosition.CursorPosition_SS, out worldPosition))
+                {
+                    return;
+                }
             }
 
             ISelectableElement selectedElement = null;

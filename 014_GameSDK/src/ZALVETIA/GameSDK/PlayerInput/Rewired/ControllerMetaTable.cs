@@ -193,8 +193,9 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
 					container._prefabsEnumerator = container.prefab.Yield();
 					mapping[_id] = container;
 				}
+				return true;
 			}
-			// Always returns false, even when a mapping was found and placed in container.
+			// Returns false when no mapping was found for the id.
 			return false;
 		}
 

@@ -40,7 +40,7 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
             string name = arrayMeta[1];
 
             // A match on either GUID or controller name, including the editor name, is enough.
-            return !IsNamedController  || joystickMaps.Any(x => x.Guid == metaGuid) || joystickMaps.Any(x => x.ControllerName == name || x.EditorControllerName == name);
+            return !IsNamedController  || joystickMaps.Any(x => x != null && x.Guid == metaGuid) || joystickMaps.Any(x => x != null && (x.ControllerName == name || x.EditorControllerName == name));
         }
 
         public override UnityEngine.GameObject GetControlsPrefab(string controllerMeta)

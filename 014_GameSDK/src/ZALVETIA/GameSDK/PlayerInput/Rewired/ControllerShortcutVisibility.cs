@@ -149,14 +149,14 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
 			}
 			show &= willBeVisible;
 			show &= (rewiredSelectable != null);
-			// A null rewiredSelectable still gets dereferenced here even though show is already
+			// A null rewiredSelectable is not dereferenced here because show is already
 			// false.
-			show &= rewiredSelectable.Handling.HasFlag(RewiredSelectable.HandlingEnum.ListenOnAction) ||
-			        rewiredSelectable.Handling.HasFlag(RewiredSelectable.HandlingEnum.DummyAction);
+			show = show && (rewiredSelectable.Handling.HasFlag(RewiredSelectable.HandlingEnum.ListenOnAction) ||
+			        rewiredSelectable.Handling.HasFlag(RewiredSelectable.HandlingEnum.DummyAction));
 
 			if (checkInteractability)
 			{
-				show &= rewiredSelectable.Performable;
+				show = show && rewiredSelectable.Performable;
 			}
 
 			SetVisible(show);

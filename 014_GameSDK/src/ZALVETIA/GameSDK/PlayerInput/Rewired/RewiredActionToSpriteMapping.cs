@@ -172,6 +172,10 @@ namespace  ZALVETIA.GameSDK.PlayerInput.Rewired
 			if (maps != null)
 			{
 				IGamepadTemplate gamePad = controller.GetTemplate<IGamepadTemplate>();
+				if (gamePad == null)
+				{
+					return null;
+				}
 				
 				List<ControllerMap> tempMaps = maps.ToList();
 				
@@ -201,6 +205,10 @@ namespace  ZALVETIA.GameSDK.PlayerInput.Rewired
 						}
 
 						gamePad.GetElementTargets(am, _tempTargetList);
+						if (_tempTargetList.Count == 0)
+						{
+							continue;
+						}
 						
 						// Only the first template target is used, and its element id is turned
 						// into the ControllerElementIdentifiers name.

@@ -627,8 +627,13 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
 				var bestScore = 0f;
 				var bestCone = 0f;
 				// With a pivot set, every search starts from the pivot's centre instead of from
-				// the current selectable. This needs the current selectable to be registered,
-				// because First throws otherwise.
+				// the current selectable. Without a pivot, the search gives up when the current
+				// selectable is not registered here.
+				if (screenSpaceNavigationSpecificSearchRootPivot == null
+					&& !registeredSelectables.Exists(x => x.selectable == SelectedSelectable))
+				{
+					return false;
+				}
 				var referencePosition = screenSpaceNavigationSpecificSearchRootPivot == null
 					? registeredSelectables.First(x => x.selectable == SelectedSelectable).ScreenPos
 					: screenSpaceNavigationSpecificSearchRootPivot.ToScreenSpaceRect().center;

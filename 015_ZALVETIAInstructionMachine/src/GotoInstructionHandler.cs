@@ -20,6 +20,12 @@ namespace ZALVETIA.InstructionMachine
         /// </summary>
         protected internal override void Execute(Instruction instruction, InstructionMachine.Request_Instruction request, InstructionMachine.ExecutionContext context)
         {
+            if ( instruction.parameters == null )
+            {
+                CSDebug.LogError( $"Goto without label in instructionBlock {context.InstructionBlock.name.Quoted()}", this );
+                request.Result = CallResult.CallErrorNonRecoverable;
+                return;
+            }
             string targetLabel = instruction.parameters[0];
             if ( !context.InstructionBlock.GetLineNumberByLabel( targetLabel, out int op1Location ) )
             {

@@ -316,22 +316,42 @@ namespace ZALVETIA.Undo
                 CallWillUndoRedoEvents();
 
             AllowSubCommands = false;
-            // Pops everything sharing the top command's group. With A, B, C tagged 4 above an
-            // entry tagged 3, one undo runs C, B, A and stops at the entry tagged 3.
-            while (UndoStack.Count > 0 && (startGroupIndex == -1 || UndoStack.Peek().GroupIndex == startGroupIndex))
+            try
             {
-                // grab group index
-                var history = UndoStack.Pop();
-                startGroupIndex = history.GroupIndex;
+                // Pops everything sharing the top command's group. With A, B, C tagged 4 above an
+                // entry tagged 3, one undo runs C, B, A and stops at the entry tagged 3.
+                while (UndoStack.Count > 0 && (startGroupIndex == -1 || UndoStack.Peek().GroupIndex == startGroupIndex))
+                {
+                    // grab group index
+                    var history = UndoStack.Pop();
+                    startGroupIndex = history.GroupIndex;
 
-                // perform reverse, substituting in a new reverse that recreates the current state
-                var newUndo = history.Perform();
-                // Reverses keep the group so the step redoes as one. The redo stack gets C', B',
-                // A', so redo replays A first, in the original order.
-                newUndo.GroupIndex = startGroupIndex;
-                RedoStack.Push(newUndo);
+                    // perform reverse, substituting in a new reverse that recreates the current state
+                    IChangeHistoryCommand newUndo;
+                    try
+                    {
+                        newUndo = history.Perform();
+                    }
+                    catch
+                    {
+                        UndoStack.Push(history);
+                        throw;
+                    }
+                    if (newUndo == null)
+                    {
+                        UndoStack.Push(history);
+                        break;
+                    }
+                    // Reverses keep the group so the step redoes as one. The redo stack gets C', B',
+                    // A', so redo replays A first, in the original order.
+                    newUndo.GroupIndex = startGroupIndex;
+                    RedoStack.Push(newUndo);
+                }
             }
-            AllowSubCommands = true;
+            finally
+            {
+                AllowSubCommands = true;
+            }
 
 
             CallChangedEvents();
@@ -349,18 +369,38 @@ namespace ZALVETIA.Undo
                 CallWillUndoRedoEvents();
 
             AllowSubCommands = false;
-            while (RedoStack.Count > 0 && (startGroupIndex == -1 || RedoStack.Peek().GroupIndex == startGroupIndex))
+            try
             {
-                // grab group index
-                var history = RedoStack.Pop();
-                startGroupIndex = history.GroupIndex;
+                while (RedoStack.Count > 0 && (startGroupIndex == -1 || RedoStack.Peek().GroupIndex == startGroupIndex))
+                {
+                    // grab group index
+                    var history = RedoStack.Pop();
+                    startGroupIndex = history.GroupIndex;
 
-                // perform reverse, substituting in a new reverse that recreates the current state
-                var newUndo = history.Perform();
-                newUndo.GroupIndex = startGroupIndex;
-                UndoStack.Push(newUndo);
+                    // perform reverse, substituting in a new reverse that recreates the current state
+                    IChangeHistoryCommand newUndo;
+                    try
+                    {
+                        newUndo = history.Perform();
+                    }
+                    catch
+                    {
+                        RedoStack.Push(history);
+                        throw;
+                    }
+                    if (newUndo == null)
+                    {
+                        RedoStack.Push(history);
+                        break;
+                    }
+                    newUndo.GroupIndex = startGroupIndex;
+                    UndoStack.Push(newUndo);
+                }
             }
-            AllowSubCommands = true;
+            finally
+            {
+                AllowSubCommands = true;
+            }
 
             CallChangedEvents();
         }

@@ -78,12 +78,15 @@ namespace ZALVETIA.UserHandling
 		public override async void DeInitialize()
 		{
 			State = SystemState.Destroying;
-			// Assumes an implementation is assigned; with none this throws.
-			_implementation.ActiveUserChanged -= Implementation_ActiveUserChanged;
+			// The implementation steps are skipped when no implementation is assigned.
+			if (_implementation != null)
+			{
+				_implementation.ActiveUserChanged -= Implementation_ActiveUserChanged;
 
-			Response response = new Response();
-			_implementation.Deinitialize(response);
-			await response;
+				Response response = new Response();
+				_implementation.Deinitialize(response);
+				await response;
+			}
 			// Cleared after deinitialization completes, which raises the user changed event.
 			CurrentUser = null;
 

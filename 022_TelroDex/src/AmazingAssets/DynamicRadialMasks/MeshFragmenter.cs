@@ -222,6 +222,7 @@ namespace AmazingAssets.DynamicRadialMasks
             newMesh.subMeshCount = _mesh.subMeshCount;
             // Not saved with the scene and not shown in the hierarchy.
             newMesh.hideFlags = HideFlags.HideAndDontSave;
+            if (verteces.Count > 65535) newMesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
  
  
             //Assign our new streams to the mesh

@@ -37,6 +37,17 @@ public class Billboard : MonoBehaviour
         if (camera == null)
         {
             camera = Camera.main;
+#if UNITY_EDITOR
+            if (camera == null && useEditorSceneCam && UnityEditor.SceneView.lastActiveSceneView != null)
+            {
+                camera = UnityEditor.SceneView.lastActiveSceneView.camera;
+            }
+#endif
+        }
+
+        if (camera == null)
+        {
+            return;
         }
 
 

@@ -309,6 +309,8 @@ public class BrickMover : InitializationBehaviour
 					BuildDown = Moving;
 					if (!Moving)
 					{
+						BrickInstantiator.TryDestroyBrickOfSpot(movedClonedBrick.ConstructionSpot, movedClonedBrick, sandboxBrick: false);
+						movedClonedBrick = null;
 						return;
 					}
 					// The clone first steps one cell up; if that fails it cannot be placed and is

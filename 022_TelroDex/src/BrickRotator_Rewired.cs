@@ -213,7 +213,7 @@ public class BrickRotator_Rewired : AInputDelegator_Rewired
                 }
             }
 
-            if (modifierBinding.Data)
+            if (modifierBinding != null && modifierBinding.Data)
             {
                 brickRotator.RotateCounterClockwise(selectedBrick);
                 return;

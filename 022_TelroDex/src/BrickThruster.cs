@@ -56,7 +56,7 @@ public class BrickThruster : MonoBehaviour
             if (addForceAtPosition)
                 parentRigidbody.AddForceAtPosition(transform.TransformDirection(this.direction.normalized) * calcForce, transform.position);
             else
-                parentRigidbody.AddForce(this.direction.normalized * calcForce);
+                parentRigidbody.AddForce(transform.TransformDirection(this.direction.normalized) * calcForce);
 
         }
         else

@@ -496,13 +496,13 @@ public class Camera_InputDelegator : AInputDelegator_Rewired
             pointerDownCnt = 0;
         }
 
-        // Expires axes that were not refreshed this frame. Example: active at frame 10, not set at
-        // frame 11, so cleared at 11.
-        if (rotateAxisLastActiveFrame < Time.frameCount)
+        // Expires axes that were not refreshed during the previous frame. Example: active at frame
+        // 10, not set at frame 11, so cleared at 12.
+        if (rotateAxisLastActiveFrame < Time.frameCount - 1)
         {
             RotateAxisActive = false;
         }
-        if (panAxisLastActiveFrame < Time.frameCount)
+        if (panAxisLastActiveFrame < Time.frameCount - 1)
         {
             PanAxisActive = false;
         }

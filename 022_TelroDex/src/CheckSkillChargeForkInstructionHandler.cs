@@ -60,8 +60,8 @@ public class CheckSkillChargeForkInstructionHandler : AInstructionHandler
 
                 Goto(request, context, (skillHandler.SkillCharge >= forkConsumption) ? instruction.parameters[2] : instruction.parameters[3]);
             }
-            // Overwrites a Failed result set by Goto when a label was missing.
-            request.Result = CallResult.Success;
+            // Keeps a Failed result set by Goto when a label was missing.
+            if (request.Result == CallResult.NotSet) request.Result = CallResult.Success;
         }
         finally
         {

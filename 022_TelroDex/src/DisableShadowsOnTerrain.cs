@@ -27,7 +27,7 @@ public class DisableShadowsOnTerrain : InitializationBehaviour
     {
         base.OnEnableEx();
         optionsProfile.OptionChanged += OptionsProfile_OptionChanged;
-        if (disableType == DisableType.DisableOnStart)
+        if (disableType == DisableType.BasedOnProfile)
         {
             SetShadowsBasedOnQualityOption();
         }
@@ -47,7 +47,7 @@ public class DisableShadowsOnTerrain : InitializationBehaviour
             return;
         }
 
-        if (disableType == DisableType.DisableOnStart)
+        if (disableType == DisableType.BasedOnProfile)
         {
             SetShadowsBasedOnQualityOption();
         }

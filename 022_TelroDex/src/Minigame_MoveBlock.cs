@@ -86,6 +86,8 @@ public class Minigame_MoveBlock : TelroDex.Minigames.AMinigame_PersistentData, T
         // and position stay in step.
         moveAreaBlockedState[currentIdx.x, currentIdx.y] = 1;
         moveAreaBlockedState[targetIdx.x, targetIdx.y] = 0;
+        tileIndicesOccupiedByBlocks.Remove(currentIdx);
+        tileIndicesOccupiedByBlocks.Add(targetIdx);
         UnityEngine.Vector2Int offset = direction * blockMoveOffset;
         block.transform.localPosition += new UnityEngine.Vector3(offset.x, 0f, offset.y);
         // Saves after every successful move, so progress persists without an explicit save step.

@@ -35,6 +35,7 @@ public class PnCSteeringInput : InitializationBehaviour
     
     private Player player;
     private ICharacterController characterController;
+    private TelroDex.MinifigureAnimatorUpdater characterControllerOwner;
     private CustomController customController;
     
     private Vector3 worldHitPosition;
@@ -119,8 +120,11 @@ public class PnCSteeringInput : InitializationBehaviour
         if(!selectedMinifigureBinding.IsBound)
             return;
 
-        if(characterController == null)
+        if(characterController == null || characterControllerOwner != selectedMinifigureBinding.Data)
+        {
+            characterControllerOwner = selectedMinifigureBinding.Data;
             characterController = selectedMinifigureBinding.Data.GetComponent<ICharacterController>();
+        }
         
         var gotInput = 0;
         if(pointerTypeManager.LastPointerType == PointerTypeManager.PointerType.Touch)

@@ -31,6 +31,6 @@ public class PointOfInterestStateInteractionTextBinder: InitializationBehaviour<
 			return;
 		}
 
-		targetBinding.SetImmediate(source.CurrentStateConfig.InteractionLokaKey);
+		targetBinding.SetImmediate(source.CurrentStateConfig != null ? source.CurrentStateConfig.InteractionLokaKey : null);
 	}
 }

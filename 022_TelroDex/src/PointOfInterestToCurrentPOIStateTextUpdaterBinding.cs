@@ -8,6 +8,8 @@ public class PointOfInterestToCurrentPOIStateTextUpdaterBinding : BindingToBindi
     /// </summary>
     protected override IUITextUpdater GetData()
     {
+        if (Source.Data == null)
+            return null;
         return Source.Data.GetComponentInChildren<IUITextUpdater>(true);
     }
 }

@@ -21,6 +21,9 @@ public class RotateTowardsLookAtTargetRootBinding : RootBinding<TelroDex.PointOf
 
     public override void Set(TelroDex.PointOfInterest data)
     {
+        if(MaxRotationDeltaPerSec <= 0)
+            MaxRotationDeltaPerSec = _maxRotationDeltaPerSec;
+
         var old = Data;
         base.SetImmediate(data);
         BoundDataChanges(old, data);
@@ -127,6 +130,8 @@ public class RotateTowardsLookAtTargetRootBinding : RootBinding<TelroDex.PointOf
         {
             // Yields first so the caller's state change finishes before the first turn step.
             await Task.Yield();
+            if(token.IsCancellationRequested)
+                return;
             var targetRotationY = 0f;
             var lastRotationY = 0f;
 
@@ -276,8 +281,9 @@ public class RotateTowardsLookAtTargetRootBinding : RootBinding<TelroDex.PointOf
                 cts = null;
             }
 
-            // Always reports the end; cancelled is true when the token was cancelled.
-            RotateTowardsEnded?.Invoke(target, token.IsCancellationRequested);
+            // Reports a normal end; a cancelled run is reported by the code that cancels it.
+            if(!token.IsCancellationRequested)
+                RotateTowardsEnded?.Invoke(target, false);
         }
     }
 }

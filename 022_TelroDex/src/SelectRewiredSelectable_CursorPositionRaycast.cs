@@ -40,12 +40,12 @@ public class SelectRewiredSelectable_CursorPositionRaycast : ZALVETIA.GameSDK.Pl
     }
     protected override void Activate() {
         Rewired.Player player = Rewired.ReInput.players.GetPlayer(0);
-        player.AddInputEventDelegate(PressSelectable, Rewired.UpdateLoopType.Update, Rewired.InputActionEventType.ButtonJustReleased, "ObjectClicked");
+        player.AddInputEventDelegate(PressSelectable, Rewired.UpdateLoopType.Update, Rewired.InputActionEventType.ButtonJustPressed, "ObjectClicked");
         player.AddInputEventDelegate(PressSelectableRelease, Rewired.UpdateLoopType.Update, Rewired.InputActionEventType.ButtonJustReleased, "ObjectClicked");
     }
     protected override void DeActivate() {
         Rewired.Player player = Rewired.ReInput.players.GetPlayer(0);
-        player.RemoveInputEventDelegate(PressSelectable, Rewired.UpdateLoopType.Update, Rewired.InputActionEventType.ButtonJustReleased, "ObjectClicked");
+        player.RemoveInputEventDelegate(PressSelectable, Rewired.UpdateLoopType.Update, Rewired.InputActionEventType.ButtonJustPressed, "ObjectClicked");
         player.RemoveInputEventDelegate(PressSelectableRelease, Rewired.UpdateLoopType.Update, Rewired.InputActionEventType.ButtonJustReleased, "ObjectClicked");
         // Releases any held selectable so nothing stays pressed after input is deactivated.
         ReleaseSelectable();

@@ -118,6 +118,7 @@ public class SingleSceneHandler : SingletonInitializationBehaviour<SingleSceneHa
         SwappingScene = true;
         base.OnEnableEx();
         SceneManager.sceneLoaded += SceneManager_sceneLoaded;
+        SwappingScene = false;
 
         // If the startup scene was already loaded before the sceneLoaded subscription, run the
         // handler by hand so auto-load still happens.
@@ -273,10 +274,11 @@ public class SingleSceneHandler : SingletonInitializationBehaviour<SingleSceneHa
 
                 World world = worldProfile.GetWorldByScene(newScene);
 
-                // Scenes that belong to no world return early and leave currentlyLoadingScene set,
-                // so later loads are refused.
+                // Scenes that belong to no world clear the loading state and return early.
                 if (world == null)
                 {
+                    currentlyLoadingScene = null;
+                    SceneTransitionDemanded = false;
                     return;
                 }
 
@@ -358,7 +360,6 @@ public class SingleSceneHandler : SingletonInitializationBehaviour<SingleSceneHa
 
     private void StartLoadWorldAsync(World world, bool autoTransition = false)
     {
-        currentlyLoadingScene = null;
         worldProfile.GetSerializedWorld(world, out ProtoBufModel.SerializedWorld serializedWorld);
 
         // A world with no stored scene name loads nothing.

@@ -24,20 +24,21 @@ public class SingleSceneHandlerStartLoadSceneInstructionHandler : AInstructionHa
             CSDebug.LogError("Invalid parameter count");
         }
 
-        // Counts non-blank parameters but indexes by position, so a blank in the middle shifts
-        // which values get used. Three values pass the second and third joined by ";".
-        switch(instruction.parameters.Where(x => !string.IsNullOrWhiteSpace(x)).Count())
+        // Counts and indexes only the non-blank parameters, so a blank in the middle is skipped.
+        // Three values pass the second and third joined by ";".
+        var values = instruction.parameters.Where(x => !string.IsNullOrWhiteSpace(x)).ToArray();
+        switch(values.Length)
         {
             case 1:
-                this.singleSceneHandler.StartLoadSceneAsync(instruction.parameters[0], null, false);
+                this.singleSceneHandler.StartLoadSceneAsync(values[0], null, false);
                 break;
 
             case 2:
-                this.singleSceneHandler.StartLoadSceneAsync(instruction.parameters[0], instruction.parameters[1], false);
+                this.singleSceneHandler.StartLoadSceneAsync(values[0], values[1], false);
                 break;
 
             case 3:
-                this.singleSceneHandler.StartLoadSceneAsync(instruction.parameters[0], instruction.parameters[1] + ";" + instruction.parameters[2], false);
+                this.singleSceneHandler.StartLoadSceneAsync(values[0], values[1] + ";" + values[2], false);
                 break;
         }
 

@@ -83,7 +83,7 @@ namespace TelroDex
 			// Distance is zero inside the bounds, giving full volume, and falls linearly to zero
 			// at BorderWidth; with border 0 the volume is 1 inside and 0 elsewhere.
 			var dist = Mathf.Sqrt(bounds.SqrDistance(t.transform.position));
-			var vol = Mathf.InverseLerp(BorderWidth, 0, dist);
+			var vol = BorderWidth > 0 ? Mathf.InverseLerp(BorderWidth, 0, dist) : (dist > 0 ? 0f : 1f);
 			
 			
 			if (!Debug_Audible)

@@ -46,7 +46,7 @@ namespace TelroDex
         [Injected]
         private ConstructionsProfile constructionsProfile;
 
-        public List<BrickShapeAndColorCount> Bricks { get; private set; }
+        public List<BrickShapeAndColorCount> Bricks { get; private set; } = new();
 
 
         protected override IEnumerable AwakeEx()

@@ -157,9 +157,8 @@ namespace TelroDex
 			}
 			
 			antiGravityForce = Mathf.Min(antiGravityForce, maxAntiGravityForce);
-			// With no unblocked rockets this divides by zero; CheckStability returns before using
-			// the result in that case.
-			liftPosition = liftPosition / rocketCount;
+			// With no unblocked rockets the lift acts at the centre of mass.
+			liftPosition = rocketCount > 0 ? liftPosition / rocketCount : rigidbody.worldCenterOfMass;
 		}
 		#endregion
 		

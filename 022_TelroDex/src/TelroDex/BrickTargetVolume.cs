@@ -25,7 +25,7 @@ namespace TelroDex
             foreach (var collider in brick.BoxColliders)
             {
                 var colliderBounds = collider.bounds;
-                var colliderSize = Vector3Int.RoundToInt(colliderBounds.size);
+                var colliderSize = Vector3Int.Max(Vector3Int.RoundToInt(colliderBounds.size) - Vector3Int.one, Vector3Int.zero);
                 var colliderExtents = Vector3Int.RoundToInt(colliderBounds.extents);
                 var o = Vector3Int.RoundToInt(colliderBounds.center) - colliderExtents;
                 var b = o + new Vector3Int(colliderSize.x, 0, 0);

@@ -82,7 +82,7 @@ namespace TelroDex
                                       stateManager.IsSet("ConstructionSpot", "SimulateMode") &&
                                       ConsistentServicesStepper.SimulationStarted;
             // Screens set to the empty state means no menu screen is open.
-            var areMenusClosed = !stateManager.IsSet("Screens", "");
+            var areMenusClosed = stateManager.IsSet("Screens", "");
             var shouldBeVisible = true;
             try
             {

@@ -171,9 +171,9 @@ namespace TelroDex
                 }
             }
 
-            // Screen changes to a non-empty state also trigger a rebuild; UpdateInstances then
+            // Screen changes also trigger a rebuild; UpdateInstances then
             // shows markers only while the Screens layer is in its empty state.
-            if (transition.Layer == "Screens" && transition.StateTo != "")
+            if (transition.Layer == "Screens")
             {
                 dirty = true;
             }

@@ -257,7 +257,7 @@ namespace TelroDex
             // offset so it is kept, and it counts as input.
             if(lastPosition != transform.localPosition)
             {
-                Vector3 offset = transform.localPosition- lastPosition;
+                Vector3 offset = targetParent != null ? targetParent.TransformVector(transform.localPosition - lastPosition) : transform.localPosition - lastPosition;
                 targetOffset_WS += offset;
                 UpdateInputTime();
             }

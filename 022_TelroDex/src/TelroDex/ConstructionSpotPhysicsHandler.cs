@@ -265,6 +265,7 @@ namespace TelroDex
         /// </summary>
         private void StoreKinematicRigidbodies()
         {
+            if(!physicsScene.IsValid()) return;
             kinematicRigidbodiesOnEnteringSimulationMode.Clear();
             GameObject[] roots = physicsScene.GetRootGameObjects();
             foreach (GameObject root in roots)

@@ -75,14 +75,14 @@ namespace TelroDex
         }
 
         /// <summary>
-        /// Looking up a slot creates it, so this query adds empty entries to the profile. It throws
-        /// if the name is empty and no slot is selected.
+        /// Looking up a slot creates it, so this query adds empty entries to the profile. It returns
+        /// false if the name is empty and no slot is selected.
         /// </summary>
         public bool HasConstructionSaved(ConstructionSpot spot, string constructionName)
         {
             var spotName = GetSpotName(spot);
             var savedConstruction = GetOrCreateSerializedLevelConstruction(spotName, constructionName);
-            return savedConstruction.Valid;
+            return savedConstruction != null && savedConstruction.Valid;
         }
 
         public void SaveConstructionSpotSavegame(ConstructionSpot spot, SerializedConstruction construction, bool sandboxMode, bool allowOverrideLastFinished = true)
@@ -91,6 +91,11 @@ namespace TelroDex
             
             // An empty construction name resolves to the spot's selected slot.
             var savedConstruction = GetOrCreateSerializedLevelConstruction(spotName, construction.Name);
+            if (savedConstruction == null)
+            {
+                Debug.LogError($"[ConstructionsProfile] No slot to save construction for spot '{spotName}'!");
+                return;
+            }
             
             var data = construction.ToBinary();
 
@@ -258,7 +263,7 @@ namespace TelroDex
         {
             var serializedLevelConstruction = GetOrCreateSerializedLevelConstruction(spotName, slot);
             
-            if ( serializedLevelConstruction.Sandbox == on)
+            if (serializedLevelConstruction == null || serializedLevelConstruction.Sandbox == on)
             {
                 return;
             }

@@ -47,11 +47,16 @@ namespace TelroDex
 		protected override void OnDestroyEx()
 		{
 			base.OnDestroyEx();
-			materialCreator.DestroyMaterials();
+			materialCreator?.DestroyMaterials();
 		}
 
 		bool TryCreateHelpers()
 		{
+			if (brickSubMeshTypeCacher == null || dissolveAmountBinding == null)
+			{
+				return false;
+			}
+
 			meshRenderer = GetComponent<UnityEngine.MeshRenderer>();
 			// The histories hold the last values seen; Update reports true only when these differ,
 			// so materials are rebuilt only on change.

@@ -59,9 +59,14 @@ namespace TelroDex
 		{
 			foreach (var r in renderers)
 			{
-				// Restores full opacity only on each renderer's first material.
-				r.material.SetFloat("_Alpha", 1);
+				// Restores full opacity on every material of each renderer.
+				foreach (var m in r.materials)
+				{
+					m.SetFloat("_Alpha", 1);
+				}
 			}
+
+			oldAlpha = 1f;
 		}
 	}
 }

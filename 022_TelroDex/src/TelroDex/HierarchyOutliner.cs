@@ -26,6 +26,7 @@ namespace TelroDex
 		private ZALVETIA.Essentials.Coroutines.CustomCoroutines.CoroutineEx addOutlines;
 
 		private readonly List<GameObject> gameObjects = new List<GameObject>();
+		private readonly List<Mesh> meshes = new List<Mesh>();
 
 		protected override void OnEnableEx()
 		{
@@ -50,6 +51,8 @@ namespace TelroDex
 				// Each outline gets its own mesh copy, so changes to it leave the original shared
 				// mesh untouched.
 				go.AddComponent<MeshFilter>().sharedMesh = Instantiate(original.GetComponent<MeshFilter>().sharedMesh);
+				// Kept here, because Outline may swap the filter's mesh for a copy of its own.
+				meshes.Add(go.GetComponent<MeshFilter>().sharedMesh);
 				go.AddComponent<MeshRenderer>().material = outlineMaterial;
 
 				Outline newOutline = go.AddComponent<Outline>();
@@ -79,6 +82,11 @@ namespace TelroDex
 				}
 			}
 			gameObjects.Clear();
+			foreach (Mesh mesh in meshes)
+			{
+				DestroyImmediate(mesh);
+			}
+			meshes.Clear();
 
 			base.OnDisableEx();
 		}

@@ -100,14 +100,18 @@ namespace TelroDex
                 
                 // Instances are destroyed when the machine ends unless parameter 3 is false. Each
                 // call subscribes again, so repeated calls add the handler more than once.
-                if (instruction.parameters?.Length >= 4 ? instruction.parameters[3].ToBool() : true)
+                bool cleanup = instruction.parameters?.Length >= 4 ? instruction.parameters[3].ToBool() : true;
+                if (cleanup)
                 {
                     context.InstructionMachine.Ended += InstructionMachine_Ended;
                 }
 
                 //instantiate
                 var newInstance = GameObjectHelper.Instantiate(instantiation, slot, null, null, null, instantiation.name);
-                this.instances.Add(new PoolableReference<Transform>(newInstance.transform));
+                if (cleanup)
+                {
+                    this.instances.Add(new PoolableReference<Transform>(newInstance.transform));
+                }
 
                 // The navmesh search steps away from the camera: first from the slot, then from
                 // the slot mirrored through the point, then in a ring around the point.

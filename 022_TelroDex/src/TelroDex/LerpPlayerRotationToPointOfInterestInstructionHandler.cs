@@ -42,11 +42,11 @@ namespace TelroDex
                 }
                 var targetTransform = poi.transform.Find(instruction.parameters[1], true);
                 var speed = float.Parse(instruction.parameters[2], System.Globalization.CultureInfo.InvariantCulture);
-                // A speed of zero snaps the rotation and returns without setting a result, so the
-                // finally block reports an error.
+                // A speed of zero snaps the rotation and returns with a successful result.
                 if (speed == 0)
                 {
                     Minifigure.transform.rotation = targetTransform.rotation;
+                    request.Result = CallResult.success;
                     return;
                 }
 

@@ -42,13 +42,13 @@ namespace TelroDex
 
                 var targetTransform = poi.transform.Find(instruction.parameters[1], true);
                 var speed = float.Parse(instruction.parameters[2], System.Globalization.CultureInfo.InvariantCulture);
-                // Zero snaps position, rotation and scale, but returns with a neutral result,
-                // which is then reported as an error.
+                // Zero snaps position, rotation and scale and returns with a success result.
                 if (speed == 0)
                 {
                     Minifigure.transform.position = targetTransform.position;
                     Minifigure.transform.rotation = targetTransform.rotation;
                     Minifigure.transform.localScale = targetTransform.localScale;
+                    request.Result = CallResult.success;
                     return;
                 }
 

@@ -112,8 +112,13 @@ namespace TelroDex.LocalizationTest
         void OnFileReloaded()
         {
             // Rereads the current file but keeps the current key and language, so edits made on
-            // disk appear at the same place.
+            // disk appear at the same place. If the file now has fewer rows, the first row is selected.
             Reader.ReadFile(selection, localizationStorage);
+            if (selection.localizationKeyIndex >= localizationStorage.LocalizationKeyCount)
+            {
+                selection.localizationKeyIndex = 0;
+                inGamePanel.localizationKeyText = localizationStorage.GetSelected(selection).localizationKey;
+            }
             inGamePanel.errorText = "";
             UpdateText();
         }

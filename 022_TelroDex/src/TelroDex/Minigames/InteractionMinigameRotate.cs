@@ -139,10 +139,13 @@ namespace TelroDex.Minigames
                         delta = (SingletonInitializationBehaviour<CursorPosition>.instance.CursorPosition_SS - parentScreenRect.center).normalized;
                 }
 
-                // With zero direction there is no angle to take. The early return also leaves
-                // axisActive set for the next frame.
+                // With zero direction there is no angle to take. axisActive is still cleared
+                // before the early return.
                 if (delta == Vector2.zero)
+                {
+                    axisActive = false;
                     return;
+                }
 
                 Rect currentRect = (transform as RectTransform).ToScreenSpaceRect();
 

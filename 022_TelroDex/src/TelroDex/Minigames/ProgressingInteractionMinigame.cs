@@ -146,6 +146,7 @@ namespace TelroDex.Minigames
             base.OnDisableEx();
             // Disabling resets progress and clears the finished state.
             this.Value = 0;
+            this.rawValue = 0.0f;
             this.onFinishPositionRootBinding.SetImmediate(false);
         }
 

@@ -52,11 +52,11 @@ namespace TelroDex
             }
             
             firstConnectedComponent.nodes.Add(node);
+            // With a single component the flag can only change through the new node, so OR-ing in
+            // its anchor state is enough; other components add theirs when they are merged.
+            firstConnectedComponent.hasPathToAnchor |= node.brick.IsAnchor;
             if (otherConnectedComponents.Count == 0)
             {
-                // With a single component the flag can only change through the new node, so OR-ing
-                // in its anchor state is enough.
-                firstConnectedComponent.hasPathToAnchor |= node.brick.IsAnchor;
                 foreach (BrickGraphNode<Brick> innerNode in firstConnectedComponent.nodes)
                 {
                     innerNode.brick.HasPathToAnchor = firstConnectedComponent.hasPathToAnchor;

@@ -75,13 +75,17 @@ namespace TelroDex.SingleBrickMeshAndColorSetters
         {
             base.OnDestroyEx();
 
-            materialSetter.DestroyMaterials();
+            materialSetter?.DestroyMaterials();
         }
 
         bool TryCreateMaterialSetter()
         {
-            // Always returns true; a new mesh history forces the next LateUpdate to assign the
-            // mesh again.
+            // Returns false while a binding is still missing; a new mesh history forces the next
+            // LateUpdate to assign the mesh again.
+            if (appearAmountBinding == null || materializeAmountBinding == null)
+            {
+                return false;
+            }
             meshHistory = new MeshHistory();
             meshFilterMeshSetter = new MeshFilterMeshSetter(gameObject);
 

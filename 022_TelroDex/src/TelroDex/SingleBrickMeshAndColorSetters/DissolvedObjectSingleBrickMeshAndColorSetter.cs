@@ -71,11 +71,13 @@ namespace TelroDex.SingleBrickMeshAndColorSetters
         protected override void OnDestroyEx()
         {
             base.OnDestroyEx();
-            materialSetter.DestroyMaterials();
+            materialSetter?.DestroyMaterials();
         }
 
         private bool TryCreateMaterialSetter()
         {
+            if (dissolveAmountBinding == null) return false;
+
             meshHistory = new MeshHistory();
             meshFilterMeshSetter = new MeshFilterMeshSetter(gameObject);
 

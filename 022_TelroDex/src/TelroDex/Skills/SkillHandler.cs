@@ -222,9 +222,10 @@ namespace TelroDex.Skills
             if (!SkillTickAvailable)
                 return false;
 
-            // No check for -1 is needed here. SkillTickAvailable only passes -1 through, and
-            // unlimited charge is left untouched.
-            currentSkillChargeRootBinding.SetImmediate(SkillCharge - CurrentSkill.UnitsPerTick);
+            // SkillTickAvailable passes -1 through, so unlimited charge is skipped here and left
+            // untouched.
+            if (SkillCharge != -1f)
+                currentSkillChargeRootBinding.SetImmediate(SkillCharge - CurrentSkill.UnitsPerTick);
 
             return true;
         }

@@ -101,6 +101,8 @@ namespace TelroDex
 
             manipulatedBrickMetaBinding.DataChanged += ManipulatedBrickMetaBinding_DataChanged;
 
+            selectedConstructionSpotBinding.DataChanged += SelectedConstructionSpotBinding_DataChanged;
+
             // Forces a full re-evaluation on the first LateUpdate after enabling.
             dirty = true;
         }
@@ -120,6 +122,8 @@ namespace TelroDex
             }
 
             manipulatedBrickMetaBinding.DataChanged -= ManipulatedBrickMetaBinding_DataChanged;
+
+            selectedConstructionSpotBinding.DataChanged -= SelectedConstructionSpotBinding_DataChanged;
         }
 
         #endregion
@@ -135,6 +139,11 @@ namespace TelroDex
         }
 
         private void SpatialExtremumCheckerRegistry_ElementAdded(SpatialExtremumChecker a)
+        {
+            dirty = true;
+        }
+
+        private void SelectedConstructionSpotBinding_DataChanged(ConstructionSpot before, ConstructionSpot after)
         {
             dirty = true;
         }

@@ -37,10 +37,10 @@ namespace TelroDex
                     targetPoiTransform = targetPoi.transform.Find(instruction.parameters[2], true);
                 }
 
-                // The components are read from the target, not from the source that actually
-                // moves. Each one is toggled only if it exists.
-                var comp = targetPoi.GetComponent<NavMeshAgent>();
-                var comp2 = targetPoi.GetComponent<AFrictionCharacterController>();
+                // The components are read from the source that actually moves. Each one is
+                // toggled only if it exists.
+                var comp = sourcePoi.GetComponent<NavMeshAgent>();
+                var comp2 = sourcePoi.GetComponent<AFrictionCharacterController>();
                 if( comp != null )
                 {
                     comp.enabled = false;
@@ -65,9 +65,12 @@ namespace TelroDex
                     sourcePoi.transform.rotation = targetPoiTransform.rotation;
                 }
 
-                // One frame passes before the controller is turned back on. The agent stays
-                // disabled.
+                // One frame passes before the agent and the controller are turned back on.
                 await Task.Yield();
+                if( comp != null )
+                {
+                    comp.enabled = true;
+                }
                 if( comp2 != null )
                 {
                     comp2.enabled = true;

@@ -162,9 +162,9 @@ namespace TelroDex.Unlockables
 					DEBUGONLY_DeleteRewared(reward.id);
 					break;
 				}
-				// This throws for a reward that has never been consumed, since unlockedBy is null
-				// until the first consume.
-				foreach (string unlockedBy in reward.unlockedBy)
+				// A reward that has never been consumed has a null unlockedBy until the first
+				// consume, so it is treated as empty.
+				foreach (string unlockedBy in reward.unlockedBy ?? Enumerable.Empty<string>())
 				{
 					try
 					{

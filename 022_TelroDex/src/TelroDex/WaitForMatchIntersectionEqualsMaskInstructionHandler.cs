@@ -44,8 +44,8 @@ namespace TelroDex
                     Debug.LogError($"Could not find ConstructionMask \"{constructionMaskName}\" in spot \"{constructionSpot.name}\"", this);
                     return;
                 }
-                // The bricks are taken once, so each check later uses this collection instead of
-                // taking them again.
+                // The bricks are taken here and again on each check, so bricks added later are
+                // part of the comparison.
                 var currentConstructionBricks = constructionSpot.GetSerializableBricks();
                 // listen to all construction changes in the spot
                 void OnAfterConstructionChanged(ConstructionSpot spot)
@@ -55,6 +55,7 @@ namespace TelroDex
                     if (ElementManipulationLock.LockedBy.Any(x => !(x is MouseOverUIManipulator)))
                         return;
 
+                    currentConstructionBricks = constructionSpot.GetSerializableBricks();
                     // Extra bricks in the construction are allowed; only every mask brick needing
                     // a match counts.
                     if (ConstructionMatcher.GetIntersectingBricksCount(currentConstructionBricks, maskConstruction.Bricks) == maskConstruction.Bricks.Count)

@@ -243,7 +243,7 @@ namespace TelroDex
 
                 if (!request.CancellationToken.IsCancellationRequested)
                 {
-                    if (!agent.enabled)
+                    if (!originalState)
                     {
                         agent.enabled = false;
                     }

@@ -94,6 +94,7 @@ namespace TelroDex.Wardrobe
                 return;
 
             CurrentMinifigureWardrobeItem = item;
+            ResetPreview();
         }
 
         internal void ResetPreview()

@@ -45,20 +45,20 @@ namespace TordeRel.Tools
          // UDIMS and UVs
          Mesh m = Instantiate(existingMesh);
          
-         var uv2 = m.uv2;
+         var uv2 = new Vector2[m.vertexCount];
 
          for (var j = 0; j < uv2.Length; j++)
          {
             // Gives every vertex of mesh i the same UV x of (i + 1) / (count + 1), e.g. 3 meshes
-            // give 0.25, 0.5, 0.75, so a shader can tell the frames apart. Only as many vertices
-            // as the copy has uv2 entries are written.
+            // give 0.25, 0.5, 0.75, so a shader can tell the frames apart. Every vertex of the
+            // copy is written.
             var coordSectionLength = 1f / (meshCount + 1);
             uv2[j] = new Vector2((meshIndex + 1) * coordSectionLength, 0.5f);
          }
          
-         // The section coordinates are written into channel 0, replacing the original UVs of the
-         // copy.
-         m.SetUVs(0, uv2);
+         // The section coordinates are written into channel 1, leaving the original UVs of the
+         // copy intact.
+         m.SetUVs(1, uv2);
 
          return m;
       }

@@ -54,6 +54,7 @@ public class TransparentTile : InitializationBehaviour
         // Captures the mesh's world yaw and its XZ position.
         _angle = _meshTransform.rotation.eulerAngles.y;
         position2D = _meshTransform.position.XZ();
+        _initialized = true;
     }
 
     protected override void OnEnableEx()

@@ -103,7 +103,7 @@ public class VisualTransformInterpolator : InitializationBehaviour
         var concreteRotateY = ReferenceTransform.GetConsistentWorldYAngle() + initialVisualRotationOffsetY_LS;
         // Offset is rotated by yaw only, so the reference's pitch and roll do not move the target
         // position.
-        var concretePosition = ReferenceTransform.position + Quaternion.AngleAxis(concreteRotateY, Vector3.up) * initialVisualPositionOffset_LS;
+        var concretePosition = ReferenceTransform.position + Quaternion.AngleAxis(ReferenceTransform.GetConsistentWorldYAngle(), Vector3.up) * initialVisualPositionOffset_LS;
 
         var lastRotationY = VisualTransform.GetConsistentWorldYAngle();
 
@@ -171,6 +171,8 @@ public class VisualTransformInterpolator : InitializationBehaviour
             if (Vector3.Distance(lastConcretePosition, concretePosition) > maxDistanceBeforeSnap)
             {
                 ResetTransform();
+                pivotPoint = VisualTransform.position;
+                rotationChanged = false;
             }
             else if (movedAlongWithVisual)
             {

@@ -130,16 +130,15 @@ namespace ZALVETIA.MRBPhysics
                 BrickList brickList = brickLists[i];
                 if (brickList.borderBricks.Count > 0)
                 {
-                    // True only for the lowest bucket, which means count 1 only while a count-1
-                    // bucket exists; if only the count-2 bucket exists it is also true.
-                    singleConnection = (i == 0);
+                    // True only for the count-1 bucket.
+                    singleConnection = (brickList.connectionCount == 1);
                     // The tail is taken, so the most recently added brick goes first.
                     return brickList.borderBricks.Last.Value;
                 }
 
                 if (brickList.middleBricks.Count > 0)
                 {
-                    singleConnection = (i == 0);
+                    singleConnection = (brickList.connectionCount == 1);
                     return brickList.middleBricks.Last.Value;
                 }
             }

@@ -106,7 +106,7 @@ namespace ZALVETIA.RazerChroma
                         {
                            device.CurrentFrameIdx = 0;
                         }
-                        else if (currFrameIdx < device.CurrentFrameIdx)
+                        else if (currFrameIdx < device.FrameCnt - 1)
                         {
                            device.CurrentFrameIdx = device.FrameCnt - 1;
                            // Zero remaining time lets the loop exit after this frame and ends the
@@ -124,6 +124,7 @@ namespace ZALVETIA.RazerChroma
                      if(ChromaAnimationAPI.GetFrame(device.Id, device.CurrentFrameIdx, out float time, device.ColorBuffer, device.ColorBuffer.Length) < 0)
                      {
                         device.Ended = true;
+                        break;
                      }
                      else
                      {
@@ -131,6 +132,8 @@ namespace ZALVETIA.RazerChroma
                      }
                   }
                   while (device.RemainingTimeInCurrentFrame < 0);
+                  if(device.Ended)
+                     continue;
                }
                else
                {

@@ -90,11 +90,11 @@ namespace ZALVETIA.GameCollections
 		}
 		public virtual void SetChanged ()
 		{
-			using (var i = _Changed.GetEnumerator ()) {
+			using (var i = new List<System.Action<IDependencyObject>> (_Changed.Keys).GetEnumerator ()) {
 				while (i.MoveNext ()) {
 					// Inactive entries stay in the dictionary but are skipped.
-					if (i.Current.Value) {
-						i.Current.Key (this);
+					if (_Changed [i.Current]) {
+						i.Current (this);
 					}
 				}
 			}

@@ -19,7 +19,7 @@ namespace TelroDex
             {
                 // Visible only when the current state's visible type equals visibleOn. The
                 // comparison result is passed as is.
-                SetVisible(Source.CurrentStateConfig.VisibleState == (int)visibleOn);
+                SetVisible(Source.CurrentStateConfig != null && Source.CurrentStateConfig.VisibleState == (int)visibleOn);
             }
         }
     }

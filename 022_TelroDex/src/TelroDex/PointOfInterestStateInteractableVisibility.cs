@@ -53,7 +53,7 @@ namespace TelroDex
                 return;
             }
 
-            SetVisible(Source.CurrentStateConfig.Interactable, false);
+            SetVisible(Source.CurrentStateConfig != null && Source.CurrentStateConfig.Interactable, false);
         }
     }
 }

@@ -63,8 +63,7 @@ namespace TelroDex
                 var navMeshAgent                                  = this.Minifigure.GetComponent<NavMeshAgent>();
                 var comp2 = this.Minifigure.GetComponent<AFrictionCharacterController>();
                 // Both components are switched off so that neither one pulls the figure back or
-                // fights the jump. Only the controller is turned back on later, so the agent stays
-                // disabled.
+                // fights the jump. Both are turned back on later.
                 navMeshAgent.enabled = false;
                 comp2.enabled        = false;
 
@@ -82,9 +81,10 @@ namespace TelroDex
                     this.Minifigure.transform.rotation = pointOfInterestTransform.rotation;
                 }
 
-                // One frame passes before the controller is turned back on, so it resumes from the
-                // new position.
+                // One frame passes before the agent and the controller are turned back on, so they
+                // resume from the new position.
                 await Task.Yield();
+                navMeshAgent.enabled = true;
                 comp2.enabled = true;
                 request.Result = CallResult.Success;
             }

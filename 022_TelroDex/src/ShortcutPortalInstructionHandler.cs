@@ -71,10 +71,10 @@ public class ShortcutPortalInstructionHandler : AInstructionHandler
 
             minifigureAnimatorUpdater.transform.SetPositionAndRotation(partnerPortalOutPos.position, partnerPortalOutPos.rotation);
 
-            // Waits a frame before re-enabling the controller. The NavMeshAgent is left disabled
-            // here.
+            // Waits a frame before re-enabling the agent and the controller.
             await Task.Yield();
 
+            navMeshAgent.enabled = true;
             agentController.enabled = true;
 
             request.Result = CallResult.Success;

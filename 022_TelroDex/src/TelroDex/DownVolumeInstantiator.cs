@@ -101,8 +101,8 @@ namespace TelroDex
 					isDirty = true;
 			}
 			
-			// Opening SpotMenu on the Screens layer redraws the volumes.
-			if(transition == new LayerStateTransition("Screens", LayerStateTransition.StateSelector.Specific, LayerStateTransition.StateSelector.Specific, "", "SpotMenu"))
+			// Screen changes redraw the volumes; UpdateInstances draws them only while no screen is open.
+			if(transition.Layer == "Screens")
 				isDirty = true;
 		}
 

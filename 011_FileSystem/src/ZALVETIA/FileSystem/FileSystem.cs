@@ -133,9 +133,13 @@ namespace ZALVETIA.FileSystem
         public override async void DeInitialize()
         {
             State = SystemState.deinitializing;
-            Response response = new Response();
-            Implementation.DeInitialize(response);
-            await response;
+            // The implementation step is skipped when no implementation is assigned.
+            if (Implementation != null)
+            {
+                Response response = new Response();
+                Implementation.DeInitialize(response);
+                await response;
+            }
             State = SystemState.notInitialized;
         }
         /// <summary>

@@ -344,6 +344,10 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
 			mapsLookup = mapsLookup.OrderByDescending(x => x.enabled);
 
 			var activeController = lastActiveController[0].GetTemplate<IGamepadTemplate>();
+			if (activeController == null)
+			{
+				return default;
+			}
 
 			foreach (var controllerMap_ in mapsLookup)
 			{
@@ -363,6 +367,10 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
 						if (!string.IsNullOrWhiteSpace(target) && !ElementMappingHelper.ContainsKey(target))
 						{
 							activeController.GetElementTargets((ControllerElementTarget)map, TempTargetList);
+							if (TempTargetList.Count == 0)
+							{
+								continue;
+							}
 							// The element id of the gamepad template target is cast to
 							// ControllerElementIdentifiers. That cast depends on the enum order
 							// matching the template element ids. Only the first target is used.

@@ -36,7 +36,7 @@ namespace ZALVETIA.InstructionMachine
         {
             // Invariant culture makes "0.5" parse the same on any device locale. A null parameters
             // array is treated as a zero wait.
-            float time = float.Parse( instruction.parameters?[0] ?? "0", CultureInfo.InvariantCulture );
+            float time = float.Parse( instruction.parameters?[0] ?? "0", NumberStyles.Float, CultureInfo.InvariantCulture );
             // A zero wait runs the dependency queue instead of yielding. A negative wait does
             // neither and reports Ok.
             if ( time == 0 )

@@ -13,7 +13,7 @@ namespace ZALVETIA.InstructionMachine
 		/// </summary>
 		protected internal override async void Execute(Instruction instruction, InstructionMachine.Request_Instruction request, InstructionMachine.ExecutionContext context)
 		{
-			if (instruction.parameters.Length < 2 || !float.TryParse(instruction.parameters[1], NumberStyles.Number, CultureInfo.InvariantCulture, out var timeout))
+			if (instruction.parameters.Length < 2 || !float.TryParse(instruction.parameters[1], NumberStyles.Number & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var timeout))
 			{
 				// -1 means wait indefinitely until the event or cancellation.
 				timeout = -1;

@@ -119,10 +119,11 @@ namespace Tests
         [Fact] // J42
         public void BricksConnectedStudToStudReachTheAnchorAndLooseOnesDoNot()
         {
-            // On the anchor (a 2x4 at the origin), a 2x4 across on top of that, and a loose 2x2 beside.
-            var scene = Build("graph", (0, new Vector3Int(20, 24, 0), 0), (1, new Vector3Int(20, 48, 0), 90), (0, new Vector3Int(80, 24, 80), 0));
+            // On the anchor (a 2x4 at the origin), a 2x4 across on top of that, and a loose 2x2 beside;
+            // a second 2x2 on the anchor's far end, apart from the first.
+            var scene = Build("graph", (0, new Vector3Int(20, 24, 0), 0), (1, new Vector3Int(20, 48, 0), 90), (0, new Vector3Int(80, 24, 80), 0), (0, new Vector3Int(0, 24, -40), 0));
             var bricks = scene.spot.ActiveBricks.Where(x => !x.IsAnchor).ToList();
-            var (onAnchor, onTop, loose) = (bricks[0], bricks[1], bricks[2]);
+            var (onAnchor, onTop, loose, onFarEnd) = (bricks[0], bricks[1], bricks[2], bricks[3]);
 
             var graph = new BuildModeGraph("Test");
             graph.CreateGraph(scene.spot.ActiveBricks);
@@ -138,6 +139,14 @@ namespace Tests
             Assert.False(onTop.HasPathToAnchor);
             graph.AddBrick(onAnchor);
             Assert.True(onTop.HasPathToAnchor);
+
+            // Taking the anchor away leaves the bricks on it without a path; putting it back, they have one again.
+            graph.RemoveBrick(scene.anchor);
+            Assert.False(onTop.HasPathToAnchor);
+            Assert.False(onFarEnd.HasPathToAnchor);
+            graph.AddBrick(scene.anchor);
+            Assert.True(onTop.HasPathToAnchor);
+            Assert.True(onFarEnd.HasPathToAnchor);
         }
 
         /// <summary>The spot's bricks other than the anchor, as (lego id, position, rotation).</summary>
@@ -278,6 +287,8 @@ namespace Tests
             var scene = Build("save", (0, new Vector3Int(20, 24, 0), 0), (1, new Vector3Int(20, 48, 0), 90));
             var saved = ConstructionSerializer.CreateSerializedConstruction(scene.spot.GetSerializableBricks(), "1");
             Assert.Equal(2, saved.Bricks.Count);
+            // Saving with no slot named or selected is skipped instead of crashing.
+            scene.constructionsProfile.SaveConstructionSpotSavegame(scene.spot, ConstructionSerializer.CreateSerializedConstruction(scene.spot.GetSerializableBricks(), ""), false);
             scene.constructionsProfile.SaveConstructionSpotSavegame(scene.spot, saved, false);
 
             byte[] data = scene.constructionsProfile.Serialize();
@@ -392,6 +403,30 @@ namespace Tests
             Assert.Equal(2, count.Data);
             // The second body leaves: only the first is still reported staying, and the count falls once the hop protection has passed.
             Assert.True(UnityHost.RunUntil(() => { area.SendMessage("OnTriggerStay", colliders[0]); return count.Data == 1; }, 20));
+        }
+
+        [Fact] // J50
+        public void AWaitForAMaskEndsOnceTheBricksPlacedAfterItMatchTheMask()
+        {
+            var scene = Build("mask");
+            var mask = new SerializedConstruction { Name = "Mask", Bricks = new List<SerializedBrick> { new SerializedBrick { LegoBrickId = "3003", LegoColorId = 21, Position = new Vector3(20, 24, 0), BrickValid = true } } };
+            object named = new NamedConstruction();
+            Set(named, "name", "Mask");
+            Set(named, "dataString", Convert.ToBase64String(mask.ToBinary()));
+            Set(scene.spot, "_constructionSpotConstructions", Add<SerializedConstructionSpotConstructions>(scene.spot.gameObject, "constructions", new List<NamedConstruction> { (NamedConstruction)named }));
+            var sequence = Child(scene.world, "Sequence");
+            sequence.SetActive(false);
+            var machine = ProgressionTests.Sequencer(sequence, "Block,Label,Instruction,Parameters\nBuildMask,,WaitForMask,Mask\n",
+                (typeof(WaitForMatchIntersectionEqualsMaskInstructionHandler), "WaitForMask")).GetComponent<ZALVETIA.InstructionMachine.InstructionMachine>();
+            Set(machine.GetComponent<WaitForMatchIntersectionEqualsMaskInstructionHandler>(), "selectedConstructionSpotBindingName", "SelectedConstructionSpot");
+            sequence.SetActive(true);
+            Frames();
+
+            // The wait started on an empty spot ends once the player places the mask's brick.
+            machine.ExecuteInstructionBlock("BuildMask");
+            Assert.False(machine.Idle);
+            Placed(scene, scene.brick2x2, new Vector3Int(20, 24, 0));
+            Assert.True(UnityHost.RunUntil(() => machine.Idle, 10));
         }
     }
 }

@@ -26,6 +26,13 @@ namespace Tests
             Assert.Equal(CallResult.Success, FileSystem.ReadAllBytesSync("saves/slot.dat", out byte[] read));
             Assert.Equal(bytes, read);
 
+            // A move onto the file that fails (its source is missing) leaves the file as it was.
+            string folder = Path.Combine(Application.persistentDataPath, "saves");
+            var move = FileSystemExtensions.MoveFileAsync(Path.Combine(folder, "missing.dat"), Path.Combine(folder, "slot.dat"));
+            Assert.True(UnityHost.RunUntil(() => move.IsCompleted, 10));
+            Assert.Equal(CallResult.Error, move.Result);
+            Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(folder, "slot.dat")));
+
             CallResult? deleted = null;
             FileSystem.DeleteFile("saves/slot.dat", result => deleted = result);
             Assert.True(UnityHost.RunUntil(() => deleted != null, 10));

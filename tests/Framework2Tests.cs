@@ -52,7 +52,7 @@ namespace Tests
                 var localizer = Add<ConfigurableLocalizer>(go, "localisations", new[]
                 {
                     Language(Localizer.LanguageId.English, "en", "LC_HI\tHello\r\nLC_BYE\tBye"),
-                    Language(Localizer.LanguageId.German, "de", "LC_HI\tHallo\r\nLC_BYE\tTschüss"),
+                    Language(Localizer.LanguageId.German, "de", "LC_HI\tHallo\r\nLC_BYE\tTschüss\r\nOK\tOkay\r\nLC_Q\t\""),
                 });
                 Add<LanguageSelector>(go);
                 go.SetActive(true);
@@ -61,6 +61,9 @@ namespace Tests
                 Assert.Equal(Localizer.LanguageId.German, localizer.CurrentLanguage);
                 Assert.Equal("Hallo", Localizer.Text("LC_HI"));
                 Assert.Equal("ERR:LC_MISSING", Localizer.Text("LC_MISSING"));
+                // A short id without the prefix, and a text that is a lone quote, are shown as written.
+                Assert.Equal("Okay", Localizer.Text("OK"));
+                Assert.Equal("\"", Localizer.Text("LC_Q"));
             }
             finally
             {

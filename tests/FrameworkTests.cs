@@ -140,6 +140,12 @@ namespace Tests
             response.Result = CallResult.Success;
             Assert.True(awaited);
             Assert.Equal(CallResult.Ok, response.Result);
+
+            // A routine that yields a routine which failed goes on past it.
+            IEnumerable Fails() { yield return 42; }
+            IEnumerable Outer() { yield return CoroutineEx.Start(binding, Fails()); step = 4; }
+            Assert.Equal(YieldState.Done, CoroutineEx.Start(binding, Outer()).State);
+            Assert.Equal(4, step);
         }
 
         [Fact] // J06
@@ -161,6 +167,21 @@ namespace Tests
             Application.Quit();
             Frames(2);
             Assert.True(UnityHost.QuitRequested);
+        }
+
+        [Fact] // J06
+        public void ARestartKeepsTheSurvivorsAndDestroysTheOtherRoots()
+        {
+            var survivor = new GameObject("Survivor");
+            survivor.AddComponent<AppRestarterSurvivor>();
+            var level = new GameObject("Level");
+
+            AppRestarter.Restart();
+            Assert.True(UnityHost.RunUntil(() => !AppRestarter.Restarting, 100));
+
+            // The survivor is still there after the restart; the level's root is gone.
+            Assert.True(survivor != null);
+            Assert.True(level == null);
         }
 
         [Fact] // J07

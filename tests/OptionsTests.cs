@@ -34,7 +34,7 @@ namespace Tests
             var root = Root("Boot");
             ProfileServices(root);
             var profile = Add<OptionsProfile>(Child(root, "OptionsProfile"));
-            Add<OptionsManager>(Child(root, "OptionsManager"), "optionsEntries", new List<OptionEntry> { Entry(vibration), Entry(invert) });
+            Add<OptionsManager>(Child(root, "OptionsManager"), "optionsEntries", new List<OptionEntry> { Entry(vibration), Entry(invert), Entry(BoolOption("Subtitles", "true")) });
             Add<GameSDKOptionsHandler>(Child(root, "GameSDKOptions"), "savedOption_ControllerVibration", vibration, "savedOption_ControllerRotateInvertH", invert);
             // The quality level picks a pipeline and renderer data: low (0) without depth priming, high (2) with it.
             var quality = BoolOption("QualityLevel", "0");
@@ -52,6 +52,8 @@ namespace Tests
             var cancel = Child(menu, "Cancel");
             cancel.AddComponent<CancelOptionsButton>();
             var cancelButton = cancel.AddComponent<Button>();
+            var row = Child(root, "OptionsRow");
+            Add<OptionsViewCreator>(row, "instantiationParent", row.transform, "naviagtionList", OptionsViewCreator.NaviationList.Horizontal);
             root.SetActive(true);
             Frames(10);
             // The menu's entries are made from their prefabs and linked for controller navigation.
@@ -59,6 +61,9 @@ namespace Tests
             var (vibrationToggle, invertToggle) = (toggles[0], toggles[1]);
             Assert.Same(invertToggle, vibrationToggle.navigation.selectOnDown);
             Assert.Same(vibrationToggle, invertToggle.navigation.selectOnUp);
+            // Laid out in a row, each entry keeps its left link.
+            var across = row.GetComponentsInChildren<Toggle>();
+            Assert.Same(across[0], across[1].navigation.selectOnLeft);
             Assert.True(vibrationToggle.isOn);
             Assert.True(Config_GameSDK.ControllerVibration);
 

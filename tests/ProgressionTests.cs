@@ -55,7 +55,7 @@ namespace Tests
             return asset;
         }
 
-        static GameObject Sequencer(GameObject parent, string csv, params (System.Type handler, string name)[] handlers)
+        internal static GameObject Sequencer(GameObject parent, string csv, params (System.Type handler, string name)[] handlers)
         {
             var go = Child(parent, "Sequencer");
             go.AddComponent<InstructionMachine>();
@@ -164,6 +164,8 @@ namespace Tests
             Assert.True(wardrobe.HasModifications);
             wardrobe.ApplyModifications();
             Assert.Same(crown, hat.CurrentMinifigureWardrobeItem);
+            // Once applied, nothing is left to apply.
+            Assert.False(wardrobe.HasModifications);
 
             // Buying: five coins buy the crown for three; the castle for ten is refused.
             rewards.Reward("CoinsFound");
@@ -199,6 +201,7 @@ namespace Tests
             Set(castSettings, "_timelineName", "HoverCast");
             var hover = Asset<SkillConfig>("_id", "Hover", "_rewardRequirement", "HoverUnlocked", "_ticks", 3, "_unitsPerTick", 1f, "_castSettings", castSettings);
             var crush = Asset<SkillConfig>("_id", "Crush", "_rewardRequirement", "CrushUnlocked", "_ticks", 2, "_unitsPerTick", 1f);
+            var glide = Asset<SkillConfig>("_id", "Glide", "_rewardRequirement", "HoverUnlocked", "_ticks", -1, "_unitsPerTick", 1f, "_castSettings", castSettings);
             var scene = Child(boot, "Scene");
             scene.SetActive(false);
             Add<ZALVETIA.Essentials.States.StateManager>(scene, "layerDefinitions", SceneData.LayerDefinitions("SkillActive:0"));
@@ -214,7 +217,7 @@ namespace Tests
             UnityHost.RegisterScene("Loading", loading => { });
             Add<SingleSceneHandler>(scene, "currentWorldBindingName", "CurrentWorld", "selectedWorldBindingName", "SelectedWorld", "currentWorldSceneNameBindingName", "CurrentScene",
                 "gameStartupScene", Scene("Assets/Scenes/Startup.unity"), "loadingScene", Scene("Assets/Scenes/Loading.unity"));
-            var handler = Add<SkillHandler>(scene, "allSkills", new List<SkillConfig> { hover, crush }, "skillWheelLockedScenes", new List<SceneReference>(),
+            var handler = Add<SkillHandler>(scene, "allSkills", new List<SkillConfig> { hover, crush, glide }, "skillWheelLockedScenes", new List<SceneReference>(),
                 "currentSkillRootBindingName", "CurrentSkill", "currentSkillChargeRootBindingName", "SkillCharge", "skillCastPredicateErrorBindingName", "SkillError");
             var caster = Add<SkillCastHandler>(scene, "skillInputBindingName", "SkillInput", "sequenceDuringSkillUseBindingName", "SequencePlaying", "stateCondition", "");
             var timeline = Child(scene, "HoverCast");
@@ -246,6 +249,14 @@ namespace Tests
             Frames(3);
             Assert.Equal(1f, handler.SkillCharge);
             Assert.False(caster.CurrentSkillActive);
+
+            // An endless skill (-1 ticks) is cast without being used up.
+            handler.SetCurrentSkill(glide);
+            input.SetImmediate(false);
+            Frames();
+            input.SetImmediate(true);
+            Frames(3);
+            Assert.Equal(-1f, handler.SkillCharge);
         }
 
         static SceneReference Scene(string path)
@@ -293,6 +304,12 @@ namespace Tests
             sequencer.ExecuteInstructionBlock("SlideRight");
             Assert.True(UnityHost.RunUntil(() => sequencer.Idle, 20));
             Assert.True(sequencer.HasFlag("Move_Fail"));
+            Assert.Equal(position, block.transform.localPosition);
+            // After a reset the block slides right again: the tile it had left is free.
+            first.GetComponentInChildren<Minigame_MoveBlock>().ResetMinigame();
+            Assert.Equal(Vector3.zero, block.transform.localPosition);
+            sequencer.ExecuteInstructionBlock("SlideRight");
+            Assert.True(UnityHost.RunUntil(() => sequencer.Idle, 20));
             Assert.Equal(position, block.transform.localPosition);
 
             SaveAndRestart();
@@ -381,9 +398,11 @@ namespace Tests
         public void AnInstructionPlacesThePlayerAtAPointOfInterest()
         {
             var scene = Root("Scene");
-            var machine = Sequencer(scene, "Block,Label,Instruction,Parameters\nBeamUp,,TeleportPlayer,Tower | Top\n",
-                (typeof(TeleportPlayerToPointOfInterestInstructionHandler), "TeleportPlayer")).GetComponent<InstructionMachine>();
+            var machine = Sequencer(scene, "Block,Label,Instruction,Parameters\nBeamUp,,TeleportPlayer,Tower | Top\nFaceDoor,,TurnPlayer,Tower | Door | 0\n,,AddFlags,facedDoor\n",
+                (typeof(TeleportPlayerToPointOfInterestInstructionHandler), "TeleportPlayer"), (typeof(LerpPlayerRotationToPointOfInterestInstructionHandler), "TurnPlayer"),
+                (typeof(AddFlagsInstructionHandler), "AddFlags")).GetComponent<InstructionMachine>();
             Set(machine.GetComponent<TeleportPlayerToPointOfInterestInstructionHandler>(), "selectedMinifigureBindingName", "Player");
+            Set(machine.GetComponent<LerpPlayerRotationToPointOfInterestInstructionHandler>(), "selectedMinifigureBindingName", "Player");
             var selected = Add<SelectedMinifigureBinding>(scene, "_injectName", "Player");
             var tower = Child(scene, "Tower");
             tower.transform.position = new Vector3(10f, 0f, 5f);
@@ -391,6 +410,7 @@ namespace Tests
             var top = Child(tower, "Top");
             top.transform.localPosition = new Vector3(0f, 8f, 0f);
             top.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+            Child(tower, "Door").transform.rotation = Quaternion.Euler(0f, 180f, 0f);
             var figure = Child(scene, "Minifigure");
             figure.AddComponent<UnityEngine.AI.NavMeshAgent>();
             figure.AddComponent<FrictionCharacterController_Update>();
@@ -407,6 +427,12 @@ namespace Tests
             Assert.Equal(new Vector3(10f, 8f, 5f), figure.transform.position);
             Assert.Equal(90f, figure.transform.eulerAngles.y, 3);
             Assert.True(figure.GetComponent<FrictionCharacterController_Update>().enabled);
+
+            // Turned at once (speed 0) to face the door, the player goes on with the block's next line.
+            machine.ExecuteInstructionBlock("FaceDoor");
+            Assert.True(UnityHost.RunUntil(() => machine.Idle, 10));
+            Assert.Equal(180f, figure.transform.eulerAngles.y, 3);
+            Assert.True(machine.HasFlag("facedDoor"));
         }
 
         [Fact] // J51

@@ -124,6 +124,8 @@ namespace Tests
             Assert.Equal(CallResult.Pending, Tracker.ConsentResponse.Result);
 
             Tracker.TrackEvent("LevelStarted");
+            // An unlock without a lock is refused and leaves tracking on.
+            Assert.Throws<System.InvalidOperationException>(() => Tracker.Unlock());
             using (Tracker.Lock())
             {
                 Tracker.TrackEvent("Hidden");

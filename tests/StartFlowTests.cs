@@ -329,6 +329,8 @@ namespace Tests
             Frames(3);
             var rotations = new List<Vector2>();
             camera.Rotate += rotations.Add;
+            var activeChanges = new List<bool>();
+            camera.RotateAxisActiveChange += activeChanges.Add;
             InputStandIn.mousePosition = new Vector3(500, 300);
             InputStandIn.SetMouseButton(0, true);
             Frames(2);
@@ -337,6 +339,8 @@ namespace Tests
 
             // value = the cursor's move * mouse sensitivity 0.5 * multiplier (1, 1)
             Assert.Equal(new Vector2(20f, 10f), rotations[rotations.Count - 1]);
+            // The drag turns rotating on once and keeps it on, without flickering off every frame.
+            Assert.Equal(new[] { true }, activeChanges);
         }
 
         [Fact] // J56

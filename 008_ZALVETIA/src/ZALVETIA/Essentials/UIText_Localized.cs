@@ -1,10 +1,15 @@
-namespace ZALVETIA.Essentials
-{
-    /// <summary>
-    /// Specialization of UIText whose service type is fixed to Localizer.
-    /// </summary>
-    public abstract class UIText_Localized<T> : UIText<T, Localizer>
-    {
+using UnityEngine;
 
-    }
+namespace ZALVETIA.Essentials {
+  public class UIText_Localized : UIText<Localizer> {
+    [SerializeField] protected string key;
+
+    /// <summary>
+    /// A blank or whitespace key yields empty text without querying the Localizer.
+    /// </summary>
+    protected override string GetText() =>
+      string.IsNullOrWhiteSpace(key)
+                   ? ""
+                   : Localizer.Text(key).Unescape();
+  }
 }

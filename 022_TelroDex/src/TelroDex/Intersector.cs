@@ -285,11 +285,11 @@ namespace TelroDex
 					continue;
 				if (ignoredBricks != null && ignoredBricks.Contains(otherBrick))
 					continue;
-				var quarterGridSize = LegoGrid.gridSize;
+				var gridSize = LegoGrid.gridSize;
 				result.collider = raycastHit.collider;
 				// Compares against a full grid height, not a quarter; closer hits count as already
 				// touching.
-				if (raycastHit.distance < quarterGridSize.y)
+				if (raycastHit.distance < gridSize.y)
 				{
 					result.mode = FaceProjectionResult.Mode.CurrentlyTouching;
 					using (TordeRelProfiling.Profile("Intersector.CheckUpStudConnection"))
@@ -318,9 +318,9 @@ namespace TelroDex
 				}
 				else
 				{
-					// Snaps the distance to quarter-grid steps, then along the direction to the
+					// Snaps the distance to grid-height steps, then along the direction to the
 					// grid, giving an integer distance.
-					Vector3Int gridDistance = LegoGrid.AlignWithGrid((int)NumberHelper.Round(raycastHit.distance, quarterGridSize.y) * direction);
+					Vector3Int gridDistance = LegoGrid.AlignWithGrid((int)NumberHelper.Round(raycastHit.distance, gridSize.y) * direction);
 					result.distanceAlongAxis = LegoGrid.ManhattanLength(gridDistance);
 					result.mode = FaceProjectionResult.Mode.HitFace;
 					break;

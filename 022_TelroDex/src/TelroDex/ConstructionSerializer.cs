@@ -100,7 +100,6 @@ namespace TelroDex
                         // Non-palette bricks already exist in the spot. They are only moved, never
                         // instantiated. Ids that no longer match a brick are skipped.
                         var nonPaletteBrick = constructionSpot.GetNonPaletteBrickById(serializedBrick.NonPaletteBrickId);
-                        // NAB-199:
                         if (nonPaletteBrick == null)
                         {
                             continue;
@@ -169,7 +168,7 @@ namespace TelroDex
                     BrickShapeAndColor brickData = PlayModeBrickShapeAndColorCreator.Create(serializedBrick);
                     
                     // TryInstantiateGhostBrick
-                    var ghostPrefab = brickData.brickConfiguration.GhostPrefab; // NAB-749
+                    var ghostPrefab = brickData.brickConfiguration.GhostPrefab;
                     // If Create returned default because the id was unknown, the line before this
                     // try already fails, outside the catch.
                     try

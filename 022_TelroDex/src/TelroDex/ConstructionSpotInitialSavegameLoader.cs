@@ -65,7 +65,6 @@ namespace TelroDex
                 true
                 );            
             
-            // NAB jira 501
             navMeshBuilder.ScheduleForceUpdate();
             // Loaded stays false if the load throws.
             loaded = true;

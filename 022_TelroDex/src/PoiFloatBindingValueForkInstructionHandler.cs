@@ -48,7 +48,7 @@ public class PoiFloatBindingValueForkInstructionHandler : AInstructionHandler
 				return;
 			}
 
-			var binding2 = binding.Data;
+			var value = binding.Data;
 
 			// first, check if there´s a value , separated by a colon
 			// then, depending on the value, we will compare differently
@@ -83,7 +83,7 @@ public class PoiFloatBindingValueForkInstructionHandler : AInstructionHandler
 				if (StringHelper.StartsWithFast(key, "<="))
 				{
 					val = CultureNeutralParse.Float(key.Substring(2));
-					if (binding2 <= val)
+					if (value <= val)
 					{
 						GotoLabel(request, context, comparison[1]);
 						return;
@@ -93,7 +93,7 @@ public class PoiFloatBindingValueForkInstructionHandler : AInstructionHandler
 				else if (StringHelper.StartsWithFast(key, ">="))
 				{
 					val = CultureNeutralParse.Float(key.Substring(2));
-					if (binding2 >= val)
+					if (value >= val)
 					{
 						GotoLabel(request, context, comparison[1]);
 						return;
@@ -103,7 +103,7 @@ public class PoiFloatBindingValueForkInstructionHandler : AInstructionHandler
 				else if (StringHelper.StartsWithFast(key, "<"))
 				{
 					val = CultureNeutralParse.Float(key.Substring(1));
-					if (binding2 < val)
+					if (value < val)
 					{
 						GotoLabel(request, context, comparison[1]);
 						return;
@@ -113,7 +113,7 @@ public class PoiFloatBindingValueForkInstructionHandler : AInstructionHandler
 				else if (StringHelper.StartsWithFast(key, ">"))
 				{
 					val = CultureNeutralParse.Float(key.Substring(1));
-					if (binding2 > val)
+					if (value > val)
 					{
 						GotoLabel(request, context, comparison[1]);
 						return;
@@ -124,7 +124,7 @@ public class PoiFloatBindingValueForkInstructionHandler : AInstructionHandler
 				{
 					val = CultureNeutralParse.Float(key);
 					// Exact float equality; "0.1" may not match a value reached by arithmetic.
-					if (binding2 == val)
+					if (value == val)
 					{
 						GotoLabel(request, context, comparison[1]);
 						return;

@@ -120,10 +120,10 @@ public class PointOfInterestStateDebug : ZALVETIA.Essentials.InitializationBehav
 						(List<TelroDex.PointOfInterestState.POIRewardStateMapping>) PointOfInterestRewardConfigMappingField
 							.GetValue(poiState);
 					var stateNames = configs.Select(x => x.State);
-					var current2 = poiState.CurrentStateConfig;
+					var currentConfig = poiState.CurrentStateConfig;
 					// Gives -1 when the current config is not in the mapping list, so no radio
 					// button is selected.
-					int selectedIndex = configs.IndexOf(current2);
+					int selectedIndex = configs.IndexOf(currentConfig);
 					if (CheatGui.RadioGroup(ref cursor, isRenderPass, stateNames, ref selectedIndex, ""))
 					{
 						SetPOIToState(poiState, configs[selectedIndex], configs);

@@ -98,17 +98,17 @@ namespace TelroDex
 
                 for (int i = 0; i < 3; ++i)
                 {
-                    for (int isPositive = -1; isPositive <= 1; isPositive += 2)
+                    for (int sign = -1; sign <= 1; sign += 2)
                     {
                         Vector3Int facingDir = Vector3Int.zero;
-                        facingDir[i] = isPositive;
+                        facingDir[i] = sign;
                         Vector3Int neighbourGridIndex = index + facingDir;
                         if (grid.HasIndex(neighbourGridIndex) && grid.Get(neighbourGridIndex) == Cell.BrickOverlappingWithBuildVolume)
                         {
                             Vector3Int normal = Vector3Int.zero;
                             // The normal points from the inside neighbour back towards the outside
                             // cell.
-                            normal[i] = -isPositive;
+                            normal[i] = -sign;
                             // Neighbour cell centre, offset half a cell along the normal, lands on
                             // the shared face. For example, with the normal along +x, the x offset
                             // is half the cell width and the other axes keep the centre.

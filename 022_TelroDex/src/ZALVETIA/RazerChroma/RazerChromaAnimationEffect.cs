@@ -74,9 +74,9 @@ namespace ZALVETIA.RazerChroma
 
             // First tick for a device fetches frame 0 and starts its timer without subtracting
             // elapsed time.
-            if(!device.Stated)
+            if(!device.Started)
             {
-               device.Stated = true;
+               device.Started = true;
                // A negative result means no frame for this device; it is marked ended and
                // contributes nothing.
                if(ChromaAnimationAPI.GetFrame(device.Id, device.CurrentFrameIdx, out float time, device.ColorBuffer, device.ColorBuffer.Length) < 0)

@@ -16,7 +16,7 @@ namespace ZALVETIA.RazerChroma
         public int[] ColorBuffer { get; private set; }
 
         public int CurrentFrameIdx { get; set; }
-        public bool Stated { get; set; }
+        public bool Started { get; set; }
         public bool Ended { get; set; }
         public double RemainingTimeInCurrentFrame { get; set; }
 
@@ -34,7 +34,7 @@ namespace ZALVETIA.RazerChroma
             Id = ChromaAnimationAPI.GetAnimation(Path.Combine(ChromaAnimationAPI._sStreamingAssetPath ?? "", $"{chromaBaseName}_{Device}.chroma"));
             FrameCnt = Id < 0 ? 0 : ChromaAnimationAPI.GetFrameCount(Id);
             CurrentFrameIdx = 0;
-            Stated = false;
+            Started = false;
             Ended = FrameCnt <= 0;
             RemainingTimeInCurrentFrame = 0;
         }

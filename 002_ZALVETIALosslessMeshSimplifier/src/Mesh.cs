@@ -64,8 +64,7 @@ namespace ZALVETIA.LosslessMeshSimplifier
             var ls = obj as VertexData;
             if(ls == null)
                 return false;
-            var v = ls as VertexData;
-            return pos == v.pos && normal == v.normal && DoAttributesMatch(v);
+            return pos == ls.pos && normal == ls.normal && DoAttributesMatch(ls);
         }
 
         /// <summary>

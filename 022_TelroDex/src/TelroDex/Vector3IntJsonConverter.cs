@@ -20,8 +20,7 @@ namespace TelroDex
 				var load = JObject.Load(reader);
 				// Expects an object with integer "x", "y" and "z". For example {"x":1,"y":2,"z":3}
 				// becomes (1,2,3). A missing key makes the cast throw.
-				var result = new Vector3Int((int)load["x"], (int)load["y"], (int)load["z"]);
-				return result;
+				return new Vector3Int((int)load["x"], (int)load["y"], (int)load["z"]);
 			}
 			else if (reader.TokenType == JsonToken.Null)
 			{

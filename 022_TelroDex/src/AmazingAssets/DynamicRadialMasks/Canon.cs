@@ -19,7 +19,7 @@ namespace AmazingAssets.DynamicRadialMasks
  
  
                 //Create new box, set position, and add force in mouse ray direction
-                GameObject clone = (GameObject)Instantiate(prefab);
+                GameObject clone = Instantiate(prefab);
                 // The prefab may be an inactive template, so the clone is activated explicitly.
                 clone.SetActive(true);
                 // Hides the clones from the hierarchy so that spawned boxes do not clutter it.

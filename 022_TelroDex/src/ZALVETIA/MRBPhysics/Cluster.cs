@@ -320,8 +320,7 @@ namespace ZALVETIA.MRBPhysics
 		/// </summary>
 		public AnchorInfo FindAnchorInfo(SimulatedBrick anchorBrick)
 		{
-			var ai = Anchors.FirstOrDefault(x => x.brick == anchorBrick);
-			return ai;
+			return Anchors.FirstOrDefault(x => x.brick == anchorBrick);
 		}
 
 		public void RegisterAnchorInfo(SimulatedBrick otherBrick,

@@ -43,7 +43,7 @@ namespace ZALVETIA.RazerChroma
             // Disables itself when the runtime is missing; no buffers or thread are created.
             if (this.razerChromaManager.State != SystemState.Available)
             {
-                (this as Behaviour).enabled = false;
+                enabled = false;
                 this.layers.ForEach(x=>x.ClearAll());
                 return;
             }

@@ -396,7 +396,7 @@ namespace ZALVETIA.UnitySendLog {
 				}
  
 				//feedback/percentage string
-				GUI.Label(new Rect(_uiWidth * ResponseLeft, _uiHeight * ResponseTop, btnWidth * 1.5f, btnHeight * 2), (string)_response, guiStyleLable);
+				GUI.Label(new Rect(_uiWidth * ResponseLeft, _uiHeight * ResponseTop, btnWidth * 1.5f, btnHeight * 2), _response, guiStyleLable);
  
 				// After a press the button stays greyed out only while the result is Success! or
 				// still Response; any failure re-enables it for a retry.

@@ -48,9 +48,9 @@ public class ConstraintsIndexWeightHandler : InitializationBehaviour
             constraint.constraintActive = index >= 0 && index < sourceCount;
             for(int j = 0; j < sourceCount; j++)
             {
-                var sauce = constraint.GetSource(j);
-                sauce.weight = j == index ? 1 : 0;
-                constraint.SetSource(j, sauce);
+                var constraintSource = constraint.GetSource(j);
+                constraintSource.weight = j == index ? 1 : 0;
+                constraint.SetSource(j, constraintSource);
             }
         }
     }

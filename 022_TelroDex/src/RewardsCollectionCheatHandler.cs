@@ -180,9 +180,9 @@ public class RewardsCollectionCheatHandler : InitializationBehaviour
 
                 if (CheatGui.Button(ref cursor, isRenderPass, "Remove all rewards"))
                 {
-                    foreach(var reard in rewards)
+                    foreach(var reward in rewards)
                     {
-                        rewardProfile.DEBUGONLY_DeleteRewared(reard, true);
+                        rewardProfile.DEBUGONLY_DeleteRewared(reward, true);
                     }
                 }
 

@@ -184,10 +184,10 @@ namespace TelroDex
 				if ((signal.time <= playableDirector.time) && (emittedSignals.Contains(signal) == false))
 				{
 					emittedSignals.Add(signal);
-					var emmitter = signal as SignalEmitter;
+					var emitter = signal as SignalEmitter;
 					// This assumes each marker is a SignalEmitter. Any other marker type makes
-					// emmitter null here.
-					UnityEvent reaction = signalReceiver.GetReaction(emmitter.asset);
+					// emitter null here.
+					UnityEvent reaction = signalReceiver.GetReaction(emitter.asset);
 					if (reaction != null)
 					{
 						reaction.Invoke();

@@ -58,9 +58,9 @@ namespace ZALVETIA.Tracker
 
             // The message is cut, not the device info, so the info suffix always survives. 2048 is
             // the cap for the whole string.
-            var endLenght = 2048 - info.Length;
-            if(logString.Length > endLenght)
-                logString = logString.Substring(0, endLenght);
+            var endLength = 2048 - info.Length;
+            if(logString.Length > endLength)
+                logString = logString.Substring(0, endLength);
 
             logString += info;
 

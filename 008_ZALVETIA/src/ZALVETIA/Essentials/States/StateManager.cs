@@ -351,9 +351,9 @@ namespace ZALVETIA.Essentials.States
         /// same order groups, so they still receive changes from whatever manager owns their layers
         /// next.
         /// </summary>
-        private static void RemoveStateManager(StateManager stateManger)
+        private static void RemoveStateManager(StateManager stateManager)
         {
-            var key = GetStateManagerKey(stateManger);
+            var key = GetStateManagerKey(stateManager);
 
             StateManagersByInstanceId.Remove(key);
 

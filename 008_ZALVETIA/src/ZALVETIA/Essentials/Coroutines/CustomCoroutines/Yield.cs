@@ -12,9 +12,9 @@ namespace ZALVETIA.Essentials.Coroutines.CustomCoroutines
 
         static Yield()
         {
-            var instrunction = new Yield();
-            instrunction.SetDone();
-            Done = instrunction;
+            var instruction = new Yield();
+            instruction.SetDone();
+            Done = instruction;
         }
 
         #region Implementation of IYield

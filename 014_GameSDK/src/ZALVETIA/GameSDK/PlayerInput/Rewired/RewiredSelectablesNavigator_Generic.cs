@@ -179,7 +179,7 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
 			}
 			var pos = new ScreenPosSelectable(selectable, this);
 			registeredSelectables.Add(pos);
-			selectable.Performed += Selectable_Perfomed;
+			selectable.Performed += Selectable_Performed;
 		}
 
 		public void Unregister(RewiredSelectable selectable)
@@ -195,14 +195,14 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
 			{
 				EventSystem.current.SetSelectedGameObject(null);
 			}
-			registeredSelectables[index].selectable.Performed -= Selectable_Perfomed;
+			registeredSelectables[index].selectable.Performed -= Selectable_Performed;
 			registeredSelectables.RemoveAt(index);
 		}
 
 		/// <summary>
 		/// A selectable performed by other means becomes the bound selection at once.
 		/// </summary>
-		private void Selectable_Perfomed(RewiredSelectable obj)
+		private void Selectable_Performed(RewiredSelectable obj)
 		{
 			selectedRewiredSelectableBinding.SetImmediate(obj);
 		}

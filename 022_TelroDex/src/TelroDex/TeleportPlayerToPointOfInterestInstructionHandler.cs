@@ -61,22 +61,21 @@ namespace TelroDex
                 }
 
                 var navMeshAgent                                  = this.Minifigure.GetComponent<NavMeshAgent>();
-                var comp2 = this.Minifigure.GetComponent<AFrictionCharacterController>();
+                var characterController = this.Minifigure.GetComponent<AFrictionCharacterController>();
                 // Both components are switched off so that neither one pulls the figure back or
                 // fights the jump. Both are turned back on later.
                 navMeshAgent.enabled = false;
-                comp2.enabled        = false;
+                characterController.enabled = false;
 
-                // Despite its name, true means the rotation is copied. Rotation is copied unless
-                // the third parameter is "false".
-                var ignoreRotation = true;
+                // Rotation is copied unless the third parameter is "false".
+                var copyRotation = true;
                 if (instruction.parameters.Length > 2)
                 {
-                    ignoreRotation = instruction.parameters[2].ToLower() != "false";
+                    copyRotation = instruction.parameters[2].ToLower() != "false";
                 }
 
                 this.Minifigure.transform.position = pointOfInterestTransform.position;
-                if (ignoreRotation)
+                if (copyRotation)
                 {
                     this.Minifigure.transform.rotation = pointOfInterestTransform.rotation;
                 }
@@ -85,7 +84,7 @@ namespace TelroDex
                 // resume from the new position.
                 await Task.Yield();
                 navMeshAgent.enabled = true;
-                comp2.enabled = true;
+                characterController.enabled = true;
                 request.Result = CallResult.Success;
             }
             finally

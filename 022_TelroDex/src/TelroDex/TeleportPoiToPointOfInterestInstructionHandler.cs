@@ -39,41 +39,41 @@ namespace TelroDex
 
                 // The components are read from the source that actually moves. Each one is
                 // toggled only if it exists.
-                var comp = sourcePoi.GetComponent<NavMeshAgent>();
-                var comp2 = sourcePoi.GetComponent<AFrictionCharacterController>();
-                if( comp != null )
+                var navMeshAgent = sourcePoi.GetComponent<NavMeshAgent>();
+                var characterController = sourcePoi.GetComponent<AFrictionCharacterController>();
+                if( navMeshAgent != null )
                 {
-                    comp.enabled = false;
+                    navMeshAgent.enabled = false;
                 }
 
-                if( comp2 != null )
+                if( characterController != null )
                 {
-                    comp2.enabled = false;
+                    characterController.enabled = false;
                 }
 
                 // True means the rotation is copied. It is copied unless the fourth parameter is
                 // "false".
-                var ignoreRotation = true;
+                var copyRotation = true;
                 if (instruction.parameters.Length > 3)
                 {
-                    ignoreRotation = instruction.parameters[3].ToLower() != "false";
+                    copyRotation = instruction.parameters[3].ToLower() != "false";
                 }
 
                 sourcePoi.transform.position = targetPoiTransform.position;
-                if (ignoreRotation)
+                if (copyRotation)
                 {
                     sourcePoi.transform.rotation = targetPoiTransform.rotation;
                 }
 
                 // One frame passes before the agent and the controller are turned back on.
                 await Task.Yield();
-                if( comp != null )
+                if( navMeshAgent != null )
                 {
-                    comp.enabled = true;
+                    navMeshAgent.enabled = true;
                 }
-                if( comp2 != null )
+                if( characterController != null )
                 {
-                    comp2.enabled = true;
+                    characterController.enabled = true;
                 }
                 
                 request.Result = CallResult.Success;

@@ -143,8 +143,8 @@ namespace ZALVETIA.LosslessMeshSimplifier
                 hasColors = !options.removeColor && IsValidArray(meshColors);
             }
 
-            var meshTangenst = mesh.tangents;
-            hasTangents = !options.removeAllUVs && IsValidArray(meshTangenst);
+            var meshTangents = mesh.tangents;
+            hasTangents = !options.removeAllUVs && IsValidArray(meshTangents);
 
             if (!options.removeAllUVs)
             {
@@ -187,7 +187,7 @@ namespace ZALVETIA.LosslessMeshSimplifier
                     vertex.col32 = meshColors32[i];
                 }
                 if (hasTangents) {
-                    vertex.tangents = meshTangenst[i];
+                    vertex.tangents = meshTangents[i];
                 }
                 vertex.uv = new Vector2[uvChannel.Count];
                 for (var j = 0; j < uvChannel.Count; j++) {

@@ -323,23 +323,23 @@ namespace ZALVETIA.Undo
                 while (UndoStack.Count > 0 && (startGroupIndex == -1 || UndoStack.Peek().GroupIndex == startGroupIndex))
                 {
                     // grab group index
-                    var history = UndoStack.Pop();
-                    startGroupIndex = history.GroupIndex;
+                    var command = UndoStack.Pop();
+                    startGroupIndex = command.GroupIndex;
 
                     // perform reverse, substituting in a new reverse that recreates the current state
                     IChangeHistoryCommand newUndo;
                     try
                     {
-                        newUndo = history.Perform();
+                        newUndo = command.Perform();
                     }
                     catch
                     {
-                        UndoStack.Push(history);
+                        UndoStack.Push(command);
                         throw;
                     }
                     if (newUndo == null)
                     {
-                        UndoStack.Push(history);
+                        UndoStack.Push(command);
                         break;
                     }
                     // Reverses keep the group so the step redoes as one. The redo stack gets C', B',
@@ -374,23 +374,23 @@ namespace ZALVETIA.Undo
                 while (RedoStack.Count > 0 && (startGroupIndex == -1 || RedoStack.Peek().GroupIndex == startGroupIndex))
                 {
                     // grab group index
-                    var history = RedoStack.Pop();
-                    startGroupIndex = history.GroupIndex;
+                    var command = RedoStack.Pop();
+                    startGroupIndex = command.GroupIndex;
 
                     // perform reverse, substituting in a new reverse that recreates the current state
                     IChangeHistoryCommand newUndo;
                     try
                     {
-                        newUndo = history.Perform();
+                        newUndo = command.Perform();
                     }
                     catch
                     {
-                        RedoStack.Push(history);
+                        RedoStack.Push(command);
                         throw;
                     }
                     if (newUndo == null)
                     {
-                        RedoStack.Push(history);
+                        RedoStack.Push(command);
                         break;
                     }
                     newUndo.GroupIndex = startGroupIndex;

@@ -45,9 +45,9 @@ namespace ZALVETIA.Essentials
                     MethodInfo method = typeof(GenericEqualityComparer).GetMethod("Equals", BindingFlags.Static | BindingFlags.Public, null, new Type[] { type, type }, null);
                     // Primitives without an overload below, such as IntPtr, throw here.
                     if(method == null) { throw new NotImplementedException("Equals for nullable Primitive not implemented. DO IT NOW!"); }
-                    Compare<T> fwi = (Compare<T>)Delegate.CreateDelegate(typeof(Compare<T>), method);
-                    lock (comparers) comparers[type] = fwi;
-                    return fwi(a, b);
+                    Compare<T> compare = (Compare<T>)Delegate.CreateDelegate(typeof(Compare<T>), method);
+                    lock (comparers) comparers[type] = compare;
+                    return compare(a, b);
                 }
                 else if (nullableType.IsEnum)
                 {
@@ -87,9 +87,9 @@ namespace ZALVETIA.Essentials
             {
                 MethodInfo method = typeof(GenericEqualityComparer).GetMethod("Equals", BindingFlags.Static | BindingFlags.Public, null, new Type[] { type, type }, null);
                 if (method == null) { throw new NotImplementedException("Equals for Primitive not implemented. DO IT NOW!"); }
-                Compare<T> fwi = (Compare<T>)Delegate.CreateDelegate(typeof(Compare<T>), method);
-                lock (comparers) comparers[type] = fwi;
-                return fwi(a, b);
+                Compare<T> compare = (Compare<T>)Delegate.CreateDelegate(typeof(Compare<T>), method);
+                lock (comparers) comparers[type] = compare;
+                return compare(a, b);
             }
             else if (type.IsEnum)
             {

@@ -739,13 +739,13 @@ namespace ZALVETIA.Essentials {
             IYield yield = TryGetService(out service, name, startAtParent);
             if(service != null) {
                 if(_yieldState == YieldState.Yielding && registerOnChange) {
-                    IDependencyObject service2 = service as IDependencyObject;
-                    if(service2 != null) {
+                    IDependencyObject dependency = service as IDependencyObject;
+                    if(dependency != null) {
                         if(dependencies == null) {
                             dependencies = new List<IDependencyObject>();
                             Dependencies = new ReadOnlyCollection<IDependencyObject>(dependencies);
                         }
-                        dependencies.Add(service2);
+                        dependencies.Add(dependency);
                     }
                 }
             } else {

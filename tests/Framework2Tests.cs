@@ -1,4 +1,4 @@
-// Jobs J09–J13 (issue 4): state layers, localization, player preferences, the cheat overlay and UI
+// Jobs J09–J13: state layers, localization, player preferences, the cheat overlay and UI
 // scaling, driven through the stand-in's frames as a scene would drive them.
 using System.Collections.Generic;
 using UnityEngine;

@@ -37,8 +37,7 @@ namespace Tests
                     triangles.AddRange(new[] { a, b, c, a, c, d });
                 }
             }
-            var mesh = new Mesh { vertices = vertices, normals = normals, uv = uvs, triangles = triangles.ToArray() };
-            return mesh;
+            return new Mesh { vertices = vertices, normals = normals, uv = uvs, triangles = triangles.ToArray() };
         }
 
         [Fact]

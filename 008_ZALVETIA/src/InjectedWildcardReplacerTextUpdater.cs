@@ -50,6 +50,11 @@ using UnityEngine.UI;
      protected void UnRegister()
      {
          base.OnDisableEx();
+         Unsubscribe();
+     }
+
+     void Unsubscribe()
+     {
          if (!binding.IsNull())
              binding.Changed -= Binding_Changed;
          if (!binding2.IsNull())
@@ -62,12 +67,7 @@ using UnityEngine.UI;
      {
          if (this == null)
          {
-             if (!binding.IsNull())
-                 binding.Changed -= Binding_Changed;
-             if (!binding2.IsNull())
-                 binding2.Changed -= Binding_Changed;
-             if (!binding3.IsNull())
-                 binding3.Changed -= Binding_Changed;
+             Unsubscribe();
              return;
          }
          WildcardText();

@@ -1,4 +1,4 @@
-// A construction spot as the game's world scenes hold it (part 022): the spot with its brick
+// A construction spot as the game's world scenes hold it: the spot with its brick
 // registries, bounds, build and no-build volumes, an anchor brick and its saved construction; its palette (brick set handler
 // and a slot per brick shape, shown while the spot is selected, entered and in build mode, which spawns the bricks to build with
 // once the spot's construction is loaded); and the building handlers

@@ -1,4 +1,4 @@
-// The Razer Chroma lighting of the boot scene (part 022): the SDK manager and the effects manager with
+// The Razer Chroma lighting of the boot scene: the SDK manager and the effects manager with
 // the layer the game's effects play on. Without the Razer Chroma SDK on this machine the manager reports
 // itself unavailable and the effects manager disables itself, so its worker thread never starts (when
 // it runs, disabling the effects manager ends it).

@@ -1,4 +1,4 @@
-// The game's start (part 022), played as Unity plays it. RegisterScenes adds the build's scenes after the
+// The game's start, played as Unity plays it. RegisterScenes adds the build's scenes after the
 // boot scene by the names the game's code uses: the startup scene, the loading screen, the physics scene, the
 // tracker's consent scene (its Yes and No buttons) and the worlds' scenes (blank placeholders for their art;
 // the hub holds BootBuilding's construction spot and its simulation, with the assets made here once).

@@ -1,4 +1,4 @@
-// The boot scene's input objects (part 014): Rewired's input manager with the input configuration
+// The boot scene's input objects: Rewired's input manager with the input configuration
 // (the actions the game's input code names, mapped on the keyboard in the "Default" and "Menu"
 // categories, and the building's on the mouse), an event system, the pointer type manager with its Rewired setter, and the
 // controller-meta and control-map handlers, each with the serialized values the scene would give

@@ -1,4 +1,4 @@
-// The boot scene's instruction machine (part 015) with its block providers and handlers, each handler
+// The boot scene's instruction machine with its block providers and handlers, each handler
 // under the instruction name it is registered by, as the scene would hold them. The sequence CSVs are
 // scene assets and not part of the scripts, so the providers start with empty source lists.
 using System;
@@ -33,7 +33,7 @@ static class BootInstructions
         (typeof(InventoryCanUnlockRewardSwitchInstructionHandler), "InventoryCanUnlockRewardSwitch"),
         (typeof(WorldUITextInstructionHandler_Add), "AddWorldUIText"), (typeof(WorldUITextInstructionHandler_Set), "SetWorldUIText"),
         (typeof(WorldUITextInstructionHandler_Remove), "RemoveWorldUIText"), (typeof(WorldUITextInstructionHandler_Clear), "ClearWorldUIText"),
-        // The game's own handlers (part 022) of points of interest, the player, minigames, rewards, skills, timelines and scenes.
+        // The game's own handlers of points of interest, the player, minigames, rewards, skills, timelines and scenes.
         (typeof(CheckHighlightedPOISilentSkillInstructionHandler), "CheckHighlightedPOISilentSkill"),
         (typeof(CheckSkillChargeForkInstructionHandler), "CheckSkillChargeFork"),
         (typeof(ConstructionSpotLoadConstructionInstructionHandler), "ConstructionSpotLoadConstruction"),

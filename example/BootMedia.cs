@@ -1,4 +1,4 @@
-// The log overlay of the game's boot scene (part 023): UnitySendLog with the serialized values the scene
+// The log overlay of the game's boot scene: UnitySendLog with the serialized values the scene
 // gives it, its host and port pointed at the stand-in log server on this machine (stubs/LogServer), and the
 // Ctrl+L shortcut. The log capture itself starts from UnitySendLog's [RuntimeInitializeOnLoadMethod] and
 // writes persistentDataPath/temp/Current_Output_Log.txt. With LOGSERVER_PORT set (LOGSERVER_PASSWORD gives

@@ -1,4 +1,4 @@
-// The boot scene's progression services (part 022): the profile sections that keep rewards, minigames,
+// The boot scene's progression services: the profile sections that keep rewards, minigames,
 // worlds and the minifigure, each registering with the ProfilesHandler when it is enabled, and the
 // handlers that work on them (unlocks, inventories, wardrobe, minigames) with the bindings the scene
 // gives them; the skill handler comes with the startup scene, next to the scene handler it follows. The item, wardrobe, skill and world assets are scene content and not part of the

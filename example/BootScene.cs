@@ -1,4 +1,4 @@
-// The framework's own objects of the game's boot scene (part 008), built in code with the serialized
+// The framework's own objects of the game's boot scene, built in code with the serialized
 // values the scene gives them. Built inactive and activated at the end, as a scene is awakened after it
 // has been read. The DependencySynchronizer and the Initializer's host create themselves on first use.
 using UnityEngine;

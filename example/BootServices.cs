@@ -1,4 +1,4 @@
-// The boot scene's platform and save services (parts 005, 011-013, 016, 018), built in code with the
+// The boot scene's platform and save services, built in code with the
 // serialized values the scene gives them: the file system on disk (MonoFileSystemHandler), the GOG
 // platform (GOGManager, its sign-in for UserContext, GamersNetwork on GOG), the profile with its data
 // handlers, the options, the loading manager (held until the profile has loaded) and the tracker. The

@@ -1,4 +1,4 @@
-// Stand-in for the studio's log server, the one UnitySendLog (part 023, UnitySendLog.2.cs) uploads to.
+// Stand-in for the studio's log server, the one UnitySendLog (UnitySendLog.Workers.cs) uploads to.
 // It speaks what that client sends over TCP, as the client code defines it: the version line "V2.0";
 // then per file five lines (password, app name, file-name prefix, file name, Base64 of the file);
 // then the end-of-stream marker line; it answers one line, "Received" when every file was taken.
@@ -14,7 +14,7 @@ using System.Threading;
 
 public sealed class LogServer
 {
-    /// <summary>The client's header version line and end-of-upload marker, as UnitySendLog.2.cs sends them.</summary>
+    /// <summary>The client's header version line and end-of-upload marker, as UnitySendLog.Workers.cs sends them.</summary>
     public const string HeaderVersion = "V2.0";
     public const string MarkStreamEnd = "HFrhpugwfvk<<lhkfbst498/idgfzu7ew&f00d89a7gfiazug7G&F/))==&FGD/D&G)=F=DF&G/dfsiege";
     public const string Received = "Received";

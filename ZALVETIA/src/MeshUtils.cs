@@ -338,7 +338,7 @@ public class MeshUtils
                 meshUVs[i] = new List<Vector4>(verticeCount);
                 // GetUVs below always fills Vector4. The real dimension is kept here so CreateMesh
                 // can restore it.
-                meshUVDepths[i] = mesh.GetVertexAttributeDimension((UnityEngine.Rendering.VertexAttribute)(UnityEngine.Rendering.VertexAttribute.TexCoord0 + i));
+                meshUVDepths[i] = mesh.GetVertexAttributeDimension(UnityEngine.Rendering.VertexAttribute.TexCoord0 + i);
                 mesh.GetUVs(i, meshUVs[i]);
             }
             root.ProcessTriangles(meshVertices, meshTriangles, meshNormals, meshTangents, meshColors, meshUVs[0], meshUVs[1], meshUVs[2], meshUVs[3], 

@@ -36,7 +36,7 @@ using System.Collections;
          {
              // In debug builds with auto-localize, only keys starting with "LC_" are localized;
              // other text shows unchanged.
-             if (Config_Essentials.DebugBuild && debug_autoLocalize && !s.StartsWithFast("LC_"))
+             if (Config_Essentials.DebugBuild && debug_autoLocalize && !s.StartsWithFast(Localizer.LocalizableStringStart))
                  return s;
              else
                  return Localizer.Text(s);

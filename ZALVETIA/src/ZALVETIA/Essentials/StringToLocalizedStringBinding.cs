@@ -24,7 +24,7 @@ namespace ZALVETIA.Essentials
             // key; anything else passes through unlocalized.
             if (Config_Essentials.DebugBuild && debug_autoLocalize)
             {
-                var startsWithLC = data.StartsWithFast("LC_");
+                var startsWithLC = data.StartsWithFast(Localizer.LocalizableStringStart);
 
                 if (!startsWithLC)
                 {

@@ -19,9 +19,9 @@ public abstract class AListCreator<T> : InitializationBehaviour, IListCreator
 
     protected virtual GameObject CreateInstance(T element)
     {
-        GameObject prefab = GameObjectHelper.Instantiate(prefabToInstantiate, InstantiateParent, null, null, null, null, ActivationType.AlwaysActivate);
+        GameObject instance = GameObjectHelper.Instantiate(prefabToInstantiate, InstantiateParent, null, null, null, null, ActivationType.AlwaysActivate);
         // The prefab must carry a RootBinding of T, or this call throws.
-        prefab.GetComponent<RootBinding<T>>().SetImmediate(element);
-        return prefab;
+        instance.GetComponent<RootBinding<T>>().SetImmediate(element);
+        return instance;
     }
 }

@@ -270,8 +270,7 @@ namespace ZALVETIA.Essentials
             _isChanging = true;
 
             // Captured before the setter, which may replace a destroyed object with default.
-            var dataCounting = DataCurrent;
-            var dataNow = data;
+            var previousData = DataCurrent;
             DataCurrent = data;
 
             if (onDisable)
@@ -279,7 +278,7 @@ namespace ZALVETIA.Essentials
                 IsBound = false;
             }
 
-            DataChanges(dataCounting, dataNow);
+            DataChanges(previousData, data);
 
             SetChanged();
         }

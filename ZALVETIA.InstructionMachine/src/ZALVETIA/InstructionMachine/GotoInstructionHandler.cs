@@ -27,13 +27,13 @@ namespace ZALVETIA.InstructionMachine
                 return;
             }
             string targetLabel = instruction.parameters[0];
-            if ( !context.InstructionBlock.GetLineNumberByLabel( targetLabel, out int op1Location ) )
+            if ( !context.InstructionBlock.GetLineNumberByLabel( targetLabel, out int labelLine ) )
             {
                 CSDebug.LogError( $"Label {targetLabel.Quoted()} not found in instructionBlock {context.InstructionBlock.name.Quoted()}", this );
                 request.Result = CallResult.CallErrorNonRecoverable;
                 return;
             }
-            context.Line   = op1Location;
+            context.Line   = labelLine;
             request.Result = CallResult.Ok;
         }
 

@@ -42,13 +42,13 @@ namespace ZALVETIA.InstructionMachine
                 }
                 string randomizedLabel = probabilityList.TakeRandom();
 
-                if ( !context.InstructionBlock.GetLineNumberByLabel( randomizedLabel, out int op1Location ) )
+                if ( !context.InstructionBlock.GetLineNumberByLabel( randomizedLabel, out int labelLine ) )
                 {
                     CSDebug.LogError( $"Label {randomizedLabel.Quoted()} not found in instructionBlock {context.InstructionBlock.name.Quoted()}", this );
                     request.Result = CallResult.CallErrorNonRecoverable;
                     return;
                 }
-                context.Line   = op1Location;
+                context.Line   = labelLine;
                 request.Result = CallResult.Ok;
             }
             finally

@@ -68,13 +68,13 @@ namespace ZALVETIA.InstructionMachine
                     if ( flags.Contains( routing.name ) )
                     {
 
-                        if ( !context.InstructionBlock.GetLineNumberByLabel( routing.label, out int op1Location ) )
+                        if ( !context.InstructionBlock.GetLineNumberByLabel( routing.label, out int labelLine ) )
                         {
                             CSDebug.LogError( $"Label {routing.label.Quoted()} not found in instructionBlock {context.InstructionBlock.name.Quoted()}", this );
                             request.Result = CallResult.CallErrorNonRecoverable;
                             return;
                         }
-                        context.Line   = op1Location;
+                        context.Line   = labelLine;
                         request.Result = CallResult.Ok;
                         return;
                     }

@@ -71,13 +71,13 @@ namespace ZALVETIA.InstructionMachine
         /// </summary>
         private void GotoLabel(InstructionMachine.Request_Instruction request, InstructionMachine.ExecutionContext context, string label)
         {
-            if ( !context.InstructionBlock.GetLineNumberByLabel( label, out int op1Location ) )
+            if ( !context.InstructionBlock.GetLineNumberByLabel( label, out int labelLine ) )
             {
                 CSDebug.LogError( $"Label {label.Quoted()} not found in instructionBlock {context.InstructionBlock.name.Quoted()}", this );
                 request.Result = CallResult.CallErrorNonRecoverable;
                 return;
             }
-            context.Line   = op1Location;
+            context.Line   = labelLine;
             request.Result = CallResult.Ok;
         }
 

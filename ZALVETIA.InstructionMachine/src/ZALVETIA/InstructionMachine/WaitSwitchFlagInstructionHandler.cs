@@ -71,13 +71,13 @@ namespace ZALVETIA.InstructionMachine
 
                             // A label is looked up only once its flag appears. A missing label
                             // therefore surfaces only then, not when the instruction starts.
-                            if ( !context.InstructionBlock.GetLineNumberByLabel( routing.label, out int op1Location ) )
+                            if ( !context.InstructionBlock.GetLineNumberByLabel( routing.label, out int labelLine ) )
                             {
                                 CSDebug.LogError( $"Label {routing.label.Quoted()} not found in instructionBlock {context.InstructionBlock.name.Quoted()}", this );
                                 request.Result = CallResult.CallErrorNonRecoverable;
                                 return;
                             }
-                            context.Line   = op1Location;
+                            context.Line   = labelLine;
                             request.Result = CallResult.Ok;
                             return;
                         }

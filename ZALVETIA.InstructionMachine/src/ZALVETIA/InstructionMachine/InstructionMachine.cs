@@ -319,9 +319,9 @@ namespace ZALVETIA.InstructionMachine
             // and popping every interrupt context.
             Cleanup();
 
-            bool succ = currentInstructionExecutionResponse.Result == CallResult.Success;
-            Response intResponse = currentInstructionResponse;
-            Response intResponseEx = currentInstructionExecutionResponse;
+            bool succeeded = currentInstructionExecutionResponse.Result == CallResult.Success;
+            Response callerResponse = currentInstructionResponse;
+            Response executionResponse = currentInstructionExecutionResponse;
 
             currentInstructionResponse = null;
             currentInstructionExecutionResponse = null;
@@ -329,10 +329,10 @@ namespace ZALVETIA.InstructionMachine
 
             // The caller's response keeps any result it already had; only an unset one receives
             // the execution result.
-            if (intResponse.Result == CallResult.Undefined)intResponse.Result = intResponseEx.Result;
+            if (callerResponse.Result == CallResult.Undefined)callerResponse.Result = executionResponse.Result;
             
             // Announce Instruction Block done
-            Ended?.Invoke(this, succ);
+            Ended?.Invoke(this, succeeded);
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace ZALVETIA.InstructionMachine
 
         private List<string> machineFlags = new();
 
-        private HashSet<string> _ignoreLables;
+        private HashSet<string> _ignoreLabels;
 
         // Interrupt Context Stuff
         private GenericObjectPool<InterruptContext>
@@ -48,7 +48,7 @@ namespace ZALVETIA.InstructionMachine
         /// Parsed lazily once and cached, so changing ignoreLablesCommaSep after the first use has
         /// no effect.
         /// </summary>
-        private HashSet<string> IgnoreLabels => _ignoreLables ??=
+        private HashSet<string> IgnoreLabels => _ignoreLabels ??=
             ignoreLablesCommaSep.Split(',').Distinct().Select(x => x.Trim()).Where(x => !string.IsNullOrWhiteSpace(x)).ToHashSet();
 
         internal static event Action<string> InstructionEventFired;

@@ -111,28 +111,28 @@ namespace ZALVETIA.Essentials
 
 			// Runs in the same frame as the scene cleanup; Destroy takes effect at frame end, so
 			// survivors moved out here escape the roots queued above.
-			foreach (AppRestarterSurvivor dontDestroyGameobject in Registry<AppRestarterSurvivor>.Elements)
+			foreach (AppRestarterSurvivor survivor in Registry<AppRestarterSurvivor>.Elements)
 			{
-				if (dontDestroyGameobject.GetComponentInParent<ATopDownServicesProvider>() != null) 
+				if (survivor.GetComponentInParent<ATopDownServicesProvider>() != null) 
 				{
 					// Survive objects of the top down camera provider
 					// persist the camera, the camera provider, and all ancestor objects.
 					EnsureSurvivorCampExists();
 					// Survivors under a top-down services provider are gathered under the
 					// SurvivorCamp root, which is kept by name.
-					dontDestroyGameobject.gameObject.transform.SetParent(survivorTopDownProvider.transform);
+					survivor.gameObject.transform.SetParent(survivorTopDownProvider.transform);
 				}
 				else
 				{
 					// DontDestroyOnLoad applies only to root objects, so the survivor is detached
 					// first.
-					dontDestroyGameobject.gameObject.transform.SetParent(null);
-					if (dontDestroyGameobject.gameObject.scene != DontDestroyOnLoadSceneHandle.DontDestroyOnLoadScene)
+					survivor.gameObject.transform.SetParent(null);
+					if (survivor.gameObject.scene != DontDestroyOnLoadSceneHandle.DontDestroyOnLoadScene)
 					{
-						GameObject.DontDestroyOnLoad(dontDestroyGameobject.gameObject);
+						GameObject.DontDestroyOnLoad(survivor.gameObject);
 					}
 					// Any other root with the same name survives too.
-					exceptions.Add(dontDestroyGameobject.gameObject.name);
+					exceptions.Add(survivor.gameObject.name);
 				}
 			}
 

@@ -1282,13 +1282,13 @@ namespace ZALVETIA.Essentials.CheatGui
             foreach (string item in values)
             {
                 bool toggled = (index == selectedIndex);
-                bool toggledCached =
+                bool toggledNow =
                     Toggle(rectangle, isRenderPass, toggled, item, "",
                         CheatGui.radioGroupToggleStyle);
                 rectangle.y += toggleSize;
                 // Only an off-to-on click changes the selection. Clicking the already selected
                 // item does not clear it.
-                if (toggled != toggledCached && toggled == false)
+                if (toggled != toggledNow && toggled == false)
                 {
                     selectedIndex = index;
                 }

@@ -205,8 +205,7 @@ namespace ZALVETIA.Essentials.CheatGui
             {
                 // 128 dpi maps to a scale of 1. At 256 dpi the scale is 2, so a 13 px label font
                 // becomes CeilToInt(26) = 26 px and the scrollbar becomes 80 px wide.
-                float scale = ScreenDimension.GetDefaultDPI() / 128f;
-                return scale;
+                return ScreenDimension.GetDefaultDPI() / 128f;
             }
         }
 

@@ -439,8 +439,8 @@ namespace ZALVETIA.Essentials.CheatGui {
 			int lineCount = returnValueAsString.Count(c => c == '\n') + 1;
 			// GetSetMethod(true) also finds non-public setters. A property is writable only if its
 			// attribute allows it and some setter exists.
-			bool getIsWritable = property.property.GetSetMethod(true) != null;
-			bool isWritable = property.attribute.isWritable && getIsWritable;
+			bool hasSetter = property.property.GetSetMethod(true) != null;
+			bool isWritable = property.attribute.isWritable && hasSetter;
 			if (propertyType == typeof(bool)) {
 				height += CheatGui.toggleSize;
 			}
@@ -561,8 +561,8 @@ namespace ZALVETIA.Essentials.CheatGui {
 			property.returnValueOfLastCall = propertyValue == null ? "" : StringObjectConverter.ConvertObject(propertyValue);
 			Type propertyType = property.property.PropertyType;
 			MethodInfo setMethod = property.property.GetSetMethod(true);
-			bool getIsWritable = setMethod != null;
-			bool isWritable = property.attribute.isWritable && getIsWritable;
+			bool hasSetter = setMethod != null;
+			bool isWritable = property.attribute.isWritable && hasSetter;
 			string propertyValueAsString = property.returnValueOfLastCall;
 			string propertyName = property.property.Name;
 			int lineCount = propertyValueAsString.Count(c => c == '\n') + 1;

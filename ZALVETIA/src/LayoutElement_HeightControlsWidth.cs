@@ -120,7 +120,7 @@ using UnityEngine.UI;
 
         // During Layout Attempt, we ignore any external attempts to set us dirty, because it is
         // almost only our own changes that might cause a problem.
-        if (ForceUpdateCanvasesLate != ForceUpdateState.Idle)
+        if (forceUpdateState != ForceUpdateState.Idle)
             return;
             // If we are the reason for our own recalculation (if we have invalidated our calculated size), 
             // we just clear it, which allows the layout system to trigger recalculation eventually.
@@ -138,22 +138,22 @@ using UnityEngine.UI;
             return;
         dirty = false;
 
-            float mainAxisOffset, oppAxisOffset;
-            mainAxisOffset = (transform as RectTransform).rect.height;
-            oppAxisOffset = (transform as RectTransform).rect.width;
+            float height, width;
+            height = (transform as RectTransform).rect.height;
+            width = (transform as RectTransform).rect.width;
 
             switch (widthMode)
             {
                 case WidthMode.Min:
                     // Min with height 100, aspect 2 and width 150 gives 150; Max gives 200.
-                    preferredWidth = Mathf.Min(mainAxisOffset * aspect, oppAxisOffset);
+                    preferredWidth = Mathf.Min(height * aspect, width);
                     break;
                 case WidthMode.Max:
-                    preferredWidth = Mathf.Max(mainAxisOffset * aspect, oppAxisOffset);
+                    preferredWidth = Mathf.Max(height * aspect, width);
                     break;
                 default:
                 case WidthMode.Override:
-                    preferredWidth = mainAxisOffset * aspect;
+                    preferredWidth = height * aspect;
                     break;
             }
 
@@ -162,14 +162,14 @@ using UnityEngine.UI;
             LayoutRebuilder.MarkLayoutForRebuild(transform as RectTransform);
 
         // During this LayoutRebuilder update canvas, post-apply events will also occur, we need to ignore them to avoid infinite loop.
-        ForceUpdateCanvasesLate = ForceUpdateState.UpdatePending;
+        forceUpdateState = ForceUpdateState.UpdatePending;
         }
 
     enum ForceUpdateState { Idle, UpdatePending, Updating }
     /// <summary>
     /// Shared by all instances, so one forced update serves every element that rebuilt this frame.
     /// </summary>
-    static ForceUpdateState ForceUpdateCanvasesLate;
+    static ForceUpdateState forceUpdateState;
     bool dirty;
 
     /// <summary>
@@ -178,11 +178,11 @@ using UnityEngine.UI;
     /// </summary>
     static void CheckOnEndOfWillRenderCanvases()
     {
-        if (ForceUpdateCanvasesLate != ForceUpdateState.UpdatePending)
+        if (forceUpdateState != ForceUpdateState.UpdatePending)
             return;
 
-        ForceUpdateCanvasesLate = ForceUpdateState.Updating;
+        forceUpdateState = ForceUpdateState.Updating;
         Canvas.ForceUpdateCanvases();
-        ForceUpdateCanvasesLate = ForceUpdateState.Idle;
+        forceUpdateState = ForceUpdateState.Idle;
     }
     }

@@ -241,8 +241,7 @@ public class ConfigurableLocalizer : Localizer
       config.Delimiter = locaFile.Delimeter;
       config.HasHeaderRecord = locaFile.HasHeader;
 
-      var langImpls = languageImplementations;
-      text.ReadCSV(reader => ReadLine(reader, langImpls), null, config);
+      text.ReadCSV(reader => ReadLine(reader, languageImplementations), null, config);
     }
 
     private static void ReadLine(CsvReader reader, LanguageImplementation[] languageImplementations)

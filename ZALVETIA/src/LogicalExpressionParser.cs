@@ -63,8 +63,7 @@ public static class LogicalExpressionParser<T>
 			if (expressionsCache.TryGetValue(evalString, out IExpression retValue))
 			{
 				// Returns the cached list itself, shared by every caller of the same string.
-				var retData = (ICollection<T>)expressionsDataCache[evalString];
-				parsedDataOutput = retData;
+				parsedDataOutput = (ICollection<T>)expressionsDataCache[evalString];
 				return retValue;
 			}
 

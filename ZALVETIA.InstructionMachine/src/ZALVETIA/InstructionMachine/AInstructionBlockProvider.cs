@@ -30,7 +30,7 @@ namespace ZALVETIA.InstructionMachine {
 
             [SerializeField, Tooltip(PrefixTooltip)] private string prefix;
 
-            private string _name;
+            private string _id;
 
             public TextAsset Csv {
                 get { return csv; }
@@ -44,10 +44,10 @@ namespace ZALVETIA.InstructionMachine {
                 get {
                     // The Id is computed once and kept, so changing prefix or csv afterwards does
                     // not alter it.
-                    if (_name == null) {
-                        _name = string.IsNullOrWhiteSpace(prefix) ? csv.name : prefix + "_" + csv.name;
+                    if (_id == null) {
+                        _id = string.IsNullOrWhiteSpace(prefix) ? csv.name : prefix + "_" + csv.name;
                     }
-                    return _name;
+                    return _id;
                 }
             }
         }
@@ -66,10 +66,10 @@ namespace ZALVETIA.InstructionMachine {
 
         protected override void OnEnableEx() {
             base.OnEnableEx();
-            foreach (var instructionDataBlockSource in instructionBlockSources) {
+            foreach (var instructionBlockSource in instructionBlockSources) {
                 // Registration follows enable state, so a disabled provider's sources cannot be
                 // looked up.
-                InstructionBlockSourceRegistry.Add(instructionDataBlockSource);
+                InstructionBlockSourceRegistry.Add(instructionBlockSource);
             }
         }
 

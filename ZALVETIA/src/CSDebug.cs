@@ -12,7 +12,7 @@ public static class CSDebug
 	/// This initializer captures the context of whichever thread first touches the class, so it is
 	/// overwritten at startup below.
 	/// </summary>
-	private static SynchronizationContext mainThread = SynchronizationContext.Current;		//- WORKAROUND: many Unity API functions cannot be accessed from background threads
+	private static SynchronizationContext mainThreadContext = SynchronizationContext.Current;		//- WORKAROUND: many Unity API functions cannot be accessed from background threads
 	#endregion
 
 	#region Hooks
@@ -23,7 +23,7 @@ public static class CSDebug
 	[RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
 	private static void CaptureMainThreadContext()
 	{
-		mainThread = SynchronizationContext.Current;
+		mainThreadContext = SynchronizationContext.Current;
 	}
 	#endregion
 	
@@ -56,7 +56,7 @@ public static class CSDebug
 	private static string Format(string logMsg, int lineNumber, string fileName)
 	{
 		//- WORKAROUND: Unity's Time.frameCount acts strange when called from background threads
-		if (SynchronizationContext.Current == mainThread)
+		if (SynchronizationContext.Current == mainThreadContext)
 		{
 			return $"[F:{Time.frameCount}] {fileName}:{lineNumber}: {logMsg}";
 		}

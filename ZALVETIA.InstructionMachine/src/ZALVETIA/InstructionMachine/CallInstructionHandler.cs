@@ -19,7 +19,7 @@ namespace ZALVETIA.InstructionMachine
                 return;
             }
 
-            Dictionary<string, string> rps = null;
+            Dictionary<string, string> runtimeParams = null;
 
             if (context.RuntimeParams_Readonly != null)
             {
@@ -29,31 +29,31 @@ namespace ZALVETIA.InstructionMachine
                     // stay local.
                     if (kvp.Key.StartsWithFast("[") && kvp.Key.EndsWithFast("]"))
                     {
-                        if (rps == null)
-                            rps = new Dictionary<string, string>();
-                        rps.Add(kvp.Key, kvp.Value);
+                        if (runtimeParams == null)
+                            runtimeParams = new Dictionary<string, string>();
+                        runtimeParams.Add(kvp.Key, kvp.Value);
                     }
                 }
             }
 
             if (instruction.parameters?.Length > 0)
             {
-                if (rps == null)
-                    rps = new Dictionary<string, string>(instruction.parameters.Length);
+                if (runtimeParams == null)
+                    runtimeParams = new Dictionary<string, string>(instruction.parameters.Length);
 
                 for (var i = 0; i < instruction.parameters.Length; i++)
                 {
                     var parameter = instruction.parameters[i];
-                    rps.Add($"{i + 1}", parameter);
+                    runtimeParams.Add($"{i + 1}", parameter);
                 }
             }
 
             // The request is passed through so the called block decides its result.
-            rps = await context.InstructionMachine.ExecuteInstructionBlockAsync(instruction.instructionSuffix, request, rps, request.CancellationToken);
+            runtimeParams = await context.InstructionMachine.ExecuteInstructionBlockAsync(instruction.instructionSuffix, request, runtimeParams, request.CancellationToken);
 
-            if (rps != null)
+            if (runtimeParams != null)
             {
-                foreach (var kvp in rps)
+                foreach (var kvp in runtimeParams)
                 {
                     if (kvp.Key.StartsWithFast("[") && kvp.Key.EndsWithFast("]"))
                     {

@@ -22,7 +22,7 @@ namespace ZALVETIA.InstructionMachine
                     return;
                 }
 
-                var cs = new List<string>();
+                var contextNames = new List<string>();
                 Func<bool> onInterrupt = null;
 
                 for (var i = 0; i < instruction.parameters.Length; i++)
@@ -34,7 +34,7 @@ namespace ZALVETIA.InstructionMachine
                     {
                         // if not given make it default
                         if (i == 0)
-                            cs.Add("");
+                            contextNames.Add("");
                         onInterrupt = () =>
                         {
                             // The label is read when the interrupt happens; a missing label logs
@@ -52,12 +52,12 @@ namespace ZALVETIA.InstructionMachine
                         break;
                     }
 
-                    cs.AddDistinct(param);
+                    contextNames.AddDistinct(param);
                 }
 
-                var ictx = context.InstructionMachine.EnterInterruptContext(cs);
+                var interruptContext = context.InstructionMachine.EnterInterruptContext(contextNames);
                 if (onInterrupt != null)
-                    ictx.OnInterrupt += onInterrupt;
+                    interruptContext.OnInterrupt += onInterrupt;
             }
             finally
             {

@@ -89,10 +89,10 @@ namespace ZALVETIA.Essentials.States
 
         private bool EvaluateInteractability()
         {
-            // When the expression evaluates, the returned error flag is used as the interactable
-            // value, and an evaluation failure logs and makes the element not interactable.
-            if (LogicalExpressionParser<LayerState>.EvaluateExpression(interactabilityCondition, LayerState.LayerState_ParseFunction, LayerState_EvalFunction, out var wasError))
-                return wasError;
+            // When the expression evaluates, its result is the interactable value, and an
+            // evaluation failure logs and makes the element not interactable.
+            if (LogicalExpressionParser<LayerState>.EvaluateExpression(interactabilityCondition, LayerState.LayerState_ParseFunction, LayerState_EvalFunction, out var isInteractable))
+                return isInteractable;
             Debug.LogError("Failed to evaluate state expression '" + interactabilityCondition + "' on GameObject " + gameObject.name, gameObject);
             return false;
         }

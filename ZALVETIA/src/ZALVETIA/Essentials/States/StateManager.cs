@@ -255,7 +255,6 @@ namespace ZALVETIA.Essentials.States
             if (layersCallback == null || layers == null)
                 return;
             var callbackOrder = 0;
-            var _ = layersCallback.Target;
             // A listener whose target implements the order interface is placed in that order
             // group; all others use order 0.
             if ( layersCallback.Target is ILayerStateCallbackOrder callbackOrderProvider)

@@ -511,10 +511,10 @@ namespace ZALVETIA.Essentials.States
         {
             // Inherited is true when the owning manager is not the one passed in, including when
             // none was passed.
-            var willBeInherited = originStateManager;
+            var requestedManager = originStateManager;
             if (GetManagerForLayer(layer, ref originStateManager))
             {
-                inherited = willBeInherited != originStateManager;
+                inherited = requestedManager != originStateManager;
                 return true;
             }
             inherited = false;

@@ -32,7 +32,7 @@ namespace ZALVETIA.Essentials.Math
         {
             // Converts degrees to radians and applies the standard 2D rotation matrix. Example: 90
             // degrees turns (1, 0) into roughly (0, 1), with a tiny float residue left in x.
-            float ca = angleInDegrees * (Mathf.PI / 180f);
+            float ca = angleInDegrees * Mathf.Deg2Rad;
             float sa = Mathf.Sin(ca);
             float cosinus = Mathf.Cos(ca);
 
@@ -74,7 +74,7 @@ namespace ZALVETIA.Essentials.Math
         {
             // This is the inverse of Angle: for any non-zero v, FromAngle(v.Angle()) points the
             // same way as v. Example: 180 gives roughly (-1, 0).
-            float angle = angleInDegrees * (Mathf.PI / 180f);
+            float angle = angleInDegrees * Mathf.Deg2Rad;
             return new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
         }
 
@@ -367,7 +367,7 @@ namespace ZALVETIA.Essentials.Math
             // Returns the angle at B (the tested point) from BA to BC, in [-π, π]. The summation
             // relies on Atan2 keeping the sign.
             GetDotProductAndCrossProductLength(Ax, Ay, Bx, By, Cx, Cy, out float cross, out float dot);
-            return (float)Mathf.Atan2(cross, dot);
+            return Mathf.Atan2(cross, dot);
         }
 
         public static void GetDotProductAndCrossProductLength(float Ax, float Ay, float Bx, float By, float Cx,
@@ -576,7 +576,7 @@ namespace ZALVETIA.Essentials.Math
 
             // With the origin inside, the nearest accepted hit is where the ray leaves the rect.
             // The epsilon also lets a ray passing exactly through a corner count.
-            void Something(Vector2 v1, Vector2 v2)
+            void CheckEdge(Vector2 v1, Vector2 v2)
             {
                 // relativePosOnRay is distance the ray.origin is away from the intersection point along ray.direction times length of ray.direction (which is normalized...)
                 // so relativePosOnRay is basically the distance to pos1 along the given ray
@@ -603,10 +603,10 @@ namespace ZALVETIA.Essentials.Math
                 }
             }
 
-            Something(pMin, pMax);
-            Something(pMin2, pMax2);
-            Something(pMin, pMin2);
-            Something(pMax, pMax2);
+            CheckEdge(pMin, pMax);
+            CheckEdge(pMin2, pMax2);
+            CheckEdge(pMin, pMin2);
+            CheckEdge(pMax, pMax2);
 
             // Stays Vector2.zero when no edge is hit.
             intersection = closestIntersectionPoint;

@@ -190,7 +190,7 @@ namespace ZALVETIA.Essentials
               // Only direction comes from the inverse transpose; the source normal's length is
               // kept.
               normals.Add(MeshNormalsHelper.Count > 0 ? (Vector3)(l2wIT * ((Vector4)MeshNormalsHelper[index])).normalized * (MeshNormalsHelper[index]).magnitude : default);
-              tangents.Add(MeshTangentsHelper.Count > 0 ? ((Vector4)(l2wTan * MeshTangentsHelper[index])).normalized * (MeshTangentsHelper[index]).magnitude : default);
+              tangents.Add(MeshTangentsHelper.Count > 0 ? (l2wTan * MeshTangentsHelper[index]).normalized * (MeshTangentsHelper[index]).magnitude : default);
               AddAttribute(uv, MeshUVHelper, index);
               AddAttribute(uv2, MeshUV2Helper, index);
               AddAttribute(uv3, MeshUV3Helper, index);

@@ -155,7 +155,7 @@ namespace ZALVETIA.Essentials {
                 onDisabledCallbacks = null;
                 for (int i = 0; i < cb.Count; i++)
                 {
-                    cb[i]((ICustomCoroutineBehaviour)this);
+                    cb[i](this);
                 }
                 cb.Clear();
                 _Coroutine_OnDisabledCache.Push(cb);
@@ -552,7 +552,7 @@ namespace ZALVETIA.Essentials {
         /// </summary>
         public void SetChanged() {
             for (int i = 0; i < changedCallbacks.Count; i++)  {
-                changedCallbacks[i]((IDependencyObject)this);
+                changedCallbacks[i](this);
             }
         }
 

@@ -103,7 +103,7 @@ namespace ZALVETIA.Essentials {
         protected virtual void Awake() {
             Assert.IsTrue(Application.isPlaying, GetType().Name + " this object is disabled. Should to enabled first of all, to enable the change detection.");
 #if ENABLE_PROFILER
-            GetTypeName();
+            CacheProfilerSampleNames();
 #endif
         }
 
@@ -582,7 +582,7 @@ namespace ZALVETIA.Essentials {
         }
 
         [System.Diagnostics.Conditional("ENABLE_PROFILER")]
-        private void GetTypeName() {
+        private void CacheProfilerSampleNames() {
             string t = GetType().ToString();
             onBeforeBindingChangedProfilerSampleName = t + ".OnBeforeBindingChanged";
             onServiceChangedProfilerSampleName = t + ".OnServiceChanged";

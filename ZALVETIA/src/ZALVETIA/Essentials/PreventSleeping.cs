@@ -76,7 +76,7 @@ namespace ZALVETIA.Essentials
 				return;
 			float realtimeSinceStartup = Time.realtimeSinceStartup;
 			// Clamped to 0..1 s, so a pause or hitch adds at most one second per check.
-			float a = Mathf.Clamp(realtimeSinceStartup - _systemTimeLastFrame, 0, 1);
+			float elapsed = Mathf.Clamp(realtimeSinceStartup - _systemTimeLastFrame, 0, 1);
 			_systemTimeLastFrame = realtimeSinceStartup;
 			if (_IsAnyInput())
 			{
@@ -85,7 +85,7 @@ namespace ZALVETIA.Essentials
 			}
 			else if (_timeWithoutInput < duration)
 			{
-				_timeWithoutInput += a;
+				_timeWithoutInput += elapsed;
 				if (_timeWithoutInput >= duration)
 					_EnableOriginalSleepSettings();
 				else
@@ -107,7 +107,7 @@ namespace ZALVETIA.Essentials
 			if (isSleepModeDisabled is false)
 			{
 				// -1 is Unity's NeverSleep timeout.
-				Screen.sleepTimeout = -1;
+				Screen.sleepTimeout = SleepTimeout.NeverSleep;
 				isSleepModeDisabled = true;
 			}
 		}

@@ -81,8 +81,8 @@ namespace ZALVETIA.Essentials
             }
 
             // The overlap of old and new sizes; only these cells are copied.
-            var rowsThe = rows < this.rows ? rows : this.rows;
-            var colsThe = cols < this.cols ? cols : this.cols;
+            var keptRows = rows < this.rows ? rows : this.rows;
+            var keptCols = cols < this.cols ? cols : this.cols;
             
             if (residue != null)
             {
@@ -104,7 +104,7 @@ namespace ZALVETIA.Essentials
 
                 for (var row = rows; row < this.rows; row++)
                 {
-                    for (var col = 0; col < colsThe; col++)
+                    for (var col = 0; col < keptCols; col++)
                     {
                         var index = GetIndex(row, col);
                         var element = data[index];
@@ -123,7 +123,7 @@ namespace ZALVETIA.Essentials
             {
                 for (var col = 0; col < cols; col++)
                 {
-                    if (row < rowsThe && col < colsThe)
+                    if (row < keptRows && col < keptCols)
                     {
                         // GetIndex still uses the old cols here, since this.cols changes only
                         // after copying.

@@ -176,16 +176,16 @@ namespace ZALVETIA.Essentials.Math
             float b = 2 * (Vector3.Dot(ray.direction, relativeRayOrigin) - dirAxisDot * ocAxisDot);
             float c = Vector3.Dot(relativeRayOrigin, relativeRayOrigin) - ocAxisDot * ocAxisDot - radius * radius;
 
-            float deltaSqrt = b * b - 4 * a * c;
+            float discriminant = b * b - 4 * a * c;
 
-            if (deltaSqrt < 0)
+            if (discriminant < 0)
             {
                 return false;
             }
 
-            float delta = Mathf.Sqrt(deltaSqrt);
-            float t0 = (-b - delta) / (2 * a);
-            float t1 = (-b + delta) / (2 * a);
+            float sqrtDiscriminant = Mathf.Sqrt(discriminant);
+            float t0 = (-b - sqrtDiscriminant) / (2 * a);
+            float t1 = (-b + sqrtDiscriminant) / (2 * a);
 
             Vector3 incidentA = ray.origin + t0 * ray.direction - cylinderBaseCenter;
             Vector3 incidentB = ray.origin + t1 * ray.direction - cylinderBaseCenter;

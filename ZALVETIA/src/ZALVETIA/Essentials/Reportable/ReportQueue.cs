@@ -75,12 +75,12 @@ namespace ZALVETIA.Essentials.Reportable
             {
                 try
                 {
-                    float _ReportRetryQueueDelay = reporter.ReportRetryQueueDelay;
-                    if (_ReportRetryQueueDelay > 0f)
+                    float retryDelay = reporter.ReportRetryQueueDelay;
+                    if (retryDelay > 0f)
                     {
                         // Example: a delay of 2.5 seconds waits 2500 ms; zero or a negative value
                         // falls back to 1000 ms.
-                        await Task.Delay((int)(_ReportRetryQueueDelay * 1000f), cts.Token);
+                        await Task.Delay((int)(retryDelay * 1000f), cts.Token);
                     }
                     else
                     {

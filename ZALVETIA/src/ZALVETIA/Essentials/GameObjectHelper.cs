@@ -111,19 +111,19 @@ namespace ZALVETIA.Essentials
                 if (prefabIsActiveLocal)
                     prefab.SetActive(false);
 
-                GameObject newUiElement;
+                GameObject newObject;
                 using (Initializer.Lock())
                 {
-                    newUiElement = instantiate(prefab);
+                    newObject = instantiate(prefab);
                     // With worldPositionStays false, local values are kept as they are. They are
                     // then set explicitly below anyway.
                     if (parent != null)
-                        newUiElement.transform.SetParent(parent, false);
+                        newObject.transform.SetParent(parent, false);
 
                     // A pooled copy may be a reused one, so every transform value is set from the
                     // argument or else from the template.
-                    var t = newUiElement.transform;
-                    if (newUiElement.transform is RectTransform rectTransform)
+                    var t = newObject.transform;
+                    if (newObject.transform is RectTransform rectTransform)
                     {
                         // On UI objects the position goes to anchoredPosition, so the z of the
                         // given Vector3 is dropped.
@@ -153,17 +153,17 @@ namespace ZALVETIA.Essentials
                     // Null or empty means the name is derived from the copy. For example,
                     // "Enemy(Clone)" becomes "°Enemy".
                     if (string.IsNullOrEmpty(name))
-                        FixInstanceName(newUiElement);
+                        FixInstanceName(newObject);
                     else
-                        newUiElement.name = name;
+                        newObject.name = name;
                 }
 
                 // Only these two cases queue activation. Any other setting leaves the copy
                 // inactive for the caller to enable.
                 if (active == ActivationType.AlwaysActivate || (active == ActivationType.OnlyIfPrefabIsActive & prefabIsActiveLocal))
-                    Initializer.ActivateOnUnlock(newUiElement);
+                    Initializer.ActivateOnUnlock(newObject);
 
-                return newUiElement;
+                return newObject;
             }
             finally
             {

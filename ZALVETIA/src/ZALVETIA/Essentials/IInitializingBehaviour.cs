@@ -7,7 +7,7 @@ namespace ZALVETIA.Essentials
     /// Primarily this asset is used with binding. Any instantiated object that uses
     /// bindings will has bindings with the same parent object that will deliver data
     /// updates them. It turns out we don't want to start these events until Awake and
-    /// OnEnable have finished. This lube allows you to get notification that those
+    /// OnEnable have finished. This interface allows you to get notification that those
     /// calls have finished.
     /// </summary>
     public interface IInitializingBehaviour : IYield

@@ -149,7 +149,7 @@ namespace ZALVETIA.MRBPhysics
             var squaredForceErrorIterAverage = 0.0f;
             var squaredTorqueErrorIterAverage = 0.0f;
             var brickConnectionCount = 0;
-            var allBricksReachedPrecision = false;
+            var anyBrickNotConverged = false;
 
             for (var i = 0; i < bricks.Count; i++)
             {
@@ -159,7 +159,7 @@ namespace ZALVETIA.MRBPhysics
                 // converged. So true means "keep iterating", and SolveClusterForces returns it as
                 // its result.
                 if (!brick.precisionReached && !brick.IsAnchor)
-                    allBricksReachedPrecision = true;
+                    anyBrickNotConverged = true;
 
                 foreach (var connection in brick.connectionsDown)
                 {
@@ -185,7 +185,7 @@ namespace ZALVETIA.MRBPhysics
             error.Item1 = Mathf.Sqrt(squaredForceErrorIterAverage);
             error.Item2 = Mathf.Sqrt(squaredTorqueErrorIterAverage);
 
-            return allBricksReachedPrecision;
+            return anyBrickNotConverged;
         }
 
         private static void _SmoothBrickCollisionForces(SimulatedBrick brick, PhysicsParameters physicsParams, float deltaTime)

@@ -345,8 +345,8 @@ namespace ZALVETIA.MRBPhysics
         {
             // When the other side's brick has converged, this side's own previous value is reused
             // instead of the other side's.
-            var bothOpenCase = GetMyBrick(!upConnection).precisionReached;
-            if(bothOpenCase)
+            var otherSideConverged = GetMyBrick(!upConnection).precisionReached;
+            if(otherSideConverged)
             {
                 return GetConnectionData(upConnection).iterativeForceTorque;
             }
@@ -394,31 +394,31 @@ namespace ZALVETIA.MRBPhysics
 
             if (pp.tryToSolveExcessiveForceRecursively)
             {
-                float f1 = IsBrokenByForce(localFT.lin, cluster.PhysicsParams);
+                float forceBreakValue = IsBrokenByForce(localFT.lin, cluster.PhysicsParams);
 
-                if (f1 > 1)
+                if (forceBreakValue > 1)
                 {
                     // we have a force issue, that force always is orthogonal to the contact surface
                     // create an excessive force out of it
                     var force = Vector3.Project(worldFT.lin, Brick.transform.up);
-                    // Only the overload share is passed on. For example, f1=1.5 gives (1.5-1)/1.5
+                    // Only the overload share is passed on. For example, forceBreakValue=1.5 gives (1.5-1)/1.5
                     // = 1/3 of the normal force as excessive, leaving exactly the break limit in
                     // the connection.
-                    ftExcessive.lin = (force * (f1 - 1)/f1);
+                    ftExcessive.lin = (force * (forceBreakValue - 1)/forceBreakValue);
                     excessive = true;
                 }
             }
 
             if (pp.tryToSolveExcessiveTorqueRecursively)
             {
-                float t1 = IsBrokenByTorque(localFT.rot, cluster.PhysicsParams);
+                float torqueBreakValue = IsBrokenByTorque(localFT.rot, cluster.PhysicsParams);
 
-                if (t1 > 1)
+                if (torqueBreakValue > 1)
                 {
                     // The excessive torque keeps only its X/Z part in world space. Yaw around the
                     // brick's up axis is not passed on.
                     var torque = Vector3.ProjectOnPlane(worldFT.rot, Brick.transform.up);
-                    ftExcessive.rot = (torque * (t1 - 1) / t1);
+                    ftExcessive.rot = (torque * (torqueBreakValue - 1) / torqueBreakValue);
                     excessive = true;
                 }
             }

@@ -109,11 +109,10 @@ namespace ZALVETIA.MRBPhysics
         //---------------------------------------------------------------------
         public void RemoveBrick(TelroDex.SimulatedBrick brick)
         {
-            // Reference checks via object skip Unity's overloaded equality; a node already
-            // unlinked has a null List and is skipped.
-            if ((object)brick.BrickListNode != null)
+            // A node already unlinked has a null List and is skipped.
+            if (brick.BrickListNode != null)
             {
-                if ((object)brick.BrickListNode.List != null)
+                if (brick.BrickListNode.List != null)
                 {
                     brick.BrickListNode.List.Remove(brick.BrickListNode);
                 }

@@ -60,13 +60,13 @@ namespace ZALVETIA.MRBPhysics
             }
 
             //---
-            Rigidbody otherBody1 = contactPoint.thisCollider.attachedRigidbody;
-            Rigidbody otherBody2 = contactPoint.otherCollider.attachedRigidbody;
+            Rigidbody thisColliderBody = contactPoint.thisCollider.attachedRigidbody;
+            Rigidbody otherColliderBody = contactPoint.otherCollider.attachedRigidbody;
             Rigidbody thisBody   = cluster.Rigidbody;
             
             // The contact must involve this cluster's own rigidbody on one side; otherwise it is
             // ignored.
-            if (otherBody1 != thisBody && otherBody2 != thisBody)
+            if (thisColliderBody != thisBody && otherColliderBody != thisBody)
             {
                 Debug.Log("Received wrong collision - belongs to other cluster", gameObject);
                 return;

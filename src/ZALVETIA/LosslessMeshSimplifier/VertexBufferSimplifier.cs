@@ -30,11 +30,10 @@ namespace ZALVETIA.LosslessMeshSimplifier
         /// existing indices.
         /// </summary>
         public static bool SimplifyInPlace(Mesh mesh, VertexBufferFormat format){
-            Mesh meshIN = mesh;
             switch (format)
             {
-                case VertexBufferFormat.Pos32_Normal8_Tangent8_Color8_1UV16:   return Simplify_Pos32_Color8_NormalX_TangentX_1UV16(mesh, meshIN, true); 
-                case VertexBufferFormat.Pos32_Normal16_Tangent16_Color8_1UV16: return Simplify_Pos32_Color8_NormalX_TangentX_1UV16(mesh, meshIN, false);
+                case VertexBufferFormat.Pos32_Normal8_Tangent8_Color8_1UV16:   return Simplify_Pos32_Color8_NormalX_TangentX_1UV16(mesh, mesh, true); 
+                case VertexBufferFormat.Pos32_Normal16_Tangent16_Color8_1UV16: return Simplify_Pos32_Color8_NormalX_TangentX_1UV16(mesh, mesh, false);
             }
             return false;
         }

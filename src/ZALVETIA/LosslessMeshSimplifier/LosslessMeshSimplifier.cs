@@ -160,7 +160,7 @@ namespace ZALVETIA.LosslessMeshSimplifier
             }
 
             // Load vertices
-            var vertexCount = 0;
+            var redundantVertexCount = 0;
             int[] mapping = new int[meshVertices.Length];
             var redundantVertices = new Dictionary<VertexData, int>();
             
@@ -200,7 +200,7 @@ namespace ZALVETIA.LosslessMeshSimplifier
                 // only nearby are merged through the octree, but only when all their attributes
                 // match, and the closest candidate wins.
                 if (options.removeRedundantVertices && redundantVertices.TryGetValue((VertexData)vertex, out redVIndex)) {
-                    vertexCount++;
+                    redundantVertexCount++;
                     mapping[i] = redVIndex;
                 }
                 else {
@@ -220,7 +220,7 @@ namespace ZALVETIA.LosslessMeshSimplifier
                     }
 
                     if (vertexToMerge != null) {
-                        vertexCount++;
+                        redundantVertexCount++;
                         mapping[i] = vertexToMerge.remappedIndex;
                     } else {
                         // Index numbers are assigned only to vertices that are kept, so mapping[]
@@ -237,8 +237,8 @@ namespace ZALVETIA.LosslessMeshSimplifier
                 }
             }
             var verticesArray = vertices.ToArray();
-            if (vertexCount > 0 && options.debugOutput) { Debug.Log($"{vertexCount} redundant vertices removed"); }
-            stats.redundantVerticesRemoved = vertexCount;
+            if (redundantVertexCount > 0 && options.debugOutput) { Debug.Log($"{redundantVertexCount} redundant vertices removed"); }
+            stats.redundantVerticesRemoved = redundantVertexCount;
 
             // Create Triangles
             int invTriangles = 0;
@@ -264,13 +264,13 @@ namespace ZALVETIA.LosslessMeshSimplifier
                     var t1 = verticesArray[v1];
                     var t2 = verticesArray[v2];
                     
-                    Vector3 triDir = (t1.pos - t0.pos).normalized;
-                    Vector3 prependicularDir = (t2.pos - t0.pos).normalized;
-                    Vector3 anyperpindicular = Vector3.Cross(triDir, prependicularDir);
+                    Vector3 edge01Dir = (t1.pos - t0.pos).normalized;
+                    Vector3 edge02Dir = (t2.pos - t0.pos).normalized;
+                    Vector3 edgeCross = Vector3.Cross(edge01Dir, edge02Dir);
 
                     // The cross product of two unit directions is the sine of the angle between
                     // them. When it falls below the tolerance, the triangle is treated as a line.
-                    if (anyperpindicular.magnitude < options.edgeInLineTolerance) {
+                    if (edgeCross.magnitude < options.edgeInLineTolerance) {
                         invTriangles++;
                         continue;
                     }
@@ -513,11 +513,11 @@ namespace ZALVETIA.LosslessMeshSimplifier
             Vertex v2 = t.v[2];
 
             // don't add degenerated triangles, otherwise later Recalculate Normals might fail
-            Vector3 triDir = (v1.pos - v0.pos).normalized;
-            Vector3 prependicularDir = (v2.pos - v0.pos).normalized;
-            Vector3 anyPerpendicular = Vector3.Cross(triDir, prependicularDir);
+            Vector3 edge01Dir = (v1.pos - v0.pos).normalized;
+            Vector3 edge02Dir = (v2.pos - v0.pos).normalized;
+            Vector3 edgeCross = Vector3.Cross(edge01Dir, edge02Dir);
 
-            if (anyPerpendicular.magnitude < options.edgeInLineTolerance) {
+            if (edgeCross.magnitude < options.edgeInLineTolerance) {
                 return;
             }
 
@@ -600,14 +600,14 @@ namespace ZALVETIA.LosslessMeshSimplifier
                 FillHullWithTriangles(hull, pivotIndex, v.triangles[0].Value.subMesh);
 
                 // remove vertex and fill gab
-                var toDelVertices = v.triangles.ToArray();
-                foreach (var t in toDelVertices)
+                var trianglesToRemove = v.triangles.ToArray();
+                foreach (var t in trianglesToRemove)
                 {
                     RemoveTriangle(t);
                 }
                 // A fan over n hull vertices yields n-2 triangles. For example, if 6 triangles are
                 // removed and the hull has 6 vertices, 4 are added, so the net reduction is 2.
-                stats.planarTriangleReduced += toDelVertices.Length - (hull.Count - 2);
+                stats.planarTriangleReduced += trianglesToRemove.Length - (hull.Count - 2);
             }
             if(v.edges.Count > 0)
             {
@@ -718,7 +718,7 @@ namespace ZALVETIA.LosslessMeshSimplifier
         /// that wraps from last to first. It returns null when there is no border, when there is a
         /// third border edge, or when border edges are not adjacent.
         /// </summary>
-        Edge[] GetOuterEdgeVertices(Vertex v)
+        Edge[] GetOuterEdges(Vertex v)
         {
             var e = new Edge[2];
             bool edgeAdded = false;
@@ -770,7 +770,7 @@ namespace ZALVETIA.LosslessMeshSimplifier
 
         bool IsOuterEdgeVertex(Vertex v)
         {
-            return GetOuterEdgeVertices(v) != null;
+            return GetOuterEdges(v) != null;
         }
 
         bool IsInnerVertex(Vertex v)
@@ -783,7 +783,7 @@ namespace ZALVETIA.LosslessMeshSimplifier
                 return true;
             }
 
-            var e = GetOuterEdgeVertices(v);
+            var e = GetOuterEdges(v);
             if (e == null)
             {
                 return false; // Exited on the outer edge search first.
@@ -839,7 +839,7 @@ namespace ZALVETIA.LosslessMeshSimplifier
                 }
             }
             // The edges must be sorted by angle before the border and hull logic below runs,
-            // because GetOuterEdgeVertices and TryToReduceVertex depend on neighbouring indices.
+            // because GetOuterEdges and TryToReduceVertex depend on neighbouring indices.
             SortVertexEdges(v);
 
             // get max edge length
@@ -873,7 +873,7 @@ namespace ZALVETIA.LosslessMeshSimplifier
             {
                 return RemoveReason.InnerEdge;
             }
-            var e = GetOuterEdgeVertices(v);
+            var e = GetOuterEdges(v);
             if (e != null && AreEdgesOppositeInLine(e[0], e[1]))
             {
                 return RemoveReason.ParallelOuterEdge;

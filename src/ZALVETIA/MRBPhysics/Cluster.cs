@@ -508,11 +508,11 @@ namespace ZALVETIA.MRBPhysics
 				}
 			}
 
-			var centerOfMass = Vector3.zero;
+			var contactCentroid = Vector3.zero;
 			// The force is split evenly across contacts: 10 over 4 contacts gives 2.5 each. It
 			// divides by contacts.Length, but contacts[0] above already throws when there are no
 			// contacts.
-			var centerForce = force / collision.contacts.Length;
+			var forcePerContact = force / collision.contacts.Length;
 
 			collisionForce.forceTorque = Vector6.zero;
 			var contactList = new List<ContactPoint>(collision.contactCount);
@@ -522,10 +522,10 @@ namespace ZALVETIA.MRBPhysics
 			contactList.Sort(CollisionComparer.instance);
 			foreach (var contact in contactList)
 			{
-				centerOfMass += contact.point;
+				contactCentroid += contact.point;
 			}
 
-			centerOfMass /= collision.contacts.Length;
+			contactCentroid /= collision.contacts.Length;
 
 			foreach (var contact in contactList)
 			{
@@ -541,11 +541,11 @@ namespace ZALVETIA.MRBPhysics
 				collisionForce.brick = localBrick;
 				// Each contact's share is moved from its contact point to the contact centroid,
 				// which adds the matching torque.
-				collisionForce.forceTorque += new Vector6(centerForce, Vector3.zero).TranslateForceAndTorque(contact.point, 
-																											 centerOfMass);
+				collisionForce.forceTorque += new Vector6(forcePerContact, Vector3.zero).TranslateForceAndTorque(contact.point, 
+																											 contactCentroid);
 			}
 
-			collisionForce.position = centerOfMass;
+			collisionForce.position = contactCentroid;
 			return collisionForce;
 		}
 		#endregion

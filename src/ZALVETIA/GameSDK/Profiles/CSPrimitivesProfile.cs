@@ -42,7 +42,7 @@ namespace ZALVETIA.GameSDK.Profiles
 			}
 			else
 			{
-				var status = ProtoBufModelsSerializer.Deserialize<SerializedPrimitives>(Config_GameSDK.DataProfileSerializer, deserializedGlobalPrimitives, out var d1, out var d2);
+				var status = ProtoBufModelsSerializer.Deserialize<SerializedPrimitives>(Config_GameSDK.DataProfileSerializer, deserializedGlobalPrimitives, out var primitives, out _);
 				// On a failed decode only this block falls back to empty; the other is still read.
 				if(status != ProtoBufModelsSerializer.DeSerializationStatus.Success)
 				{
@@ -51,7 +51,7 @@ namespace ZALVETIA.GameSDK.Profiles
 				}
 				else
 				{
-					GlobalPrimitives = d1;
+					GlobalPrimitives = primitives;
 				}
 			}
 
@@ -62,7 +62,7 @@ namespace ZALVETIA.GameSDK.Profiles
 			}
 			else
 			{
-				var status = ProtoBufModelsSerializer.Deserialize<SerializedPrimitives>(Config_GameSDK.DataProfileSerializer, deserializedGamePrimitives, out var d1, out var d2);
+				var status = ProtoBufModelsSerializer.Deserialize<SerializedPrimitives>(Config_GameSDK.DataProfileSerializer, deserializedGamePrimitives, out var primitives, out _);
 				if(status != ProtoBufModelsSerializer.DeSerializationStatus.Success)
 				{
 					CSDebug.LogError($"Error deserializing gamePrimitives! (Creating default)\n{status}");
@@ -70,25 +70,25 @@ namespace ZALVETIA.GameSDK.Profiles
 				}
 				else
 				{
-					GamePrimitives = d1;
+					GamePrimitives = primitives;
 				}
 			}
 		}
 
 		public override byte[] Serialize()
 		{
-			var status = ProtoBufModelsSerializer.Serialize(Config_GameSDK.DataProfileSerializer, GlobalPrimitives, null, false, out var b1);
+			var status = ProtoBufModelsSerializer.Serialize(Config_GameSDK.DataProfileSerializer, GlobalPrimitives, null, false, out var globalBytes);
 			if(status != ProtoBufModelsSerializer.DeSerializationStatus.Success)
 			{
 				UnityEngine.Debug.LogError($"[RewardProfile] Error serializing GlobalPrimitives!\n{status}");
-				b1 = null;
+				globalBytes = null;
 			}
 
-			status = ProtoBufModelsSerializer.Serialize(Config_GameSDK.DataProfileSerializer, GamePrimitives, null, false, out var b2);
+			status = ProtoBufModelsSerializer.Serialize(Config_GameSDK.DataProfileSerializer, GamePrimitives, null, false, out var gameBytes);
 			if(status != ProtoBufModelsSerializer.DeSerializationStatus.Success)
 			{
 				UnityEngine.Debug.LogError($"[RewardProfile] Error serializing serializedRewards!\n{status}");
-				b2 = null;
+				gameBytes = null;
 			}
 
 
@@ -96,8 +96,8 @@ namespace ZALVETIA.GameSDK.Profiles
 			// Cleared so earlier output is not kept ahead of the new blocks.
 			serializer.Clear();
 			// A null block is still written, keeping the second block in place for Deserialize.
-			UnitySerializer.Serialize(serializer, b1);
-			UnitySerializer.Serialize(serializer, b2);
+			UnitySerializer.Serialize(serializer, globalBytes);
+			UnitySerializer.Serialize(serializer, gameBytes);
 			return serializer.ByteArray;
 		}
 	}

@@ -70,7 +70,7 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
                     populateContainerWithCustomDataCallback(ref container);
                 }
 
-                string returnStr = "";
+                string spriteTag = "";
 
                 if (split.Count() > 1)
                 {
@@ -98,13 +98,13 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
                     for (; i < split.Length; i++)
                     {
                         string eachID = split[i];
-                        GetElementMapping(eachID, out ControllerMetaElementContainer temp,
+                        GetElementMapping(eachID, out ControllerMetaElementContainer partContainer,
                                 ControllerMetaTable.PopulateContainerKeyCodes(GetKeyCode(container)));
-                        returnStr += temp.TMPTextSpriteTag;
+                        spriteTag += partContainer.TMPTextSpriteTag;
 
                         if (i != split.Length - 1)
                         {
-                            returnStr += TMPCONCATSTRING;
+                            spriteTag += TMPCONCATSTRING;
                         }
                     }
                 }
@@ -112,10 +112,10 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
                 {
                     // A single key outside the table gets the wildcard tag, e.g. "Space" becomes
                     // name="PC_Space".
-                    returnStr = dynamicTMPTagWildcardPattern.Replace("{0}", id);
+                    spriteTag = dynamicTMPTagWildcardPattern.Replace("{0}", id);
                 }
 
-                container = new ControllerMetaElementContainer(null, returnStr, () => GetInstancePrefabs(id));
+                container = new ControllerMetaElementContainer(null, spriteTag, () => GetInstancePrefabs(id));
             }
 
             if (populateContainerWithCustomDataCallback != null)
@@ -133,26 +133,26 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
         /// </summary>
         private IEnumerable<GameObject> GetInstancePrefabs(string id)
         {
-            if (!runtimeMapping.TryGetValue(id, out ControllerMetaElementContainer temp))
+            if (!runtimeMapping.TryGetValue(id, out ControllerMetaElementContainer container))
             {
                 CSDebug.LogError($"Container for id {id} not initialized.");
                 return null;
             }
 
-            if (temp.PrefabsEnumerator != null)
+            if (container.PrefabsEnumerator != null)
             {
-                return temp._prefabsEnumerator;
+                return container._prefabsEnumerator;
             }
 
             try
             {
-                if (temp.prefab != null)
+                if (container.prefab != null)
                 {
                     // Clearing the request function keeps the cached enumerator as the only prefab
                     // source for this id.
-                    temp.prefabsEnumeratorRequestFunction = null;
-                    temp._prefabsEnumerator = temp.prefab.Yield();
-                    return temp._prefabsEnumerator;
+                    container.prefabsEnumeratorRequestFunction = null;
+                    container._prefabsEnumerator = container.prefab.Yield();
+                    return container._prefabsEnumerator;
                 }
 
                 var split = id.Split(TMPCONCATSTRING);
@@ -163,34 +163,34 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
                     for (int i = 0; i < split.Length; i++)
                     {
                         string eachID = split[i];
-                        if (!runtimeMapping.TryGetValue(eachID, out ControllerMetaElementContainer getting))
+                        if (!runtimeMapping.TryGetValue(eachID, out ControllerMetaElementContainer partContainer))
                         {
-                            GetElementMapping(eachID, out getting);
+                            GetElementMapping(eachID, out partContainer);
                         }
 
                         // Each combination part contributes the last prefab of its own resolved
                         // container.
-                        prefabs.Add(getting.Prefabs.Last());
+                        prefabs.Add(partContainer.Prefabs.Last());
                     }
                 }
                 else
                 {
-                    if (temp.prefab == null)
+                    if (container.prefab == null)
                     {
-                        temp.prefab = CreateAndPoolKeyCodePrefab(id);
+                        container.prefab = CreateAndPoolKeyCodePrefab(id);
                     }
 
-                    prefabs.Add(temp.prefab);
+                    prefabs.Add(container.prefab);
                 }
 
-                temp._prefabsEnumerator = prefabs;
+                container._prefabsEnumerator = prefabs;
                 return prefabs;
             }
             finally
             {
                 // The container is a value copied out of the dictionary, so changes only stick
                 // once it is written back, on every exit path.
-                runtimeMapping[id] = temp;
+                runtimeMapping[id] = container;
             }
         }
 
@@ -198,12 +198,12 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
         public static System.Reflection.FieldInfo DefaultValueField = ReflectionExtensions.GetField(typeof(DefaultValueRootBinding<string>), "defaultValue", false).field;
         private GameObject CreateAndPoolKeyCodePrefab(string keyCode)
         {
-            var aux = dynamicPrefab.name;
+            var originalPrefabName = dynamicPrefab.name;
             // The prefab is renamed only for the duration of MakePoolable so the pooled copy takes
             // a per-key name; the shared prefab's name is restored afterwards.
             dynamicPrefab.name = "KeyIcon_" + keyCode;
             GameObject instance = ObjectPoolController.MakePoolable(dynamicPrefab);
-            dynamicPrefab.name = aux;
+            dynamicPrefab.name = originalPrefabName;
 
             var bind = instance.GetComponent<DefaultValueRootBinding<string>>();
             // The default value is set through reflection as well as applied immediately, so the

@@ -614,18 +614,18 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
 				{
 					directionFocus = Mathf.Sign(navigationInput.y) < 0 ? Direction.Down : Direction.Up;
 				}
-				var res = TryNavigateEventSystem(directionFocus);
-				if (res != null)
+				var nextSelectable = TryNavigateEventSystem(directionFocus);
+				if (nextSelectable != null)
 				{
-					selectedRewiredSelectableBinding.SetImmediate(res);
+					selectedRewiredSelectableBinding.SetImmediate(nextSelectable);
 					return true;
 				}
 			}
 			if (screenSpaceNavigation)
 			{
-				var mySelected = default(ScreenPosSelectable);
+				var bestCandidate = default(ScreenPosSelectable);
 				var bestScore = 0f;
-				var bestCone = 0f;
+				var bestAlignment = 0f;
 				// With a pivot set, every search starts from the pivot's centre instead of from
 				// the current selectable. Without a pivot, the search gives up when the current
 				// selectable is not registered here.
@@ -671,7 +671,7 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
 						// distX is the distance as a fraction of screen width. At 1920 px, 672 px
 						// gives 0.35.
 						var distX = Vector2.Distance(screenPos, referencePosition) / UnityEngine.Screen.width;
-						var direction = Vector2.Dot(navigationInput, (screenPos - referencePosition).normalized);
+						var alignment = Vector2.Dot(navigationInput, (screenPos - referencePosition).normalized);
 						// The needed dot value tightens with distance. With near 0.25 and far 0.05
 						// it is 0.75 up to distX 0.2 and 0.95 from 0.5 on. At 0.35 the lerp is
 						// halfway, so 0.85.
@@ -680,36 +680,36 @@ namespace ZALVETIA.GameSDK.PlayerInput.Rewired
 						// Each retry loosens the threshold by 0.05. Digital input gets 4 passes
 						// (0.85, 0.80, 0.75, 0.70 in the example above). Analog input gets one
 						// pass.
-						if (direction > coneValue - retry * 0.05f)
+						if (alignment > coneValue - retry * 0.05f)
 						{
 							// In the example, 0.35 * (1 - 0.85 / 3) ≈ 0.251. Lower is better, so
 							// nearer targets win.
 							var score = distX * (1 - coneValue / 3); //Score are values near 0 (can be negative in math sense)
 							var scoreDiff = score - bestScore;
-							if (mySelected.selectable == null || scoreDiff < -0.01f)
+							if (bestCandidate.selectable == null || scoreDiff < -0.01f)
 							{
-								bestCone = direction;
-								mySelected = posSel;
+								bestAlignment = alignment;
+								bestCandidate = posSel;
 								bestScore = score;
 							}
-							else if (scoreDiff < 0.01f && direction - bestCone > 0.001f)
+							else if (scoreDiff < 0.01f && alignment - bestAlignment > 0.001f)
 							{
-								bestCone = direction;
-								mySelected = posSel;
+								bestAlignment = alignment;
+								bestCandidate = posSel;
 								bestScore = score;
 							}
 						}
 					}
-					if (mySelected.selectable != null)
+					if (bestCandidate.selectable != null)
 					{
 						break;
 					}
 				}
-				if (mySelected.selectable == null)
+				if (bestCandidate.selectable == null)
 				{
 					return false;
 				}
-				selectedRewiredSelectableBinding.SetImmediate(mySelected.selectable);
+				selectedRewiredSelectableBinding.SetImmediate(bestCandidate.selectable);
 				return true;
 			}
 			return false;

@@ -99,9 +99,9 @@ namespace ZALVETIA.UnitySendLog {
 		private GUIStyle guiStyleLogHeader;
  
 		//variables for touch opening
-		private Vector2[] touchDelta = new Vector2[2];
+		private Vector2[] touchStartPositions = new Vector2[2];
 		private Vector2[] requiredTouchSpotTolerance = new Vector2[2];
-		private Touch[] myTouch = new Touch[2];
+		private Touch[] currentTouches = new Touch[2];
 		#endregion variables
  
 		#region show-logic
@@ -225,8 +225,8 @@ namespace ZALVETIA.UnitySendLog {
 			if (fingerCount == 2 && touchTime == 0f) {
 				// realtimeSinceStartup is used so the hold timer still runs when timeScale is 0.
 				touchTime = Time.realtimeSinceStartup;
-				touchDelta[0] = Input.GetTouch(0).position;
-				touchDelta[1] = Input.GetTouch(1).position;
+				touchStartPositions[0] = Input.GetTouch(0).position;
+				touchStartPositions[1] = Input.GetTouch(1).position;
 			}
 			else if (touchTime > 0f && Time.realtimeSinceStartup - touchTime >= touchTimeToActivate && fingerCount == 2) {
 				showGui = true;
@@ -238,17 +238,17 @@ namespace ZALVETIA.UnitySendLog {
 			}
  
 			if (fingerCount == 2) {
-				myTouch[0] = Input.GetTouch(0);
-				myTouch[1] = Input.GetTouch(1);
+				currentTouches[0] = Input.GetTouch(0);
+				currentTouches[1] = Input.GetTouch(1);
 			}
  
 			try {
 				if (Input.touchCount == 2) {
-					if (myTouch[0].phase != TouchPhase.Stationary || myTouch[1].phase != TouchPhase.Stationary) {
+					if (currentTouches[0].phase != TouchPhase.Stationary || currentTouches[1].phase != TouchPhase.Stationary) {
  
 						//touchpoint wanders out of tollerance range
 						if (Input.touchCount >= 1) {
-							if (Math.Abs(touchDelta[0].x - myTouch[0].position.x) > 200 || Math.Abs(touchDelta[0].y - myTouch[0].position.y) > 200) {
+							if (Math.Abs(touchStartPositions[0].x - currentTouches[0].position.x) > 200 || Math.Abs(touchStartPositions[0].y - currentTouches[0].position.y) > 200) {
 								// -1 marks a cancelled hold: it fails both the start (needs 0) and
 								// the open (needs > 0) checks until fingers lift and it resets to
 								// 0.
@@ -257,14 +257,14 @@ namespace ZALVETIA.UnitySendLog {
 						}
  
 						if (Input.touchCount >= 2) {
-							if (Math.Abs(touchDelta[1].x - myTouch[1].position.x) > 200 || Math.Abs(touchDelta[1].y - myTouch[1].position.y) > 200) {
+							if (Math.Abs(touchStartPositions[1].x - currentTouches[1].position.x) > 200 || Math.Abs(touchStartPositions[1].y - currentTouches[1].position.y) > 200) {
 								touchTime = -1f;
 							}
 						}
  
 						//released touchpoint
 						if (Input.touchCount >= 2) {
-							if (myTouch[0].phase == TouchPhase.Ended || myTouch[1].phase == TouchPhase.Ended) {
+							if (currentTouches[0].phase == TouchPhase.Ended || currentTouches[1].phase == TouchPhase.Ended) {
 								// Releasing a finger resets to 0, so the next two-finger touch
 								// starts a new hold.
 								touchTime = 0;

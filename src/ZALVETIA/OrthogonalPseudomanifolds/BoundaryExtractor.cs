@@ -65,9 +65,9 @@ namespace ZALVETIA.OrthogonalPseudomanifolds {
             }
 
             //Need to reverse holes according for render
-            foreach (var face in holesOfFace.Values) {
-                for (int i = 0; i < face.Count; i++) {
-                    int hole = face[i];
+            foreach (var holeIndices in holesOfFace.Values) {
+                for (int i = 0; i < holeIndices.Count; i++) {
+                    int hole = holeIndices[i];
                     polygons[hole].vertices.Reverse();
                 }
             }
@@ -82,13 +82,13 @@ namespace ZALVETIA.OrthogonalPseudomanifolds {
             int intersectFace = -1;
 
             for (int i = bottom; i <= top; i++) {
-                var val = intersectionSegments[i];
+                var rowOwnerFace = intersectionSegments[i];
 
-                if (val == -1) {
+                if (rowOwnerFace == -1) {
                     intersectionSegments[i] = faceId;
                 } else {
                     // If several owned rows are crossed, the last one found is returned.
-                    intersectFace = val;
+                    intersectFace = rowOwnerFace;
                     intersectionSegments[i] = -1;
                 }
             }
@@ -146,12 +146,12 @@ namespace ZALVETIA.OrthogonalPseudomanifolds {
 
         private static void SetFaceOfVerticalEdges(Polygon polygon, int currentFace,
                                                    Dictionary<VerticalEdge, int> faceOfVerticalEdge) {
-            var tmp = polygon.vertices;
+            var vertices = polygon.vertices;
             // Points are stored as vertical edge pairs starting at even indices, since each loop
             // adds a horizontal end and then its vertical partner.
-            for (int j = 0; j < tmp.Count; j += 2) {
-                var bottomPos = tmp[j];
-                var topPos = tmp[j + 1];
+            for (int j = 0; j < vertices.Count; j += 2) {
+                var bottomPos = vertices[j];
+                var topPos = vertices[j + 1];
 
                 // Keys are normalized bottom-up to match the edges built from xySortedVertices.
                 if (bottomPos.y > topPos.y) {

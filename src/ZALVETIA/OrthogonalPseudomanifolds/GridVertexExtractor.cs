@@ -14,7 +14,7 @@ namespace ZALVETIA.OrthogonalPseudomanifolds {
         public static void GetVertices(int gridWidth, int gridHeight, IsOccupiedCallback isOccupied,
                                        List<Vertex> vertices) {
             // Ids run in emission order and stay unique.
-            int v = 0;
+            int nextVertexId = 0;
             // Corners range to gridWidth and gridHeight inclusive, so isOccupied must answer for
             // -1 and for the width and height, treating out-of-range cells as empty.
             for (int y = 0; y <= gridHeight; y++) {
@@ -30,24 +30,24 @@ namespace ZALVETIA.OrthogonalPseudomanifolds {
                         // within the x-sort so each pairs with the right vertical edge.
                         if (leftDown && !rightDown && !leftUp && rightUp) {
                             Vertex first = new Vertex {
-                                id = v, position = vertexPos, sortingId = combinedFirstId
+                                id = nextVertexId, position = vertexPos, sortingId = combinedFirstId
                             };
-                            v++;
+                            nextVertexId++;
                             Vertex second = new Vertex {
-                                id = v, position = vertexPos, sortingId = combinedSecondId
+                                id = nextVertexId, position = vertexPos, sortingId = combinedSecondId
                             };
-                            v++;
+                            nextVertexId++;
                             vertices.Add(first);
                             vertices.Add(second);
                         } else if (!leftDown && rightDown && leftUp && !rightUp) {
                             Vertex first = new Vertex {
-                                id = v, position = vertexPos, sortingId = combinedSecondId
+                                id = nextVertexId, position = vertexPos, sortingId = combinedSecondId
                             };
-                            v++;
+                            nextVertexId++;
                             Vertex second = new Vertex {
-                                id = v, position = vertexPos, sortingId = combinedFirstId
+                                id = nextVertexId, position = vertexPos, sortingId = combinedFirstId
                             };
-                            v++;
+                            nextVertexId++;
                             vertices.Add(first);
                             vertices.Add(second);
                         } else {
@@ -61,9 +61,9 @@ namespace ZALVETIA.OrthogonalPseudomanifolds {
                             if (count == 2 || count == 4) continue;
 
                             Vertex toAdd = new Vertex {
-                                id = v, position = vertexPos, sortingId = combinedFirstId
+                                id = nextVertexId, position = vertexPos, sortingId = combinedFirstId
                             };
-                            v++;
+                            nextVertexId++;
                             vertices.Add(toAdd);
                         }
                     }

@@ -61,10 +61,10 @@ namespace ZALVETIA.LosslessMeshSimplifier
 
         public override bool Equals(object obj)
         {
-            var ls = obj as VertexData;
-            if(ls == null)
+            var other = obj as VertexData;
+            if(other == null)
                 return false;
-            return pos == ls.pos && normal == ls.normal && DoAttributesMatch(ls);
+            return pos == other.pos && normal == other.normal && DoAttributesMatch(other);
         }
 
         /// <summary>

@@ -38,14 +38,14 @@ namespace ZALVETIA.MRBPhysics
         /// </summary>
         public static Matrix4x4 RotateInertiaTensor(Matrix4x4 inertiaTensor, Quaternion q)
         {
-            Matrix4x4 tmp = Matrix4x4.Rotate(q);
-            return tmp * inertiaTensor * tmp.transpose;
+            Matrix4x4 rotation = Matrix4x4.Rotate(q);
+            return rotation * inertiaTensor * rotation.transpose;
         }
 
         public static Matrix4x4 InverseRotateInertiaTensor(Matrix4x4 inertiaTensor, Quaternion q)
         {
-            Matrix4x4 tmp = Matrix4x4.Rotate(q);
-            return tmp.transpose * inertiaTensor * tmp;
+            Matrix4x4 rotation = Matrix4x4.Rotate(q);
+            return rotation.transpose * inertiaTensor * rotation;
         }
 
 

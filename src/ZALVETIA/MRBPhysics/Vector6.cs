@@ -48,13 +48,13 @@ namespace ZALVETIA.MRBPhysics
       public Vector6(DenseMatrix m)
       {
          // Reads the backing values of a 6x1 matrix in the same linear-then-rotational order.
-         var fttmp = m.Values;
-         lin.x = fttmp[0];
-         lin.y = fttmp[1];
-         lin.z = fttmp[2];
-         rot.x = fttmp[3];
-         rot.y = fttmp[4];
-         rot.z = fttmp[5];
+         var values = m.Values;
+         lin.x = values[0];
+         lin.y = values[1];
+         lin.z = values[2];
+         rot.x = values[3];
+         rot.y = values[4];
+         rot.z = values[5];
       }
 
 

@@ -109,7 +109,7 @@ namespace ZALVETIA.RazerChroma
 
 
         /// <summary>
-        /// Since the ChormaSDK has no usefull methods to decode Colorcodes which was applied with ChromaAnimationAPI.GetRGB, implement this here
+        /// Since the Chroma SDK has no useful methods to decode Colorcodes which was applied with ChromaAnimationAPI.GetRGB, implement this here
         /// 
         /// GetRGB encodes the Colors like this 
         /// red = bgrAarray[0];

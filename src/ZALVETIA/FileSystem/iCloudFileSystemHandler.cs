@@ -421,9 +421,9 @@ namespace ZALVETIA.FileSystem
 				// Cloud copies of every file in the tree are deleted before the local directory is
 				// removed recursively.
 				var files = Directory.GetFiles(dir, "*", SearchOption.AllDirectories);
-				foreach (var iCloudfile in files)
+				foreach (var localFilePath in files)
 				{
-					string fileNameWithRelativePath = GetRelativePath(iCloudfile);
+					string fileNameWithRelativePath = GetRelativePath(localFilePath);
 
 					Log("Deleting " + fileNameWithRelativePath.Quoted() + " " + DateTime.Now.ToString());
 					if (prime31ICloud) prime31ICloud.Delete(GetPathWithoutDirectory(fileNameWithRelativePath));
@@ -510,12 +510,12 @@ namespace ZALVETIA.FileSystem
 		private string GetRelativePath(string absolutePath)
 		{
 			var folderUri = new Uri(UserSpecificPath + "/", UriKind.Absolute);
-			var iCloudFileUri = new Uri(absolutePath, UriKind.Absolute);
-			if (folderUri.Scheme != iCloudFileUri.Scheme) {
+			var fileUri = new Uri(absolutePath, UriKind.Absolute);
+			if (folderUri.Scheme != fileUri.Scheme) {
 				throw new ArgumentException();
 			}
 
-			return  Uri.UnescapeDataString(folderUri.MakeRelativeUri(iCloudFileUri).ToString());
+			return  Uri.UnescapeDataString(folderUri.MakeRelativeUri(fileUri).ToString());
 		}
 		
 		public static void Log(string s)

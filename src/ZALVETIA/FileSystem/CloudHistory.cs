@@ -62,19 +62,19 @@ namespace ZALVETIA.FileSystem
 			int index = 0;
 			while (index >= 0 && index < contentTimeStampChecksumsString.Length)
             {
-				int Idx = contentTimeStampChecksumsString.IndexOf(entryWithTerminator, index, StringComparison.InvariantCulture);
-				if (Idx == -1) 
+				int matchIndex = contentTimeStampChecksumsString.IndexOf(entryWithTerminator, index, StringComparison.InvariantCulture);
+				if (matchIndex == -1) 
 				{
 					return false;
 				}
-				if (Idx == 0 || contentTimeStampChecksumsString[Idx-1] == terminator)
+				if (matchIndex == 0 || contentTimeStampChecksumsString[matchIndex-1] == terminator)
                 {
-					// if Idx= result of index then its start of string or preceded by previous delimiter
+					// if matchIndex= result of index then its start of string or preceded by previous delimiter
 					return true;
 				}
 				// The search resumes after the rejected match; the loop ends when IndexOf finds
 				// nothing further.
-				index = Idx + entryWithTerminator.Length;
+				index = matchIndex + entryWithTerminator.Length;
             }
 			
 			return false;

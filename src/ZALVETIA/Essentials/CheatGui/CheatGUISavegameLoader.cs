@@ -26,19 +26,19 @@ namespace ZALVETIA.Essentials.CheatGui
 			{
 				searchField.Draw(ref cursor);
 				CheatGui.Label(ref cursor, isRenderPass, "Restart Game with", "", CheatGui.CheatGUILabelStyle.Header_2);
-				GUIStyle gUIStyle = new GUIStyle(CheatGui.buttonStyle)
+				GUIStyle leftAlignedButtonStyle = new GUIStyle(CheatGui.buttonStyle)
 				{
 					alignment = TextAnchor.MiddleLeft
 				};
-				foreach (KeyValuePair<string, string> current in Base64Savegames)
+				foreach (KeyValuePair<string, string> savegame in Base64Savegames)
 				{
-					string savegameName = current.Key;
+					string savegameName = savegame.Key;
 					// Only a button that matches the search is drawn, and only that one can be
 					// clicked.
-					if (IsMatchingSearch(savegameName, searchField) && CheatGui.Button(ref cursor, isRenderPass, savegameName, TextAnchor.MiddleCenter, "", gUIStyle))
+					if (IsMatchingSearch(savegameName, searchField) && CheatGui.Button(ref cursor, isRenderPass, savegameName, TextAnchor.MiddleCenter, "", leftAlignedButtonStyle))
 					{
 						// Throws FormatException if the stored value is not valid Base64.
-						SingletonInitializationBehaviour<ProfilesHandler>.instance.RestartWithProfile(Convert.FromBase64String(current.Value));
+						SingletonInitializationBehaviour<ProfilesHandler>.instance.RestartWithProfile(Convert.FromBase64String(savegame.Value));
 						// The loop stops after the first click, so a single restart is requested
 						// per frame.
 						break;

@@ -64,14 +64,14 @@ namespace TordeRel.Tools
       public void StoreObjectData()
       {
          spawnObjectsData.allObjects = new List<SpawnObjectsData.ObjectData>();
-         foreach (Transform obj in container)
+         foreach (Transform child in container)
          {
-            SpawnObjectsData.ObjectData ob = new SpawnObjectsData.ObjectData();
-            ob.objectName = obj.name;
-            ob.objectPos = obj.position;
-            ob.objectRot = obj.rotation;
-            ob.objectScale = obj.localScale;
-            spawnObjectsData.allObjects.Add(ob);
+            SpawnObjectsData.ObjectData objectData = new SpawnObjectsData.ObjectData();
+            objectData.objectName = child.name;
+            objectData.objectPos = child.position;
+            objectData.objectRot = child.rotation;
+            objectData.objectScale = child.localScale;
+            spawnObjectsData.allObjects.Add(objectData);
          }
       }
 
@@ -126,13 +126,13 @@ namespace TordeRel.Tools
          prefabToSpawn.transform.rotation = Quaternion.identity;
       }
 
-      private bool IsInsideCreatedObjects(GameObject obj)
+      private bool IsInsideCreatedObjects(GameObject candidate)
       {
-         Bounds prefabBounds = obj.GetComponentInChildren<MeshRenderer>().bounds;
+         Bounds prefabBounds = candidate.GetComponentInChildren<MeshRenderer>().bounds;
 
-         foreach (GameObject t in createdObjects)
+         foreach (GameObject createdObject in createdObjects)
          {
-            Bounds otherObjBounds = t.GetComponentInChildren<MeshRenderer>().bounds;
+            Bounds otherObjBounds = createdObject.GetComponentInChildren<MeshRenderer>().bounds;
             
             // Only rejects when both corners of an existing object's bounds lie inside the
             // candidate's bounds; partial overlaps are accepted.

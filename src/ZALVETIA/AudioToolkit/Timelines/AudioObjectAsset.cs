@@ -45,14 +45,14 @@ namespace ZALVETIA.AudioToolkit.Timelines
         {
             ScriptPlayable<AudioObjectBehaviour> handle = ScriptPlayable<AudioObjectBehaviour>.Create(graph);
 
-            AudioObjectBehaviour asset = handle.GetBehaviour();
+            AudioObjectBehaviour behaviour = handle.GetBehaviour();
 
             // Copying keeps later edits to the asset from affecting a playable already built.
-            asset.audioClipName = audioClipName;
-            asset.spawnFrequency = spawnFrequency;
-            asset.stopAudioWhenTimelineEnds = stopAudioWhenTimelineEnds;
-            asset.pauseEvents = pauseEvents;
-            asset.parent = Parent;
+            behaviour.audioClipName = audioClipName;
+            behaviour.spawnFrequency = spawnFrequency;
+            behaviour.stopAudioWhenTimelineEnds = stopAudioWhenTimelineEnds;
+            behaviour.pauseEvents = pauseEvents;
+            behaviour.parent = Parent;
 
             return handle;
         }

@@ -45,21 +45,21 @@ namespace TelroDex
 
 		public SerializedConstruction GetConstruction(string name)
 		{
-			SerializedConstruction c;
-			if (!runtimeCache.TryGetValue(name, out c))
+			SerializedConstruction construction;
+			if (!runtimeCache.TryGetValue(name, out construction))
 			{
 				// FirstOrDefault returns a default NamedConstruction when nothing matches. Valid
 				// then decides whether anything is decoded.
-				var i = constructions.FirstOrDefault(x => x.Name == name);
-				if (i.Valid)
+				var namedConstruction = constructions.FirstOrDefault(x => x.Name == name);
+				if (namedConstruction.Valid)
 				{
-					c = SerializedConstructionExtensions.FromBinary(i.Data);
+					construction = SerializedConstructionExtensions.FromBinary(namedConstruction.Data);
 					// The finished flag comes from the list entry, not from the binary data.
-					c.Finished = i.Finished;
+					construction.Finished = namedConstruction.Finished;
 				}
-				runtimeCache.Add(name, c);
+				runtimeCache.Add(name, construction);
 			}
-			return c;
+			return construction;
 		}
 
 		public bool HasConstruction(string name)

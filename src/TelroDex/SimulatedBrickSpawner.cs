@@ -60,8 +60,8 @@ namespace TelroDex
         /// </summary>
         private SimulatedBrick CreateSimulatedBrick(Brick brick)
         {
-            var          brickConfiguration = brick.GetComponent<IBinding<BrickShapeAndColor>>().Data;
-            GameObject   prefab             = brickConfiguration.brickConfiguration.SimulatePrefab;
+            var          brickShapeAndColor = brick.GetComponent<IBinding<BrickShapeAndColor>>().Data;
+            GameObject   prefab             = brickShapeAndColor.brickConfiguration.SimulatePrefab;
             if (prefab == null)
             {
                 Debug.LogError("Could not find simulated brick prefab for brick " + brick.name, brick);
@@ -91,7 +91,7 @@ namespace TelroDex
                 simulatedBrick.IsAnchor      = brick.IsAnchor;
                 simulatedBrick.name          = brick.name;
                 simulatedBrick.ConstructionSpot = brick.ConstructionSpot; // copied to allow usage in clusterDetectors, detectors are cloned onto physics clusters too!
-                simulatedBrickGO.GetComponent<RootBinding<BrickShapeAndColor>>().SetImmediate(brickConfiguration);
+                simulatedBrickGO.GetComponent<RootBinding<BrickShapeAndColor>>().SetImmediate(brickShapeAndColor);
 
                 //determine Visually needed rotation
                 int rotate = LegoGrid.AlignRotation(brick.transform.rotation) -

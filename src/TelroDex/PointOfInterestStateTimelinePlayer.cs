@@ -81,10 +81,10 @@ namespace TelroDex
             
             // Once fade-to-idle ends, the current loop is paused or resumed by the pause binding,
             // then fade-from-idle plays.
-            fadeToIdlePlayableDirector.stopped += PauseTimelinePlayableDirector_stopped;
+            fadeToIdlePlayableDirector.stopped += FadeToIdlePlayableDirector_Stopped;
         }
 
-        private void PauseTimelinePlayableDirector_stopped(PlayableDirector obj)
+        private void FadeToIdlePlayableDirector_Stopped(PlayableDirector obj)
         {
             if (playableDirector != null)
             {
@@ -169,18 +169,18 @@ namespace TelroDex
                 return;
             }
 
-            PlayableDirector p1 =
+            PlayableDirector foundDirector =
                 childPlayableDirectors.FirstOrDefault(x =>
                     x.name == timelineName && x.isActiveAndEnabled);
     
-            if(p1 == null)
+            if(foundDirector == null)
             {
-                p1 =
+                foundDirector =
                     Registry<PlayableDirector>.Elements.FirstOrDefault(p =>
                         p.name == timelineName);
             }
     
-            if (playableDirector != p1)
+            if (playableDirector != foundDirector)
             {
                 if (playableDirector != null)
                 {
@@ -189,7 +189,7 @@ namespace TelroDex
                     playableDirector = null;
                 }
 
-                playableDirector = p1;
+                playableDirector = foundDirector;
                 // A director found but inactive is retried from LateUpdate every frame until it
                 // becomes active.
                 if (playableDirector != null && !playableDirector.isActiveAndEnabled)
@@ -210,7 +210,7 @@ namespace TelroDex
             }
             else
             {
-                playableDirector = p1;
+                playableDirector = foundDirector;
             }
 
             if (playableDirector == null)

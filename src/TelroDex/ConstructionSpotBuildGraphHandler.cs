@@ -79,7 +79,7 @@ namespace TelroDex
         {
             base.OnEnableEx();
             
-            constructionChangedEventHandler.SavegameLoaded += ConstructionChangedEventHandler_BrickGraphCreated;
+            constructionChangedEventHandler.SavegameLoaded += ConstructionChangedEventHandler_SavegameLoaded;
 
             constructionChangedEventHandler.BrickAdded += ConstructionChangedEventHandler_BrickAdded;
 
@@ -105,7 +105,7 @@ namespace TelroDex
 
             if (constructionChangedEventHandler != null)
             {
-                constructionChangedEventHandler.SavegameLoaded -= ConstructionChangedEventHandler_BrickGraphCreated;
+                constructionChangedEventHandler.SavegameLoaded -= ConstructionChangedEventHandler_SavegameLoaded;
 
                 constructionChangedEventHandler.BrickAdded -= ConstructionChangedEventHandler_BrickAdded;
 
@@ -169,7 +169,7 @@ namespace TelroDex
         /// <summary>
         /// Handlers are shared across spots, so each one ignores events for other spots.
         /// </summary>
-        void ConstructionChangedEventHandler_BrickGraphCreated(ConstructionSpot constructionSpot)
+        void ConstructionChangedEventHandler_SavegameLoaded(ConstructionSpot constructionSpot)
         {
             if (this.constructionSpot != constructionSpot)
                 return;

@@ -104,13 +104,13 @@ namespace TelroDex.Minigames
                     return;
                 }
 
-                var isFinishable = minigame as IMinigame_Finishable;
+                var finishable = minigame as IMinigame_Finishable;
                 // Defaults to true when the parameter is missing or unparsable. The value is
                 // lowercased because of how Boolean.TryParse is called here.
                 var waitForCompletion = instruction.parameters?.Length > 2 && Boolean.TryParse(instruction.parameters[2].ToLower(), out var localWaitForCompletion) ? localWaitForCompletion : true;
                 // Polls once per frame until cancelled, aborted, or finished. With waiting off, or
                 // if the minigame is not finishable, only cancel or abort ends the loop.
-                while (!request.CancellationToken.IsCancellationRequested && (!waitForCompletion || isFinishable == null || !isFinishable.Finished) && !explicitContext.Aborted)
+                while (!request.CancellationToken.IsCancellationRequested && (!waitForCompletion || finishable == null || !finishable.Finished) && !explicitContext.Aborted)
                 {
                     await Task.Yield();
                 }
@@ -125,7 +125,7 @@ namespace TelroDex.Minigames
                 {
                     var jumpLabel = instruction.parameters?.Length > 3 ? instruction.parameters[3] : "";
                     // The jump happens only on a real finish. An abort continues at the next line.
-                    if (isFinishable != null && isFinishable.Finished && !String.IsNullOrWhiteSpace(jumpLabel))
+                    if (finishable != null && finishable.Finished && !String.IsNullOrWhiteSpace(jumpLabel))
                     {
                         if (!context.InstructionBlock.GetLineNumberByLabel(jumpLabel, out int lineNumber))
                         {

@@ -49,8 +49,8 @@ namespace TelroDex
                 var control = instruction.parameters[1].ToLower();
 
                 // Looks in inactive children as well.
-                var playableDirectorRegistry = poi.GetComponentInChildren<PointOfInterestStateTimelinePlayer>(true);
-                if(playableDirectorRegistry == null)
+                var timelinePlayer = poi.GetComponentInChildren<PointOfInterestStateTimelinePlayer>(true);
+                if(timelinePlayer == null)
                 {
                     CSDebug.LogError($"Poi with name {poiName} has no assigned loops for states.");
                     return;
@@ -59,10 +59,10 @@ namespace TelroDex
                 switch (control)
                 {
                     case "pause":
-                        playableDirectorRegistry.PauseCurrentPlayableDirector();
+                        timelinePlayer.PauseCurrentPlayableDirector();
                         break;
                     case "resume":
-                        playableDirectorRegistry.PlayOrResumeCurrentPlayableDirector();
+                        timelinePlayer.PlayOrResumeCurrentPlayableDirector();
                         break;
                     default:
                         CSDebug.LogError($"Unrecognized control type {control}");

@@ -116,11 +116,11 @@ namespace TelroDex
 
             // The first mapping with a matching state wins; no match leaves the animation
             // untouched.
-            var moodMapping = mapping.FirstOrDefault(x => x.State == poiStateBinding.Data);
-            if (moodMapping == null)
+            var animationMapping = mapping.FirstOrDefault(x => x.State == poiStateBinding.Data);
+            if (animationMapping == null)
                 return null;
 
-            return moodMapping.AnimationState;
+            return animationMapping.AnimationState;
         }
 
         //---Private-Methods-------------------------------//

@@ -186,13 +186,13 @@ namespace TelroDex
 			Vector3Int gridSize = LegoGrid.gridSize;
 			// direction is assumed to be a unit axis; scaling by gridSize makes one step one cell,
 			// e.g. (1,0,0) becomes (gridSize.x,0,0).
-			var normalizedDirection = Vector3Int.Scale(direction, gridSize);
+			var gridStep = Vector3Int.Scale(direction, gridSize);
 			goingThroughEnvironment = false;
 
 			Vector3Int brickOffset;
 			while (true)
 			{
-				brickOffset = counter * normalizedDirection;
+				brickOffset = counter * gridStep;
 				wasClamped = false;
 
 				bool anyOverlap = false;

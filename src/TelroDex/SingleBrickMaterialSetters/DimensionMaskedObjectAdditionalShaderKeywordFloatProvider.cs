@@ -21,7 +21,7 @@ namespace TelroDex.SingleBrickMaterialSetters
             // 0.99 with a mirrored transform gives flip and mask together.
             return FlippedShaderKeywordFloatProvider.Get(transform) |
                    (materializeAmountBinding.Data == 1 ?
-                       (ShaderKeywordFloat) 0 : ShaderKeywordFloat._USE_DIMENSION_MASK_BIT);
+                       ShaderKeywordFloat.None : ShaderKeywordFloat._USE_DIMENSION_MASK_BIT);
         }
     }
 }

@@ -21,7 +21,7 @@ namespace TelroDex.SingleBrickMaterialSetters
             // 0.01 sets it, while 0 leaves only the flip bit, if any.
             return FlippedShaderKeywordFloatProvider.Get(transform) |
                    (dissolveAmountBinding.Data == 0 ?
-                       (ShaderKeywordFloat) 0 : ShaderKeywordFloat._USE_DISSOLVING_BIT);
+                       ShaderKeywordFloat.None : ShaderKeywordFloat._USE_DISSOLVING_BIT);
         }
     }
 }

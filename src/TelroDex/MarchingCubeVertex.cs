@@ -23,7 +23,7 @@ namespace TelroDex
             ParentGrid = parentGrid;
             GridPosition = gridPosition;
             // Starts as "0", the empty type, so a new vertex counts as empty.
-            this.type = "0";
+            this.type = MarchingCubeVertexConfigurationType.empty;
             ParentCube = parentCube;
         }
     }

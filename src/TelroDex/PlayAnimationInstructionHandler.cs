@@ -24,8 +24,7 @@ namespace TelroDex {
 
 				// Layers without the state are skipped with a warning, so success only means the
 				// animator was found, not that any layer played.
-				for (int index = 0; index < animator.layerCount; index++) {
-					var layerIndex = index;
+				for (int layerIndex = 0; layerIndex < animator.layerCount; layerIndex++) {
 					var currentLayerName = animator.GetLayerName(layerIndex);
 					var hash = Animator.StringToHash(animationName);
 					if (!animator.HasState(layerIndex, hash)) {

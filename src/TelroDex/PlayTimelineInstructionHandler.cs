@@ -57,16 +57,16 @@ namespace TelroDex {
 						return;
 					}
 
-					var choosen = Registry<PlayableDirector>.Elements
+					var candidates = Registry<PlayableDirector>.Elements
 						.Where(p => p.name == playableDirectorName && p.transform.IsChildOf(poi.transform));
 					// Directors in the scene named by the loaded scene binding are preferred; any
 					// other match is used only when none is found there.
-					director = choosen.FirstOrDefault(x => x != null && x.gameObject != null && x.gameObject.scene.IsValid() && x.gameObject.scene.name == this.loadedSceneNameBinding.Data);
-					if (director == null) director = choosen.FirstOrDefault();
+					director = candidates.FirstOrDefault(x => x != null && x.gameObject != null && x.gameObject.scene.IsValid() && x.gameObject.scene.name == this.loadedSceneNameBinding.Data);
+					if (director == null) director = candidates.FirstOrDefault();
 				} else {
-					var choosen = Registry<PlayableDirector>.Elements.Where(p => p.name == playableDirectorName);
-					director = choosen.FirstOrDefault(x => x != null && x.gameObject != null && x.gameObject.scene.IsValid() && x.gameObject.scene.name == this.loadedSceneNameBinding.Data);
-					if (director == null) director = choosen.FirstOrDefault();
+					var candidates = Registry<PlayableDirector>.Elements.Where(p => p.name == playableDirectorName);
+					director = candidates.FirstOrDefault(x => x != null && x.gameObject != null && x.gameObject.scene.IsValid() && x.gameObject.scene.name == this.loadedSceneNameBinding.Data);
+					if (director == null) director = candidates.FirstOrDefault();
 				}
 
 				if (director == null) {

@@ -65,15 +65,15 @@ namespace TelroDex
                     // second, and the speed is not recalculated if the slot moves.
                     float speed    = distance / lerpTime;
 
-                    Vector3 temp = Minifigure.transform.position;
+                    Vector3 currentPosition = Minifigure.transform.position;
                     while (!request.CancellationToken.IsCancellationRequested)
                     {
-                        temp = Vector3.MoveTowards(temp, slot.position, speed * Time.deltaTime);
-                        Minifigure.transform.position = temp;
+                        currentPosition = Vector3.MoveTowards(currentPosition, slot.position, speed * Time.deltaTime);
+                        Minifigure.transform.position = currentPosition;
 
                         // Finishes within 0.1 units of the slot; cancellation leaves the result
                         // unset, and the finally block then marks it failed.
-                        if (Vector3.Distance(temp, slot.position) < 0.1f)
+                        if (Vector3.Distance(currentPosition, slot.position) < 0.1f)
                         {
                             request.Result = CallResult.Ok;
                             break;

@@ -41,24 +41,24 @@ namespace TelroDex
                     return;
                 }
                 var targetTransform = poi.transform.Find(instruction.parameters[1], true);
-                var speed = float.Parse(instruction.parameters[2], System.Globalization.CultureInfo.InvariantCulture);
-                // A speed of zero snaps the rotation and returns with a successful result.
-                if (speed == 0)
+                var duration = float.Parse(instruction.parameters[2], System.Globalization.CultureInfo.InvariantCulture);
+                // A duration of zero snaps the rotation and returns with a successful result.
+                if (duration == 0)
                 {
                     Minifigure.transform.rotation = targetTransform.rotation;
                     request.Result = CallResult.success;
                     return;
                 }
 
-                // The speed parameter acts as a duration in seconds, not degrees per second: 90
-                // degrees at speed 2 gives 45 degrees per second.
-                var speedMultiplication = Quaternion.Angle(Minifigure.transform.rotation, targetTransform.rotation) / speed;
+                // The third parameter is a duration in seconds, not degrees per second: 90 degrees
+                // over a duration of 2 gives 45 degrees per second.
+                var degreesPerSecond = Quaternion.Angle(Minifigure.transform.rotation, targetTransform.rotation) / duration;
                 var currentRotation = Minifigure.transform.rotation;
                 // Cancellation leaves the loop with the result still neutral, which the finally
                 // block turns into an error.
                 while (!request.CancellationToken.IsCancellationRequested)
                 {
-                    currentRotation = Quaternion.RotateTowards(currentRotation, targetTransform.rotation, speedMultiplication * Time.deltaTime);
+                    currentRotation = Quaternion.RotateTowards(currentRotation, targetTransform.rotation, degreesPerSecond * Time.deltaTime);
 
                     Minifigure.transform.rotation = currentRotation;
 

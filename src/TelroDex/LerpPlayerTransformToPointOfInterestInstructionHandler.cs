@@ -41,9 +41,9 @@ namespace TelroDex
                 }
 
                 var targetTransform = poi.transform.Find(instruction.parameters[1], true);
-                var speed = float.Parse(instruction.parameters[2], System.Globalization.CultureInfo.InvariantCulture);
+                var duration = float.Parse(instruction.parameters[2], System.Globalization.CultureInfo.InvariantCulture);
                 // Zero snaps position, rotation and scale and returns with a success result.
-                if (speed == 0)
+                if (duration == 0)
                 {
                     Minifigure.transform.position = targetTransform.position;
                     Minifigure.transform.rotation = targetTransform.rotation;
@@ -54,13 +54,13 @@ namespace TelroDex
 
                 var currentPosition = Minifigure.transform.position;
                 var currentRotation = Minifigure.transform.rotation;
-                // Speed is treated as a duration: 4 units at speed 2 moves 2 units per second.
-                var speedMultiplication = Vector3.Distance(currentPosition, targetTransform.position) / speed;
+                // The parameter is a duration: 4 units over 2 seconds moves 2 units per second.
+                var unitsPerSecond = Vector3.Distance(currentPosition, targetTransform.position) / duration;
                 while (!request.CancellationToken.IsCancellationRequested)
                 {
                     // The same step size is used for distance, degrees and scale, so rotation and
                     // scale finish at their own pace.
-                    float deltaSpeed = speedMultiplication * Time.deltaTime;
+                    float deltaSpeed = unitsPerSecond * Time.deltaTime;
                     currentPosition = Vector3.MoveTowards(currentPosition, targetTransform.position, deltaSpeed);
                     Minifigure.transform.position = currentPosition;
                     currentRotation = Quaternion.RotateTowards(currentRotation, targetTransform.rotation, deltaSpeed);

@@ -44,12 +44,12 @@ namespace TelroDex.LocalizationTest
                 
                 // The left 8% of the screen is left free; at 1920 pixels wide the rows start at x
                 // 153.6 and are 1756.4 wide.
-                float guiWidth = Screen.width * 0.08f;
+                float leftMargin = Screen.width * 0.08f;
                 Cursor cursor = new Cursor
                 {
-                    x = guiWidth,
+                    x = leftMargin,
                     y = 20,
-                    width = Screen.width - guiWidth - 10
+                    width = Screen.width - leftMargin - 10
                 };
     
                 // This panel draws only from OnGUI, so it always passes true for the render pass.

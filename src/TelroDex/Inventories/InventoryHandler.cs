@@ -44,8 +44,8 @@ namespace TelroDex.Inventories
             }
             return instance.inventories.Any(x =>
             {
-                var a = x.inventoryItems.FirstOrDefault(y => y.Configuration.ItemId == itemId);
-                return a != null && a.Amount >= amount;
+                var item = x.inventoryItems.FirstOrDefault(y => y.Configuration.ItemId == itemId);
+                return item != null && item.Amount >= amount;
             });
         }
 

@@ -31,27 +31,27 @@ namespace TelroDex
         
         private static void BreakUpEdges(BrickGraphNode<SimulatedBrick> node, BrickGraphNode<SimulatedBrick> otherNode)
         {
-            List<BrickGraphStudEdge<SimulatedBrick>> aUpEdges = node.upEdges;
+            List<BrickGraphStudEdge<SimulatedBrick>> upEdges = node.upEdges;
             // Iterating backwards keeps indices valid while removing.
-            for (int i = aUpEdges.Count - 1; i >= 0; i--)
+            for (int i = upEdges.Count - 1; i >= 0; i--)
             {
-                if (aUpEdges[i].upperNode == otherNode)
+                if (upEdges[i].upperNode == otherNode)
                 {
-                    aUpEdges.RemoveAt(i);
+                    upEdges.RemoveAt(i);
                 }
             }
         }
 
         private static void BreakDownEdges(BrickGraphNode<SimulatedBrick> node, BrickGraphNode<SimulatedBrick> otherNode, Pool<BrickGraphStudEdge<SimulatedBrick>> edgePool)
         {
-            List<BrickGraphStudEdge<SimulatedBrick>> aDownEdges = node.downEdges;
-            for (int i = aDownEdges.Count - 1; i >= 0; i--)
+            List<BrickGraphStudEdge<SimulatedBrick>> downEdges = node.downEdges;
+            for (int i = downEdges.Count - 1; i >= 0; i--)
             {
-                BrickGraphStudEdge<SimulatedBrick> aDownEdge = aDownEdges[i];
-                if (aDownEdge.lowerNode == otherNode)
+                BrickGraphStudEdge<SimulatedBrick> downEdge = downEdges[i];
+                if (downEdge.lowerNode == otherNode)
                 {
-                    aDownEdges.RemoveAt(i);
-                    edgePool.Add(aDownEdge);
+                    downEdges.RemoveAt(i);
+                    edgePool.Add(downEdge);
                 }
             }
         }

@@ -17,9 +17,9 @@ namespace TelroDex
         {
             GetLowerAndUpperLayer(name, out string lowerLayer, out string upperLayer);
 
-            var lowerLayeVertexOptionBlocks = GetVertexOptionBlocks(lowerLayer);
+            var lowerLayerVertexOptionBlocks = GetVertexOptionBlocks(lowerLayer);
 
-            var lowerVertexOptions = GetVertexTypeOptions(vertexConfigurationContainer, lowerLayeVertexOptionBlocks);
+            var lowerVertexOptions = GetVertexTypeOptions(vertexConfigurationContainer, lowerLayerVertexOptionBlocks);
 
             var upperLayerVertexOptionBlocks = GetVertexOptionBlocks(upperLayer);
 

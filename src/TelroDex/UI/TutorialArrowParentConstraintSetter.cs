@@ -28,7 +28,7 @@ namespace TelroDex.UI {
         private void LateUpdate() {
             // Starts false so any early return in the try leaves the arrow hidden by the finally
             // block.
-            bool doFade = false;
+            bool isArrowVisible = false;
             try {
                 if(!source.IsBound) {
                     return;
@@ -37,7 +37,7 @@ namespace TelroDex.UI {
                 // A target that already matches the name is kept without searching again; the
                 // arrow only shows while that target is active in the hierarchy.
                 if(transform != null && transform.name == source.Data) {
-                    doFade = transform.gameObject.activeInHierarchy;
+                    isArrowVisible = transform.gameObject.activeInHierarchy;
                     return;
                 }
 
@@ -52,14 +52,14 @@ namespace TelroDex.UI {
                     return;
                 }
 
-                doFade = true;
+                isArrowVisible = true;
                 var screenPosition_SS = ZALVETIA.GameSDK.TransformHelpers.GetPosition_SS(transform, Camera.main);
                 Vector3 viewport = Camera.main.ScreenToViewportPoint(screenPosition_SS);
                 // Mirrors the arrow per axis by screen half, e.g. a target at viewport (0.8, 0.3)
                 // gives scale (1, -1, 1).
                 base.transform.localScale = new Vector3(Mathf.Sign(viewport.x - .5f), Mathf.Sign(viewport.y - .5f), 1f);
             } finally {
-                group.alpha = doFade ? 1 : 0;
+                group.alpha = isArrowVisible ? 1 : 0;
             }
         }
     }

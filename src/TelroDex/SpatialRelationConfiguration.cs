@@ -176,12 +176,12 @@ namespace TelroDex {
 		/// it.
 		/// </summary>
 		public void UpdateGridBoundsPosition(Brick referenceBrick) {
-			var reference = referenceBrick.transform;
-			var brick = transformLegoGridBounds.transform;
+			var referenceTransform = referenceBrick.transform;
+			var boundsTransform = transformLegoGridBounds.transform;
 			// The recorded local rotation is applied after the brick's rotation, so it acts in the
 			// brick's space.
-			brick.rotation = reference.rotation * boundsRotation_LS;
-			brick.position = reference.TransformPoint(boundsPosition_LS);
+			boundsTransform.rotation = referenceTransform.rotation * boundsRotation_LS;
+			boundsTransform.position = referenceTransform.TransformPoint(boundsPosition_LS);
 		}
 
 		#endregion

@@ -50,10 +50,10 @@ namespace TelroDex
         /// </summary>
         public void UpdateIsFulfilled()
         {
-            isFulfilledBinding.SetImmediate(IsFulfilled2());
+            isFulfilledBinding.SetImmediate(EvaluateIsFulfilled());
         }
 
-        private bool IsFulfilled2()
+        private bool EvaluateIsFulfilled()
         {
             referenceBricks.Clear();
             checkedBricks.Clear();

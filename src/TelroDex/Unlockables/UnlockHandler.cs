@@ -83,8 +83,8 @@ namespace TelroDex.Unlockables
             }
             // Outside debug builds an already consumed reward means nothing is left to play, so
             // the unlockable is not kept.
-            var rewardToBeUnlocked = rewardProfile.HasRewardConsumed(unlockable);
-            if (!Config_Essentials.DebugBuild & rewardToBeUnlocked)
+            var rewardAlreadyConsumed = rewardProfile.HasRewardConsumed(unlockable);
+            if (!Config_Essentials.DebugBuild & rewardAlreadyConsumed)
             {
                 return;
             }
@@ -101,7 +101,7 @@ namespace TelroDex.Unlockables
             unlockables.Add(unlockable);
             // If the reward was earned before registering, no event will come, so it is queued
             // right away.
-            if (!rewardToBeUnlocked)
+            if (!rewardAlreadyConsumed)
             {
                 if (rewardProfile.HasReward(unlockable.RewardRequirement))
                 {

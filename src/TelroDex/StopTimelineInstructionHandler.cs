@@ -54,13 +54,13 @@ namespace TelroDex {
 					return;
 				}
 
-				var stopTimelineOnEnd = instruction.parameters.Length > 2 && instruction.parameters[2].ToLower() == "true";
+				var rewindToStart = instruction.parameters.Length > 2 && instruction.parameters[2].ToLower() == "true";
 
 				director.Stop();
 
 				// Rewinding rebuilds the graph at time 0 and evaluates it once, so the scene shows
 				// the first frame. The graph is then destroyed.
-				if (stopTimelineOnEnd) {
+				if (rewindToStart) {
 					director.time = 0;
 					director.RebuildGraph();
 					director.playableGraph.Evaluate();

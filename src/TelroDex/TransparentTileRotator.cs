@@ -25,19 +25,19 @@ namespace TelroDex
                 if(!tile.Initialized)
                     tile.Initialize();
                 var tilePosition2D = tile.position2D;
-                var vector2 = tilePosition2D - cameraPosition2D;
+                var cameraToTile = tilePosition2D - cameraPosition2D;
                 // A camera straight above the tile gives no direction; the tile keeps its previous
                 // angle.
-                if (vector2.sqrMagnitude == 0)
+                if (cameraToTile.sqrMagnitude == 0)
                     continue;
                 
-                var tileForward = vector2.normalized;
+                var tileForward = cameraToTile.normalized;
                 
-                var forwardIsNotRight = Vector2.SignedAngle(tileForward, Vector2.right);
+                var signedAngleToRight = Vector2.SignedAngle(tileForward, Vector2.right);
                 // Snaps to multiples of 90. With tileForwardRotation 0 a signed angle of 30 gives
                 // 75/90 = 0.83, rounding to 90. Mathf.RoundToInt rounds halves to even, so 0 gives
                 // 0.5 and then 0.
-                var angle = (Mathf.RoundToInt(((forwardIsNotRight - tileForwardRotation + 45) / 90)) * 90);
+                var angle = (Mathf.RoundToInt(((signedAngleToRight - tileForwardRotation + 45) / 90)) * 90);
                 // Compared as integers so the angle is written only when the snapped value
                 // changes.
                 if (Mathf.RoundToInt(tile.angle) != angle)

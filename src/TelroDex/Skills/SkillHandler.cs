@@ -195,16 +195,16 @@ namespace TelroDex.Skills
             if (!CurrentSkill.ContinousSkill)
                 return false;
 
-            float val = SkillCharge;
+            float charge = SkillCharge;
 
-            if (val == -1f)
+            if (charge == -1f)
                 return true;
 
-            val = Mathf.Max(0f, val - Time.deltaTime);
+            charge = Mathf.Max(0f, charge - Time.deltaTime);
 
-            currentSkillChargeRootBinding.SetImmediate(val);
+            currentSkillChargeRootBinding.SetImmediate(charge);
 
-            return val > 0f;
+            return charge > 0f;
         }
 
         /// <summary>

@@ -49,8 +49,8 @@ namespace TelroDex
         /// Horizontal faces get a square scale and the others a shorter one, matching a grid cell
         /// that is lower than it is wide.
         /// </summary>
-        private static readonly Vector3 horizontalFaceScale = new Vector3(20f, 20f, 1);
-        private static readonly Vector3 verticalFaceScale = new Vector3(20f, 8f, 1);
+        private static readonly Vector3 horizontalFaceScale = new Vector3(LegoGrid.gridSize.x, LegoGrid.gridSize.z, 1);
+        private static readonly Vector3 verticalFaceScale = new Vector3(LegoGrid.gridSize.x, LegoGrid.gridSize.y, 1);
 
         /// <summary>
         /// A brick being manipulated takes precedence over a merely highlighted one. Returns null

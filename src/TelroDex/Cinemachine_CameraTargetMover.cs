@@ -69,13 +69,13 @@ namespace TelroDex
         {
             get
             {
-                Vector3 size_ws = localBounds.size;
+                Vector3 size_LS = localBounds.size;
                 Vector3 p;
                 // In play mode the centre is moved by start minus current local position, so the
                 // box stays anchored at the start point while this transform moves with the
                 // offset.
                 p = Application.isPlaying ? TargetInitialPosition_LS - transform.localPosition : Vector3.zero;
-                Vector3 center_ws = p + localBounds.center;
+                Vector3 center_LS = p + localBounds.center;
                 if (Application.isPlaying && scaleBoundsWithDistance)
                 {
                     var outputCam = CinemachineCore.Instance.GetActiveBrain(0).OutputCamera;
@@ -90,10 +90,10 @@ namespace TelroDex
                     valueScale /= (outputCam.fieldOfView / 60);
                     valueScale++;
 
-                    size_ws /= Mathf.Max(0.1f, valueScale);
+                    size_LS /= Mathf.Max(0.1f, valueScale);
                 }
 
-                return transform.TransformBounds(new Bounds(center_ws, size_ws));
+                return transform.TransformBounds(new Bounds(center_LS, size_LS));
             }
         }
         private Vector3 CapsuleCenter_LS
@@ -102,8 +102,7 @@ namespace TelroDex
             {
                 Vector3 p;
                 p = Application.isPlaying ? TargetInitialPosition_LS - transform.localPosition : Vector3.zero;
-                Vector3 center_ws = p + _capsuleCenter_LS;
-                return center_ws;
+                return p + _capsuleCenter_LS;
             }
         }
         private float CapsuleRadius
@@ -237,16 +236,16 @@ namespace TelroDex
             if (clampOffsetMagnitude)
             {
                 Vector3 point = TargetInitialPosition_WS;
-                Vector2 a = cam.WorldToScreenPoint(point + targetOffset_WS).XY();
-                Vector2 b = cam.WorldToScreenPoint(point).XY();
-                Vector2 c = a - b;
-                float magnitude = c.magnitude;
+                Vector2 offsetScreenPos = cam.WorldToScreenPoint(point + targetOffset_WS).XY();
+                Vector2 originScreenPos = cam.WorldToScreenPoint(point).XY();
+                Vector2 screenOffset = offsetScreenPos - originScreenPos;
+                float magnitude = screenOffset.magnitude;
                 // Scaling the whole offset keeps its direction and caps its screen length. At
                 // width 1920 and 0.2 the cap is 384 px, so a 768 px offset is halved.
-                float a2 = maxOffsetMagnitudePercentScreenWidth * (float)Screen.width;
-                if (magnitude > a2)
+                float maxScreenOffset = maxOffsetMagnitudePercentScreenWidth * (float)Screen.width;
+                if (magnitude > maxScreenOffset)
                 {
-                    targetOffset_WS *= (a2 / magnitude);
+                    targetOffset_WS *= (maxScreenOffset / magnitude);
                 }
             }
         }
@@ -287,21 +286,21 @@ namespace TelroDex
             if (clampBounds)
             {
                 Bounds bounds_WS = WorldBounds;
-                Vector3 currentPos_WS = TargetInitialPosition_WS;
-                Vector3 desiredPos_WS = currentPos_WS + targetOffset_WS;
+                Vector3 initialPos_WS = TargetInitialPosition_WS;
+                Vector3 desiredPos_WS = initialPos_WS + targetOffset_WS;
                 desiredPos_WS = new Vector3(Mathf.Clamp(desiredPos_WS.x, bounds_WS.min.x, bounds_WS.max.x), Mathf.Clamp(desiredPos_WS.y, bounds_WS.min.y, bounds_WS.max.y), Mathf.Clamp(desiredPos_WS.z, bounds_WS.min.z, bounds_WS.max.z));
-                targetOffset_WS = desiredPos_WS - currentPos_WS;
+                targetOffset_WS = desiredPos_WS - initialPos_WS;
             }
             if (clampCapsule)
             {
-                Vector3 currentPos_WS = TargetInitialPosition_WS;
-                Vector3 desiredPos_WS = currentPos_WS + targetOffset_WS;
+                Vector3 initialPos_WS = TargetInitialPosition_WS;
+                Vector3 desiredPos_WS = initialPos_WS + targetOffset_WS;
                 // The capsule centre and axis are local to this transform, so the nearest-point
                 // test runs in that space.
                 Vector3 desiredPos_capsuleRelative_LS = transform.InverseTransformPoint(desiredPos_WS);
                 GeometryHelper.GetNearestPointInCapsule(desiredPos_capsuleRelative_LS, capsuleAxis_LS, CapsuleCenter_LS, CapsuleRadius, CapsuleHeight, out desiredPos_capsuleRelative_LS);
                 desiredPos_WS = transform.TransformPoint(desiredPos_capsuleRelative_LS);
-                targetOffset_WS = desiredPos_WS - currentPos_WS;
+                targetOffset_WS = desiredPos_WS - initialPos_WS;
             }
 
             if(targetParent == null)

@@ -582,24 +582,24 @@ namespace TelroDex
                 input.y = 0;
                 Vector3 translation = Vector3.zero;
 
-                var extentsWorldSpace = BrickConfiguration.LocalBounds;
+                var localBounds = BrickConfiguration.LocalBounds;
                 if (Mathf.Abs(input.x) > 0)
                 {
                     // At 0 or 180 degrees yaw the x size lies along world x; otherwise x and z
                     // sizes swap, e.g. a 2 by 4 brick turned 90 degrees steps 2 along z on x
                     // input.
                     if (Mathf.RoundToInt(transform.rotation.eulerAngles.y) % 180 == 0)
-                        translation += Vector3.right * Mathf.Sign(input.x) * extentsWorldSpace.size.x * 0.5f;
+                        translation += Vector3.right * Mathf.Sign(input.x) * localBounds.size.x * 0.5f;
                     else
-                        translation += Vector3.right * Mathf.Sign(input.x) * extentsWorldSpace.size.z * 0.5f;
+                        translation += Vector3.right * Mathf.Sign(input.x) * localBounds.size.z * 0.5f;
                 }
 
                 if (Mathf.Abs(input.z) > 0)
                 {
                     if (Mathf.RoundToInt(transform.rotation.eulerAngles.y) % 180 == 0)
-                        translation += Vector3.forward * Mathf.Sign(input.z) * extentsWorldSpace.size.z * 0.5f;
+                        translation += Vector3.forward * Mathf.Sign(input.z) * localBounds.size.z * 0.5f;
                     else
-                        translation += Vector3.forward * Mathf.Sign(input.z) * extentsWorldSpace.size.x * 0.5f;
+                        translation += Vector3.forward * Mathf.Sign(input.z) * localBounds.size.x * 0.5f;
                 }
 
                 var result = Intersector.GetClosestFaceProjectionResult(this, ConstructionSpotSpacePosition, ConstructionSpotSpaceRotation, translation.normalized);

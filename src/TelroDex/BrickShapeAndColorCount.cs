@@ -19,11 +19,11 @@ namespace TelroDex
         int sandboxLimit = -1;
         public int SandboxLimit => this.sandboxLimit;
 
-        public BrickShapeAndColorCount(BrickShapeAndColor shapeAndColor, int count, int sandboxCount)
+        public BrickShapeAndColorCount(BrickShapeAndColor shapeAndColor, int count, int sandboxLimit)
         {
             this.shapeAndColor = shapeAndColor;
             this.count = count;
-            this.sandboxLimit = sandboxCount;
+            this.sandboxLimit = sandboxLimit;
         }
 
         public static BrickShapeAndColorCount Clone(BrickShapeAndColorCount original) {

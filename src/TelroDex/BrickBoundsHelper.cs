@@ -13,10 +13,10 @@ namespace TelroDex
         public static BoundsInt Transform(BoundsInt localBrickBounds, Vector3Int position, int rotation)
         {
             // transform the bounds "by hand" since applying the rotation or scaling to the transform changes the bounds size in ways we don't want
-            var b = position + LegoGrid.RotateDirection(Vector3Int.RoundToInt(localBrickBounds.center), rotation);
-            var s = LegoGrid.RotateSize(localBrickBounds.size, rotation);
+            var center = position + LegoGrid.RotateDirection(Vector3Int.RoundToInt(localBrickBounds.center), rotation);
+            var size = LegoGrid.RotateSize(localBrickBounds.size, rotation);
             // Min is centre minus half size, with integer division rounding down for odd sizes.
-            return new BoundsInt(b - s / 2, s);
+            return new BoundsInt(center - size / 2, size);
         }
 
         /// <summary>
@@ -32,14 +32,14 @@ namespace TelroDex
             if (!enumerator.MoveNext())
                 return default;
             
-            var spotSpaceInfo = enumerator.Current;
+            var brick = enumerator.Current;
             // The first brick seeds the bounds so no empty box at the origin gets encapsulated.
-            var bounds = Transform(spotSpaceInfo.BrickConfiguration.LocalBounds, spotSpaceInfo.ConstructionSpotSpacePosition, spotSpaceInfo.ConstructionSpotSpaceRotation);
+            var bounds = Transform(brick.BrickConfiguration.LocalBounds, brick.ConstructionSpotSpacePosition, brick.ConstructionSpotSpaceRotation);
 
             while (enumerator.MoveNext())
             {
-                spotSpaceInfo = enumerator.Current;
-                var transformedBounds = Transform(spotSpaceInfo.BrickConfiguration.LocalBounds, spotSpaceInfo.ConstructionSpotSpacePosition, spotSpaceInfo.ConstructionSpotSpaceRotation);
+                brick = enumerator.Current;
+                var transformedBounds = Transform(brick.BrickConfiguration.LocalBounds, brick.ConstructionSpotSpacePosition, brick.ConstructionSpotSpaceRotation);
                 bounds = bounds.Encapsulate(transformedBounds);
             }
 

@@ -13,9 +13,8 @@ public class WorldSpaceCanvas : MonoBehaviour
         {
             if (_material == null) {
                 _material = new Material(Graphic.defaultGraphicMaterial);
-                // 8 is CompareFunction.Always, so the panel draws over scene geometry regardless
-                // of depth.
-                _material.SetInt("unity_GUIZTestMode", 8);
+                // The panel draws over scene geometry regardless of depth.
+                _material.SetInt("unity_GUIZTestMode", (int)UnityEngine.Rendering.CompareFunction.Always);
             }
             return _material;
         }

@@ -117,9 +117,9 @@ public class VisualTransformInterpolator : InitializationBehaviour
             }
 
             // Forward direction at the previous concrete yaw.
-            var lastConcreteWorldUp = Quaternion.AngleAxis(lastConcreteRotationY, Vector3.up) * Vector3.forward;
+            var lastConcreteWorldForward = Quaternion.AngleAxis(lastConcreteRotationY, Vector3.up) * Vector3.forward;
             // The rotation we did relative to our starting point
-            var diffAngleToLastConcreteRotation = Vector3.SignedAngle(ReferenceTransform.forward, lastConcreteWorldUp, Vector3.up);
+            var diffAngleToLastConcreteRotation = Vector3.SignedAngle(ReferenceTransform.forward, lastConcreteWorldForward, Vector3.up);
 
             if (concretePosition - lastConcretePosition == Vector3.zero)
             {

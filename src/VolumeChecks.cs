@@ -120,7 +120,7 @@ public static class VolumeChecks
         // Each ray starts this far out along one axis and is cast back toward the point with this
         // length, so it ends at the point. Example: ray1 runs from point + (10000, 0, 0) along -x.
         // Parts of the collider farther than this from the point are not reached.
-        float infinity = 10000;
+        float rayLength = 10000;
 
         Ray ray1 = new Ray(Vector3.zero, -Vector3.right);
         Ray ray2 = new Ray(Vector3.zero, -Vector3.left);
@@ -129,19 +129,19 @@ public static class VolumeChecks
         Ray ray5 = new Ray(Vector3.zero, -Vector3.forward);
         Ray ray6 = new Ray(Vector3.zero, -Vector3.back);
 
-        ray1.origin = -ray1.direction * infinity + point;
-        ray2.origin = -ray2.direction * infinity + point;
-        ray3.origin = -ray3.direction * infinity + point;
-        ray4.origin = -ray4.direction * infinity + point;
-        ray5.origin = -ray5.direction * infinity + point;
-        ray6.origin = -ray6.direction * infinity + point;
+        ray1.origin = -ray1.direction * rayLength + point;
+        ray2.origin = -ray2.direction * rayLength + point;
+        ray3.origin = -ray3.direction * rayLength + point;
+        ray4.origin = -ray4.direction * rayLength + point;
+        ray5.origin = -ray5.direction * rayLength + point;
+        ray6.origin = -ray6.direction * rayLength + point;
 
-        bool result1 = collider.Raycast(ray1, out RaycastHit hit1, infinity);
-        bool result2 = collider.Raycast(ray2, out RaycastHit hit2, infinity);
-        bool result3 = collider.Raycast(ray3, out RaycastHit hit3, infinity);
-        bool result4 = collider.Raycast(ray4, out RaycastHit hit4, infinity);
-        bool result5 = collider.Raycast(ray5, out RaycastHit hit5, infinity);
-        bool result6 = collider.Raycast(ray6, out RaycastHit hit6, infinity);
+        bool result1 = collider.Raycast(ray1, out RaycastHit hit1, rayLength);
+        bool result2 = collider.Raycast(ray2, out RaycastHit hit2, rayLength);
+        bool result3 = collider.Raycast(ray3, out RaycastHit hit3, rayLength);
+        bool result4 = collider.Raycast(ray4, out RaycastHit hit4, rayLength);
+        bool result5 = collider.Raycast(ray5, out RaycastHit hit5, rayLength);
+        bool result6 = collider.Raycast(ray6, out RaycastHit hit6, rayLength);
 
         // An outside point misses the surface along at least one of the six directions.
         if (result1 && result2 && result3 && result4 && result5 && result6)
@@ -185,13 +185,13 @@ public static class VolumeChecks
     /// </summary>
     private static bool ConcaveHull(Ray ray, RaycastHit hit, Collider collider)
     {
-        float infinity = 10000;
+        float rayLength = 10000;
         Ray ray2 = new Ray();
         RaycastHit hit2;
         ray2.origin = ray.origin;
         ray2.direction = -ray.direction;
         // Length left between the first hit and the point.
-        float dist = infinity - hit.distance;
+        float dist = rayLength - hit.distance;
         int idx = hit.triangleIndex;
 
         bool result = collider.Raycast(ray2, out hit2, dist);

@@ -74,8 +74,8 @@ public class VsyncOptionEntry : AOptionEntry
                 mapping.Add(new KeyValuePair<int, int>(-1, counter++));
             }
 
-            float lastRefreshRate = (float)Screen.currentResolution.refreshRate;
-            float setRefreshRate = lastRefreshRate;
+            float nativeRefreshRate = Screen.currentResolution.refreshRate;
+            float setRefreshRate = nativeRefreshRate;
             if (!(minMaxFpsSettingsOverrides.TryGetValue(PlatformHelper.GetPlatform(), out Vector2Int minMaxFpsSettings)))
             {
                 minMaxFpsSettings = defaultMinMaxFpsSettings;
@@ -87,7 +87,7 @@ public class VsyncOptionEntry : AOptionEntry
                 setRefreshRate = 60;
             }
             // Divisor for the refresh rate; it doubles each pass, giving 1, 2 and 4.
-            int break_out = 1;
+            int divisor = 1;
             do
             {
                 // Rates above the maximum get no entry but still advance the divisor, e.g. 240 Hz
@@ -97,7 +97,7 @@ public class VsyncOptionEntry : AOptionEntry
                  
                     // Only the undivided native rate carries the localized display-based label;
                     // e.g. 144 Hz gives "label (144)", then "72", "36".
-                    if (setRefreshRate == lastRefreshRate)
+                    if (setRefreshRate == nativeRefreshRate)
                     {
                         string textName = displayRefreshRatePattern.Replace("{0}", Localizer.Text(displayRefreshRateLokaKey));
                         textName = textName.Replace("{1}", setRefreshRate.ToString("0.##", CultureInfo.InvariantCulture));
@@ -107,13 +107,13 @@ public class VsyncOptionEntry : AOptionEntry
                     {
                         options.Add(setRefreshRate.ToString("0.##", CultureInfo.InvariantCulture));
                     }
-                    mapping.Add(new KeyValuePair<int, int>(break_out, counter ++));
+                    mapping.Add(new KeyValuePair<int, int>(divisor, counter ++));
                 }
-                break_out *= 2;
-                setRefreshRate = (float)lastRefreshRate / (float)break_out;
+                divisor *= 2;
+                setRefreshRate = nativeRefreshRate / divisor;
                 
                 
-            } while (!(setRefreshRate < minMaxFpsSettings.x || break_out > 4));
+            } while (!(setRefreshRate < minMaxFpsSettings.x || divisor > 4));
 
             for (int i = 0; i < options.Count; i++)
             {
@@ -149,8 +149,8 @@ public class VsyncOptionEntry : AOptionEntry
     protected override void ApplyOption()
     {
         // An index without a mapping stores 0, which the handler treats as native refresh rate.
-        int index = mapping.Any(x => x.Value == dropdown.value) ? mapping.First(x => x.Value == dropdown.value).Key : 0;
-        vSyncOptionHandler.VSync = index;
+        int vSyncValue = mapping.Any(x => x.Value == dropdown.value) ? mapping.First(x => x.Value == dropdown.value).Key : 0;
+        vSyncOptionHandler.VSync = vSyncValue;
     }
 
     /// <summary>
@@ -172,7 +172,7 @@ public class VsyncOptionEntry : AOptionEntry
 
     public override bool SomethingToApply()
     {
-        int index = mapping.Any(x => x.Value == dropdown.value) ? mapping.First(x => x.Value == dropdown.value).Key : 0;
-        return !(vSyncOptionHandler.VSync == index);
+        int vSyncValue = mapping.Any(x => x.Value == dropdown.value) ? mapping.First(x => x.Value == dropdown.value).Key : 0;
+        return !(vSyncOptionHandler.VSync == vSyncValue);
     }
 }

@@ -39,10 +39,10 @@ public class WardrobeItemListCreator : AListBindingListCreator<MinifigureWardrob
 		CSSceneManager.OnBeforeUnloadScene -= CSSceneManager_OnBeforeUnloadScene;
 	}
 
-	private void CSSceneManager_OnBeforeUnloadScene(Scene obj)
+	private void CSSceneManager_OnBeforeUnloadScene(Scene scene)
 	{
 		// Other scenes unloading are ignored.
-		if (obj != InstantiateParent.gameObject.scene)
+		if (scene != InstantiateParent.gameObject.scene)
 		{
 			return;
 		}

@@ -130,15 +130,15 @@ public class ControllerScrollviewAutoScroller : InitializationBehaviour
         RewiredSelectable lastSelectable = activeSelectables.ElementAt(endIndex);
         RewiredSelectable currentSelectable = activeSelectables.ElementAt(indexOfSelectableInArray);
 
-        float firstSelectableBottom = (firstSelectable.transform as RectTransform).RectTransformToWorldSpace().center.y;
-        float lastSelectableTop = (lastSelectable.transform as RectTransform).RectTransformToWorldSpace().center.y;
+        float firstSelectableCenterY = (firstSelectable.transform as RectTransform).RectTransformToWorldSpace().center.y;
+        float lastSelectableCenterY = (lastSelectable.transform as RectTransform).RectTransformToWorldSpace().center.y;
         float currentSelectableCenter = (currentSelectable.transform as RectTransform).RectTransformToWorldSpace().center.y;
 
         // Center positions map linearly: with first center at y=500, last at y=100 and current at
         // y=400, InverseLerp gives 0.25 and the target is 0.75.
         desiredVerticalNormalizedPosition = 1.0f - Mathf.InverseLerp(
-            firstSelectableBottom,
-            lastSelectableTop,
+            firstSelectableCenterY,
+            lastSelectableCenterY,
             currentSelectableCenter
             );
 

@@ -163,8 +163,7 @@ public class ConstructionSpotDebugHandler : SingletonInitializationBehaviour<Con
             // The lookup uses CurrentSpotName, which must match the GameObject name that the
             // variant button sets below. Otherwise the spot loses its variant list after
             // switching.
-            var variantSettingsLambdaHelper = spotVariants.FirstOrDefault((x) => x.CurrentSpotName == poi.Name);
-            var variantSettings = variantSettingsLambdaHelper;
+            var variantSettings = spotVariants.FirstOrDefault((x) => x.CurrentSpotName == poi.Name);
             if(variantSettings != null && variantSettings.SpotVariants.Count > 0)
             {
                 // Drops entries without a postfix other than the default, so that only one

@@ -356,8 +356,8 @@ public class BrickTranslator2 : ACursorPositionManipulator, IBrickTranslationDel
 
 		Vector3Int newBrickPositionOffset_CS = Vector3Int.RoundToInt(selectedConstructionSpotBinding.Data.transform.InverseTransformVector(newBrickPositionOffset_WS));
 
-		BoundsInt positionBoundsArray = BrickBoundsHelper.Transform(meta.Brick.BrickConfiguration.LocalBounds, meta.Brick.ConstructionSpotSpacePosition + newBrickPositionOffset_CS, meta.Brick.ConstructionSpotSpaceRotation);
-		if (selectedConstructionSpotBinding.Data.Bounds.ClampToBounds(positionBoundsArray, out Vector3Int brickPositionDelta))
+		BoundsInt movedBounds = BrickBoundsHelper.Transform(meta.Brick.BrickConfiguration.LocalBounds, meta.Brick.ConstructionSpotSpacePosition + newBrickPositionOffset_CS, meta.Brick.ConstructionSpotSpaceRotation);
+		if (selectedConstructionSpotBinding.Data.Bounds.ClampToBounds(movedBounds, out Vector3Int brickPositionDelta))
 		{
 			newBrickPositionOffset_CS += brickPositionDelta;
 		}
@@ -821,14 +821,14 @@ public class BrickTranslator2 : ACursorPositionManipulator, IBrickTranslationDel
 			bool isOutOfBounds = false, isOverlapping = false;
 			foreach (var brick in bricks)
 			{
-				Vector3 pos_WS = brick.ConstructionSpotSpacePosition + offset;
-				pos_WS = LegoGrid.AlignWithGrid(pos_WS);
-				BoundsInt bounds = BrickBoundsHelper.Transform(brick.BrickConfiguration.LocalBounds, Vector3Int.RoundToInt(pos_WS), brick.ConstructionSpotSpaceRotation);
+				Vector3 pos_CS = brick.ConstructionSpotSpacePosition + offset;
+				pos_CS = LegoGrid.AlignWithGrid(pos_CS);
+				BoundsInt bounds = BrickBoundsHelper.Transform(brick.BrickConfiguration.LocalBounds, Vector3Int.RoundToInt(pos_CS), brick.ConstructionSpotSpaceRotation);
 				isOutOfBounds = selectedConstructionSpotBinding.Data.Bounds.ClampToBounds(bounds, out var delta);
 				if (isOutOfBounds) { break; }
 
-				pos_WS = LegoGrid.AlignWithGrid(pos_WS + delta);
-				isOverlapping = Intersector.OverlapBrick(brick, Vector3Int.RoundToInt(pos_WS), brick.ConstructionSpotSpaceRotation, bricks);
+				pos_CS = LegoGrid.AlignWithGrid(pos_CS + delta);
+				isOverlapping = Intersector.OverlapBrick(brick, Vector3Int.RoundToInt(pos_CS), brick.ConstructionSpotSpaceRotation, bricks);
 				if (isOverlapping) { break; }
 			}
 			if (isOutOfBounds)

@@ -160,11 +160,11 @@ public class BrickRemover_Rewired : AInputDelegator_Rewired
                     // Pointer travel since the press; more than the screen tolerance counts as a
                     // drag, not a tap.
                     var delta = Vector3Helper.XY(Input.mousePosition) - deleteDownMousePosition_SS;
-                    var ratio = PointerTypeManager.GetScreenOffsetTolerance(
+                    var tolerance = PointerTypeManager.GetScreenOffsetTolerance(
                         Config_Lego.MoveTolerance_TouchCm,
                         Config_Lego.MoveTolerance_PercentScreenWidth,
                         Config_Lego.MinMoveTolerance_Pixels);
-                    if (delta.magnitude > ratio) { return; }
+                    if (delta.magnitude > tolerance) { return; }
 
                     // Clears the selection first when it points at the brick about to be removed.
                     if (selectedBrickMetaBinding.Data.Brick == highlightedBrickMetaBinding.Data.Brick)

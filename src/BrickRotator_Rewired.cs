@@ -167,10 +167,10 @@ public class BrickRotator_Rewired : AInputDelegator_Rewired
 
             // Null input sources mean the call did not come from a real controller, as with the
             // on-screen button.
-            var isDevice = obj.GetCurrentInputSources() == null;
+            var isButtonCall = obj.GetCurrentInputSources() == null;
             var selectedBrick = selectedBrickMetaBinding.Data;
             var mayRotate = selectedBrick.Valid;
-            if (PointerTypeManager.instance.LastPointerType == PointerTypeManager.PointerType.Gamepad && isDevice == false)
+            if (PointerTypeManager.instance.LastPointerType == PointerTypeManager.PointerType.Gamepad && isButtonCall == false)
             {
                 // Gamepad mode with a real input source also needs the same-brick tap condition.
                 mayRotate &= mayRotateOnTouchTap;
@@ -178,13 +178,13 @@ public class BrickRotator_Rewired : AInputDelegator_Rewired
 
             if (!mayRotate) { return; }
             
-            var isTouchHover = isDevice == false && PointerTypeManager.instance.LastPointerType == PointerTypeManager.PointerType.Gamepad;
+            var isTouchHover = isButtonCall == false && PointerTypeManager.instance.LastPointerType == PointerTypeManager.PointerType.Gamepad;
 
             // regardless of the current mouse over, we can only rotate the selected brick if:
             // the down click and up click were on the same brick.
             // OR
             // if the input was from a gamepad
-            if ((!isDevice &&
+            if ((!isButtonCall &&
                  obj.GetCurrentInputSources().Any(x => x.controllerType == ControllerType.Mouse)) ||
                 isTouchHover)
             {
@@ -205,11 +205,11 @@ public class BrickRotator_Rewired : AInputDelegator_Rewired
                 {
                     var pointerDelta = CursorPosition.instance.CursorPosition_SS - pointerDownScreenPosition;
                     // The pointer must stay within the screen tolerance between press and release.
-                    var ratio = PointerTypeManager.GetScreenOffsetTolerance(
+                    var tolerance = PointerTypeManager.GetScreenOffsetTolerance(
                         Config_Lego.MoveTolerance_TouchCm,
                         Config_Lego.MoveTolerance_PercentScreenWidth,
                         Config_Lego.MinMoveTolerance_Pixels);
-                    if (pointerDelta.magnitude > ratio) { return; }
+                    if (pointerDelta.magnitude > tolerance) { return; }
                 }
             }
 

@@ -252,8 +252,8 @@ public class BrickMover : InitializationBehaviour
 		}
 		else
 		{
-			Brick brick2 = brickTranslator.Meta.Brick;
-			if (brickTranslator.MoveOrTeleportSelectedBricks(jumpDirection, stepped, brick2.Yield()))
+			Brick translatedBrick = brickTranslator.Meta.Brick;
+			if (brickTranslator.MoveOrTeleportSelectedBricks(jumpDirection, stepped, translatedBrick.Yield()))
 			{
 				return true;
 			}

@@ -246,7 +246,7 @@ public class BrickMoving_InputDelegator : AInputDelegator_Rewired, ILayerStateCa
 		{
 			return;
 		}
-		Vector2 a = Vector2.zero;
+		Vector2 delta = Vector2.zero;
 		switch (pointerTypeManager.LastPointerType)
 		{
 		case PointerTypeManager.PointerType.Mouse:
@@ -266,13 +266,13 @@ public class BrickMoving_InputDelegator : AInputDelegator_Rewired, ILayerStateCa
 			else
 			{
 				Vector2 snappedCursorPosition_SS = cursorPositionSnapper.SnappedCursorPosition_SS;
-				a = snappedCursorPosition_SS - lastCursorPosition_SS;
+				delta = snappedCursorPosition_SS - lastCursorPosition_SS;
 				lastCursorPosition_SS = snappedCursorPosition_SS;
 			}
 			break;
 		case PointerTypeManager.PointerType.Pad:
 			AxisActive = true;
-			a = Player.GetAxis2D(cursorXAction, cursorYAction);
+			delta = Player.GetAxis2D(cursorXAction, cursorYAction);
 			break;
 		case PointerTypeManager.PointerType.Touch:
 			if (pointerHeldDownFrame != Time.frameCount || moveLockedUntilPointerUp)
@@ -288,9 +288,9 @@ public class BrickMoving_InputDelegator : AInputDelegator_Rewired, ILayerStateCa
 				return;
 			}
 			AxisActive = true;
-			a = Player.GetAxis2D(cursorXAction, cursorYAction);
+			delta = Player.GetAxis2D(cursorXAction, cursorYAction);
 			break;
 		}
-		this.AxisUpdate?.Invoke(a, modifierBinding.Data);
+		this.AxisUpdate?.Invoke(delta, modifierBinding.Data);
 	}
 }

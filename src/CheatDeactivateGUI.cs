@@ -15,12 +15,12 @@ public class CheatDeactivateGUI : MonoBehaviour
         var parent = transform.parent;
         for (var i = 0; i < parent.childCount; i++)
         {
-            var obj = parent.GetChild(i);
+            var child = parent.GetChild(i);
             // Siblings whose names contain "Cheat" are skipped so the cheat menu stays visible.
-            if (obj != null && !obj.name.Contains("Cheat"))
+            if (child != null && !child.name.Contains("Cheat"))
             {
                 // Flips each sibling's own flag, so a second call restores the earlier state.
-                obj.gameObject.SetActive(!obj.gameObject.activeSelf);
+                child.gameObject.SetActive(!child.gameObject.activeSelf);
             }
         }
     }

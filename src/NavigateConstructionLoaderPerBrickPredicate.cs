@@ -23,9 +23,9 @@ public class NavigateConstructionLoaderPerBrickPredicate : MonoBehaviour
     public bool Predicate(BrickConfiguration brickConfig, Vector3 worldPosition, Quaternion worldRotation)
     {
         // This matrix maps brick-local points to world space.
-        Matrix4x4 brickWorldToLocal = Matrix4x4.TRS(worldPosition, worldRotation, Vector3.one);
+        Matrix4x4 brickLocalToWorld = Matrix4x4.TRS(worldPosition, worldRotation, Vector3.one);
         BoundsHelper.GetCorners(brickConfig.LocalBounds, ref BrickCornersHelper);
-        TransformCorners(brickWorldToLocal, BrickCornersHelper);
+        TransformCorners(brickLocalToWorld, BrickCornersHelper);
         TransformCorners(transform.worldToLocalMatrix, BrickCornersHelper);
         
         Bounds bounds = new Bounds(instantiationBoundsLS.center, (Vector3) instantiationBoundsLS.size);

@@ -137,7 +137,7 @@ public class RailGrindInstructionHandler : AInstructionHandler
 
             this.sequenceDuringSkillUseBinding.SetImmediate(true);
 
-            Vector3 tangent = default(Vector3);
+            Vector3 splineUp = default(Vector3);
             Vector3 lookAheadPoint = default(Vector3);
 
             var distDriven = 0f;
@@ -145,7 +145,7 @@ public class RailGrindInstructionHandler : AInstructionHandler
             // 200 with threshold 20 gives 180.
             var returnStartDist = curveTools.totalLength - (enterDirection == 0 ? this.topEndThreshold : this.bottomEndThreshold);
 
-            var f = this.selectedMinifigureBinding.Data;
+            var minifigure = this.selectedMinifigureBinding.Data;
             var direction = default(Vector3);
             // Set before the loop so the finally block never reports Aborted for a run that
             // reached this point.
@@ -153,8 +153,8 @@ public class RailGrindInstructionHandler : AInstructionHandler
 
             var aniTriggerSet = false;
 
-            var startRotation = Quaternion.identity;            
-            var facingDirection = default(Vector3);
+            var rotationVelocity = Quaternion.identity;            
+            var splinePoint = default(Vector3);
 
             while(distDriven < curveTools.totalLength)
             {
@@ -182,9 +182,9 @@ public class RailGrindInstructionHandler : AInstructionHandler
                 }
 
                 var dist = enterDirection == 1 ? (curveTools.totalLength - distDriven) : distDriven;
-                // Fills tangent with the up vector; direction is refreshed by the look-ahead
+                // Fills splineUp with the up vector; direction is refreshed by the look-ahead
                 // sample when smoothing is on.
-                facingDirection = curveTools.GetPointSimple(dist, true, ref tangent, false, ref direction);
+                splinePoint = curveTools.GetPointSimple(dist, true, ref splineUp, false, ref direction);
 
                 // approximate the direction using information from a future point if dampTime > 0
                 {
@@ -211,11 +211,11 @@ public class RailGrindInstructionHandler : AInstructionHandler
                     var cappedDist = distDriven - curveTools.totalLength;
                     Vector3 distMovementVector = (enterDirection == 1 ? -direction : direction) * cappedDist;
                     distMovementVector.y = 0;
-                    facingDirection += distMovementVector;
+                    splinePoint += distMovementVector;
                 }
                 // The blend weight rises from 0 to 1 over the first 100 units, so the figure
                 // slides onto the rail instead of snapping.
-                f.transform.position = Vector3.Lerp(f.transform.position, facingDirection, Mathf.Clamp01(Mathf.InverseLerp(0, 100, distDriven)));
+                minifigure.transform.position = Vector3.Lerp(minifigure.transform.position, splinePoint, Mathf.Clamp01(Mathf.InverseLerp(0, 100, distDriven)));
 
                 const float angleLerpDist = 40;
                 if(distDriven < angleLerpDist || distDriven > curveTools.totalLength - angleLerpDist)
@@ -230,25 +230,25 @@ public class RailGrindInstructionHandler : AInstructionHandler
                     // units the full spline rotation applies.
                     var angleLerpFactor = Mathf.InverseLerp(angleLerpStart, angleLerpEnd, triggeringDist);
 
-                    var finalRotation = Quaternion.LookRotation(enterDirection == 1 ? (-direction) : (direction), tangent);
+                    var finalRotation = Quaternion.LookRotation(enterDirection == 1 ? (-direction) : (direction), splineUp);
                     var finalEulerAngles = finalRotation.eulerAngles;
                     finalEulerAngles.x = 0;
                     finalEulerAngles.z = 0;
 
-                    f.transform.rotation = Quaternion.Lerp(Quaternion.Euler(finalEulerAngles), finalRotation, angleLerpFactor);
+                    minifigure.transform.rotation = Quaternion.Lerp(Quaternion.Euler(finalEulerAngles), finalRotation, angleLerpFactor);
                 }
                 else
                 {
                     if(this.roationSmoothDampTime <= 0)
                     {
-                        f.transform.rotation = Quaternion.LookRotation(enterDirection == 1 ? -direction : direction, tangent);
+                        minifigure.transform.rotation = Quaternion.LookRotation(enterDirection == 1 ? -direction : direction, splineUp);
                     }
                     else
                     {
-                        f.transform.rotation = QuaternionUtil.SmoothDamp(
-                            f.transform.rotation, 
-                            Quaternion.LookRotation(enterDirection == 1 ? -direction : direction, tangent), 
-                            ref startRotation, 
+                        minifigure.transform.rotation = QuaternionUtil.SmoothDamp(
+                            minifigure.transform.rotation, 
+                            Quaternion.LookRotation(enterDirection == 1 ? -direction : direction, splineUp), 
+                            ref rotationVelocity, 
                             this.roationSmoothDampTime
                         );
                     }
@@ -275,9 +275,9 @@ public class RailGrindInstructionHandler : AInstructionHandler
             {
                 var movementDirection = (enterDirection == 1 ? -direction : direction) * overshootingDist;
                 movementDirection.y = 0;
-                facingDirection += movementDirection;
+                splinePoint += movementDirection;
 
-                var dist = Vector3.Distance(f.transform.position, facingDirection);
+                var dist = Vector3.Distance(minifigure.transform.position, splinePoint);
                 var travelDist = this.splineUnitsPerSecond * Time.deltaTime;
 
                 // Raising RailEnd slightly before arrival, within one or two frames of travel,
@@ -299,10 +299,10 @@ public class RailGrindInstructionHandler : AInstructionHandler
                         context.InstructionMachine.AddFlag("RailEnd");
                     }
                     
-                    f.transform.position = Vector3.MoveTowards(f.transform.position, facingDirection, travelDist);
+                    minifigure.transform.position = Vector3.MoveTowards(minifigure.transform.position, splinePoint, travelDist);
                     // Only horizontal distance is tested, so a height difference cannot keep the
                     // loop running.
-                    dist = Vector2.Distance(f.transform.position.XZ(), facingDirection.XZ());
+                    dist = Vector2.Distance(minifigure.transform.position.XZ(), splinePoint.XZ());
                 }
             }
             
@@ -313,7 +313,7 @@ public class RailGrindInstructionHandler : AInstructionHandler
 
 			this.sequenceDuringSkillUseBinding.SetImmediate(false);
             
-            var f_AFCC = f.GetComponent<AFrictionCharacterController>();
+            var f_AFCC = minifigure.GetComponent<AFrictionCharacterController>();
             
             // Hands the final flattened spline direction to the controller so movement continues
             // in the same heading.

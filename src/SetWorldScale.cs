@@ -18,12 +18,12 @@ public class SetWorldScale : MonoBehaviour
     {
         // Rotates the parent's lossy scale into local space. A zero component gives a zero scale
         // instead of dividing by zero; e.g. parent scale 2 with world scale 1 gives 0.5.
-        var realWorldRotation = transform.localRotation * transform.parent.lossyScale;
+        var parentScale_LS = transform.localRotation * transform.parent.lossyScale;
 
         transform.localScale = new Vector3(
-            realWorldRotation.x == 0 ? 0 : worldScale.x / realWorldRotation.x,
-            realWorldRotation.y == 0 ? 0 : worldScale.y / realWorldRotation.y,
-            realWorldRotation.z == 0 ? 0 : worldScale.z / realWorldRotation.z
+            parentScale_LS.x == 0 ? 0 : worldScale.x / parentScale_LS.x,
+            parentScale_LS.y == 0 ? 0 : worldScale.y / parentScale_LS.y,
+            parentScale_LS.z == 0 ? 0 : worldScale.z / parentScale_LS.z
         );
     }
 }

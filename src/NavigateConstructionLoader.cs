@@ -126,18 +126,18 @@ public class NavigateConstructionLoader : InitializationBehaviour
                 Vector3Int.RoundToInt(brickInfo.Position) + positionOffset);
             var rotation = Quaternion.AngleAxis(brickInfo.Rotation, transform.up) * transform.rotation;
             
-            var brickConfiguration = PlayModeBrickShapeAndColorCreator.Create(brickInfo);
+            var shapeAndColor = PlayModeBrickShapeAndColorCreator.Create(brickInfo);
 
             // Bricks that the predicate rejects are skipped.
-            if(predicate != null && !predicate.Predicate(brickConfiguration.brickConfiguration, position, rotation))
+            if(predicate != null && !predicate.Predicate(shapeAndColor.brickConfiguration, position, rotation))
             {
                 continue;
             }
 
             using(Initializer.Lock())
             {
-                var newBrick = GameObjectHelper.Instantiate(brickConfiguration.brickConfiguration.NavigatePrefab, parent, name: brickConfiguration.brickConfiguration.NavigatePrefab.name).GetComponent<RootBinding<BrickShapeAndColor>>();
-                newBrick.SetImmediate(brickConfiguration);
+                var newBrick = GameObjectHelper.Instantiate(shapeAndColor.brickConfiguration.NavigatePrefab, parent, name: shapeAndColor.brickConfiguration.NavigatePrefab.name).GetComponent<RootBinding<BrickShapeAndColor>>();
+                newBrick.SetImmediate(shapeAndColor);
 
                 var actor = newBrick.GetComponent<Brick_Base>();
                 actor.transform.position = position;

@@ -66,10 +66,10 @@ public class LevelFinishCriteriaUiTargetCreator : InitializationBehaviour
         using (Initializer.Lock())
         {
             // The criteria's existing instance is moved under the parent, not cloned.
-            var instancePrefab = levelFinishCriteriaBinding.Data.UiPrefabInstance;
-            instancePrefab.transform.SetParentKeepScale(InstantiationParent);
+            var uiInstance = levelFinishCriteriaBinding.Data.UiPrefabInstance;
+            uiInstance.transform.SetParentKeepScale(InstantiationParent);
             
-            return instancePrefab;
+            return uiInstance;
         }
     }
 }

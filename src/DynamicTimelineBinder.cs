@@ -171,7 +171,7 @@ Empty_ClipExposedReference
     [NonSerialized]
     public TimelineAsset _targetTimeline;
     private bool initiallySet = false;
-    private bool registeredAsProxy = false;
+    private bool subscribedToProxyChanges = false;
 
     /// <summary>
     /// Subscription to proxy changes comes before the Proxy-mode early return. A Proxy-mode binder
@@ -182,7 +182,7 @@ Empty_ClipExposedReference
         base.OnEnableEx();
         if (bindTargetLocation == BindTargetLocation.ProxySubject)
         {
-            registeredAsProxy = true;
+            subscribedToProxyChanges = true;
             proxySubjectChanged += DynamicTimelineBinder_proxySubjectChanged;
         }
 
@@ -207,18 +207,18 @@ Empty_ClipExposedReference
         if (this.IsNull())
             return null;
 
-        var searchFilter = proxySubjects.FirstOrDefault(x => x != null && x != this && x.gameObject.scene.name == gameObject.scene.name && (string.IsNullOrWhiteSpace(proxySubjectSpecificInjectName) ? x.trackName == trackName : x.InjectName == proxySubjectSpecificInjectName));
+        var proxySubject = proxySubjects.FirstOrDefault(x => x != null && x != this && x.gameObject.scene.name == gameObject.scene.name && (string.IsNullOrWhiteSpace(proxySubjectSpecificInjectName) ? x.trackName == trackName : x.InjectName == proxySubjectSpecificInjectName));
 
-        if (searchFilter == null)
-            searchFilter = proxySubjects.FirstOrDefault(x => x != null && x != this && (string.IsNullOrWhiteSpace(proxySubjectSpecificInjectName) ? x.trackName == trackName : x.InjectName == proxySubjectSpecificInjectName));
+        if (proxySubject == null)
+            proxySubject = proxySubjects.FirstOrDefault(x => x != null && x != this && (string.IsNullOrWhiteSpace(proxySubjectSpecificInjectName) ? x.trackName == trackName : x.InjectName == proxySubjectSpecificInjectName));
 
-        return searchFilter;
+        return proxySubject;
     }
 
     protected override void OnDisableEx()
     {
         base.OnDisableEx();
-        registeredAsProxy = false;
+        subscribedToProxyChanges = false;
         proxySubjects.Remove(this);
         proxySubjectChanged -= DynamicTimelineBinder_proxySubjectChanged;
     }

@@ -94,8 +94,8 @@ public class OptionsViewCreator : InitializationBehaviour
                     // Inserting in ascending original index puts each ungrouped entry back at its
                     // old slot, e.g. an ungrouped entry at index 2 lands at index 2 of the grouped
                     // list.
-                    int indexOfGroupPrefab = entriesToBuild.IndexOf(elementToInsert);
-                    elementsWithOptionHeaders.Insert(indexOfGroupPrefab, elementToInsert);
+                    int originalIndex = entriesToBuild.IndexOf(elementToInsert);
+                    elementsWithOptionHeaders.Insert(originalIndex, elementToInsert);
                 }
 
                 entriesToBuild = elementsWithOptionHeaders;

@@ -84,7 +84,7 @@ public class OptionsProfile : AProfileDataHandler
 	}
 	public override void Deserialize(byte[] data)
 	{
-		var deSerializeSerializedOptions = ProtoBufModelsSerializer.Deserialize(
+		var status = ProtoBufModelsSerializer.Deserialize(
 			Config_GameSDK.DataProfileSerializer,
 			data,
 			out serializedOptions,
@@ -93,9 +93,9 @@ public class OptionsProfile : AProfileDataHandler
 
 		// Data that will not deserialize is replaced with empty defaults, so the stored options
 		// are lost and not kept.
-		if (deSerializeSerializedOptions != ProtoBufModelsSerializer.DeSerializationStatus.Success)
+		if (status != ProtoBufModelsSerializer.DeSerializationStatus.Success)
 		{
-			Debug.LogError($"[OptionsProfile] Error deserializing SerializedOptions! (Creating default)\n{deSerializeSerializedOptions}");
+			Debug.LogError($"[OptionsProfile] Error deserializing SerializedOptions! (Creating default)\n{status}");
 			this.serializedOptions = new SerializedOptions();
 
 		}
@@ -103,16 +103,16 @@ public class OptionsProfile : AProfileDataHandler
 	
 	public override byte[] Serialize()
 	{
-		var deSerializeSerializedOptions = ProtoBufModelsSerializer.Serialize(
+		var status = ProtoBufModelsSerializer.Serialize(
 			Config_GameSDK.DataProfileSerializer,
 			this.serializedOptions,
 			null,
 			false,
 			out var data);
 
-		if (deSerializeSerializedOptions != ProtoBufModelsSerializer.DeSerializationStatus.Success)
+		if (status != ProtoBufModelsSerializer.DeSerializationStatus.Success)
 		{
-			Debug.LogError($"[OptionsProfile] Error serializing SerializedOptions!\n{deSerializeSerializedOptions}");
+			Debug.LogError($"[OptionsProfile] Error serializing SerializedOptions!\n{status}");
 		}
 
 		return data;
@@ -179,7 +179,7 @@ public class OptionsProfile : AProfileDataHandler
 		(deviceOption ? this.GlobalOptions : this.DeviceOptions).Remove(optionName);
 		// OptionChanged and SetChanged fire only when the stored text really changes, which ends
 		// update loops.
-		if (!dictionary.TryGetValue(optionName, out var value2) || value2 != value)
+		if (!dictionary.TryGetValue(optionName, out var storedValue) || storedValue != value)
 		{
 			dictionary.AddOrUpdate(optionName, value);
 			this.OptionChanged?.Invoke(optionName);

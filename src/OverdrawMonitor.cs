@@ -339,7 +339,7 @@ public class OverdrawMonitor : SingletonMonoBehaviour<OverdrawMonitor>, IEditorC
         {
             IntervalShadedFragments = accumulatedIntervalFragments;
             IntervalAverageShadedFragments = (float)accumulatedIntervalFragments / intervalFrames;
-            IntervalAverageOverdraw = (float)accumulatedIntervalOverdraw / intervalFrames;
+            IntervalAverageOverdraw = accumulatedIntervalOverdraw / intervalFrames;
             intervalTime -= _sampleTime;
             accumulatedIntervalFragments = 0;
             accumulatedIntervalOverdraw = 0;

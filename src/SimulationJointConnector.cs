@@ -57,8 +57,8 @@ public class SimulationJointConnector : InitializationBehaviour, IConsistentServ
         // transform's current pose.
         MoveAllJointsToCluster(cluster);
         MoveRigidbodyToCluster(cluster);
-        // Reads the parent's name before line 179 changes the parent. For example, parent "Car"
-        // and this "Axle" give "Car_Axle".
+        // Reads the parent's name before SetParentKeepScale below changes the parent. For
+        // example, parent "Car" and this "Axle" give "Car_Axle".
         name = transform.parent.name + "_" + this.name;
         transform.SetParentKeepScale(connectedSimulatedBody.transform);
     }

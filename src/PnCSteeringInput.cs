@@ -126,19 +126,19 @@ public class PnCSteeringInput : InitializationBehaviour
             characterController = selectedMinifigureBinding.Data.GetComponent<ICharacterController>();
         }
         
-        var gotInput = 0;
+        var pointerCount = 0;
         if(pointerTypeManager.LastPointerType == PointerTypeManager.PointerType.Touch)
-            gotInput = CSTouchInput.GetTouchCount(CSTouchInput.TouchSelector.Restricted);
+            pointerCount = CSTouchInput.GetTouchCount(CSTouchInput.TouchSelector.Restricted);
         else if(pointerTypeManager.LastPointerType == PointerTypeManager.PointerType.Mouse && Input.GetMouseButton(0))
         {
             // mouse
             if(!ElementManipulationLock.LockedBy.Any(x => x is MouseOverUIManipulator))
                 // ignore opt in/out etc.
-                gotInput = 1;
+                pointerCount = 1;
         }
             
         // No pointer down and no move in progress: nothing to do, and the hold timer resets.
-        if(!inputGiven && gotInput == 0)
+        if(!inputGiven && pointerCount == 0)
         {
             inputDownTime = 0f;
             return;
@@ -147,7 +147,7 @@ public class PnCSteeringInput : InitializationBehaviour
         inputGiven = true;
 
         // Takes a new target at most once per frame while a pointer is down.
-        if(gotInput > 0 && Time.frameCount > inputFrameCnt)
+        if(pointerCount > 0 && Time.frameCount > inputFrameCnt)
         {
             inputFrameCnt = Time.frameCount;
                 
@@ -221,7 +221,7 @@ public class PnCSteeringInput : InitializationBehaviour
         }
         
         var inputJustReleased = false;
-        if(gotInput == 0)
+        if(pointerCount == 0)
         {
             if(pointerTypeManager.LastPointerType == PointerTypeManager.PointerType.Touch)
             {
@@ -258,13 +258,13 @@ public class PnCSteeringInput : InitializationBehaviour
 
             if(Vector2.Dot(selectedMinifigureBinding.Data.transform.forward.XZ(), movementDirection) > 0.9f)
             {
-                var velocity = _velocity.magnitude;
+                var speed = _velocity.magnitude;
                 var lastVelocity = _lastVelocity.magnitude;
                     
                 if((_velocity - _lastVelocity).magnitude < 0.1f)
                 {
                     // not accelerating
-                    if(velocity < stoppingVelocityMagnitude)
+                    if(speed < stoppingVelocityMagnitude)
                     {
                         inputJustReleased = true;
                     }
@@ -288,7 +288,7 @@ public class PnCSteeringInput : InitializationBehaviour
         }
 
         // input was held
-        if(gotInput != 0)
+        if(pointerCount != 0)
             inputDownTime += Time.deltaTime;
         
         active = true;

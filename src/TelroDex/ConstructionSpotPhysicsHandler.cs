@@ -50,7 +50,7 @@ namespace TelroDex
         private IBinding<bool> consistentPlayableDirectorLockBinding;
         private Scene physicsScene;
         private Transform copyOnSimulateTransform;
-        private Transform copyOnSimulateTransform2;
+        private Transform copyOnSimulateOnlyTransform;
         /// <summary>
         /// Instance IDs of rigidbodies that were already kinematic when the lock was first applied,
         /// so unlocking leaves them kinematic.
@@ -193,7 +193,7 @@ namespace TelroDex
                 // copies are gone.
                 if(copyOnSimulateTransform != null) copyOnSimulateTransform.gameObject.SetActive(true);
                 
-                if(copyOnSimulateTransform2 != null) copyOnSimulateTransform2.gameObject.SetActive(true);
+                if(copyOnSimulateOnlyTransform != null) copyOnSimulateOnlyTransform.gameObject.SetActive(true);
             }
         }
 
@@ -232,21 +232,21 @@ namespace TelroDex
             using (UnlockOnDispose unlockOnDispose = Initializer.Lock())
             {
                 copyOnSimulateTransform = constructionSpot.CopyOnSimulate;
-                copyOnSimulateTransform2 = constructionSpot.CopyOnSimulate_SimulateOnly;
+                copyOnSimulateOnlyTransform = constructionSpot.CopyOnSimulate_SimulateOnly;
                 // The originals are deactivated before copying so the copies also start inactive
                 // and activate only after being positioned.
                 copyOnSimulateTransform.gameObject.SetActive(false);
-                copyOnSimulateTransform2.gameObject.SetActive(false);
+                copyOnSimulateOnlyTransform.gameObject.SetActive(false);
       
                 GameObject newObject = GlobalEntityInstantiator.InstantiateObject(copyOnSimulateTransform.gameObject, "HierarchyCopy",
                     active: ActivationType.Immediately);
-                GameObject newObject2 = GlobalEntityInstantiator.InstantiateObject(copyOnSimulateTransform2.gameObject, "HierarchyCopy",
+                GameObject newSimulateOnlyObject = GlobalEntityInstantiator.InstantiateObject(copyOnSimulateOnlyTransform.gameObject, "HierarchyCopy",
                     active: ActivationType.Immediately);
                 newObject.transform.SetPositionAndRotation(copyOnSimulateTransform.position, copyOnSimulateTransform.rotation);
-                newObject2.transform.SetPositionAndRotation(copyOnSimulateTransform2.position, copyOnSimulateTransform2.rotation);
+                newSimulateOnlyObject.transform.SetPositionAndRotation(copyOnSimulateOnlyTransform.position, copyOnSimulateOnlyTransform.rotation);
 
                 newObject.SetActive(true);
-                newObject2.SetActive(true);
+                newSimulateOnlyObject.SetActive(true);
             }
         }
 

@@ -52,8 +52,7 @@ namespace TelroDex
             }
             // Example: offset 100 and bounds 40 units behind the camera position add 60 to the
             // distance.
-            var result = (minOffsetFromBounds - dist);
-            return distance + result;
+            return distance + (minOffsetFromBounds - dist);
         }
     }
 }

@@ -136,7 +136,7 @@ namespace DataProfile.ProtoBufModel
                         break;
                 }
             }
-            // Empty input still produces an object, with both dictionaries left null.
+            // Empty input still produces an object, with both dictionaries empty.
             if (obj == null)
             {
                 obj = new global::DataProfile.ProtoBufModel.SerializedOptions();
@@ -297,7 +297,7 @@ namespace DataProfile.ProtoBufModel
                         break;
                 }
             }
-            // For empty input, all four maps stay null.
+            // For empty input, all four maps stay empty.
             if (obj == null)
             {
                 obj = new global::DataProfile.ProtoBufModel.SerializedPrimitives();

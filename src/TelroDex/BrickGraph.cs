@@ -111,7 +111,7 @@ namespace TelroDex
                 }
                 Vector3 worldPosition = studNode.brick.transform.TransformPoint(stud);
                 // The stud's world point is converted into the tube brick's local space because
-                // the edge's XZ is stored relative to the lower, tube-owning node.
+                // the edge's XZ is stored relative to the upper, tube-owning node.
                 nodesAtStudConnector.ConnectNodesAtStud(tubeNode,
                                                         tubeNode.brick.transform.InverseTransformPoint(worldPosition).XZ(),
                                                         worldPosition,

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace TelroDex
 {
     /// <summary>
-    /// One stud contact. localXZ is given in the lower brick's local frame.
+    /// One stud contact. localXZ is given in the upper, tube-owning brick's local frame.
     /// </summary>
     public class BrickGraphStudEdge<T> where T : Brick_Base
     {

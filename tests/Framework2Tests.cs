@@ -16,9 +16,13 @@ namespace Tests
         public void J09_StateLayers_PushPopNotifyListenersAndDriveInteractability()
         {
             var root = Root("States");
-            var manager = Add<StateManager>(root, "layerDefinitions", SceneData.LayerDefinitions("Menu:Main", "Popup"));
+            var layers = SceneData.LayerDefinitions("Menu:Main", "Popup");
+            Set(layers[1], "_allowedStates", new List<string> { "On" });
+            var manager = Add<StateManager>(root, "layerDefinitions", layers);
             var options = Interactable(root, "Options", "Menu:Options");
             var hint = Interactable(root, "Hint", "!Menu:Options&Popup:On");
+            // A state the layer doesn't allow fails the whole condition, though the next operand holds.
+            var misspelt = Interactable(root, "Misspelt", "Popup:Onn|Menu:Options");
             root.SetActive(true);
             Frames();
 
@@ -31,6 +35,7 @@ namespace Tests
             manager.Set("Popup", "On");
             Assert.True(options.interactable);
             Assert.False(hint.interactable);
+            Assert.False(misspelt.interactable);
             Assert.Equal(new LayerStateTransition("Menu", "Main", "Options"), Assert.Single(transitions));
 
             manager.SetFromStack("Menu");

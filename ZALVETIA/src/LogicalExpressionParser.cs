@@ -33,13 +33,13 @@ public static class LogicalExpressionParser<T>
 
 			IExpression expression = ParseExpression(evalString, dataParseFunction, out _);
 
-			// Every operand evaluation overwrites this, so the result reflects only the last
-			// operand evaluated. Operands skipped by short-circuiting never report.
-			wasError = true;
+			// An error from any operand evaluated makes the whole evaluation fail. Operands
+			// skipped by short-circuiting never report.
+			wasError = false;
 			retValue = expression.Eval(x =>
 			{
 				var output = dataEvalFunction(x);
-				wasError = output.wasError;
+				wasError |= output.wasError;
 				return output.retValue;
 			});
 

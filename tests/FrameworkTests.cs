@@ -214,6 +214,9 @@ namespace Tests
         {
             CSPlayerLoop.Init();
             Calls.Clear();
+            // Ordered once by IOrder attribute first, where both count as 0: the class order below must not reuse that.
+            System.Action byAttribute = LateHook.Run;
+            (byAttribute + EarlyHook.Run).OrderDelegate();
             CSPlayerLoop.PostLateUpdate += LateHook.Run;
             CSPlayerLoop.PostLateUpdate += EarlyHook.Run;
             var root = Root("FrameRate");

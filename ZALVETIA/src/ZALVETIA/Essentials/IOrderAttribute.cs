@@ -17,13 +17,12 @@ namespace ZALVETIA.Essentials
     }
 
     /// <summary>
-    /// Orders delegates by an integer cached per method handle. The cache is static on this base
-    /// class, so all derived comparers share it, and the first value computed for a method is the
-    /// one used.
+    /// Orders delegates by an integer cached per method handle. Each comparer keeps its own cache,
+    /// so the first value it computed for a method is the one it uses.
     /// </summary>
     public abstract class ACachedDelegateComparer : IComparer<Delegate>
     {
-        protected static SortedDictionary<long, int> MethodOrderCache = new SortedDictionary<long, int>();
+        protected SortedDictionary<long, int> MethodOrderCache = new SortedDictionary<long, int>();
 
         protected abstract int GetOrder(Delegate r1, MethodInfo m1);
 

@@ -58,11 +58,18 @@ namespace Tests
         }
 
         [Fact]
-        public void GridWithDistortedUvIsLeftAsItIs()
+        public void GridWithDistortedUvOrAnUnsupportedMeshIsLeftAsItIs()
         {
             var mesh = Grid(3, centreUvShift: 0.3f);
             Assert.False(new LosslessMeshSimplifier(mesh).Simplify(out Mesh result));
             Assert.Equal(9, result.vertexCount);
+
+            var skinned = Grid(3);
+            skinned.boneWeights = new BoneWeight[9];
+            Assert.False(new LosslessMeshSimplifier(skinned).Simplify(out _));
+            var unreadable = Grid(3);
+            unreadable.UploadMeshData(true);
+            Assert.False(new LosslessMeshSimplifier(unreadable).Simplify());
         }
 
         [Fact]

@@ -98,6 +98,7 @@ namespace ZALVETIA.LosslessMeshSimplifier
             unityMesh = mesh;
             if (!mesh.isReadable) {
                 Debug.LogError("Mesh " + mesh.name + " is not readable (import settings!)");
+                unsupportedMeshtype = true;
                 Dispose();
                 return;
             }
@@ -315,7 +316,8 @@ namespace ZALVETIA.LosslessMeshSimplifier
         {
             Mesh outputMesh = new Mesh();
             if (!SimplifyToMesh(outputMesh)) {
-                // On failure, the caller receives the source mesh rather than the empty new one.
+                // On failure, the caller receives the source mesh rather than the empty new one, or
+                // null when the source could not be loaded.
                 simplifiedMesh = unityMesh;
                 return false;
             }
@@ -334,8 +336,8 @@ namespace ZALVETIA.LosslessMeshSimplifier
 
         bool SimplifyToMesh(Mesh outputMesh)
         {
-            if (unityMesh == null) { throw new Exception("No Mesh loaded"); }
             if (unsupportedMeshtype) { return false; }
+            if (unityMesh == null) { throw new Exception("No Mesh loaded"); }
 
             // Run simplify Iteration.
             for (int i = 0; i < options.maxNumberOfIteration; i++)

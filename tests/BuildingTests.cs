@@ -351,6 +351,25 @@ namespace Tests
             Assert.Equal(1, finished);
         }
 
+        [Fact]
+        public void AMinifigureInTheAreaKeepsItsGoalWhenABrickFollowsIt()
+        {
+            var scene = Build("area");
+            var area = Add<FixedRigidbodyIntersectionArea>(Child(scene.spot.gameObject, "Area"), "allowedLayerMask", (LayerMask)~0);
+            var criteria = Add<FinishCriteria_Area_Minifigure>(Child(area.gameObject, "Goal"));
+            var figure = Child(scene.world, "Minifigure");
+            figure.AddComponent<Rigidbody>();
+            Add<MinifigureAnimatorUpdater>(figure, "animator", figure.AddComponent<Animator>(), "currentSkillConfigBindingName", "CurrentSkill");
+            var brick = Child(scene.world, "Brick");
+            brick.AddComponent<Rigidbody>();
+            Frames(3);
+
+            area.SendMessage("OnTriggerEnter", figure.AddComponent<BoxCollider>());
+            Assert.True(criteria.Achieved);
+            area.SendMessage("OnTriggerEnter", brick.AddComponent<BoxCollider>());
+            Assert.True(criteria.Achieved);
+        }
+
         [Fact] // J45
         public void TheSimulatedBrickGraphConnectsTheCopiesAndBuildsOneClusterPerConnectedGroup()
         {

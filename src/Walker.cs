@@ -204,12 +204,12 @@ public class Walker : InitializationBehaviour, ZALVETIA.GameSDK.IConsistentServi
 
             NavMesh.CalculatePath(agent.transform.position, endPoint.position, -1, path);
 
+            CompletePath = path.status == NavMeshPathStatus.PathComplete;
+
             // With one corner or none the walker is already at the end or has no path, so the last
             // input is kept.
             if (path.GetCornersNonAlloc(pathCornersHelper) <= 1)
                 return;
-
-            CompletePath = path.status == NavMeshPathStatus.PathComplete;
 
             if (CompletePath || uncompletePathBehaviour == UncompletePathBehaviourEnum.WalkAsFarAsPossible)
             {

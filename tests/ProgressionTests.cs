@@ -435,6 +435,47 @@ namespace Tests
             Assert.True(machine.HasFlag("facedDoor"));
         }
 
+        [Fact]
+        public void APointOfInterestPausesItsTimelineAgainAfterItsStateDroppedTheTimelineMidFade()
+        {
+            var scene = Root("Poi");
+            var state = Add<StringRootBinding>(scene, "_injectName", "PoiState");
+            var pause = Add<BoolRootBinding>(scene, "_injectName", "PauseTimeline");
+            var fade = ScriptableObject.CreateInstance<UnityEngine.Timeline.TimelineAsset>();
+            fade.CreateTrack<UnityEngine.Timeline.MarkerTrack>("Fade").CreateMarker<UnityEngine.Timeline.SignalEmitter>(0.5);
+            var fadeTo = Add<UnityEngine.Playables.PlayableDirector>(Child(scene, "FadeToIdle"), "m_PlayableAsset", fade);
+            var fadeFrom = Add<UnityEngine.Playables.PlayableDirector>(Child(scene, "FadeFromIdle"), "m_PlayableAsset", fade);
+            foreach (var director in new[] { fadeTo, fadeFrom })
+            {
+                director.playOnAwake = false;
+                director.extrapolationMode = UnityEngine.Playables.DirectorWrapMode.None;
+            }
+            var player = Child(scene, "Player");
+            Add<UnityEngine.Playables.PlayableDirector>(Child(player, "TalkLoop")).playOnAwake = false;
+            var talk = new PointOfInterestStateTimelinePlayer.PoiStateTimelineMapping();
+            Set(talk, "_state", "Talk");
+            Set(talk, "_timelineName", "TalkLoop");
+            Add<PointOfInterestStateTimelinePlayer>(player, "mapping", new List<PointOfInterestStateTimelinePlayer.PoiStateTimelineMapping> { talk }, "poiStateBindingName", "PoiState",
+                "pauseTimelineBindingName", "PauseTimeline", "fadeToIdlePlayableDirector", fadeTo, "fadeFromIdlePlayableDirector", fadeFrom);
+            scene.SetActive(true);
+            state.SetImmediate("Talk");
+            Frames(2);
+
+            // The state leaves its timeline while the fade to idle plays; the fade then ends.
+            pause.SetImmediate(true);
+            Frames();
+            Assert.Equal(UnityEngine.Playables.PlayState.Playing, fadeTo.state);
+            state.SetImmediate("Idle");
+            Assert.True(UnityHost.RunUntil(() => fadeTo.state != UnityEngine.Playables.PlayState.Playing, 60));
+
+            state.SetImmediate("Talk");
+            pause.SetImmediate(false);
+            Frames(2);
+            pause.SetImmediate(true);
+            Frames();
+            Assert.Equal(UnityEngine.Playables.PlayState.Playing, fadeTo.state);
+        }
+
         [Fact] // J51
         public void MarchingCubeTileIdsAreMatchedWithTheirVariants()
         {

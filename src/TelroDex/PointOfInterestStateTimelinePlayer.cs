@@ -97,8 +97,8 @@ namespace TelroDex
                     PlayOrResumeCurrentPlayableDirector();
                 }
                 fadeFromIdlePlayableDirector.Play();
-                fadingToIdle = false;
             }
+            fadingToIdle = false;
         }
 
         protected override void OnServiceChanged()

@@ -60,7 +60,7 @@ public class TransformBindingGameObjectPositioner : InitializationBehaviour
         {
             if (setRotation)
             {
-                offsetQuaternion = movedTransform.rotation * Quaternion.Inverse(movedTransformOffset.rotation);
+                offsetQuaternion = Quaternion.Inverse(movedTransformOffset.rotation) * movedTransform.rotation;
             }
 
             if (setPosition)
@@ -71,11 +71,11 @@ public class TransformBindingGameObjectPositioner : InitializationBehaviour
 
         if (setRotation)
         {
-            offsetPosition = movedTransform.rotation * offsetPosition;
-
-            movedTransform.rotation = offsetQuaternion * targetTransform.rotation;
-
             offsetPosition = Quaternion.Inverse(movedTransform.rotation) * offsetPosition;
+
+            movedTransform.rotation = targetTransform.rotation * offsetQuaternion;
+
+            offsetPosition = movedTransform.rotation * offsetPosition;
         }
 
         if (setPosition)

@@ -81,6 +81,30 @@ namespace Tests
             Assert.True(both.Data);
         }
 
+        [Fact]
+        public void APositionerThatAlsoRotatesPutsTheBoundOffsetOntoTheTarget()
+        {
+            var root = Root("Positioner");
+            var moved = Child(root, "Moved");
+            moved.transform.rotation = Quaternion.Euler(0, 90, 0);
+            var grip = Child(moved, "Grip");
+            grip.transform.localPosition = new Vector3(1, 0, 0);
+            grip.transform.localRotation = Quaternion.Euler(90, 0, 0);
+            var target = Child(root, "Target");
+            target.transform.position = new Vector3(5, 0, 0);
+            var gripBinding = Add<RootBinding<Transform>>(root, "_injectName", "Grip");
+            var targetBinding = Add<RootBinding<Transform>>(root, "_injectName", "Target");
+            Add<TransformBindingGameObjectPositioner>(moved, "opt_movedTransformOffsetName", "Grip", "opt_targetTransformName", "Target", "setRotation", true);
+            root.SetActive(true);
+            Frames();
+
+            gripBinding.Set(grip.transform);
+            targetBinding.Set(target.transform);
+            Frames();
+            Assert.True(Vector3.Distance(target.transform.position, grip.transform.position) < 0.001f);
+            Assert.True(Quaternion.Angle(target.transform.rotation, grip.transform.rotation) < 0.1f);
+        }
+
         [Fact] // J04
         public void VisibilityShowsChildrenAndButtonSetsBinding()
         {

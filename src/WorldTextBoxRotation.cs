@@ -5,6 +5,12 @@ using UnityEngine;
 
 public class WorldTextBoxRotation : InitializationBehaviour
 {
+    /// <summary>
+    /// The two directions come out of rotations with float rounding, so a point of interest
+    /// facing the camera gives a dot product near zero, not exactly zero.
+    /// </summary>
+    private const float IntoCamDotTolerance = 0.0001f;
+
     [SerializeField]
     private Vector3 rotationWhenLookingIntoCam;
     [SerializeField]
@@ -30,7 +36,7 @@ public class WorldTextBoxRotation : InitializationBehaviour
         var camDirection = Camera.main.transform.right.XZ().normalized;
         var dot = Vector2.Dot(poiDirection, camDirection);
 
-        if (Mathf.Abs(dot) < Mathf.Epsilon)
+        if (Mathf.Abs(dot) < IntoCamDotTolerance)
         {
             transform.localEulerAngles = rotationWhenLookingIntoCam;
             return;

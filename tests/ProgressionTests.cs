@@ -476,6 +476,25 @@ namespace Tests
             Assert.Equal(UnityEngine.Playables.PlayState.Playing, fadeTo.state);
         }
 
+        [Fact]
+        public void AWorldTextBoxOfAPointOfInterestFacingTheCameraTakesTheIntoCameraRotation()
+        {
+            var root = Root("Poi");
+            var cameraObject = Child(root, "Camera");
+            cameraObject.tag = "MainCamera";
+            cameraObject.AddComponent<Camera>();
+            cameraObject.transform.rotation = Quaternion.Euler(20, 30, 0);
+            var poi = Child(root, "Guide");
+            poi.AddComponent<PointOfInterest>();
+            poi.transform.rotation = Quaternion.Euler(0, 210, 0);
+            var box = Child(poi, "TextBox");
+            Add<WorldTextBoxRotation>(box, "rotationWhenLookingIntoCam", new Vector3(0, 0, 0), "rotationWhenLookingLeft", new Vector3(0, -90, 0), "rotationWhenLookingRight", new Vector3(0, 90, 0));
+            root.SetActive(true);
+            Frames();
+
+            Assert.Equal(Vector3.zero, box.transform.localEulerAngles);
+        }
+
         [Fact] // J51
         public void MarchingCubeTileIdsAreMatchedWithTheirVariants()
         {

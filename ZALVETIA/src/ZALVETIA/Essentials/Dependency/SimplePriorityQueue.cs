@@ -42,7 +42,8 @@ namespace ZALVETIA.Essentials.Dependency
 
         /// <summary>
         /// The handle must come from Add; node.List is null once the node has been dequeued or
-        /// removed, and such a handle is ignored.
+        /// removed, and such a handle is ignored until Add reuses the pooled node, so callers drop
+        /// their handle when its action runs or after Remove.
         /// </summary>
         public void Remove(object handle)
         {
